@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Achievements
+{
+    /// <summary>
+    /// Has no members, so it neither stores nor unlocks anything.
+    /// </summary>
+    public class AchievementUnlockerProvider
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Audio;
+using RengeGames.HealthBars.Primitives;
+using UnityEngine;
+
+namespace Battle.Attacks
+{
+    public class OfferingPortalAnimation : MonoBehaviour
+    {
+        public GameObject offeringPortalPrefab;
+        void OnEnable()
+        {
+            // Spawns a new portal each time this is enabled.
+            GameObject offering = (GameObject)GameObject.Instantiate(offeringPortalPrefab);
+        }        
+    } // class
+} // namespace

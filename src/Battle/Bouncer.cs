@@ -1,0 +1,14 @@
+using Battle.Enemies;
+using Battle.Pachinko;
+using Peglin.Relics;
+using UnityEngine;
+namespace Battle
+{
+    /// <summary>
+    /// An empty marker component.
+    /// </summary>
+    public class Bouncer : MonoBehaviour
+    {
+
+    }
+}

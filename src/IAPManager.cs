@@ -1,0 +1,62 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+public class IAPManager : MonoBehaviour, IStoreListener
+{
+	public static bool PlatformRequiresIAPUnlock;
+	public static bool FullGamePurchased;
+
+	public static bool IsFullGameLocked => PlatformRequiresIAPUnlock && !FullGamePurchased;
+	
+	private IStoreController _storeController;
+
+	private void Awake()
+	{
+		PlatformRequiresIAPUnlock = Application.isMobilePlatform || Application.platform == RuntimePlatform.WebGLPlayer;
+	}
+
+	public void OnInitializeFailed(InitializationFailureReason error)
+	{
+		Debug.LogWarning("Unity Purchasing Initialization Failed.");
+	}
+
+	public void OnInitializeFailed(InitializationFailureReason error, string message)
+	{
+		Debug.LogWarning($"Unity Purchasing Initialization Failed with message: {message}");
+	}
+
+	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs purchaseEvent)
+	{
+		if (purchaseEvent.purchasedProduct.hasReceipt)
+		{
+			Debug.Log("Purchase Processed!");
+			FullGamePurchased = true;
+		}
+
+		return PurchaseProcessingResult.Complete;
+	}
+
+	public void HandlePuchaseComplete(Product product)
+	{
+		if (product.hasReceipt)
+		{
+			Debug.Log("Full Game granted from Existing purchase!");
+			FullGamePurchased = true;
+		}
+	}
+
+	public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
+	{
+		Debug.LogWarning("Unity Purchase Failed. " + failureReason);
+	}
+	
+	public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+	{
+		_storeController = controller;
+		if (PlatformRequiresIAPUnlock)
+		{
+			FullGamePurchased = controller.products.WithID("peglin_full_game")?.hasReceipt ?? false;
+			Debug.Log("Store Initialized. Full Game Purchase Owned? " + FullGamePurchased);
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using Rewired.Integration.UnityUI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PeglinUI
+{
+    public class PauseButton : MonoBehaviour
+    {
+        Button _button;
+        PauseMenu _pauseMenu;
+
+        /// <summary>
+        /// The listener is added on every enable, so each re-enable adds another toggle per click.
+        /// </summary>
+        private void OnEnable()
+        {
+            if (_button == null)
+            {
+                _button = GetComponent<Button>();
+            }
+
+            if (_pauseMenu == null)
+            {
+                _pauseMenu = FindObjectOfType<PauseMenu>();
+            }
+
+            _button.onClick.AddListener(Pause);
+        }
+
+        void Pause()
+        {
+            // One button toggles pause and resume.
+            if (PauseMenu.Paused)
+            {
+                _pauseMenu.Resume();
+            }
+            else
+            {
+                _pauseMenu.Pause();
+            }
+        }
+    }
+}
