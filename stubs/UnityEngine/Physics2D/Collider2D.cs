@@ -59,8 +59,8 @@ namespace UnityEngine
         internal override Shape2D WorldShape()
         {
             Vector2 s = AbsScale(transform);
-            return Shape2D.Box(transform.position, new Vector2(size.x * s.x, size.y * s.y) * 0.5f,
-                transform.eulerAngles.z * Mathf.Deg2Rad);
+            Quaternion q = transform.rotation;
+            return Shape2D.Box(transform.position, new Vector2(size.x * s.x, size.y * s.y) * 0.5f, 2f * Mathf.Atan2(q.z, q.w));
         }
     }
 }

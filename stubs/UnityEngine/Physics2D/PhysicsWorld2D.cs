@@ -115,7 +115,8 @@ namespace UnityEngine
                 moving.Add(rb);
             }
 
-            List<Entry> entries = LiveColliders(world);
+            Entry[] entries = LiveColliders(world).ToArray();
+            for (int i = 0; i < entries.Length; i++) entries[i].shape = entries[i].collider.WorldShape();
             var touched = new Dictionary<long, Contact>();
             int substeps = Substeps(entries, dt);
             float h = dt / substeps;
@@ -133,31 +134,32 @@ namespace UnityEngine
                         t.eulerAngles = new Vector3(e.x, e.y, e.z + rb.angularVelocity * h);
                     }
                 }
+                // Colliders without a body do not move during the step; the others are placed anew.
+                for (int i = 0; i < entries.Length; i++)
+                    if (entries[i].body != null && !entries[i].collider.destroyed) entries[i].shape = entries[i].collider.WorldShape();
                 DetectAndResolve(entries, world, touched);
             }
             SendContactMessages(world, touched);
         }
 
-        /// <summary>Enough substeps that no dynamic body moves more than half its smallest collider per substep.</summary>
-        private static int Substeps(List<Entry> entries, float dt)
+        /// <summary>Enough substeps that no dynamic body moves further than its smallest collider's radius (or half side) per substep.</summary>
+        private static int Substeps(Entry[] entries, float dt)
         {
             int n = 1;
             foreach (Entry e in entries)
             {
                 if (e.body == null || e.body.isKinematic) continue;
-                Shape2D shape = e.collider.WorldShape();
+                Shape2D shape = e.shape;
                 float size = shape.isCircle ? shape.radius : Mathf.Min(shape.half.x, shape.half.y);
                 if (size <= 0f) continue;
                 float travel = e.body.velocity.magnitude * dt;
-                n = Math.Max(n, Mathf.CeilToInt(travel / (0.5f * size)));
+                n = Math.Max(n, Mathf.CeilToInt(travel / size));
             }
             return Math.Min(n, MaxSubsteps);
         }
 
-        private static void DetectAndResolve(List<Entry> entries, SceneManager.SceneData world, Dictionary<long, Contact> touched)
+        private static void DetectAndResolve(Entry[] items, SceneManager.SceneData world, Dictionary<long, Contact> touched)
         {
-            Entry[] items = entries.ToArray();
-            for (int i = 0; i < items.Length; i++) items[i].shape = items[i].collider.WorldShape();
             for (int i = 0; i < items.Length; i++)
             {
                 Rigidbody2D bi = items[i].body;
