@@ -39,11 +39,6 @@ namespace UnityEngine
         private readonly List<AnimatorControllerParameter> _parameters = new List<AnimatorControllerParameter>();
         internal readonly List<State> states = new List<State>();
 
-        public AnimationClip[] animationClips
-        {
-            get { return states.ConvertAll(s => s.clip).ToArray(); }
-        }
-
         internal AnimatorControllerParameter[] parameters
         {
             get { return _parameters.ToArray(); }
@@ -149,9 +144,6 @@ namespace UnityEngine
             if (!TryEnter(id)) _triggers.Add(id);
         }
 
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => _triggers.Remove(id);
-
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value)
         {
@@ -173,12 +165,6 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => _ints[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => _ints.TryGetValue(id, out int v) ? v : 0;
-
-        /// <summary>Enters the named state of the controller from its start.</summary>
-        public void Play(string stateName)
-        {
-            TryEnter(StringToHash(stateName));
-        }
 
         /// <summary>States change at once here: there are no transitions to be in.</summary>
         public bool IsInTransition(int layerIndex)

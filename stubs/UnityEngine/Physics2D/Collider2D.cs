@@ -17,7 +17,7 @@ namespace UnityEngine
         }
 
         /// <summary>The body on this object or its nearest parent that carries this collider.</summary>
-        public Rigidbody2D attachedRigidbody
+        internal Rigidbody2D attachedRigidbody
         {
             get { return GetComponentInParent<Rigidbody2D>(); }
         }

@@ -11,18 +11,11 @@ namespace UnityEngine
         /// <summary>The receiving object's own collider.</summary>
         public Collider2D otherCollider { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
     }
 
     public struct ContactPoint2D
     {
         public Vector2 point { get; internal set; }
-        /// <summary>Points from the other collider toward the receiving one.</summary>
-        public Vector2 normal { get; internal set; }
         /// <summary>Mass times the change of speed along the normal that the bounce gave.</summary>
         public float normalImpulse { get; internal set; }
     }

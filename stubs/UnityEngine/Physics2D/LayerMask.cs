@@ -12,12 +12,6 @@ namespace UnityEngine
 
         [SerializeField] private int m_Mask;
 
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
         public static implicit operator int(LayerMask mask)
         {
             return mask.m_Mask;
@@ -36,7 +30,7 @@ namespace UnityEngine
             LayerNames[layer] = name ?? "";
         }
 
-        public static int NameToLayer(string layerName)
+        private static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(LayerNames, layerName);

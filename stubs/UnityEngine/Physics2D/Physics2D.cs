@@ -16,7 +16,6 @@ namespace UnityEngine
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         /// <summary>FixedUpdate: the default scene steps after each fixed update; Script: only by Simulate.</summary>

@@ -8,15 +8,5 @@ namespace UnityEngine
     {
         /// <summary>0 keeps none of the speed into the surface, 1 bounces it all back.</summary>
         public float bounciness;
-        public float friction = 0.4f;
-
-        public PhysicsMaterial2D()
-        {
-        }
-
-        public PhysicsMaterial2D(string name)
-        {
-            this.name = name;
-        }
     }
 }

@@ -305,7 +305,7 @@ namespace UnityEngine
         {
             var collision = new Collision2D { collider = other, otherCollider = own };
             collision.contacts = enter
-                ? new[] { new ContactPoint2D { point = c.point, normal = normal, normalImpulse = c.impulse } }
+                ? new[] { new ContactPoint2D { point = c.point, normalImpulse = c.impulse } }
                 : new ContactPoint2D[0];
             return collision;
         }
@@ -353,10 +353,10 @@ namespace UnityEngine
             foreach (Entry e in LiveColliders(world))
             {
                 if ((layerMask & (1 << e.collider.gameObject.layer)) == 0) continue;
-                if (!e.collider.WorldShape().Raycast(origin, dir, distance, out float d, out Vector2 normal)) continue;
+                if (!e.collider.WorldShape().Raycast(origin, dir, distance, out float d)) continue;
                 if (d >= bestDistance) continue;
                 bestDistance = d;
-                best = new RaycastHit2D { collider = e.collider, point = origin + dir * d, normal = normal, distance = d };
+                best = new RaycastHit2D { collider = e.collider, point = origin + dir * d };
             }
             return best;
         }

@@ -140,12 +140,11 @@ namespace UnityEngine
 
         /// <summary>
         /// Ray test: the distance along the unit direction to the first point of the shape within
-        /// maxDistance (0 when the origin is inside), with the surface normal there.
+        /// maxDistance (0 when the origin is inside).
         /// </summary>
-        public bool Raycast(Vector2 origin, Vector2 dir, float maxDistance, out float distance, out Vector2 normal)
+        public bool Raycast(Vector2 origin, Vector2 dir, float maxDistance, out float distance)
         {
             distance = 0f;
-            normal = -dir;
             if (Contains(origin)) return true;
             if (isCircle)
             {
@@ -155,9 +154,7 @@ namespace UnityEngine
                 float disc = b * b - c;
                 if (b > 0f || disc < 0f) return false;
                 distance = -b - Mathf.Sqrt(disc);
-                if (distance > maxDistance) return false;
-                normal = (origin + dir * distance - center).normalized;
-                return true;
+                return distance <= maxDistance;
             }
             // Slab test in the box's own axes.
             Vector2 o = origin - center;
@@ -166,8 +163,7 @@ namespace UnityEngine
             float[] h = { half.x, half.y };
             float tMin = 0f;
             float tMax = maxDistance;
-            int hitAxis = -1;
-            float hitSign = 0f;
+            bool entered = false;
             for (int i = 0; i < 2; i++)
             {
                 if (Mathf.Abs(dr[i]) < 1e-8f)
@@ -177,25 +173,20 @@ namespace UnityEngine
                 }
                 float t1 = (-h[i] - org[i]) / dr[i];
                 float t2 = (h[i] - org[i]) / dr[i];
-                float sign = -1f;
                 if (t1 > t2)
                 {
                     float tmp = t1; t1 = t2; t2 = tmp;
-                    sign = 1f;
                 }
                 if (t1 > tMin)
                 {
                     tMin = t1;
-                    hitAxis = i;
-                    hitSign = sign;
+                    entered = true;
                 }
                 tMax = Mathf.Min(tMax, t2);
                 if (tMin > tMax) return false;
             }
-            if (hitAxis < 0) return false;
             distance = tMin;
-            normal = (hitAxis == 0 ? axisX : axisY) * hitSign;
-            return true;
+            return entered;
         }
     }
 }

@@ -12,19 +12,19 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public partial class PostProcessProfile : ScriptableObject
     {
-        public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
+        [SerializeField] private List<PostProcessEffectSettings> _settings = new List<PostProcessEffectSettings>();
 
         /// <summary>Adds a new effect of the type to the profile (the host builds profiles this way).</summary>
         public T AddSettings<T>() where T : PostProcessEffectSettings
         {
             T effect = ScriptableObject.CreateInstance<T>();
-            settings.Add(effect);
+            _settings.Add(effect);
             return effect;
         }
 
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
-            foreach (PostProcessEffectSettings effect in settings)
+            foreach (PostProcessEffectSettings effect in _settings)
             {
                 if (effect is T found)
                 {

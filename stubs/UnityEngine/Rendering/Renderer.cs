@@ -9,7 +9,7 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         public bool enabled = true;
-        public Material sharedMaterial;
+        [SerializeField] private Material _sharedMaterial;
         public int sortingOrder;
         [SerializeField] private string _sortingLayerName = "Default";
         [NonSerialized] private bool _ownMaterial;
@@ -19,16 +19,16 @@ namespace UnityEngine
         {
             get
             {
-                if (!_ownMaterial && sharedMaterial != null)
+                if (!_ownMaterial && _sharedMaterial != null)
                 {
-                    sharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                    _sharedMaterial = new Material(_sharedMaterial) { name = _sharedMaterial.name + " (Instance)" };
                     _ownMaterial = true;
                 }
-                return sharedMaterial;
+                return _sharedMaterial;
             }
             set
             {
-                sharedMaterial = value;
+                _sharedMaterial = value;
                 _ownMaterial = false;
             }
         }
@@ -94,7 +94,7 @@ namespace UnityEngine
             get
             {
                 MeshFilter filter = GetComponent<MeshFilter>();
-                Mesh mesh = filter != null ? filter.sharedMesh : null;
+                Mesh mesh = filter != null ? filter.SharedMesh : null;
                 if (mesh == null || mesh.vertices.Length == 0) return base.bounds;
                 Vector3 min = Vector3.positiveInfinity;
                 Vector3 max = Vector3.negativeInfinity;
@@ -111,24 +111,29 @@ namespace UnityEngine
 
     public partial class MeshFilter : Component
     {
-        public Mesh sharedMesh;
+        [SerializeField] private Mesh _sharedMesh;
         [NonSerialized] private bool _ownMesh;
+
+        internal Mesh SharedMesh
+        {
+            get { return _sharedMesh; }
+        }
 
         /// <summary>This object's own copy of its mesh, made on first use as the engine does.</summary>
         public Mesh mesh
         {
             get
             {
-                if (!_ownMesh && sharedMesh != null)
+                if (!_ownMesh && _sharedMesh != null)
                 {
-                    sharedMesh = new Mesh { name = sharedMesh.name + " Instance", vertices = (Vector3[])sharedMesh.vertices.Clone() };
+                    _sharedMesh = new Mesh { name = _sharedMesh.name + " Instance", vertices = (Vector3[])_sharedMesh.vertices.Clone() };
                     _ownMesh = true;
                 }
-                return sharedMesh;
+                return _sharedMesh;
             }
             set
             {
-                sharedMesh = value;
+                _sharedMesh = value;
                 _ownMesh = false;
             }
         }
