@@ -130,7 +130,11 @@ namespace UnityEngine
             clone.name = sourceGo.name + "(Clone)";
             foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
                 if (pair.Key is Component from && !(from is Transform)) CopySerializedFields(from, pair.Value, map);
-                else if (pair.Key is Transform t) ((Transform)pair.Value).CopyLocal(t);
+                else if (pair.Key is Transform t)
+                {
+                    ((Transform)pair.Value).CopyLocal(t);
+                    if (t.GetType() != typeof(Transform)) CopySerializedFields(t, pair.Value, map);
+                }
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays && pose == null);
             if (pose.HasValue) { clone.transform.position = pose.Value.Item1; clone.transform.rotation = pose.Value.Item2; }
             clone.MoveToScene(parent != null ? parent.gameObject.sceneData : SceneManager.ActiveSceneData);
@@ -148,7 +152,7 @@ namespace UnityEngine
                 list = new List<FieldInfo>();
                 for (Type t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 {
-                    if (t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject)) break;
+                    if (t == typeof(Component) || t == typeof(Transform) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject)) break;
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
