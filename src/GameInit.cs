@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cruciball;
 using DG.Tweening;
-using DG.Tweening.Plugins.Core.PathCore;
 using DG.Tweening.Plugins.Options;
 using PeglinUI.PostBattle;
 using Relics;

@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using Rewired;
-using Rewired.Utils.Classes.Utility;
 using Data;
 using PeglinUI;
 using PeglinUI.PostBattle;

@@ -1,5 +1,4 @@
 using Audio;
-using RengeGames.HealthBars.Primitives;
 using UnityEngine;
 
 namespace Battle.Attacks

@@ -1,6 +1,5 @@
 using Battle;
 using Battle.Enemies;
-using EasyTransition;
 using Relics;
 using RelicEffects;
 using Rewired;

@@ -16,7 +16,6 @@ using PegLevel;
 using TMPro;
 using Battle.StatusEffects;
 using Coffee.UIEffects;
-using Coffee.UIExtensions;
 using PeglinUI.ControllerSupport;
 using Data;
 

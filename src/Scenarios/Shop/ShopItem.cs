@@ -1,5 +1,4 @@
 using System;
-using AYellowpaper;
 using Battle;
 using DG.Tweening;
 using Peglin.Bosses;
