@@ -1,7 +1,6 @@
-using PeglinUI.Map;
-using PeglinUI.Map.MinimapView;
-using PeglinUI.Scenarios;
-using PeglinUI.Tutorial;
+using Map.MinimapView;
+using Scenarios;
+using Tutorial;
 
 namespace PeglinUI
 {

@@ -1,8 +1,7 @@
 using Battle.Attacks;
 using DG.Tweening;
 using PeglinUI.Currency;
-using PeglinUI.Map;
-using PeglinUI.Map.MinimapView;
+using Map.MinimapView;
 using PeglinUI.PostBattle;
 using PixelCrushers;
 using Rewired.Integration.UnityUI;
@@ -170,6 +169,12 @@ namespace PeglinUI
             ShowInventory();
         }
         
+        public void ShowInventoryForShopRemoval()
+        {
+            _state = InventoryViewState.RemovingShop;
+            ShowAllInventory();
+        }
+
         public void ShowInventoryUpgradeOnly()
         {
             inventoryGridPopulator.onlyShowUpgrades = true;

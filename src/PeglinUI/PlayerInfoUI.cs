@@ -1,7 +1,6 @@
 using I2.Loc;
 using PeglinUI.Currency;
-using PeglinUI.Map;
-using PeglinUI.Map.MinimapView;
+using Map.MinimapView;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

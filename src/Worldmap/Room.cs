@@ -1,6 +1,3 @@
-using MapGen;
-using Peglin.Structs;
-using ScriptableObjects;
 using UnityEngine;
 
 namespace Worldmap

@@ -352,7 +352,15 @@ namespace LORVENEX.Scenarios
         {
             if (!_navBlock)
             {
-                StartNavigation();
+                // A relic offer still open waits for its choice before navigation starts.
+                if (TextScenarioInteractions.isOpen)
+                {
+                    TextScenarioInteractions.OnInteractionComplete += StartNavigation;
+                }
+                else
+                {
+                    StartNavigation();
+                }
             }
         }
 
