@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Battle;
 using Battle.Effects;
 using Battle.Gaussifier.Domain;
-using Battle.Relics;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;

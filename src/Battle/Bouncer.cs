@@ -1,6 +1,6 @@
 using Battle.Enemies;
 using Battle.Pachinko;
-using Peglin.Relics;
+using Relics;
 using UnityEngine;
 namespace Battle
 {

@@ -1,7 +1,7 @@
 using Battle.Pachinko;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
-using Peglin.Relics;
+using Relics;
 using UnityEngine;
 
 namespace Battle

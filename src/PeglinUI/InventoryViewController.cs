@@ -1,6 +1,6 @@
 using Battle.Attacks;
 using DG.Tweening;
-using PeglinUI.Currency;
+using Currency;
 using PeglinUI.Map;
 using PeglinUI.Map.MinimapView;
 using PeglinUI.PostBattle;

@@ -1,5 +1,5 @@
 using I2.Loc;
-using PeglinUI.Currency;
+using Currency;
 using PeglinUI.Map;
 using PeglinUI.Map.MinimapView;
 using TMPro;

@@ -20,7 +20,7 @@ namespace Peglin.PegMinigame
             Rewards = new List<Reward>();
             // The manager may return fewer than numberOfRewards. Rewards then has one entry per
             // relic returned.
-            List<Relic> relicRewards = relicManager.GetMultipleRelicsOfRarity(numberOfRewards, rarity, true);
+            Relic[] relicRewards = relicManager.GetMultipleRelicsOfRarity(numberOfRewards, rarity, true);
 
             foreach(Relic relic in relicRewards)
             {

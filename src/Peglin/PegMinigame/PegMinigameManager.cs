@@ -1,5 +1,5 @@
 using DG.Tweening;
-using Peglin.Relics;
+using Relics;
 using PeglinUI.PostBattle;
 using PeglinUI.StartDungeonScreen;
 using System.Collections;

@@ -1,4 +1,4 @@
-using Peglin.Relics;
+using Relics;
 using UnityEngine;
 
 namespace Peglin.PegMinigame

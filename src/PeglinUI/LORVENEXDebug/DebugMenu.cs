@@ -2,7 +2,6 @@ using Battle;
 using Battle.Enemies;
 using EasyTransition;
 using Relics;
-using RelicEffects;
 using Rewired;
 using TMPro;
 using UI;
