@@ -1,5 +1,5 @@
 using I2.Loc;
-using PeglinUI.Currency;
+using Currency;
 using Map.MinimapView;
 using TMPro;
 using UnityEngine;
