@@ -4,6 +4,7 @@ using Cruciball;
 using MoreMountains.Tools;
 using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
+using PeglinUI.UI;
 using Relics;
 using Rewired.Integration.UnityUI;
 using UI;

@@ -4,7 +4,7 @@ using PeglinUI.Currency;
 using PeglinUI.Map;
 using PeglinUI.Map.MinimapView;
 using PeglinUI.PostBattle;
-using PixelCrushers;
+using DialogueSystem = PixelCrushers.DialogueSystem;
 using Rewired.Integration.UnityUI;
 using LORVENEX.Scenarios;
 using Saving;

@@ -1,6 +1,5 @@
 using Battle;
 using Battle.Attacks;
-using UI.Shops;
 using Currency;
 using DG.Tweening;
 using System;
@@ -12,7 +11,6 @@ using System.Linq;
 using Worldmap;
 using I2.Loc;
 using Cruciball;
-using PegLevel;
 using TMPro;
 using Battle.StatusEffects;
 using Coffee.UIEffects;

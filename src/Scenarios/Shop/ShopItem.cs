@@ -5,6 +5,7 @@ using DG.Tweening;
 using Peglin.Bosses;
 using PeglinUI;
 using PeglinUI.PostBattle;
+using PeglinUI.UI;
 using PeglinUI.ShopUI;
 using PeglinUI.UIUtils;
 using Relics;
