@@ -1,0 +1,199 @@
+// The battle scene's post-battle shop canvas, built as its scene file holds it (blank art): the
+// heal, upgrade and skip buttons, the suggested orbs, the deck grid for upgrades, the relic choice
+// and the confirmation panel, each wired the way the inspector wires it.
+using System.Reflection;
+using Coffee.UIEffects;
+using Cruciball;
+using Currency;
+using I2.Loc;
+using PeglinUI.ControllerSupport;
+using PeglinUI.PostBattle;
+using PeglinUI.UI;
+using Relics;
+using TMPro;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class PostBattleCanvasBuilder
+    {
+        /// <summary>
+        /// Builds the canvas inactive under the parent (or at the root): the battle's end configures
+        /// it for its deck and player and turns it on.
+        /// </summary>
+        public static BattleUpgradeCanvas Build(Transform parent, DeckManager deckManager, RelicManager relicManager, CruciballManager cruciballManager)
+        {
+            GameObject root = new GameObject("BattleUpgradeCanvas");
+            root.SetActive(false);
+            if (parent != null)
+            {
+                root.transform.SetParent(parent, false);
+            }
+            root.AddComponent<Canvas>();
+            CanvasGroup mainGroup = root.AddComponent<CanvasGroup>();
+            BattleUpgradeCanvas canvas = root.AddComponent<BattleUpgradeCanvas>();
+
+            GameObject panel = Node(root, "Panel");
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(120f, 60f);
+
+            GameObject main = Node(panel, "MainOptions");
+            Button heal = CostButton(main, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
+            heal.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
+            // Faded out once the heal is bought.
+            heal.gameObject.AddComponent<CanvasGroup>();
+            GameObject healLabel = Node(heal.gameObject, "HealLabel");
+            healLabel.AddComponent<TextMeshProUGUI>();
+            healLabel.AddComponent<LocalizationParamsManager>();
+            healLabel.AddComponent<Localize>();
+
+            Button upgrade = CostButton(main, "UpgradeButton", null);
+            upgrade.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
+            upgrade.onClick.AddPersistentListener(canvas, "ShowInventoryForUpgrade");
+
+            GameObject suggestions = Node(main, "SuggestionOrbs");
+            PopulateSuggestionOrbs suggestionOrbs = suggestions.AddComponent<PopulateSuggestionOrbs>();
+            Set(suggestionOrbs, "_deckManager", deckManager);
+            Set(suggestionOrbs, "_suggestionOrbPrefab", OrbOptionPrefab("SuggestionOrb", true));
+
+            Button skip = CostButton(main, "SkipButton", UpgradeOption.UpgradeType.SKIP);
+
+            GameObject inventory = Node(panel, "BallInventory");
+            inventory.SetActive(false);
+            InventoryGridPopulator grid = Node(inventory, "InventoryGrid").AddComponent<InventoryGridPopulator>();
+            grid.deckManager = deckManager;
+            grid.relicManager = relicManager;
+            grid.cruciballManager = cruciballManager;
+            grid.upgradeOptionPrefab = OrbOptionPrefab("InventoryOrb", false);
+            Button back = Node(inventory, "BackButton").AddComponent<Button>();
+            back.onClick.AddPersistentListener(canvas, "BackFromInventory");
+
+            GameObject relicPanel = Node(panel, "RelicPanel");
+            relicPanel.SetActive(false);
+            for (int i = 1; i <= 3; i++)
+            {
+                GameObject choice = Node(relicPanel, "RelicChoice" + i);
+                Clickable(choice, UpgradeOption.UpgradeType.INSPECT_RELIC);
+                Node(choice, "RelicIcon").AddComponent<Image>().gameObject.AddComponent<RelicIcon>();
+            }
+
+            UpgradeConfirmationPanel confirmation = BuildConfirmationPanel(panel);
+
+            Set(canvas, "_mainCanvasGroup", mainGroup);
+            Set(canvas, "_upgradeConfirmationPanel", confirmation);
+            Set(canvas, "_panelToScale", panel.transform);
+            Set(canvas, "_ballInventoryPanel", inventory);
+            Set(canvas, "_mainOptionsPanel", main);
+            Set(canvas, "_relicPanel", relicPanel);
+            Set(canvas, "_suggestionOrbs", suggestionOrbs);
+            Set(canvas, "_upgradeButton", upgrade);
+            Set(canvas, "_healButton", heal);
+            Set(canvas, "_skipButton", skip);
+            Set(canvas, "_cruciballManager", cruciballManager);
+            Set(canvas, "_relicManager", relicManager);
+            return canvas;
+        }
+
+        /// <summary>
+        /// The orb view with its details and the confirm button, whose option type the panel
+        /// rewrites for what it shows; it closes itself and gives the focus back.
+        /// </summary>
+        private static UpgradeConfirmationPanel BuildConfirmationPanel(GameObject parent)
+        {
+            GameObject go = Node(parent, "UpgradeConfirmationPanel");
+            go.SetActive(false);
+            UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
+            SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
+            UIControlsSelf controlsSelf = go.AddComponent<UIControlsSelf>();
+
+            Image orbImage = Node(go, "OrbImage").AddComponent<Image>();
+            Image levelBadge = Node(go, "LevelBadge").AddComponent<Image>();
+            Button confirm = CostButton(go, "ConfirmButton", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED);
+            TextMeshProUGUI confirmText = Node(confirm.gameObject, "ConfirmText").AddComponent<TextMeshProUGUI>();
+            Button close = Node(go, "CloseButton").AddComponent<Button>();
+            close.onClick.AddPersistentListener(controlsSelf, "Close");
+
+            GameObject detailsObject = Node(go, "Details");
+            UpgradeDetailsManager details = detailsObject.AddComponent<UpgradeDetailsManager>();
+            GameObject damage = Node(detailsObject, "Damage");
+            Set(details, "_nameText", Node(detailsObject, "Name").AddComponent<TextMeshProUGUI>());
+            Set(details, "_descriptionText", Node(detailsObject, "Description").AddComponent<TextMeshProUGUI>());
+            Set(details, "_damageDetails", damage);
+            Set(details, "_damageText", Node(damage, "DamageText").AddComponent<TextMeshProUGUI>());
+            Set(details, "_critDamageText", Node(damage, "CritText").AddComponent<TextMeshProUGUI>());
+
+            Set(panel, "_orbImage", orbImage);
+            Set(panel, "_levelTextHolder", levelBadge);
+            Set(panel, "_confirmationButton", confirm.gameObject);
+            Set(panel, "_confirmationText", confirmText);
+            Set(panel, "_upgradeDetailsManager", details);
+            Set(connection, "_firstSelected", confirm.gameObject);
+            return panel;
+        }
+
+        /// <summary>
+        /// An orb button prefab (an asset): its orb's icon, and a price when it is sold.
+        /// </summary>
+        private static GameObject OrbOptionPrefab(string name, bool priced)
+        {
+            GameObject prefab = GameObject.CreateAsset(name);
+            prefab.AddComponent<RectTransform>();
+            Button button = priced ? CostButton(prefab, null, UpgradeOption.UpgradeType.INSPECT_NEW_ORB) : Clickable(prefab, UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE);
+            Set(button.GetComponent<UpgradeOption>(), "_orbImage", Node(prefab, "OrbImage").AddComponent<Image>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// A button (under parent, or parent itself when no name is given) that raises its option
+        /// type when clicked, or none, with its price text: "Cost" is the part hidden at a price
+        /// of zero, "CostText" the number.
+        /// </summary>
+        private static Button CostButton(GameObject parent, string name, UpgradeOption.UpgradeType? type)
+        {
+            GameObject go = name != null ? Node(parent, name) : parent;
+            Button button = Clickable(go, type);
+            GameObject cost = Node(go, "Cost");
+            GameObject costText = Node(cost, "CostText");
+            costText.AddComponent<TextMeshProUGUI>();
+            costText.AddComponent<SimpleCostText>();
+            return button;
+        }
+
+        private static Button Clickable(GameObject go, UpgradeOption.UpgradeType? type)
+        {
+            go.AddComponent<Image>();
+            Button button = go.AddComponent<Button>();
+            go.AddComponent<UIButtonClickEventDispatcher>();
+            go.AddComponent<ButtonHandleHover>();
+            if (type.HasValue)
+            {
+                go.AddComponent<UpgradeOption>().upgradeType = type.Value;
+            }
+            return button;
+        }
+
+        /// <summary>A child with a rect, in the same scene or asset as its parent.</summary>
+        private static GameObject Node(GameObject parent, string name)
+        {
+            GameObject child = parent.CreateChild(name);
+            child.AddComponent<RectTransform>();
+            return child;
+        }
+
+        /// <summary>Sets a serialized field as the inspector would.</summary>
+        private static void Set(object target, string field, object value)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
