@@ -14,7 +14,6 @@ using Cruciball;
 using TMPro;
 using Battle.StatusEffects;
 using Coffee.UIEffects;
-using Coffee.UIExtensions;
 using PeglinUI.ControllerSupport;
 using Data;
 
