@@ -5,6 +5,7 @@ using Battle;
 using Battle.Attacks;
 using Cruciball;
 using Currency;
+using Data.Deck;
 using Host;
 using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;

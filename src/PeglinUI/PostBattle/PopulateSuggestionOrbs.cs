@@ -41,7 +41,7 @@ namespace PeglinUI.PostBattle
                 {
                     continue;
                 }
-                List<GameObject> fresh = pool.FindAll(orb => !offered.Contains(orb));
+                List<GameObject> fresh = pool.FindAll(candidate => !offered.Contains(candidate));
                 List<GameObject> choices = fresh.Count > 0 ? fresh : pool;
                 GameObject orb = choices[Random.Range(0, choices.Count)];
                 offered.Add(orb);
