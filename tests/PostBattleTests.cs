@@ -7,6 +7,7 @@ using Cruciball;
 using Currency;
 using Data.Deck;
 using Host;
+using I2.Loc;
 using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
 using Relics;
@@ -56,7 +57,8 @@ namespace Tests
             Assert.Equal(new[] { (UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE, option.gameObject, stone) }, raised);
             // The canvas shows that orb's upgrade: its damage per peg now and after.
             Assert.True(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
-            Assert.Equal("5 > 7", GameHost.FindAny("DamageText").GetComponent<TMP_Text>().text);
+            Assert.Equal("Stone (Level 2)", GameHost.FindAny("DetailsName").GetComponent<TMP_Text>().text);
+            Assert.Equal("5 > 7", GameHost.FindAny("DetailsDamageText").GetComponent<TMP_Text>().text);
         }
 
         [Theory]
@@ -99,7 +101,9 @@ namespace Tests
         private void OpenPostBattle(bool doublePrices)
         {
             Host.Boot();
-            GameObject stone = Orb("Stone", 1, Orb("Stone2", 2, null));
+            // The terms of what this test builds, as the host's assets provide them.
+            LocalizationManager.LoadCsv("Key,English\nOrbs/stone_name,Stone\nOrbs/dagger_name,Dagger\nOrbs/level_short,Level {[ORB_LEVEL]}\n");
+            GameObject stone = Orb("Stone", 1, Orb("Stone", 2, null));
             _dagger = Orb("Dagger", 1, null);
 
             _deck = ScriptableObject.CreateInstance<DeckManager>();

@@ -116,12 +116,12 @@ namespace Host
 
             GameObject detailsObject = Node(go, "Details");
             UpgradeDetailsManager details = detailsObject.AddComponent<UpgradeDetailsManager>();
-            GameObject damage = Node(detailsObject, "Damage");
-            Set(details, "_nameText", Node(detailsObject, "Name").AddComponent<TextMeshProUGUI>());
-            Set(details, "_descriptionText", Node(detailsObject, "Description").AddComponent<TextMeshProUGUI>());
+            GameObject damage = Node(detailsObject, "DetailsDamage");
+            Set(details, "_nameText", Node(detailsObject, "DetailsName").AddComponent<TextMeshProUGUI>());
+            Set(details, "_descriptionText", Node(detailsObject, "DetailsDescription").AddComponent<TextMeshProUGUI>());
             Set(details, "_damageDetails", damage);
-            Set(details, "_damageText", Node(damage, "DamageText").AddComponent<TextMeshProUGUI>());
-            Set(details, "_critDamageText", Node(damage, "CritText").AddComponent<TextMeshProUGUI>());
+            Set(details, "_damageText", Node(damage, "DetailsDamageText").AddComponent<TextMeshProUGUI>());
+            Set(details, "_critDamageText", Node(damage, "DetailsCritText").AddComponent<TextMeshProUGUI>());
 
             Set(panel, "_orbImage", orbImage);
             Set(panel, "_levelTextHolder", levelBadge);
