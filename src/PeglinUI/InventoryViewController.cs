@@ -3,7 +3,7 @@ using DG.Tweening;
 using Currency;
 using Map.MinimapView;
 using PeglinUI.PostBattle;
-using PixelCrushers;
+using DialogueSystem = PixelCrushers.DialogueSystem;
 using Rewired.Integration.UnityUI;
 using LORVENEX.Scenarios;
 using Saving;
