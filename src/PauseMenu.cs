@@ -1,4 +1,3 @@
-using Peglin.Saving;
 using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

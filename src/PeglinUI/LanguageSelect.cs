@@ -140,6 +140,7 @@ namespace PeglinUI
             // only on confirm.
             LocalizationManager.SetLanguageAndCode(_languages[_currentLanguage], LocalizationManager.GetLanguageCode(_languages[_currentLanguage]));
             SettingsManager.Instance.Language = _languages[_currentLanguage];
+            OnLanguageChangeAction?.Invoke();
 
             // Warns whenever the language is not in the completed list.
             warningText.gameObject.SetActive(!completedLanguages.Contains(_languages[_currentLanguage]));

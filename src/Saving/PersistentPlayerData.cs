@@ -164,6 +164,9 @@ namespace Saving
                 CruciballLevels.Add(kind, -1);
             }
             SavePersistentData();
+
+            AchievementsLoaded = true;
+            OnAchievementsLoaded?.Invoke();
         }
 
         private static PersistentPlayerData InitFromSaveFile()

@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace PeglinUI.ControllerSupport
 {
+    using UI = global::UI;
     /// <summary>
     /// Switches controller focus between two catalog panels using tab buttons. It remembers the
     /// last selection in each panel so that coming back restores it.
