@@ -8,6 +8,8 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using PixelCrushers.DialogueSystem;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
@@ -18,11 +20,14 @@ namespace Host
         public const string FirstScene = "Init";
 
         private string _lastScene;
+        private string _lastLine;
+        private int _errorsShown;
 
         /// <summary>Resets the engine, registers the scenes and builds the first scene (or the one named).</summary>
         public string Boot(string scene = null)
         {
             EngineLoop.Reset();
+            StaticState.Restore();
             HostScenes.Register();
             SceneManager.LoadNow(scene ?? FirstScene);
             EngineLoop.Step();
@@ -40,6 +45,39 @@ namespace Host
             {
                 case "wait":
                     EngineLoop.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                    break;
+                case "click":
+                case "select":
+                {
+                    GameObject target = FindAny(arg);
+                    if (target == null) return "no object " + arg + "\n";
+                    if (words[0] == "select") HostEvents.Select(target);
+                    else if (!Click(target)) output.AppendLine("not reachable: " + arg);
+                    EngineLoop.Step();
+                    break;
+                }
+                case "aim":
+                    HostInput.Pointer = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                    HostEvents.Aim();
+                    EngineLoop.Step();
+                    break;
+                case "press":
+                    Down(arg);
+                    EngineLoop.Step();
+                    Up(arg);
+                    EngineLoop.Step();
+                    break;
+                case "hold":
+                    Down(arg);
+                    EngineLoop.Step();
+                    break;
+                case "release":
+                    Up(arg);
+                    EngineLoop.Step();
+                    break;
+                case "choose":
+                    DialogueManager.Choose(int.Parse(arg, CultureInfo.InvariantCulture));
+                    EngineLoop.Step();
                     break;
                 case "scene":
                     output.AppendLine("scene " + SceneManager.GetActiveScene().name);
@@ -60,6 +98,30 @@ namespace Host
 
         public bool Quit => Application.QuitRequested;
 
+        /// <summary>A UI object gets the event system's click; a world object gets the mouse messages.</summary>
+        private static bool Click(GameObject target)
+        {
+            if (target.GetComponentInParent<Canvas>() != null) return HostEvents.Click(target);
+            if (!target.activeInHierarchy) return false;
+            foreach (string message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" })
+                target.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+            return true;
+        }
+
+        // "mouse" is the pointer's button; any other name is an action or a key.
+        private static void Down(string name)
+        {
+            if (name != "mouse") { HostInput.Press(name); return; }
+            HostInput.PointerDown = HostInput.PointerHeld = true;
+        }
+
+        private static void Up(string name)
+        {
+            if (name != "mouse") { HostInput.Release(name); return; }
+            HostInput.PointerHeld = false;
+            HostInput.PointerUp = true;
+        }
+
         private string Changes()
         {
             var output = new StringBuilder();
@@ -69,18 +131,33 @@ namespace Host
                 output.AppendLine("scene " + scene);
                 _lastScene = scene;
             }
+            string line = DialogueManager.isConversationActive ? DialogueManager.CurrentActor + ": " + DialogueManager.CurrentLine : null;
+            if (line != _lastLine)
+            {
+                if (line != null)
+                {
+                    output.AppendLine("say " + line);
+                    for (int i = 0; i < DialogueManager.CurrentResponses.Count; i++)
+                        output.AppendLine("  " + (i + 1) + ". " + DialogueManager.CurrentResponses[i]);
+                }
+                _lastLine = line;
+            }
+            for (; _errorsShown < Debug.Errors.Count; _errorsShown++)
+                output.AppendLine("error " + Debug.Errors[_errorsShown].Split('\n')[0]);
             return output.ToString();
         }
 
-        /// <summary>Finds an object by name or path, active or not.</summary>
+        /// <summary>Finds an object by name or path, an active one first.</summary>
         public static GameObject FindAny(string name)
         {
             GameObject go = GameObject.Find(name);
             if (go != null) return go;
             foreach (Transform t in Object.FindObjectsOfType<Transform>(true))
-                if (t.gameObject.name == name) return t.gameObject;
+                if (t.gameObject.name == name || Path(t).EndsWith("/" + name)) return t.gameObject;
             return null;
         }
+
+        private static string Path(Transform t) => t.parent == null ? t.gameObject.name : Path(t.parent) + "/" + t.gameObject.name;
 
         /// <summary>The object's active state, texts and the public state of its components.</summary>
         public static string Show(string name)

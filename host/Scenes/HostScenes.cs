@@ -8,6 +8,10 @@ namespace Host
     {
         public static void Register()
         {
+            // The action ids that the code names by number, as the input tool's constants would.
+            Rewired.ReInput.RegisterAction(9, "UISubmit");
+            Rewired.ReInput.RegisterAction(10, "UICancel");
+            Rewired.ReInput.RegisterAction(24, "Speedup");
             SceneManager.SetBuildOrder(GameHost.FirstScene, "MainMenu");
             SceneManager.RegisterScene(GameHost.FirstScene, BuildInit);
             SceneManager.RegisterScene("MainMenu", BuildMainMenu);
