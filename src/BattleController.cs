@@ -734,7 +734,7 @@ public class BattleController : MonoBehaviour
 
     private void HandleCoinCollected(Vector3 position) {
         if (_relicManager.AttemptUseRelic(RelicEffect.CONVERT_COIN_TO_DAMAGE)) {
-            TargetingManager.OnDamageTargetedEnemy?.Invoke(_attackManager.GetCurrentDamage(_damageAmounts.ToArray(), damageMultiplier, _damageBonus, _criticalHitCount), true);
+            TargetingManager.OnDamageTargetedEnemy?.Invoke(_attackManager.GetCurrentDamage(_damageAmounts.ToArray(), damageMultiplier, _damageBonus, _criticalHitCount));
         }
     }
 
@@ -1296,7 +1296,7 @@ public class BattleController : MonoBehaviour
                     peg.Reset(true);
                 } else if (_relicManager.AttemptUseRelic(RelicEffect.UNPOPPABLE_PEGS)) {
                     peg.Reset(true);
-                    peg.AddBounce();
+                    peg.AddBounce(1);
                 }
                 if (_relicManager.AttemptUseRelic(RelicEffect.POTION_PEGS_COUNT)) {
                     AddPeg(peg.DamageMultiplier, peg.buffAmount);

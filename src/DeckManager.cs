@@ -17,7 +17,6 @@ using Relics;
 using Saving;
 using ToolBox.Serialization;
 using UnityEngine;
-using Utils;
 
 public class DeckManager : ScriptableObject
 {

@@ -151,7 +151,7 @@ public class PachinkoBall : MonoBehaviour
         PlayfieldMouseDetector.OnMouseDragged -= MouseDraggedOnPlayfield;
     }
 
-    public void Init(RelicManager relicManager, Vector2 previousAimDir, PredictionManager predictionManager, PlayerStatusEffectController playerStatusEffectController )
+    public void Init(RelicManager relicManager, Vector2 previousAimDir, PredictionManager predictionManager, PlayerStatusEffectController playerStatusEffectController = null )
     {
         _relicManager = relicManager;
         _previousAimVector = previousAimDir;

@@ -1,7 +1,6 @@
 using Battle;
 using Battle.Pachinko;
 using Battle.Pachinko.BallBehaviours;
-using Battle.Pachinko.Relic_Balls;
 using Battle.PegBehaviour;
 using DG.Tweening;
 using DG.Tweening.Core;

@@ -26,7 +26,7 @@ namespace Achievements
         private void CountUp(Peg.PegType pegType, Peg peg)
         {
             // Any hit on a peg without slime breaks the streak back to zero.
-            if(peg.slimeType == Peg.SlimeType.NONE){
+            if(peg.slimeType == Peg.SlimeType.None){
                 _slimeCounter = 0;
                 return;
             }

@@ -67,7 +67,7 @@ namespace Battle.PegBehaviour
             _anim.SetInteger(NumCoinsParam, _numCoins);
             UpdateText();
 
-            _peg.AddBuff(BuffType.None);
+            _peg.AddBuff(0);
         }
 
         private void UpdateText()
@@ -175,7 +175,7 @@ namespace Battle.PegBehaviour
             if (remainingCoins == 0)
             {
                 gameObject.SetActive(false);
-                _peg.AddBuff(BuffType.None);
+                _peg.AddBuff(0);
             }
         }
 
