@@ -134,7 +134,7 @@ public class TargetedAttack : Attack
 		foreach (StatusEffect statusEffect in GetStatusEffects())
 		{
 			// Effects of type None are skipped rather than applied.
-			if (statusEffect.EffectType != StatusEffect.Type.None)
+			if (statusEffect.EffectType != StatusEffectType.None)
 			{
 				enemy.ApplyStatusEffect(statusEffect, true);
 			}

@@ -1,10 +1,11 @@
 using Battle.Enemies;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Battle
 {
-    public class EnemyInfoElement : MonoBehaviour
+    public class EnemyInfoElement : MonoBehaviour, IPointerClickHandler
     {
         public delegate void EnemyInfoElementClicked(Enemy enemy);
         public static EnemyInfoElementClicked OnEnemyInfoElementClicked;
@@ -27,6 +28,19 @@ namespace Battle
             if (_enemy.GetComponent<SpriteRenderer>().flipX)
             {
                 GetComponentInChildren<RectTransform>().localScale = new Vector3(-1,1,1);
+            }
+        }
+
+        /// <summary>
+        /// Asks for the shown enemy to be targeted; only an enemy on the field can be, a preview of
+        /// one still to come names its prefab.
+        /// </summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            EnemyManager enemyManager = FindObjectOfType<EnemyManager>();
+            if (_enemy != null && enemyManager != null && enemyManager.Enemies.Contains(_enemy))
+            {
+                OnEnemyInfoElementClicked?.Invoke(_enemy);
             }
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Battle.Enemies;
-using Battle.Player;
 using Battle.StatusEffects;
 using Cruciball;
 using MoreMountains.Feedbacks;

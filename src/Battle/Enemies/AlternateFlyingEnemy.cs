@@ -22,13 +22,13 @@ namespace Battle.Enemies
         {
             // Cleared first so every early return leaves the enemy reported as not moving.
             isMoving = false;
-            if(HasEffect(StatusEffects.StatusEffectType.Thorned))
+            if(HasEffect(Battle.StatusEffects.StatusEffectType.Thorned))
             {
                 PlayThornedAnimation();
                 return;
             }
             
-            if (HasEffect(StatusEffects.StatusEffectType.Stunned))
+            if (HasEffect(Battle.StatusEffects.StatusEffectType.Stunned))
             {
                 PlayStunnedAnimation();
                 return;

@@ -1390,6 +1390,9 @@ namespace Battle.Enemies
 		
 		public void AnimationHasFinished() { _animationHasFinished = true; }
 
+		// Clicking the enemy asks for it to be targeted.
+		private void OnMouseDown() { OnEnemyClicked?.Invoke(this); }
+
 		// Ovverided by Players
 		public virtual void MeleeAttackMadeContact() { _meleeAttackMadeContact = true; }
 		
