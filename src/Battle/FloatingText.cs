@@ -29,7 +29,7 @@ namespace Battle
             transform.DOMoveY(transform.position.y + _riseDistance, _duration).SetEase(Ease.OutCubic).SetUpdate(unscaledTime);
             if (Text != null)
             {
-                Text.DOFade(0f, _duration).SetEase(Ease.InQuad).SetUpdate(unscaledTime).onComplete += Finish;
+                Text.DOFade(0f, _duration).SetEase(Ease.InCubic).SetUpdate(unscaledTime).onComplete += Finish;
             }
             else
             {

@@ -10,9 +10,6 @@ using Peglin.Achievements;
 using Peglin.ClassSystem;
 using Relics;
 using Saving;
-using UI.ScoreDetail;
-using UI.ScoreDetail.Displays;
-using UI.ScoreDetail.Displays.Finals;
 
 namespace Battle
 {
@@ -153,7 +150,7 @@ namespace Battle
 		private bool _immuneFromReload;
 		private int _reloadCount = 0;
 
-		public class PlayerStatsSaveData : SaveObjectData
+		public class PlayerStatsSaveData : ToolBox.Serialization.SaveObjectData
 		{
 			public static readonly string KEY = "PlayerHealthController";
 

@@ -17,7 +17,7 @@ namespace Battle.Enemies
             float duration = Vector3.Distance(transform.position, point) / Mathf.Max(_walkSpeed, 0.01f);
             CurrentlyActing = true;
             transform.DOKill();
-            transform.DOMove(point, duration).SetEase(Ease.InSine);
+            transform.DOMove(point, duration).SetEase(Ease.InOutSine);
             return duration;
         }
     }

@@ -2,7 +2,6 @@ using Battle.Enemies.Attacks;
 using System.Collections;
 using System.Collections.Generic;
 using Battle.StatusEffects;
-using Peglin_UIScripts.Common;
 using UnityEngine;
 
 namespace Battle.EnemyBehaviours

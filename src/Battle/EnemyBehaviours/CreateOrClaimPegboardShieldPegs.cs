@@ -1,6 +1,5 @@
 using Battle.PegBehaviour;
 using Battle.Pachinko;
-using Peglin_UIScripts.Common;
 using PeglinUtils;
 using System.Collections;
 using System.Collections.Generic;

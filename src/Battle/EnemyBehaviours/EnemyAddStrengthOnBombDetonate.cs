@@ -1,4 +1,3 @@
-using Peglin_UIScripts.Common;
 using Battle.StatusEffects;
 using UnityEngine;
 
