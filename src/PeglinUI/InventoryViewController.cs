@@ -1,10 +1,9 @@
 using Battle.Attacks;
 using DG.Tweening;
-using PeglinUI.Currency;
-using PeglinUI.Map;
-using PeglinUI.Map.MinimapView;
+using Currency;
+using Map.MinimapView;
 using PeglinUI.PostBattle;
-using PixelCrushers;
+using DialogueSystem = PixelCrushers.DialogueSystem;
 using Rewired.Integration.UnityUI;
 using LORVENEX.Scenarios;
 using Saving;
@@ -170,6 +169,12 @@ namespace PeglinUI
             ShowInventory();
         }
         
+        public void ShowInventoryForShopRemoval()
+        {
+            _state = InventoryViewState.RemovingShop;
+            ShowAllInventory();
+        }
+
         public void ShowInventoryUpgradeOnly()
         {
             inventoryGridPopulator.onlyShowUpgrades = true;

@@ -1,7 +1,6 @@
 using Battle;
 using Battle.Enemies;
 using Relics;
-using RelicEffects;
 using Rewired;
 using TMPro;
 using UI;
