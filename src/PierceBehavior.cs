@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Battle;
-using Battle.Effects;
-using Battle.Gaussifier.Domain;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Battle.Attacks;
+using Data.Deck;
 using Relics;
 using UnityEngine;
 using Xunit;

@@ -1,5 +1,6 @@
 using I2.Loc;
 using Currency;
+using Map;
 using Map.MinimapView;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Peglin.Bosses;
 using PeglinUI.PostBattle;
 using Rewired.Integration.UnityUI;
 using UnityEngine;

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Map;
 using Data;
 using Data.Scenarios;
-using Peglin.PegMinigame;
 using ToolBox.Serialization;
 using UnityEngine;
 
@@ -172,7 +171,7 @@ namespace Worldmap
             Color from = line.startColor;
             Color to = GetColorForNodeType(ChildNodes[childIndex].RoomType);
             float progress = 0f;
-            DOTween.To(() => progress, x =>
+            DOTween.To(() => progress, (float x) =>
             {
                 progress = x;
                 line.startColor = Color.Lerp(from, to, x);

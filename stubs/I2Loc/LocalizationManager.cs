@@ -81,9 +81,11 @@ namespace I2.Loc
         /// <summary>
         /// The term in the current (or given) language; null when the term or its translation is
         /// missing. With applyParameters, {[NAME]} is filled from the LocalizationParamsManagers on
-        /// localParametersRoot, then from the global ones.
+        /// localParametersRoot, then from the global ones. The right-to-left options change nothing
+        /// here: no right-to-left language is loaded.
         /// </summary>
-        public static string GetTranslation(string term, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
+        public static string GetTranslation(string term, bool fixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true,
+            bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
         {
             string language = overrideLanguage ?? CurrentLanguage;
             if (term == null || language == null) return null;

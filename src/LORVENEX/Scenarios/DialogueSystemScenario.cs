@@ -7,7 +7,6 @@ using Data.Scenarios;
 using Peglin.Achievements;
 using PixelCrushers.DialogueSystem;
 using PeglinUI;
-using PeglinUI.CapitalShop.Manafest;
 using Relics;
 using Scenarios;
 using UnityEngine;

@@ -1,10 +1,8 @@
 using DG.Tweening;
 using Relics;
 using PeglinUI.PostBattle;
-using PeglinUI.StartDungeonScreen;
 using System.Collections;
 using System.Collections.Generic;
-using UI.Transitions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Battle;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
 using Saving;
-using UI.MainMenu;
 using UnityEngine;
 using UnityEngine.UI;
 

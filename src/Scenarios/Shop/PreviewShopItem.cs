@@ -2,7 +2,6 @@ using Battle.Attacks;
 using Currency;
 using DG.Tweening;
 using PeglinUI.PostBattle;
-using Peglin.Grid_IO;
 using Relics;
 using TMPro;
 using UI;

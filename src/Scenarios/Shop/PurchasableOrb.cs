@@ -1,6 +1,4 @@
 using Battle.Attacks;
-using Peglin.Grid_IO;
-using PeglinUI.DeckViewer;
 using PeglinUI.PostBattle;
 using UI;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using Battle;
 using DG.Tweening;
-using Peglin.Bosses;
 using PeglinUI;
 using PeglinUI.PostBattle;
 using PeglinUI.UI;

@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         [SerializeField] private Vector3[] _positions = new Vector3[0];
 
+        public Color startColor = Color.white;
+        public Color endColor = Color.white;
+
         /// <summary>Growing keeps the existing points (new ones at zero); shrinking drops the last ones.</summary>
         public int positionCount
         {

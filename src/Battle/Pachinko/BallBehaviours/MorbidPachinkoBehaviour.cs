@@ -1,4 +1,3 @@
-using Peglin_UIScripts.Common;
 using UnityEngine;
 
 namespace Battle.Pachinko.BallBehaviours
