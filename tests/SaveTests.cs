@@ -1,41 +1,60 @@
 using System.IO;
-using System.Reflection;
-using Battle;
+using Host;
 using Peglin.ClassSystem;
 using Saving;
 using ToolBox.Serialization;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     public class SaveTests : HostTest
     {
-        private const string PlayerStatsType = "Battle.PlayerHealthController+PlayerStatsSaveData, Game";
+        private const string RunNoteType = "Tests.SaveTests+RunNote, Tests";
         private const string PersistentType = "Saving.PersistentSaveData, Game";
 
         private string BaseFile => Path.Combine(DataPath, "save_base.json");
         private string RunFile => Path.Combine(DataPath, "save_run.json");
 
+        /// <summary>Run data kept in private fields, as the game's save entries keep theirs.</summary>
+        private class RunNote : SaveObjectData
+        {
+            public const string KEY = "RunNote";
+
+            [SerializeField] private string _text;
+            [SerializeField] private int[] _counts;
+
+            public override string Name => KEY;
+            public string Text => _text;
+            public int[] Counts => _counts;
+
+            public RunNote(string text, int[] counts) : base(true, DataSerializer.SaveType.RUN)
+            {
+                _text = text;
+                _counts = counts;
+            }
+        }
+
         public SaveTests()
         {
-            // The cross-run data is made once per program; each test starts a fresh one.
-            typeof(PersistentPlayerData).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // Each test starts as a new start of the program would.
+            StaticState.Restore();
         }
 
         [Fact]
         public void SavedDataIsWrittenAndLoadsBackAsItsSubclass()
         {
-            new PlayerHealthController.PlayerStatsSaveData(37f, 80f).Save();
+            new RunNote("floor 3", new[] { 4, 7 }).Save();
             SaveManager.SaveRun();
-            Assert.Contains("PlayerStatsSaveData", File.ReadAllText(RunFile));
+            Assert.Contains("floor 3", File.ReadAllText(RunFile));
 
             SaveManager.RequestLoad();
-            var loaded = DataSerializer.Load<SaveObjectData>(PlayerHealthController.PlayerStatsSaveData.KEY, DataSerializer.SaveType.RUN);
+            var loaded = DataSerializer.Load<SaveObjectData>(RunNote.KEY, DataSerializer.SaveType.RUN);
 
-            var stats = Assert.IsType<PlayerHealthController.PlayerStatsSaveData>(loaded);
-            Assert.Equal(37f, stats.PlayerHealth);
-            Assert.Equal(80f, stats.PlayerMaxHealth);
-            Assert.True(stats.DeleteOnLose);
+            var note = Assert.IsType<RunNote>(loaded);
+            Assert.Equal("floor 3", note.Text);
+            Assert.Equal(new[] { 4, 7 }, note.Counts);
+            Assert.True(note.DeleteOnLose);
         }
 
         [Fact]
@@ -57,15 +76,15 @@ namespace Tests
         public void OlderBaseFileMigratesItsRunDataOut()
         {
             File.WriteAllText(BaseFile, "{ \"version\": \"1.0\", \"entries\": {"
-                + "\"PlayerHealthController\": { \"type\": \"" + PlayerStatsType + "\", \"fields\": { \"_deleteOnLose\": true, \"_playerHealth\": 12, \"_playerMaxHealth\": 50 } },"
+                + "\"RunNote\": { \"type\": \"" + RunNoteType + "\", \"fields\": { \"_deleteOnLose\": true, \"_text\": \"old run\" } },"
                 + "\"PersistentPlayerSaveData\": { \"type\": \"" + PersistentType + "\", \"fields\": { \"_deleteOnLose\": false, \"_cruciballLevels\": [3, -1, -1, -1] } } } }");
 
             PersistentPlayerData data = PersistentPlayerData.Instance;
 
-            Assert.False(DataSerializer.HasKey(PlayerHealthController.PlayerStatsSaveData.KEY, DataSerializer.SaveType.BASE));
+            Assert.False(DataSerializer.HasKey(RunNote.KEY, DataSerializer.SaveType.BASE));
             Assert.Equal(3, data.CruciballLevels[Class.Peglin]);
             Assert.Contains("\"1.1\"", File.ReadAllText(BaseFile));
-            Assert.DoesNotContain("PlayerStatsSaveData", File.ReadAllText(BaseFile));
+            Assert.DoesNotContain("old run", File.ReadAllText(BaseFile));
             Assert.False(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
         }
 
@@ -73,7 +92,7 @@ namespace Tests
         public void RequestDeleteClearsTheRunSaveButKeepsTheBaseSave()
         {
             PersistentPlayerData.Instance.SavePersistentData();
-            new PlayerHealthController.PlayerStatsSaveData(10f, 20f).Save();
+            new RunNote("floor 1", new int[0]).Save();
             SaveManager.SaveRun();
             Assert.True(SaveManager.Instance.HasRunSaveData());
 

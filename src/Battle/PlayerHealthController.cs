@@ -153,7 +153,7 @@ namespace Battle
 		private bool _immuneFromReload;
 		private int _reloadCount = 0;
 
-		public class PlayerStatsSaveData : SaveObjectData
+		public class PlayerStatsSaveData : ToolBox.Serialization.SaveObjectData
 		{
 			public static readonly string KEY = "PlayerHealthController";
 
