@@ -82,7 +82,7 @@ namespace Tests
             PersistentPlayerData data = PersistentPlayerData.Instance;
 
             Assert.False(DataSerializer.HasKey(RunNote.KEY, DataSerializer.SaveType.BASE));
-            Assert.Equal(3, data.CruciballLevels[Class.Peglin]);
+            Assert.Equal(3, data.CruciballLevels[(Class)0]);
             Assert.Contains("\"1.1\"", File.ReadAllText(BaseFile));
             Assert.DoesNotContain("old run", File.ReadAllText(BaseFile));
             Assert.False(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
