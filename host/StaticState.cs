@@ -21,6 +21,7 @@ namespace Host
             foreach ((FieldInfo field, object value) in _snapshot)
             {
                 if (!field.IsInitOnly) field.SetValue(null, Copy(value));
+                else if (field.GetValue(null) is Array array && value is Array savedArray) Array.Copy(savedArray, array, array.Length);
                 else if (field.GetValue(null) is IList list && value is IList saved) { list.Clear(); foreach (object o in saved) list.Add(o); }
                 else if (field.GetValue(null) is IDictionary dict && value is IDictionary savedDict) { dict.Clear(); foreach (DictionaryEntry e in savedDict) dict[e.Key] = e.Value; }
             }
@@ -46,7 +47,8 @@ namespace Host
         // Collections are copied so that a restored field starts from its first contents.
         private static object Copy(object value)
         {
-            if (value is ICollection && value.GetType().IsGenericType && !(value is Array))
+            if (value is Array array) return array.Clone();
+            if (value is ICollection && value.GetType().IsGenericType)
             {
                 Type t = value.GetType();
                 Type def = t.GetGenericTypeDefinition();
