@@ -116,11 +116,16 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        private readonly List<Type> _adding = new List<Type>();
+
         public Component AddComponent(Type type)
         {
+            _adding.Add(type);
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
                 foreach (Type needed in req.Types)
-                    if (needed != null && GetComponent(needed) == null && !needed.IsAbstract) AddComponent(needed);
+                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null && !_adding.Exists(t => needed.IsAssignableFrom(t)))
+                        AddComponent(needed);
+            _adding.Remove(type);
             var c = (Component)Activator.CreateInstance(type, true);
             if (c is Transform t)
             {
