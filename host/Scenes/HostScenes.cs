@@ -1,4 +1,5 @@
-// The scenes that the game loads by name, each built as its scene file would hold it (blank art).
+// The scenes that the game loads by name, each built as its scene file would hold it (blank art),
+// and the build order that the code's build indexes follow.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -6,25 +7,40 @@ namespace Host
 {
     public static partial class HostScenes
     {
+        public const string RunStart = "RunStart";
+        public const string ForestMap = "ForestMap";
+        public const string CastleMap = "CastleMap";
+
         public static void Register()
         {
             // The action ids that the code names by number, as the input tool's constants would.
             Rewired.ReInput.RegisterAction(9, "UISubmit");
             Rewired.ReInput.RegisterAction(10, "UICancel");
             Rewired.ReInput.RegisterAction(24, "Speedup");
-            SceneManager.SetBuildOrder(GameHost.FirstScene, "MainMenu");
+            GameAssets.Create();
+
+            // Index 2 follows the menu (the menu loads the next index); index 8 is the final win.
+            SceneManager.SetBuildOrder(GameHost.FirstScene, "MainMenu", RunStart, ForestMap, "Battle", "TextScenario",
+                "Treasure", "ShopScenario", "WinScene", "LoseScene", "FinalWinScene", "PegMinigame", CastleMap);
             SceneManager.RegisterScene(GameHost.FirstScene, BuildInit);
             SceneManager.RegisterScene("MainMenu", BuildMainMenu);
+            SceneManager.RegisterScene(RunStart, BuildRunStart);
+            SceneManager.RegisterScene(ForestMap, BuildForestMap);
+            SceneManager.RegisterScene(CastleMap, BuildCastleMap);
+            SceneManager.RegisterScene("Battle", BuildBattle);
+            SceneManager.RegisterScene("TextScenario", BuildTextScenario);
+            SceneManager.RegisterScene("Treasure", BuildTreasure);
+            SceneManager.RegisterScene("ShopScenario", BuildShop);
+            SceneManager.RegisterScene("PegMinigame", BuildPegMinigame);
+            SceneManager.RegisterScene("WinScene", BuildWinScene);
+            SceneManager.RegisterScene("LoseScene", BuildLoseScene);
+            SceneManager.RegisterScene("FinalWinScene", BuildFinalWinScene);
         }
 
         /// <summary>The first scene: an object holding MainMenuInit.</summary>
         private static void BuildInit()
         {
             new GameObject("MainMenuInit").AddComponent<MainMenuInit>();
-        }
-
-        private static void BuildMainMenu()
-        {
         }
     }
 }
