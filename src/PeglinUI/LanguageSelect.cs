@@ -67,8 +67,9 @@ namespace PeglinUI
             }
             UpdateLanguage();
 
-            // Listeners are added on every enable and never removed, so each later enable adds
-            // another call per click.
+            // Removed first, so a later enable does not add another call per click.
+            leftArrow.onClick.RemoveListener(PrevLanguage);
+            rightArrow.onClick.RemoveListener(NextLanguage);
             leftArrow.onClick.AddListener(PrevLanguage);
             rightArrow.onClick.AddListener(NextLanguage);
         }

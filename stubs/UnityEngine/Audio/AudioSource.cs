@@ -1,6 +1,7 @@
 // Stand-in for the engine's audio (UnityEngine.AudioSource, AudioClip): nothing is heard, but a
 // source keeps its clip, volume, pitch and loop, and plays for the clip's length (divided by the
-// pitch, in unscaled time), so isPlaying turns false when the sound would end.
+// pitch, in unscaled time), so isPlaying turns false when the sound would end. Each sound started is
+// told to the host through Played, which prints what would be heard.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +15,9 @@ namespace UnityEngine
 
     public partial class AudioSource : Behaviour
     {
+        /// <summary>The host's hook: a source started a clip (Play) or a one-shot, at the source's pitch.</summary>
+        public static event Action<AudioSource, AudioClip> Played;
+
         public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
@@ -35,6 +39,7 @@ namespace UnityEngine
             _paused = false;
             _position = 0f;
             _playing = clip != null && isActiveAndEnabled;
+            if (_playing) Played?.Invoke(this, clip);
         }
 
         public void PlayOneShot(AudioClip clip)
@@ -46,6 +51,7 @@ namespace UnityEngine
         {
             if (clip == null || !isActiveAndEnabled) return;
             _oneShots.Add(clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
+            Played?.Invoke(this, clip);
         }
 
         public void Stop()
