@@ -20,6 +20,9 @@ namespace Host
         public const string FirstScene = "Init";
 
         private string _lastScene;
+
+        // The game's static state is recorded before any of its code runs.
+        static GameHost() => StaticState.Restore();
         private string _lastLine;
         private int _errorsShown;
 
