@@ -7,7 +7,7 @@ namespace Host
 {
     public static partial class HostScenes
     {
-        public const string RunStart = "RunStart";
+        public const string RunStart = "PostMainMenu"; // the name the time-scale manager knows the run start by
         public const string ForestMap = "ForestMap";
         public const string CastleMap = "CastleMap";
 

@@ -37,9 +37,17 @@ namespace Host
         {
             InputSystem();
             new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
-            Speakers.Build();
+            Senses();
             Music(track, battleMusic);
             return PauseMenu(false);
+        }
+
+        /// <summary>What a map holds around its own content: the persistent parts and the F5 reload.</summary>
+        public static PauseMenu MapParts(AudioClip track)
+        {
+            PauseMenu menu = PersistentUI(track);
+            DebugHelpers(true);
+            return menu;
         }
 
         /// <summary>
@@ -51,12 +59,27 @@ namespace Host
         {
             InputSystem();
             new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
-            Speakers.Build();
+            Senses();
             Music(GameAssets.Shared.MenuMusic, false);
             new GameObject("MainMenuBGM").AddComponent<LoadMainMenuBGM>().MainMenuBGM = GameAssets.Shared.MenuMusic;
             PauseMenu(true);
             HowToPlay();
             DebugHelpers(false);
+        }
+
+        /// <summary>
+        /// The host's stand-ins for what a person hears and feels, kept across scenes: "show
+        /// Speakers" (the music playing and the sounds heard) and "show Clock" (the game speed).
+        /// </summary>
+        public static void Senses()
+        {
+            if (Object.FindObjectOfType<Speakers>() != null) return;
+            GameObject go = new GameObject("Speakers");
+            go.AddComponent<Speakers>();
+            Object.DontDestroyOnLoad(go);
+            go = new GameObject("Clock");
+            go.AddComponent<Clock>();
+            Object.DontDestroyOnLoad(go);
         }
 
         /// <summary>The music controller: map, battle and jingle sources, the two mixers, the jingles.</summary>
@@ -309,7 +332,6 @@ namespace Host
     /// </summary>
     public class Speakers : MonoBehaviour
     {
-        private static Speakers _instance;
         private static readonly List<string> _heard = new List<string>();
 
         static Speakers()
@@ -339,16 +361,16 @@ namespace Host
             }
         }
 
-        public static void Build()
-        {
-            if (_instance != null) return;
-            _instance = new GameObject("Speakers").AddComponent<Speakers>();
-            DontDestroyOnLoad(_instance.gameObject);
-        }
-
         private static void Hear(AudioSource source, AudioClip clip)
         {
             _heard.Add(source.pitch == 1f ? clip.name : clip.name + " (pitch " + source.pitch.ToString("0.0#", System.Globalization.CultureInfo.InvariantCulture) + ")");
         }
+    }
+
+    /// <summary>Stands for the sense of time: "show Clock" prints the game speed and whether the game is paused.</summary>
+    public class Clock : MonoBehaviour
+    {
+        public float TimeScale => Time.timeScale;
+        public bool Paused => PauseMenu.Paused;
     }
 }
