@@ -81,6 +81,9 @@ namespace Host
             public SharedSet()
             {
                 LocalizationManager.LoadCsv(Terms);
+                // The bramball's tutorial: shown the first time it is drawn.
+                GameObject bramball = Orb("Bramball");
+                if (bramball != null && bramball.GetComponent<TutorialElement>() == null) AddTutorial(bramball, "Bramball", 3);
             }
 
             private static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
@@ -125,9 +128,9 @@ namespace Host
                 "HowToPlay/Page1,Aim with the pointer and fire your orb into the pegs.,Visez avec le pointeur et tirez votre orbe dans les picots.\n" +
                 "HowToPlay/Page2,Every peg hit adds damage; crit pegs make the shot critical.,Chaque picot touché ajoute des dégâts; les picots critiques rendent le tir critique.\n" +
                 "HowToPlay/Page3,Refresh pegs bring back the pegs you hit.,Les picots de rafraîchissement ramènent les picots touchés.\n" +
-                "Tutorial/Bomb1,This orb lights bombs on the board.,Cet orbe allume les bombes du plateau.\n" +
-                "Tutorial/Bomb2,Hit a lit bomb again to throw it at the enemies.,Touchez une bombe allumée pour la lancer sur les ennemis.\n" +
-                "Tutorial/Bomb3,Bombs hit every enemy.,Les bombes touchent tous les ennemis.\n";
+                "Tutorial/Bramball1,The bramball hits its target and the enemy beside it.,La ronce frappe sa cible et l'ennemi voisin.\n" +
+                "Tutorial/Bramball2,Aim it where the enemies stand close together.,Visez là où les ennemis se tiennent côte à côte.\n" +
+                "Tutorial/Bramball3,You will not see this again.,Vous ne reverrez plus ceci.\n";
         }
     }
 }

@@ -69,7 +69,8 @@ namespace Host
 
         /// <summary>
         /// The host's stand-ins for what a person hears and feels, kept across scenes: "show
-        /// Speakers" (the music playing and the sounds heard) and "show Clock" (the game speed).
+        /// Speakers" (the music playing and the sounds heard), "show Clock" (the game speed) and "show
+        /// StoreOverlay" (the achievements unlocked, as the store's overlay would list them).
         /// </summary>
         public static void Senses()
         {
@@ -79,6 +80,9 @@ namespace Host
             Object.DontDestroyOnLoad(go);
             go = new GameObject("Clock");
             go.AddComponent<Clock>();
+            Object.DontDestroyOnLoad(go);
+            go = new GameObject("StoreOverlay");
+            go.AddComponent<StoreOverlay>();
             Object.DontDestroyOnLoad(go);
         }
 
@@ -372,5 +376,20 @@ namespace Host
     {
         public float TimeScale => Time.timeScale;
         public bool Paused => PauseMenu.Paused;
+    }
+
+    /// <summary>Stands for the store's overlay: "show StoreOverlay" lists the achievements unlocked.</summary>
+    public class StoreOverlay : MonoBehaviour
+    {
+        public List<string> Unlocked
+        {
+            get
+            {
+                var unlocked = new List<string>();
+                foreach (Achievement achievement in AchievementData.Achievements.Values)
+                    if (achievement.Unlocked) unlocked.Add(achievement.Name);
+                return unlocked;
+            }
+        }
     }
 }
