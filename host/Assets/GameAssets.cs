@@ -50,6 +50,7 @@ namespace Host
             LoadMapData.name = "LoadMapData";
             LoadMapData.NewGameScene = HostScenes.ForestMap;
             LoadMapData.SceneToLoad = HostScenes.ForestMap;
+            LoadMapData.NewGame = true;
 
             CreateOrbs();
             CreateRelics();

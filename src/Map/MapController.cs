@@ -43,6 +43,9 @@ namespace Map {
     public string pegMinigameScenarioName = "PegMinigame";
 
     public string shopScenarioName = "ShopScenario";
+
+    [Tooltip("Build index loaded after this act's boss is beaten: the next act's map, or the final win scene.")]
+    public int nextSceneIndexAfterBoss = FINAL_WIN_SCENE_INDEX;
     
     
     public float prePanWaitTime = 1f;
@@ -965,6 +968,8 @@ namespace Map {
             var bossStreak = PlayerPrefs.GetInt(GameInit.BOSS_STREAK_PREF_STRING, 0);
             bossStreak++;
             PlayerPrefs.SetInt(GameInit.BOSS_STREAK_PREF_STRING, bossStreak);
+            // ProceedAfterBattle loads this once the boss is beaten.
+            StaticGameData.loadNextSceneIndex = nextSceneIndexAfterBoss;
         }
    
         // For some reason we can get here without data set and cause errors. Saw this during dev, this is a failsafe. 

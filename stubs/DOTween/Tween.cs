@@ -131,7 +131,7 @@ namespace DG.Tweening
         }
 
         /// <summary>Stops the tween for good; with complete, it first jumps to its end and calls onComplete.</summary>
-        public void Kill(bool complete = false)
+        internal void KillTween(bool complete)
         {
             if (!active || parent != null)
                 return;
@@ -179,5 +179,15 @@ namespace DG.Tweening
     /// <summary>A tween of one value.</summary>
     public abstract class Tweener : Tween
     {
+    }
+
+    public static class TweenExtensions
+    {
+        /// <summary>Kills the tween (see Tween.KillTween); a tween that was never made (null) is left alone.</summary>
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (t != null)
+                t.KillTween(complete);
+        }
     }
 }

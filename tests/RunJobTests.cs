@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using Host;
+using PeglinUI.PostBattle;
+using Peglin.ClassSystem;
+using Relics;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Worldmap;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs 9-13: a new run, the map, navigation, the run's end, saving and continuing, through the
+    /// host's run scenes.
+    /// </summary>
+    public class RunJobTests : HostTest
+    {
+        /// <summary>
+        /// What the menu's confirm leaves for the run (class, level, the loadout's orbs and relics,
+        /// a new game) before it loads the run scene.
+        /// </summary>
+        private string StartRun(int level, Class cl = Class.Peglin)
+        {
+            Host.Boot("Init");
+            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(level, cl);
+            StaticGameData.StartingOrbs = GameAssets.Loadout(cl).StartingOrbs.ToArray();
+            StaticGameData.StartingRelics = GameAssets.Loadout(cl).StartingRelics.ToArray();
+            GameAssets.LoadMapData.NewGame = true;
+            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.1");
+        }
+
+        private static List<string> Deck()
+        {
+            var names = new List<string>();
+            foreach (GameObject orb in DeckManager.completeDeck) names.Add(orb.name.Replace("(Clone)", ""));
+            return names;
+        }
+
+        private static RelicIcon Offer(int i) => GameHost.FindAny("RelicChoice" + i).GetComponent<RelicIcon>();
+
+        [Fact]
+        public void NewRunResetsHealthBuildsTheDeckOffersThreeCommonRelicsAndTheChosenOneIsKept()
+        {
+            string output = StartRun(14);
+
+            Assert.Contains("scene RunStart", output);
+            // Level 14 lowers max health by a fifth; levels 1 and 11 add a stone and the cursed orb.
+            Assert.Equal(80f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(80f, GameAssets.PlayerHealth.Value);
+            Assert.Equal(new[] { "Stone", "Stone", "Stone", "Dagger", "Stone", "Dud" }, Deck());
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(RelicEffect.STR_ON_RELOAD));
+            var offered = new List<Relic>();
+            for (int i = 0; i < 3; i++) offered.Add(Offer(i).relic);
+            Assert.Equal(3, new HashSet<Relic>(offered).Count);
+            Assert.All(offered, r => Assert.Equal(RelicRarity.COMMON, r.globalRarity));
+
+            Run("click RelicChoice1");
+            Assert.Contains(offered[1].englishDisplayName, GameHost.Show("RelicConfirmationPanel/Details/NameText"));
+            Assert.False(GameAssets.RelicManager.RelicEffectActive(offered[1].effect));
+            output = Run("click ConfirmButton", "wait 1.5");
+
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(offered[1].effect));
+            Assert.Contains("scene ForestMap", output);
+        }
+
+        [Fact]
+        public void SkippingTheOfferKeepsNoRelicAndStillGoesToTheMap()
+        {
+            StartRun(0);
+            Relic[] offered = { Offer(0).relic, Offer(1).relic, Offer(2).relic };
+            Assert.Equal(100f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(new[] { "Stone", "Stone", "Stone", "Dagger" }, Deck());
+
+            string output = Run("click SkipButton", "click RelicChoice0", "wait 1.5");
+
+            Assert.Contains("not reachable: RelicChoice0", output);
+            Assert.Contains("scene ForestMap", output);
+            Assert.All(offered, r => Assert.False(GameAssets.RelicManager.RelicEffectActive(r.effect)));
+        }
+    }
+}
