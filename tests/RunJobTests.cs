@@ -3,6 +3,7 @@ using Host;
 using PeglinUI.PostBattle;
 using Peglin.ClassSystem;
 using Relics;
+using Saving;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Worldmap;
@@ -79,6 +80,50 @@ namespace Tests
             Assert.Contains("not reachable: RelicChoice0", output);
             Assert.Contains("scene ForestMap", output);
             Assert.All(offered, r => Assert.False(GameAssets.RelicManager.RelicEffectActive(r.effect)));
+        }
+        [Fact]
+        public void MapRollsTheNextNodeWalksInLoadsItsRoomAndAfterTheRoomTakesTheChosenChild()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            MapNode start = StaticGameData.currentNode;
+            Assert.Equal("Forest_Start", start.name);
+            Assert.Equal(MapDataType.EASY_BATTLE, start.MapDataType);
+            Assert.Contains((Data.MapDataBattle)StaticGameData.dataToLoad, GameAssets.EasyBattles);
+            Assert.True(SaveManager.Instance.HasRunSaveData());
+
+            // The room ends with the right-hand slot chosen and loads the map again; a click on a
+            // node that is not next changes nothing.
+            StaticGameData.chosenNextNodeIndex = 1;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            string output = Run("wait 0.5", "click Forest_Left1", "wait 5");
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
+                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
+            Assert.Equal("Forest_Start", saved.PreviousNodeName);
+            Assert.Equal(1, saved.ChosenNextNodeIndex);
+        }
+
+        [Fact]
+        public void AnUnknownNodeIsRolledIntoARoomWhenItComesNext()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            StaticGameData.chosenNextNodeIndex = 0;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Run("wait 5");
+
+            MapNode unknown = StaticGameData.currentNode;
+            Assert.Equal("Forest_Left1", unknown.name);
+            Assert.Equal(RoomType.UNKNOWN, unknown.RoomType);
+            Assert.NotNull(unknown.MapData);
+            Assert.NotEqual(MapDataType.NONE, unknown.MapDataType);
+            Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
         }
     }
 }

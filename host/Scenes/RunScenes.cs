@@ -337,7 +337,11 @@ namespace Host
                 MapNode node = go.AddComponent<MapNode>();
                 node.RoomType = type;
                 var icons = new Sprite[9];
-                for (int i = 0; i < icons.Length; i++) icons[i] = GameAssets.BlankSprite();
+                for (int i = 0; i < icons.Length; i++)
+                {
+                    icons[i] = GameAssets.BlankSprite();
+                    icons[i].name = (RoomType)i + " icon";
+                }
                 node.Set("_roomIcons", icons);
                 node.GenerateIcon();
                 _nodes.Add(node);

@@ -218,6 +218,11 @@ namespace Map {
     
     private void OnEnable()
     {
+        // A duplicate from a reload of the map scene is destroyed at the end of the frame; it must
+        // not answer the scene load or save its empty state over the run.
+        if (instance != this) {
+            return;
+        }
         SceneManager.sceneLoaded += OnSceneLoaded;
         SaveManager.OnSaveRequested += SaveData;
     }

@@ -101,7 +101,7 @@ namespace UnityEngine
                 _pendingStart.Clear();
                 foreach (Behaviour b in batch)
                 {
-                    if (b.started || b.destroyed || !b.isActiveAndEnabled) continue;
+                    if (b.started || b.destroyed || !b.isActiveAndEnabled || QueuedForDestroy(b)) continue;
                     b.started = true;
                     Messages.Call(b, "Start");
                 }
@@ -229,6 +229,16 @@ namespace UnityEngine
         }
 
         internal static void QueueDestroy(Object obj) { if (!_destroyQueue.Contains(obj)) _destroyQueue.Add(obj); }
+
+        // An object destroyed before its first frame (a duplicate singleton destroying itself in
+        // Awake) never gets Start.
+        private static bool QueuedForDestroy(Behaviour b)
+        {
+            if (_destroyQueue.Contains(b)) return true;
+            for (Transform t = b.transform; t != null; t = t.parent)
+                if (_destroyQueue.Contains(t.gameObject)) return true;
+            return false;
+        }
 
         internal static void FlushDestroys()
         {
