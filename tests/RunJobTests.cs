@@ -125,5 +125,90 @@ namespace Tests
             Assert.NotEqual(MapDataType.NONE, unknown.MapDataType);
             Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
         }
+        /// <summary>
+        /// A run at level 3 that took a relic, won its first battle (40 gold, 37 damage taken, a
+        /// bramball added) and came back to the map heading right: the map saved it there.
+        /// </summary>
+        private Relic PlayUntilTheFirstReturnToTheMap()
+        {
+            StartRun(3);
+            Relic chosen = Offer(0).relic;
+            Run("click RelicChoice0", "click ConfirmButton", "wait 9");
+            Currency.CurrencyManager.Instance.AddGold(40);
+            GameAssets.PlayerHealth.Subtract(37f);
+            GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
+            StaticGameData.chosenNextNodeIndex = 1;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Run("wait 0.2");
+            return chosen;
+        }
+
+        /// <summary>A new start of the program, and Continue as the title screen does it.</summary>
+        private string RestartAndContinue()
+        {
+            Host.Boot("Init");
+            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
+                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
+            GameAssets.LoadMapData.SceneToLoad = saved.SceneName;
+            GameAssets.LoadMapData.NewGame = false;
+            GameAssets.LoadMapData.ContinueGame = true;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.5");
+        }
+
+        [Fact]
+        public void ContinueRestoresTheMapPositionDeckRelicsHealthGoldAndLevel()
+        {
+            Relic chosen = PlayUntilTheFirstReturnToTheMap();
+            List<string> deck = Deck();
+
+            string output = RestartAndContinue();
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal(deck, Deck());
+            Assert.Contains("Bramball", deck);
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(chosen.effect));
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(RelicEffect.STR_ON_RELOAD));
+            Assert.Equal(63f, GameAssets.PlayerHealth.Value);
+            Assert.Equal(100f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(55, Currency.CurrencyManager.Instance.GoldAmount);
+            Assert.Equal(3, GameAssets.CruciballManager.currentCruciballLevel);
+            Run("wait 9");
+            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ASaveOfTheOlderVersionIsMigratedAndContinues()
+        {
+            PlayUntilTheFirstReturnToTheMap();
+            foreach (string file in new[] { "save_base.json", "save_run.json" })
+            {
+                string path = System.IO.Path.Combine(DataPath, file);
+                var root = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(path));
+                root.Remove("version");
+                System.IO.File.WriteAllText(path, root.ToJsonString());
+            }
+
+            string output = RestartAndContinue();
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal(63f, GameAssets.PlayerHealth.Value);
+            Assert.Contains("\"version\": \"1.1\"", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "save_run.json")));
+        }
+
+        [Fact]
+        public void ACorruptedRunSaveIsBackedUpFlaggedAndOffersNoContinue()
+        {
+            PlayUntilTheFirstReturnToTheMap();
+            string runFile = System.IO.Path.Combine(DataPath, "save_run.json");
+            System.IO.File.WriteAllText(runFile, "{ not json");
+
+            Host.Boot("Init");
+
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.True(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
+            Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
+        }
     }
 }
