@@ -161,6 +161,7 @@ namespace Tests
         {
             Relic chosen = PlayUntilTheFirstReturnToTheMap();
             List<string> deck = Deck();
+            float health = GameAssets.PlayerHealth.Value, maxHealth = GameAssets.PlayerMaxHealth.Value;
 
             string output = RestartAndContinue();
 
@@ -169,8 +170,9 @@ namespace Tests
             Assert.Contains("Bramball", deck);
             Assert.True(GameAssets.RelicManager.RelicEffectActive(chosen.effect));
             Assert.True(GameAssets.RelicManager.RelicEffectActive(RelicEffect.STR_ON_RELOAD));
-            Assert.Equal(63f, GameAssets.PlayerHealth.Value);
-            Assert.Equal(100f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(maxHealth - 37f, health);
+            Assert.Equal(health, GameAssets.PlayerHealth.Value);
+            Assert.Equal(maxHealth, GameAssets.PlayerMaxHealth.Value);
             Assert.Equal(55, Currency.CurrencyManager.Instance.GoldAmount);
             Assert.Equal(3, GameAssets.CruciballManager.currentCruciballLevel);
             Run("wait 9");
@@ -182,6 +184,7 @@ namespace Tests
         public void ASaveOfTheOlderVersionIsMigratedAndContinues()
         {
             PlayUntilTheFirstReturnToTheMap();
+            float health = GameAssets.PlayerHealth.Value;
             foreach (string file in new[] { "save_base.json", "save_run.json" })
             {
                 string path = System.IO.Path.Combine(DataPath, file);
@@ -193,7 +196,7 @@ namespace Tests
             string output = RestartAndContinue();
 
             Assert.Contains("scene ForestMap", output);
-            Assert.Equal(63f, GameAssets.PlayerHealth.Value);
+            Assert.Equal(health, GameAssets.PlayerHealth.Value);
             Assert.Contains("\"version\": \"1.1\"", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "save_run.json")));
         }
 
@@ -209,6 +212,90 @@ namespace Tests
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.True(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
             Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
+        }
+        /// <summary>Each room ends choosing that child and loads the map again, which walks on.</summary>
+        private void WalkOn(params int[] choices)
+        {
+            foreach (int choice in choices)
+            {
+                StaticGameData.chosenNextNodeIndex = choice;
+                SceneManager.LoadScene(StaticGameData.activeMapScene);
+                Run("wait 6");
+            }
+        }
+
+        /// <summary>The battle's win after the final node's battle calls the end-scene loader.</summary>
+        private static void WinTheBossBattle() => new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
+
+        [Fact]
+        public void BeatingTheFirstBossGoesToTheNextActWithTheRunKept()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            WalkOn(1, 0, 1, 0);
+            Assert.Equal("Forest_Boss", StaticGameData.currentNode.name);
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            List<string> deck = Deck();
+            int gold = Currency.CurrencyManager.Instance.GoldAmount;
+
+            WinTheBossBattle();
+            string output = Run("wait 0.1");
+
+            Assert.Contains("scene CastleMap", output);
+            Assert.Equal(2, Map.MapController.instance.Act);
+            Assert.True(SaveManager.Instance.HasRunSaveData());
+            Run("wait 9");
+            Assert.Equal("Castle_Start", StaticGameData.currentNode.name);
+            Assert.Equal(deck, Deck());
+            Assert.Equal(gold, Currency.CurrencyManager.Instance.GoldAmount);
+        }
+
+        [Fact]
+        public void BeatingTheLastBossWinsTheRunRecordsUnlocksDeletesTheSaveAndTheSummaryGoesToTheMenu()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.MAX_HEALTH_SMALL));
+            GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
+            WalkOn(1, 0, 1, 0);
+            WinTheBossBattle();
+            Run("wait 9");
+            WalkOn(0, 0);
+            Assert.Equal("Castle_Boss", StaticGameData.currentNode.name);
+
+            WinTheBossBattle();
+            string output = Run("wait 0.5");
+
+            Assert.Contains("scene WinScene", output);
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.Equal(0, PersistentPlayerData.Instance.CruciballLevels[Class.Peglin]);
+            Assert.Contains(RelicEffect.MAX_HEALTH_MEDIUM, PersistentPlayerData.Instance.UnlockedRelics);
+            // The run's first stone, dagger and bramball were unlocked; the stone is never offered, so not shown.
+            var shown = new List<Sprite>();
+            foreach (UnityEngine.UI.Image image in GameHost.FindAny("OrbList").GetComponentsInChildren<UnityEngine.UI.Image>(true)) shown.Add(image.sprite);
+            Assert.Equal(new[] { GameAssets.Orb("Dagger").GetComponent<PachinkoBall>().sprite, GameAssets.Orb("Bramball").GetComponent<PachinkoBall>().sprite }, shown);
+            Assert.Equal(GameAssets.Relic(RelicEffect.MAX_HEALTH_MEDIUM).sprite,
+                GameHost.FindAny("RelicList").GetComponentInChildren<UnityEngine.UI.Image>(true).sprite);
+
+            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
+        }
+
+        [Fact]
+        public void LosingLoadsTheLoseSceneAndEndsTheRun()
+        {
+            var loaded = new List<string>();
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+
+            new GameObject("GameOver").AddComponent<LoadEndScenes>().LoadLoseScene();
+            Run("wait 0.1");
+
+            Assert.Equal("LoseScene", loaded[0]);
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.True(Map.MapController.instance == null);
+            // Nothing was ever unlocked on this install: the summary is skipped for the menu.
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -147,7 +147,9 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads the scenes asked for during the frame (the frame loop calls it last).</summary>
         internal static void ProcessPending()
         {
-            while (_pending.Count > 0)
+            // A load asked for while a scene is being loaded (by its Awake or OnEnable) waits for the
+            // next frame, so the loaded scene runs at least one frame.
+            for (int count = _pending.Count; count > 0 && _pending.Count > 0; count--)
             {
                 var (name, mode, op) = _pending[0];
                 _pending.RemoveAt(0);
@@ -182,7 +184,9 @@ namespace UnityEngine.SceneManagement
             DeferredComponents.Clear();
             foreach (GameObject go in GameObject.AllLive())
                 if (go.sceneData == data && go.transform.parent == null) go.ActivateHierarchy();
-            foreach (GameObject go in objects) go.ActivateHierarchy();
+            // The scene's own objects came awake with their roots above; enabling them again would
+            // send a second OnEnable.
+            foreach (GameObject go in objects) if (go.sceneData != data) go.ActivateHierarchy();
             foreach (Behaviour b in components) if (!b.awoken && b.gameObject.activeInHierarchy) b.AwakeAndEnable();
             activeSceneChanged?.Invoke(old, new Scene(data));
             sceneLoaded?.Invoke(new Scene(data), mode);
