@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Data;
 using Map;
 using Map.BackgroundScrollers;
+using Peglin;
 using PeglinUI;
 using PeglinUI.LoadoutManager;
 using PeglinUI.PostBattle;
@@ -158,7 +159,7 @@ namespace Host
             return image;
         }
 
-        /// <summary>The run's top bar: gold, the floor and map name, the cruciball level.</summary>
+        /// <summary>The run's top bar: gold, the floor and map name, the cruciball level, health.</summary>
         public static PlayerInfoUI PersistentUI()
         {
             GameObject go = new GameObject("PersistentUI") { tag = "PersistentUI" };
@@ -174,6 +175,12 @@ namespace Host
             info.mapTitleText = Text(info.mapTitle, "MapTitleText", "");
             info.goldChangeText = Text(go, "GoldChangeText", "");
             info.goldChangeText.gameObject.SetActive(false);
+            GameObject bar = go.CreateChild("HealthBar");
+            bar.AddComponent<UpdateSlider>().Set("_fill", bar.CreateChild("Fill").transform);
+            PlayerScenarioHealthBar health = bar.AddComponent<PlayerScenarioHealthBar>();
+            health.playerHealth = GameAssets.PlayerHealth;
+            health.playerMaxHealth = GameAssets.PlayerMaxHealth;
+            health.healthText = Text(bar, "HealthText", "");
             go.SetActive(true);
             return info;
         }
