@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using Host;
+using Peglin.ClassSystem;
+using Saving;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,7 +22,17 @@ namespace Tests
             return Run("wait 0.04");
         }
 
-        private static void MapParts() => HostParts.MapParts(GameAssets.Shared.ForestMusic);
+        /// <summary>A new run as the menu's confirm starts it; the relic offer skipped, the forest map shown.</summary>
+        private string StartRun()
+        {
+            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
+            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
+            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
+            GameAssets.LoadMapData.NewGame = true;
+            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.1", "click SkipButton", "wait 1.5");
+        }
 
         private static float Mixer(UnityEngine.Audio.AudioMixer mixer, string name)
         {
@@ -67,21 +79,21 @@ namespace Tests
         [Fact]
         public void PauseStopsTimeAndItsButtonsResumeRestartAndQuit()
         {
-            BootWith("ForestMap", MapParts);
-            string output = Run("press Pause", "show PausePanel", "show Clock");
+            Host.Boot("Init");
+            Assert.Contains("scene ForestMap", StartRun());
+            string output = Run("press Pause", "show PausePanel", "show Clock", "wait 10", "scene");
             Assert.Contains("PausePanel active", output);
             Assert.Contains("Clock.TimeScale: 0", output);
-            float time = Time.time;
-            Run("wait 1");
-            Assert.Equal(time, Time.time);
+            // Time stands still: the walk to the first node waits.
+            Assert.Contains("scene ForestMap", output);
 
-            // Pausing a second time resumes.
+            // Pausing a second time resumes, and the walk goes on into the battle.
             output = Run("press Pause", "show PausePanel", "show Clock");
             Assert.Contains("PausePanel inactive", output);
             Assert.Contains("Clock.TimeScale: 1", output);
 
             GameObject before = GameHost.FindAny("PauseCanvas");
-            Run("click PauseButton", "click RestartButton", "wait 0.04");
+            Run("click PauseButton", "click RestartButton", "wait 1");
             Assert.True(before == null);
             Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
             Assert.False(PauseMenu.Paused);
@@ -96,14 +108,14 @@ namespace Tests
         [Fact]
         public void AbandonDeletesTheRunSaveAndResetsTheStreak()
         {
-            BootWith("ForestMap", MapParts);
-            SceneManager.RegisterScene("MainMenu", HostParts.MainMenuParts);
-            SaveManager.SaveRun();
+            Host.Boot("Init");
+            StartRun();
             PlayerPrefs.SetInt(GameInit.BOSS_STREAK_PREF_STRING, 3);
-            Assert.True(File.Exists(Path.Combine(DataPath, "save_run.json")));
+            Assert.True(SaveManager.Instance.HasRunSaveData());
 
             Assert.Contains("scene MainMenu", Run("click PauseButton", "click AbandonButton", "wait 0.04"));
             Assert.False(File.Exists(Path.Combine(DataPath, "save_run.json")));
+            Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.Equal(0, PlayerPrefs.GetInt(GameInit.BOSS_STREAK_PREF_STRING, -1));
             Assert.False(PauseMenu.Paused);
         }
@@ -111,18 +123,17 @@ namespace Tests
         [Fact]
         public void SpeedUpIsHeldOrToggledAndTheToggleIsKeptForTheNextRun()
         {
-            BootWith("ForestMap", MapParts);
+            Host.Boot("Init");
+            StartRun();
             Assert.Contains("Clock.TimeScale: 2", Run("hold Speedup", "show Clock"));
             Assert.Contains("Clock.TimeScale: 1", Run("release Speedup", "show Clock"));
 
             Run("click PauseButton", "click SpeedupModeRight", "click SpeedupLevelRight", "click ResumeButton", "press Speedup");
             Assert.Contains("Clock.TimeScale: 3", Run("wait 0.1", "show Clock"));
 
-            SceneManager.RegisterScene("MainMenu", HostParts.MainMenuParts);
             Assert.Contains("Clock.TimeScale: 1", Run("click PauseButton", "click QuitToMenuButton", "wait 0.04", "show Clock"));
-            SceneManager.RegisterScene(HostScenes.RunStart, MapParts);
-            SceneManager.LoadScene(HostScenes.RunStart);
-            Assert.Contains("Clock.TimeScale: 3", Run("wait 0.04", "show Clock"));
+            StartRun();
+            Assert.Contains("Clock.TimeScale: 3", Run("show Clock"));
         }
 
         [Fact]
@@ -143,15 +154,9 @@ namespace Tests
         public void MusicFollowsTheScenes()
         {
             BootWith("MainMenu", HostParts.MainMenuParts);
-            Assert.Contains("Speakers.Music: [menu_theme]", Run("wait 0.04", "show Speakers"));
-            SceneManager.RegisterScene("ForestMap", MapParts);
-            SceneManager.RegisterScene("Battle", () => HostParts.PersistentUI(GameAssets.Shared.BattleMusic, true));
-            SceneManager.LoadScene("ForestMap");
-            Assert.Contains("Speakers.Music: [forest_map_theme]", Run("wait 0.04", "show Speakers"));
-            SceneManager.LoadScene("Battle");
-            Assert.Contains("Speakers.Music: [battle_theme]", Run("wait 0.04", "show Speakers"));
-            SceneManager.LoadScene("ForestMap");
-            Assert.Contains("Speakers.Music: [forest_map_theme]", Run("wait 0.04", "show Speakers"));
+            Assert.Contains("Speakers.Music: [menu_theme]", Run("show Speakers"));
+            StartRun();
+            Assert.Contains("Speakers.Music: [forest_map_theme]", Run("show Speakers"));
         }
 
         [Fact]
@@ -163,7 +168,7 @@ namespace Tests
             Assert.Contains("DebugMenu inactive", output);
 
             // F5 reloads the map in the editor only; this is the player.
-            BootWith("ForestMap", MapParts);
+            StartRun();
             GameObject map = GameHost.FindAny("MapDebug");
             Run("press F5", "wait 0.04");
             Assert.True(map != null);

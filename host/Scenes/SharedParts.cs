@@ -117,7 +117,7 @@ namespace Host
             PauseMenu menu = canvas.AddComponent<PauseMenu>();
             GameObject panel = canvas.CreateChild(subMenu ? "OptionsPanel" : "PausePanel");
             panel.SetActive(false);
-            Label(panel, "Title", subMenu ? "Menu/Options" : "Menu/Paused");
+            Label(panel, subMenu ? "OptionsTitle" : "PauseTitle", subMenu ? "Menu/Options" : "Menu/Paused");
             if (subMenu)
             {
                 ButtonTo(canvas, "OptionsButton", "Menu/Options", menu, "Pause");
