@@ -1,0 +1,263 @@
+// The parts that the rooms' scene files share (blank art): the camera, the curtains, the input
+// system, the aim preview, the navigation board that ends each room, the orb and relic
+// confirmation panel, the deck view and the tooltips.
+using Battle;
+using Coffee.UIEffects;
+using PeglinUI;
+using PeglinUI.ControllerSupport;
+using PeglinUI.PostBattle;
+using PeglinUI.StatusEffect;
+using PeglinUI.UI;
+using Relics;
+using Rewired.Integration.UnityUI;
+using TMPro;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class RoomParts
+    {
+        public static Camera MainCamera()
+        {
+            GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
+            go.transform.position = new Vector3(0f, 0f, -10f);
+            return go.AddComponent<Camera>();
+        }
+
+        public static GameObject UiCanvas(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.AddComponent<Canvas>();
+            go.AddComponent<GraphicRaycaster>();
+            return go;
+        }
+
+        /// <summary>A child with a rect, in the same scene or asset as its parent.</summary>
+        public static GameObject Node(GameObject parent, string name)
+        {
+            GameObject child = parent.CreateChild(name);
+            child.AddComponent<RectTransform>();
+            return child;
+        }
+
+        public static TextMeshProUGUI Text(GameObject parent, string name)
+        {
+            return Node(parent, name).AddComponent<TextMeshProUGUI>();
+        }
+
+        /// <summary>A full-screen image, opaque: the room fades it out as it starts.</summary>
+        public static Image Curtain(GameObject canvas, string name, bool tagged)
+        {
+            Image image = Node(canvas, name).AddComponent<Image>();
+            image.color = Color.black;
+            if (tagged)
+            {
+                image.gameObject.tag = "Curtain";
+            }
+            return image;
+        }
+
+        /// <summary>The object tagged InputSystem: the event system and its controller hook-up.</summary>
+        public static RewiredEventSystem InputSystem()
+        {
+            GameObject go = new GameObject("Rewired Event System") { tag = "InputSystem" };
+            RewiredEventSystem events = go.AddComponent<RewiredEventSystem>();
+            go.AddComponent<ControllerMenuHookup>();
+            return events;
+        }
+
+        /// <summary>The aim preview: its line and its bounce marker.</summary>
+        public static PredictionManager PredictionManager()
+        {
+            GameObject go = new GameObject("PredictionManager");
+            go.AddComponent<LineRenderer>();
+            PredictionManager prediction = go.AddComponent<PredictionManager>();
+            GameObject marker = GameObject.CreateAsset("BounceIndicator");
+            marker.AddComponent<SpriteRenderer>().sprite = GameAssets.BlankSprite();
+            prediction.Set("BounceIndicatorPrefab", marker);
+            return prediction;
+        }
+
+        /// <summary>The playfield's pointer area (a full-screen UI image), off until the room arms its shot.</summary>
+        public static PlayfieldMouseDetector Playfield(GameObject canvas)
+        {
+            GameObject go = Node(canvas, "PlayfieldMouseDetector");
+            go.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+            PlayfieldMouseDetector detector = go.AddComponent<PlayfieldMouseDetector>();
+            go.SetActive(false);
+            return detector;
+        }
+
+        /// <summary>
+        /// The navigation board's controller: where the navigation orb starts, and the slots at the
+        /// bottom, two a side (left 0 and 1, right 3 and 4), hidden until navigation begins.
+        /// </summary>
+        public static NavOnlyController NavController(RelicManager relicManager, bool active, out Transform ballStart)
+        {
+            GameObject go = new GameObject("NavController");
+            go.SetActive(active);
+            NavOnlyController nav = go.AddComponent<NavOnlyController>();
+            GameObject start = new GameObject("BallStart");
+            start.transform.position = GameAssets.NavigationBoard.BallStartingPosition;
+            nav.Set("_relicManager", relicManager);
+            nav.Set("_navigationOrb", GameAssets.NavigationOrb);
+            nav.Set("_ballStartTransform", start.transform);
+            ballStart = start.transform;
+            nav.Set("_leftSlotManager", Slots(go, "LeftSlots", -6f, 0, 1));
+            nav.Set("_rightSlotManager", Slots(go, "RightSlots", 2f, 3, 4));
+            return nav;
+        }
+
+        private static SlotManager Slots(GameObject parent, string name, float firstX, params int[] indexes)
+        {
+            GameObject go = parent.CreateChild(name);
+            SlotManager manager = go.AddComponent<SlotManager>();
+            for (int i = 0; i < indexes.Length; i++)
+            {
+                GameObject slot = go.CreateChild("Slot" + indexes[i]);
+                slot.transform.position = new Vector3(firstX + 4f * i, GameAssets.SlotY, 0f);
+                slot.AddComponent<BoxCollider2D>().size = new Vector2(4f, 1f);
+                slot.GetComponent<BoxCollider2D>().isTrigger = true;
+                SlotTrigger trigger = slot.AddComponent<SlotTrigger>();
+                trigger.index = indexes[i];
+                trigger.icon = slot.CreateChild("Icon").AddComponent<SpriteRenderer>();
+            }
+            go.SetActive(false);
+            return manager;
+        }
+
+        /// <summary>
+        /// The orb or relic view with its details and the confirm button, whose option type the
+        /// panel rewrites for what it shows, and a close button; a skip button when asked for.
+        /// </summary>
+        public static UpgradeConfirmationPanel ConfirmationPanel(GameObject parent, bool withSkip)
+        {
+            GameObject go = Node(parent, "UpgradeConfirmationPanel");
+            go.SetActive(false);
+            UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
+            SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
+            UIControlsSelf controlsSelf = go.AddComponent<UIControlsSelf>();
+
+            Image orbImage = Node(go, "OrbImage").AddComponent<Image>();
+            Image levelBadge = Node(go, "LevelBadge").AddComponent<Image>();
+            Button confirm = Option(go, "ConfirmButton", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED);
+            TextMeshProUGUI confirmText = Text(confirm.gameObject, "ConfirmText");
+            CostText(confirm.gameObject);
+            Button close = Node(go, "CloseButton").AddComponent<Button>();
+            close.onClick.AddPersistentListener(controlsSelf, "Close");
+            if (withSkip)
+            {
+                Option(go, "SkipButton", UpgradeOption.UpgradeType.SKIP);
+            }
+
+            GameObject detailsObject = Node(go, "Details");
+            UpgradeDetailsManager details = detailsObject.AddComponent<UpgradeDetailsManager>();
+            GameObject damage = Node(detailsObject, "DetailsDamage");
+            details.Set("_nameText", Text(detailsObject, "DetailsName"));
+            details.Set("_descriptionText", Text(detailsObject, "DetailsDescription"));
+            details.Set("_damageDetails", damage);
+            details.Set("_damageText", Text(damage, "DetailsDamageText"));
+            details.Set("_critDamageText", Text(damage, "DetailsCritText"));
+
+            panel.Set("_orbImage", orbImage);
+            panel.Set("_levelTextHolder", levelBadge);
+            panel.Set("_confirmationButton", confirm.gameObject);
+            panel.Set("_confirmationText", confirmText);
+            panel.Set("_upgradeDetailsManager", details);
+            connection.Set("_firstSelected", confirm.gameObject);
+            return panel;
+        }
+
+        /// <summary>A button that raises its option type when clicked.</summary>
+        public static Button Option(GameObject parent, string name, UpgradeOption.UpgradeType type)
+        {
+            GameObject go = name != null ? Node(parent, name) : parent;
+            go.AddComponent<Image>();
+            Button button = go.AddComponent<Button>();
+            go.AddComponent<UIButtonClickEventDispatcher>();
+            go.AddComponent<ButtonHandleHover>();
+            go.AddComponent<UpgradeOption>().upgradeType = type;
+            return button;
+        }
+
+        /// <summary>A price: "Cost" is the part hidden at a price of zero, "CostText" the number.</summary>
+        public static void CostText(GameObject parent)
+        {
+            GameObject costText = Text(Node(parent, "Cost"), "CostText").gameObject;
+            costText.AddComponent<Currency.SimpleCostText>();
+        }
+
+        /// <summary>
+        /// The deck view (hidden): the grid of the deck's orbs, the confirmation panel and the back
+        /// button that closes it without a choice.
+        /// </summary>
+        public static InventoryViewController InventoryView(GameObject canvas, GameObject playfield)
+        {
+            GameObject go = Node(canvas, "InventoryView");
+            InventoryViewController view = go.AddComponent<InventoryViewController>();
+            GameObject main = Node(go, "InventoryPanel");
+            main.SetActive(false);
+            InventoryGridPopulator grid = Node(main, "InventoryGrid").AddComponent<InventoryGridPopulator>();
+            grid.deckManager = GameAssets.DeckManager;
+            grid.relicManager = GameAssets.RelicManager;
+            grid.cruciballManager = GameAssets.CruciballManager;
+            grid.upgradeOptionPrefab = InventoryOrbPrefab();
+            Button back = Node(main, "BackButton").AddComponent<Button>();
+            back.gameObject.AddComponent<Image>();
+            back.onClick.AddPersistentListener(view, "HideInventory");
+
+            view.deckManager = GameAssets.DeckManager;
+            view.Set("_mainContainer", main);
+            view.inventoryGridPopulator = grid;
+            view.upgradeConfirmationPanel = ConfirmationPanel(go, false);
+            view.backButton = back;
+            view.playfieldMouseDetector = playfield;
+            return view;
+        }
+
+        private static GameObject InventoryOrbPrefab()
+        {
+            GameObject prefab = GameObject.CreateAsset("InventoryOrb");
+            prefab.AddComponent<RectTransform>();
+            Option(prefab, null, UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE);
+            prefab.GetComponent<UpgradeOption>().Set("_orbImage", Node(prefab, "OrbImage").AddComponent<Image>());
+            return prefab;
+        }
+
+        /// <summary>The tooltips' canvas with its orb, relic and status effect tooltips.</summary>
+        public static void Tooltips()
+        {
+            GameObject go = UiCanvas("TooltipCanvas");
+            TooltipManager manager = go.AddComponent<TooltipManager>();
+            manager.Set("_tooltipPrefab", TooltipPrefab("OrbTooltip"));
+            manager.Set("_tooltipRelicPrefab", TooltipPrefab("RelicTooltip"));
+            manager.Set("_tooltipStatusEffectsPrefab", TooltipPrefab("StatusEffectTooltip"));
+        }
+
+        private static GameObject TooltipPrefab(string name)
+        {
+            GameObject prefab = GameObject.CreateAsset(name);
+            prefab.AddComponent<RectTransform>();
+            Tooltip tooltip = prefab.AddComponent<Tooltip>();
+            tooltip.Set("_titleText", Text(prefab, "Title"));
+            TextMeshProUGUI description = Text(prefab, "Description");
+            description.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+            description.gameObject.AddComponent<I2.Loc.Localize>();
+            tooltip.Set("_descriptionText", description);
+            tooltip.Set("_icon", Node(prefab, "Icon").AddComponent<Image>());
+            GameObject damage = Node(prefab, "Damage");
+            tooltip.Set("_damageDetails", damage);
+            tooltip.Set("_damageText", Text(damage, "DamageText"));
+            tooltip.Set("_critDamageText", Text(damage, "CritText"));
+            return prefab;
+        }
+
+        /// <summary>A grey-out effect that a shop item turns on while it is unaffordable.</summary>
+        public static void Grayscale(GameObject go)
+        {
+            go.AddComponent<UIEffect>().enabled = false;
+        }
+    }
+}
