@@ -10,6 +10,7 @@ using PeglinUI.ShopUI;
 using PixelCrushers.DialogueSystem;
 using Scenarios;
 using Scenarios.Shop;
+using Battle;
 using Battle.PegBehaviour;
 using TMPro;
 using UI;

@@ -11,15 +11,24 @@ namespace Rewired
         private static readonly Dictionary<int, string> _actionNames = new Dictionary<int, string>();
         private static readonly PlayerHelper _players = new PlayerHelper();
 
-        // Input as it was during the last frame (LastHeld, LastPointer) and the one before it
-        // (PrevPointer), taken once a frame: GetAxisPrev and the mouse-move axis read them.
-        internal static HashSet<string> LastHeld = new HashSet<string>();
-        internal static Vector2 LastPointer;
-        internal static Vector2 PrevPointer;
+        // Input as it was during a frame, taken once a frame (before LateUpdate): GetAxisPrev and the
+        // mouse-move axis read the last frame's, which is the snapshot before this frame's once it
+        // is taken.
+        private static HashSet<string> _held = new HashSet<string>();
+        private static HashSet<string> _heldBefore = new HashSet<string>();
+        private static Vector2 _pointer;
+        private static Vector2 _pointerBefore;
+        private static Vector2 _pointerBeforeThat;
+        private static int _snapshotFrame = -1;
+
+        private static bool TakenThisFrame => _snapshotFrame == Time.frameCount;
+        internal static HashSet<string> LastHeld => TakenThisFrame ? _heldBefore : _held;
+        internal static Vector2 LastPointer => TakenThisFrame ? _pointerBefore : _pointer;
+        internal static Vector2 PrevPointer => TakenThisFrame ? _pointerBeforeThat : _pointerBefore;
 
         static ReInput()
         {
-            LastPointer = PrevPointer = HostInput.Pointer;
+            _pointer = _pointerBefore = _pointerBeforeThat = HostInput.Pointer;
             EngineLoop.TweenStep += (dt, unscaledDt) => TakeSnapshot();
             EngineLoop.ResetAll += Reset;
         }
@@ -38,18 +47,23 @@ namespace Rewired
         // Runs once a frame: what is held now becomes "previous" for the next frame.
         private static void TakeSnapshot()
         {
-            PrevPointer = LastPointer;
-            LastHeld = new HashSet<string>(HostInput.Held);
-            LastHeld.UnionWith(HostInput.Pressed);
-            LastPointer = HostInput.Pointer;
+            _pointerBeforeThat = _pointerBefore;
+            _pointerBefore = _pointer;
+            _heldBefore = _held;
+            _held = new HashSet<string>(HostInput.Held);
+            _held.UnionWith(HostInput.Pressed);
+            _pointer = HostInput.Pointer;
+            _snapshotFrame = Time.frameCount;
         }
 
         // Players and last-frame input are state; the registered action names are configuration and stay.
         private static void Reset()
         {
             _players.Clear();
-            LastHeld = new HashSet<string>();
-            PrevPointer = LastPointer = HostInput.Pointer;
+            _held = new HashSet<string>();
+            _heldBefore = new HashSet<string>();
+            _pointer = _pointerBefore = _pointerBeforeThat = HostInput.Pointer;
+            _snapshotFrame = -1;
         }
 
         public sealed class PlayerHelper
