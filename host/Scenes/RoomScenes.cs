@@ -100,8 +100,9 @@ namespace Host
             GameObject panel = RoomParts.Node(canvas, "ShopPanel");
             ShopUIMove shopUI = panel.AddComponent<ShopUIMove>();
             shopUI.animationDuration = 0.5f;
-            GameObject orbs = RoomParts.Node(panel, "Orbs");
-            GameObject relics = RoomParts.Node(panel, "Relics");
+            // The shelves stay out of the sliding panel: their items are set up while it is hidden.
+            GameObject orbs = RoomParts.Node(canvas, "Orbs");
+            GameObject relics = RoomParts.Node(canvas, "Relics");
             RemoveOrbButton remove = RoomParts.Node(panel, "RemoveOrbButton").AddComponent<RemoveOrbButton>();
             remove.gameObject.AddComponent<Image>();
             remove.selectable = remove.gameObject.AddComponent<Button>();
