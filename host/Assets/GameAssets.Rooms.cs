@@ -137,8 +137,10 @@ namespace Host
 
         /// <summary>
         /// The scenario's conversation. Each response calls a handler of the scenario, the dialogue
-        /// interactions asset or the deck view; the orb choices wait until the deck view closes;
-        /// the closing lines call ConversationEnded, as the scene's conversation-end event does.
+        /// interactions asset or the deck view; the orb choices wait until the deck view closes.
+        /// A line the player reads before going on is followed by a response, as the dialogue
+        /// panel's continue button; "Leave" calls ConversationEnded, as the scene's
+        /// conversation-end event does.
         /// </summary>
         private const string WandererConversation = @"{""conversations"":[{""title"":""Scenario/Wanderer"",""entries"":[
 {""id"":0,""actor"":""Wanderer"",""text"":""A hooded wanderer sits by a fire. You have [var=currentHealth]/[var=maxHealth] HP. 'Rest, trade or fight, traveller?'"",""call"":""PopulateDialogueHealthVars"",""links"":[1,2,3,4,5,6,7]},
@@ -148,13 +150,15 @@ namespace Host
 {""id"":4,""actor"":""Player"",""text"":""Give up an orb"",""call"":""ChooseOrbForRemoval"",""waitFor"":""MenuClosed"",""links"":[11,15]},
 {""id"":5,""actor"":""Player"",""text"":""Ask for an orb to be sharpened"",""call"":""ChooseOrbForUpgrade"",""waitFor"":""MenuClosed"",""links"":[12,15]},
 {""id"":6,""actor"":""Player"",""text"":""Ask for an orb to be copied"",""call"":""ChooseOrbForDuplication"",""waitFor"":""MenuClosed"",""links"":[13,15]},
-{""id"":7,""actor"":""Player"",""text"":""Draw your weapon"",""call"":""LoadRandomBattle"",""links"":[14]},
-{""id"":10,""actor"":""Wanderer"",""text"":""'Brave feet. Take this.'"",""call"":""OfferCommonRelic"",""links"":[20]},
-{""id"":11,""actor"":""Wanderer"",""text"":""'[var=chosenOrb] will serve me well.'"",""condition"":""chosenOrb ~= nil"",""links"":[20]},
-{""id"":12,""actor"":""Wanderer"",""text"":""'There: [var=upgradedOrb].'"",""condition"":""chosenOrb ~= nil"",""links"":[20]},
-{""id"":13,""actor"":""Wanderer"",""text"":""'Now you have two of [var=chosenOrb].'"",""condition"":""chosenOrb ~= nil"",""links"":[20]},
-{""id"":14,""actor"":""Wanderer"",""text"":""'So be it!'""},
-{""id"":15,""actor"":""Wanderer"",""text"":""'Keep your orbs, then.'"",""condition"":""chosenOrb == nil"",""links"":[20]},
-{""id"":20,""actor"":""Wanderer"",""text"":""'Safe travels.'"",""call"":""ConversationEnded""}]}]}";
+{""id"":7,""actor"":""Player"",""text"":""Draw your weapon"",""links"":[14]},
+{""id"":10,""actor"":""Wanderer"",""text"":""'Brave feet. Take this, and safe travels.'"",""call"":""OfferCommonRelic"",""links"":[21]},
+{""id"":11,""actor"":""Wanderer"",""text"":""'[var=chosenOrb] will serve me well. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
+{""id"":12,""actor"":""Wanderer"",""text"":""'There: [var=upgradedOrb]. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
+{""id"":13,""actor"":""Wanderer"",""text"":""'Now you have two of [var=chosenOrb]. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
+{""id"":14,""actor"":""Wanderer"",""text"":""'So be it!'"",""links"":[22]},
+{""id"":15,""actor"":""Wanderer"",""text"":""'Keep your orbs, then. Safe travels.'"",""condition"":""chosenOrb == nil"",""links"":[21]},
+{""id"":20,""actor"":""Wanderer"",""text"":""'Feeling better? Safe travels.'"",""links"":[21]},
+{""id"":21,""actor"":""Player"",""text"":""Leave"",""call"":""ConversationEnded""},
+{""id"":22,""actor"":""Player"",""text"":""Fight"",""call"":""LoadRandomBattle""}]}]}";
     }
 }
