@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Currency;
 using Host;
 using TMPro;
@@ -100,6 +101,139 @@ namespace Tests
             SceneManager.LoadScene("ShopScenario");
             Run("wait 0.1");
             Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
+        }
+    
+        [Fact]
+        public void ConversationHealsOnAChoiceThenItsEndStartsNavigation()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            GameAssets.PlayerHealth.Set(80f);
+            string output = Run("wait 1");
+            Assert.Contains("say Wanderer: A hooded wanderer sits by a fire. You have 80/100 HP.", output);
+            Assert.Contains("  1. Rest by the fire (heal 10)", output);
+
+            output = Run("choose 1");
+            Assert.Equal(90f, GameAssets.PlayerHealth.Value);
+            Assert.Equal("90/100", GameHost.FindAny("HealthText").GetComponent<TMP_Text>().text);
+            Assert.Contains("say Wanderer: 'Feeling better? Safe travels.'\n  1. Leave", output);
+
+            Run("choose 1", "wait 2", "aim 8 -6", "click PlayfieldMouseDetector");
+            Assert.Contains("scene ForestMap", Run("wait 3"));
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
+        }
+
+        [Fact]
+        public void HealingStopsAtMaxHealthAndTheBrewRaisesBoth()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            Run("wait 1", "choose 1");
+            Assert.Equal(100f, GameAssets.PlayerHealth.Value);
+
+            SceneManager.LoadScene("TextScenario");
+            Run("wait 1", "choose 2");
+            Assert.Equal(105f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(105f, GameAssets.PlayerHealth.Value);
+        }
+
+        [Fact]
+        public void TheCoalsHurtAndTheRelicOfferedIsTakenBeforeNavigationStarts()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            Run("wait 1", "choose 3", "choose 1", "wait 2");
+            Assert.Equal(90f, GameAssets.PlayerHealth.Value);
+            // The relic offer is still open, so leaving waits for it.
+            Assert.False(GameHost.FindAny("NavController").activeSelf);
+
+            Relic offered = GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic;
+            Assert.Equal(RelicRarity.COMMON, offered.globalRarity);
+            Run("click RelicChoice1", "click ConfirmButton", "wait 2");
+            Assert.Equal(new[] { offered }, _relicsAdded);
+            Assert.True(GameHost.FindAny("NavController").activeSelf);
+        }
+
+        [Theory]
+        [InlineData(4, "'Stone (Lvl 1) will serve me well. Safe travels.'", -1)]
+        [InlineData(6, "'Now you have two of Stone (Lvl 1). Safe travels.'", 1)]
+        public void TheChosenOrbIsRemovedOrDuplicated(int response, string line, int change)
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            int stones = DeckManager.completeDeck.FindAll(o => o.name.StartsWith("Stone")).Count;
+            string output = Run("wait 1", "choose " + response, "click InventoryOrb(Clone)", "click ConfirmButton");
+            Assert.Contains("say Wanderer: " + line, output);
+            Assert.Equal(stones + change, DeckManager.completeDeck.FindAll(o => o.name.StartsWith("Stone")).Count);
+        }
+
+        [Fact]
+        public void UpgradeOffersOnlyUpgradeableOrbsAndClosingTheDeckChoosesNothing()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            string output = Run("wait 1", "choose 5", "click InventoryOrb(Clone)", "click ConfirmButton");
+            Assert.Contains("say Wanderer: 'There: Dagger (Lvl 2). Safe travels.'", output);
+            Assert.Contains(DeckManager.completeDeck, o => o.name.StartsWith("Dagger-Lvl2"));
+
+            SceneManager.LoadScene("TextScenario");
+            var deck = new List<GameObject>(DeckManager.completeDeck);
+            output = Run("wait 1", "choose 6", "click BackButton");
+            Assert.Contains("say Wanderer: 'Keep your orbs, then. Safe travels.'", output);
+            Assert.Equal(deck, DeckManager.completeDeck);
+        }
+
+        [Fact]
+        public void FightWithNoMapToStartItFallsBackToNavigation()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            Assert.Contains("say Wanderer: 'So be it!'\n  1. Fight", Run("wait 1", "choose 7"));
+            Run("choose 1", "wait 2");
+            Assert.Equal("scene TextScenario\n", Run("scene"));
+            Assert.True(GameHost.FindAny("NavController").activeSelf);
+        }
+
+        [Fact]
+        public void DyingInTheScenarioEndsTheRun()
+        {
+            Enter("TextScenario", () => GameAssets.Scenario);
+            SaveManager.SaveRun();
+            GameAssets.PlayerHealth.Set(5f);
+            Run("wait 1", "choose 3");
+
+            Assert.True(GameHost.FindAny("GameOver").activeSelf);
+            Assert.False(GameHost.FindAny("TextAnimatorCanvas").activeSelf);
+            Assert.False(File.Exists(Path.Combine(DataPath, "save_run.json")));
+            Assert.Contains("scene LoseScene", Run("wait 3"));
+        }
+
+        [Fact]
+        public void MinigameShotWinsTheSlotsRewardThenTheNextNodeIsChosen()
+        {
+            Enter("PegMinigame", () => GameAssets.OrbMinigame);
+            int deckSize = DeckManager.completeDeck.Count;
+            // Aimed left, the shot falls into the left slot.
+            Run("wait 1", "aim -8 -6", "click PlayfieldMouseDetector", "wait 3");
+            var reward = (Peglin.PegMinigame.OrbReward)GameAssets.OrbMinigame.Rewards[0];
+            Assert.True(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
+            Assert.Equal(reward.Orb.GetComponent<Battle.Attacks.Attack>().GetNameWithLevel(),
+                GameHost.FindAny("DetailsName").GetComponent<TMP_Text>().text);
+
+            Run("click ConfirmButton", "wait 1");
+            Assert.Equal(deckSize + 1, DeckManager.completeDeck.Count);
+            Assert.StartsWith(reward.Orb.name, DeckManager.completeDeck[DeckManager.completeDeck.Count - 1].name);
+
+            Run("aim 8 -6", "click PlayfieldMouseDetector");
+            Assert.Contains("scene ForestMap", Run("wait 3"));
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
+        }
+
+        [Fact]
+        public void SkippingTheRelicMinigamesRewardGrantsNothing()
+        {
+            Enter("PegMinigame", () => GameAssets.RelicMinigame);
+            Run("wait 1", "aim 8 -6", "click PlayfieldMouseDetector", "wait 3");
+            var reward = (Peglin.PegMinigame.RelicReward)GameAssets.RelicMinigame.Rewards[2];
+            Assert.Equal(reward.Relic.englishDisplayName, GameHost.FindAny("DetailsName").GetComponent<TMP_Text>().text);
+
+            Run("click SkipButton", "wait 1");
+            Assert.Empty(_relicsAdded);
+            Assert.False(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
         }
     }
 }

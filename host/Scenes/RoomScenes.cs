@@ -121,7 +121,6 @@ namespace Host
             Image curtain = RoomParts.Curtain(canvas, "Curtain", true);
 
             GameObject managers = new GameObject("ShopManager");
-            managers.SetActive(false);
             ShopScenarioController scenario = managers.AddComponent<ShopScenarioController>();
             scenario.curtain = curtain;
             scenario.shopUI = panel;
@@ -142,7 +141,6 @@ namespace Host
             shop.relicManager = GameAssets.RelicManager;
             shop.deckManager = GameAssets.DeckManager;
             exit.onClick.AddPersistentListener(shop, "CloseStore");
-            managers.SetActive(true);
             RoomParts.Tooltips();
         }
 
@@ -207,7 +205,6 @@ namespace Host
 
             Image curtain = RoomParts.Curtain(canvas, "Curtain", true);
             GameObject go = new GameObject("DialogueSystemScenario");
-            go.SetActive(false);
             DialogueSystemScenario scenario = go.AddComponent<DialogueSystemScenario>();
             scenario.debugMapData = GameAssets.Scenario;
             scenario.debugPegboardFrame = GameAssets.PegboardFrame;
@@ -220,7 +217,6 @@ namespace Host
             scenario.mainTextAnimatorCanvas = textCanvas.GetComponent<CanvasGroup>();
             scenario.textScenarioInteractions = interactions;
             scenario.relicManager = GameAssets.RelicManager;
-            go.SetActive(true);
         }
 
         /// <summary>
@@ -247,7 +243,6 @@ namespace Host
             slot.AddComponent<FadeInOut>();
 
             GameObject go = new GameObject("PegMinigameManager");
-            go.SetActive(false);
             PegMinigameManager manager = go.AddComponent<PegMinigameManager>();
             manager.Set("_mapDataDebug", GameAssets.OrbMinigame);
             manager.Set("_dynamicSlotPrefab", slot);
@@ -258,7 +253,6 @@ namespace Host
             manager.Set("_fullCurtain", curtain);
             manager.Set("_predictionManager", Object.FindObjectOfType<PredictionManager>());
             manager.Set("_playfieldMouseDetection", playfield.gameObject);
-            go.SetActive(true);
             RoomParts.Tooltips();
         }
 
