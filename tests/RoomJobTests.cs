@@ -76,6 +76,8 @@ namespace Tests
             Run("click Orbs/ShopItem(Clone)/BuyButton", "click ConfirmButton");
             Assert.Equal(150 - price, CurrencyManager.Instance.GoldAmount);
             Assert.Equal(deckSize + 1, DeckManager.completeDeck.Count);
+            Run("wait 2");
+            Assert.Equal((150 - price).ToString(), GameHost.FindAny("PlayerGold").GetComponent<TMP_Text>().text);
 
             // Removing an orb costs 50, then 10 more for each orb removed before.
             Assert.Equal("50", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);

@@ -254,6 +254,32 @@ namespace Host
             return prefab;
         }
 
+        /// <summary>
+        /// The player's info bar: the gold (a change floats beside it, then is counted in), the
+        /// floor and the map's title.
+        /// </summary>
+        public static void PlayerInfo()
+        {
+            GameObject go = UiCanvas("PlayerInfoCanvas");
+            PlayerInfoUI info = go.AddComponent<PlayerInfoUI>();
+            info.goldText = Text(go, "PlayerGold");
+            info.goldChangeText = Text(go, "PlayerGoldChange");
+            info.goldChangeText.gameObject.SetActive(false);
+            info.floorText = Text(go, "FloorText");
+            info.cruciballText = Text(go, "CruciballText");
+            info.mapTitle = Node(go, "MapTitle");
+            info.mapTitle.SetActive(false);
+            info.mapTitleText = Text(info.mapTitle, "MapTitleText");
+        }
+
+        /// <summary>The button that opens and closes the deck view.</summary>
+        public static void DeckButton(GameObject canvas, InventoryViewController view)
+        {
+            Button button = Node(canvas, "DeckButton").AddComponent<Button>();
+            button.gameObject.AddComponent<Image>();
+            button.onClick.AddPersistentListener(view, "DeckButtonPressed");
+        }
+
         /// <summary>A grey-out effect that a shop item turns on while it is unaffordable.</summary>
         public static void Grayscale(GameObject go)
         {

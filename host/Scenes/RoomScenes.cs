@@ -117,7 +117,7 @@ namespace Host
             previewItem.spriteChild.gameObject.AddComponent<SpriteRenderer>();
 
             UpgradeConfirmationPanel confirmation = RoomParts.ConfirmationPanel(canvas, false);
-            RoomParts.InventoryView(canvas, playfield.gameObject);
+            RoomParts.DeckButton(canvas, RoomParts.InventoryView(canvas, playfield.gameObject));
             Image curtain = RoomParts.Curtain(canvas, "Curtain", true);
 
             GameObject managers = new GameObject("ShopManager");
@@ -184,6 +184,7 @@ namespace Host
             interactions.upgradeConfirmationPanel = RoomParts.ConfirmationPanel(interactionsObject, false);
 
             InventoryViewController inventory = RoomParts.InventoryView(canvas, playfield.gameObject);
+            RoomParts.DeckButton(canvas, inventory);
 
             GameObject healthBar = RoomParts.Node(canvas, "PlayerHealthBar");
             UpdateSlider slider = healthBar.AddComponent<UpdateSlider>();
@@ -257,14 +258,16 @@ namespace Host
         }
 
         /// <summary>
-        /// What every room has: the camera, the input system, the aim preview, and, when the room is
-        /// opened on its own with no run, the debug deck (as the editor leaves one).
+        /// What every room has: the camera, the input system, the aim preview, the player's info
+        /// bar, and, when the room is opened on its own with no run, the debug deck (as the editor
+        /// leaves one).
         /// </summary>
         private static void StartRoom()
         {
             RoomParts.MainCamera();
             RoomParts.InputSystem();
             RoomParts.PredictionManager();
+            RoomParts.PlayerInfo();
             if (DeckManager.completeDeck == null)
             {
                 GameAssets.DeckManager.SafeDebugInstantiateDeck(Peglin.ClassSystem.Class.Peglin);
