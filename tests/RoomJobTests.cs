@@ -34,6 +34,7 @@ namespace Tests
             StaticGameData.currentNode = node;
             StaticGameData.dataToLoad = data();
             StaticGameData.activeMapScene = HostScenes.ForestMap;
+            StaticGameData.chosenNextNodeIndex = -1;
             CurrencyManager.Instance.AddGold(gold);
             SceneManager.LoadScene(scene);
             Run("wait 0.1");
@@ -51,7 +52,6 @@ namespace Tests
         public void TreasureChestOffersARelicThenTheShotPicksTheNextNode()
         {
             Enter("Treasure", () => GameAssets.Treasure);
-            StaticGameData.chosenNextNodeIndex = -1;
             Run("wait 1", "click Chest", "wait 1", "click RelicChoice1");
             Relic offered = GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic;
             Run("click ConfirmButton", "wait 3");
@@ -60,6 +60,26 @@ namespace Tests
             string output = Run("aim 8 -6", "click PlayfieldMouseDetector", "wait 3");
             Assert.Equal(StaticGameData.currentNode.ChildNodes.Length - 1, StaticGameData.chosenNextNodeIndex);
             Assert.Contains("scene ForestMap", output);
+        }
+
+        [Theory]
+        [InlineData(0f, RelicRarity.COMMON)]
+        [InlineData(1f, RelicRarity.RARE)]
+        public void TheChestsRelicIsRareByTheRoomsChance(float rareChance, RelicRarity rarity)
+        {
+            Enter("Treasure", () => { GameAssets.Treasure.rareChance = rareChance; return GameAssets.Treasure; });
+            Run("wait 1", "click Chest", "wait 1");
+            Assert.Equal(rarity, GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic.globalRarity);
+        }
+
+        [Fact]
+        public void SkippingTheChestTakesNoRelicAndGoesStraightToNavigation()
+        {
+            Enter("Treasure", () => GameAssets.Treasure);
+            Run("wait 1", "click SkipButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
+            Assert.Contains("scene ForestMap", Run("wait 3"));
+            Assert.Equal(0, StaticGameData.chosenNextNodeIndex);
+            Assert.Empty(_relicsAdded);
         }
 
         [Fact]
