@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.IO;
 using Currency;
 using Host;
-using TMPro;
-using UnityEngine.UI;
 using Relics;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Worldmap;
 using Xunit;
 
@@ -124,7 +124,7 @@ namespace Tests
             Run("wait 0.1");
             Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
         }
-    
+
         [Fact]
         public void ConversationHealsOnAChoiceThenItsEndStartsNavigation()
         {
@@ -189,7 +189,9 @@ namespace Tests
         public void UpgradeOffersOnlyUpgradeableOrbsAndClosingTheDeckChoosesNothing()
         {
             Enter("TextScenario", () => GameAssets.Scenario);
-            string output = Run("wait 1", "choose 5", "click InventoryOrb(Clone)", "click ConfirmButton");
+            Run("wait 1", "choose 5");
+            Assert.Equal(1, GameHost.FindAny("InventoryGrid").transform.childCount);
+            string output = Run("click InventoryOrb(Clone)", "click ConfirmButton");
             Assert.Contains("say Wanderer: 'There: Dagger (Lvl 2). Safe travels.'", output);
             Assert.Contains(DeckManager.completeDeck, o => o.name.StartsWith("Dagger-Lvl2"));
 
