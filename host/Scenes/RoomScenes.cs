@@ -1,6 +1,7 @@
 // The rooms: treasure, shop, dialogue scenario and peg minigame, each built as its scene file holds
 // it (blank art) and each ending in the navigation board (RoomParts).
-using Data.Scenarios;
+using Battle;
+using Battle.PegBehaviour;
 using LORVENEX.Scenarios;
 using Peglin;
 using Peglin.PegMinigame;
@@ -10,8 +11,6 @@ using PeglinUI.ShopUI;
 using PixelCrushers.DialogueSystem;
 using Scenarios;
 using Scenarios.Shop;
-using Battle;
-using Battle.PegBehaviour;
 using TMPro;
 using UI;
 using UnityEngine;
@@ -74,8 +73,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The shop panel (orbs above, relics below, the remove-orb button and the exit button), the
-        /// item preview, the deck view for removal, the confirmation panel, and the navigation
+        /// The shelves of orbs and relics, the sliding panel with the remove-orb and exit buttons,
+        /// the item preview, the deck view for removal, the confirmation panel, and the navigation
         /// board with the blocks that stand for the unsold items.
         /// </summary>
         private static void BuildShop()
@@ -103,11 +102,13 @@ namespace Host
             // The shelves stay out of the sliding panel: their items are set up while it is hidden.
             GameObject orbs = RoomParts.Node(canvas, "Orbs");
             GameObject relics = RoomParts.Node(canvas, "Relics");
-            RemoveOrbButton remove = RoomParts.Node(panel, "RemoveOrbButton").AddComponent<RemoveOrbButton>();
-            remove.gameObject.AddComponent<Image>();
-            remove.selectable = remove.gameObject.AddComponent<Button>();
-            remove.Set("_costText", RoomParts.Text(remove.gameObject, "RemoveCost"));
-            remove.selectable.GetComponent<Button>().onClick.AddPersistentListener(remove, "RequestRemoval");
+            GameObject removeObject = RoomParts.Node(panel, "RemoveOrbButton");
+            removeObject.AddComponent<Image>();
+            Button removeButton = removeObject.AddComponent<Button>();
+            RemoveOrbButton remove = removeObject.AddComponent<RemoveOrbButton>();
+            remove.selectable = removeButton;
+            remove.Set("_costText", RoomParts.Text(removeObject, "RemoveCost"));
+            removeButton.onClick.AddPersistentListener(remove, "RequestRemoval");
             Button exit = RoomParts.Node(panel, "ExitButton").AddComponent<Button>();
             exit.gameObject.AddComponent<Image>();
 
@@ -227,7 +228,7 @@ namespace Host
         /// </summary>
         private static void BuildPegMinigame()
         {
-            StartRoom();
+            PredictionManager prediction = StartRoom();
             GameObject canvas = RoomParts.UiCanvas("MinigameCanvas");
             PlayfieldMouseDetector playfield = RoomParts.Playfield(canvas);
             UpgradeConfirmationPanel confirmation = RoomParts.ConfirmationPanel(canvas, true);
@@ -252,7 +253,7 @@ namespace Host
             manager.Set("_ballStartTransform", start.transform);
             manager.Set("_upgradeConfirmationPanel", confirmation);
             manager.Set("_fullCurtain", curtain);
-            manager.Set("_predictionManager", Object.FindObjectOfType<PredictionManager>());
+            manager.Set("_predictionManager", prediction);
             manager.Set("_playfieldMouseDetection", playfield.gameObject);
             RoomParts.Tooltips();
         }
@@ -262,16 +263,17 @@ namespace Host
         /// bar, and, when the room is opened on its own with no run, the debug deck (as the editor
         /// leaves one).
         /// </summary>
-        private static void StartRoom()
+        private static PredictionManager StartRoom()
         {
             RoomParts.MainCamera();
             RoomParts.InputSystem();
-            RoomParts.PredictionManager();
+            PredictionManager prediction = RoomParts.PredictionManager();
             RoomParts.PlayerInfo();
             if (DeckManager.completeDeck == null)
             {
                 GameAssets.DeckManager.SafeDebugInstantiateDeck(Peglin.ClassSystem.Class.Peglin);
             }
+            return prediction;
         }
 
         /// <summary>The navigation board's pegs, placed in the scene.</summary>
