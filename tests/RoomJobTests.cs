@@ -115,14 +115,15 @@ namespace Tests
             Assert.Equal(40, CurrencyManager.Instance.GoldAmount);
             Assert.Empty(_relicsAdded);
 
+            // The next shop asks 60 for a removal.
+            SceneManager.LoadScene("ShopScenario");
+            Run("wait 1");
+            Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
+
             // Closing the shop leads to the navigation shot, which picks the left child.
-            Run("click CloseButton", "click ExitButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
+            Run("click ExitButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
             Assert.Contains("scene ForestMap", Run("wait 3"));
             Assert.Equal(0, StaticGameData.chosenNextNodeIndex);
-
-            SceneManager.LoadScene("ShopScenario");
-            Run("wait 0.1");
-            Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
         }
 
         [Fact]
@@ -223,7 +224,10 @@ namespace Tests
             Assert.True(GameHost.FindAny("GameOver").activeSelf);
             Assert.False(GameHost.FindAny("TextAnimatorCanvas").activeSelf);
             Assert.False(File.Exists(Path.Combine(DataPath, "save_run.json")));
-            Assert.Contains("scene LoseScene", Run("wait 3"));
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+            Run("wait 3");
+            Assert.Equal("LoseScene", loaded[0]);
         }
 
         [Fact]
