@@ -70,6 +70,7 @@ namespace Host
             controller.chestOpenSound = new AudioClip { name = "ChestOpen" };
             controller.bonusChestSound = new AudioClip { name = "BonusChest" };
             RoomParts.Curtain(canvas, "Curtain", true);
+            HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
 
         /// <summary>
@@ -143,6 +144,7 @@ namespace Host
             shop.deckManager = GameAssets.DeckManager;
             exit.onClick.AddPersistentListener(shop, "CloseStore");
             RoomParts.Tooltips();
+            HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
 
         /// <summary>
@@ -219,6 +221,7 @@ namespace Host
             scenario.mainTextAnimatorCanvas = textCanvas.GetComponent<CanvasGroup>();
             scenario.textScenarioInteractions = interactions;
             scenario.relicManager = GameAssets.RelicManager;
+            HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
 
         /// <summary>
@@ -256,6 +259,7 @@ namespace Host
             manager.Set("_predictionManager", prediction);
             manager.Set("_playfieldMouseDetection", playfield.gameObject);
             RoomParts.Tooltips();
+            HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
 
         /// <summary>
