@@ -47,7 +47,7 @@ namespace Tests
         {
             string output = StartRun(14);
 
-            Assert.Contains("scene RunStart", output);
+            Assert.Contains("scene " + HostScenes.RunStart, output);
             // Level 14 lowers max health by a fifth; levels 1 and 11 add a stone and the cursed orb.
             Assert.Equal(80f, GameAssets.PlayerMaxHealth.Value);
             Assert.Equal(80f, GameAssets.PlayerHealth.Value);

@@ -7,7 +7,8 @@ namespace Host
 {
     public static partial class HostScenes
     {
-        public const string RunStart = "PostMainMenu"; // the name the time-scale manager knows the run start by
+        // The run start bears the name that the time-scale manager knows it by.
+        public const string RunStart = "PostMainMenu";
         public const string ForestMap = "ForestMap";
         public const string CastleMap = "CastleMap";
 
