@@ -3,6 +3,7 @@ using System.IO;
 using Host;
 using Peglin.ClassSystem;
 using Saving;
+using Worldmap;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -157,6 +158,23 @@ namespace Tests
             Assert.Contains("Speakers.Music: [menu_theme]", Run("show Speakers"));
             StartRun();
             Assert.Contains("Speakers.Music: [forest_map_theme]", Run("show Speakers"));
+        }
+
+        [Fact]
+        public void LeavingTheShopPlaysItsJingle()
+        {
+            Host.Boot("Init");
+            MapNode node = new GameObject("CurrentNode").AddComponent<MapNode>();
+            node.ChildNodes = new[] { new GameObject("LeftNode").AddComponent<MapNode>(), new GameObject("RightNode").AddComponent<MapNode>() };
+            foreach (MapNode n in new[] { node, node.ChildNodes[0], node.ChildNodes[1] }) UnityEngine.Object.DontDestroyOnLoad(n.gameObject);
+            StaticGameData.currentNode = node;
+            StaticGameData.dataToLoad = GameAssets.Shop;
+            SceneManager.LoadScene("ShopScenario");
+            Assert.Contains("Speakers.Music: [room_theme]", Run("wait 1", "show Speakers"));
+
+            string output = Run("click ExitButton", "wait 1", "show Speakers");
+            Assert.Contains("Speakers.Heard: [shop_exit_jingle]", output);
+            Assert.Contains("Speakers.Music: [room_theme]", output);
         }
 
         [Fact]
