@@ -51,6 +51,21 @@ namespace Host
         }
 
         /// <summary>
+        /// What the battle holds around its own content: the persistent parts (with the battle's
+        /// music), the tutorial window, the peg sounds on the battle object, the achievement
+        /// checkers and the boss's unlocks, and the game-over music on the player's game-over screen.
+        /// </summary>
+        public static PauseMenu BattleParts(BattleController battle, GameObject gameOver, GameObject bossPrefab)
+        {
+            PauseMenu menu = PersistentUI(GameAssets.Shared.BattleMusic, true);
+            Tutorial();
+            PegAudio(battle.gameObject);
+            Achievements(bossPrefab);
+            if (gameOver != null) gameOver.AddComponent<ChangeMusicOnEnable>().gameOverTrack = GameAssets.Shared.GameOverMusic;
+            return menu;
+        }
+
+        /// <summary>
         /// What the title screen holds around its own menus: the music controller with the menu's
         /// music, the options (the pause menu as a sub-menu), the how-to-play pages and the debug
         /// helpers.
@@ -240,21 +255,17 @@ namespace Host
         }
 
         /// <summary>
-        /// The battle's achievement checkers: the peg count of one shot, and the unlocks that the
-        /// enemy prefabs carry (a named enemy dying, a boss dying on the first turn, winning the
-        /// boss's battle).
+        /// The battle's achievement checker of the pegs hit in one shot, and the boss prefab's
+        /// unlocks (added once to the prefab of this boot): the slime boss's achievement when its
+        /// battle is won, the forest's boss achievement when it dies, and the first-turn kill.
         /// </summary>
-        public static void Achievements(GameObject namedEnemyPrefab, AchievementData.AchievementId namedEnemyAchievement, GameObject bossPrefab,
-            AchievementData.AchievementId bossWinAchievement)
+        public static void Achievements(GameObject bossPrefab)
         {
             new GameObject("PegCountAchievementChecker").AddComponent<PegCountAchievementChecker>();
-            if (namedEnemyPrefab != null && namedEnemyPrefab.GetComponent<UnlockAchievementOnThisEnemyDying>() == null)
-                namedEnemyPrefab.AddComponent<UnlockAchievementOnThisEnemyDying>().AchToUnlock = namedEnemyAchievement;
-            if (bossPrefab != null && bossPrefab.GetComponent<UnlockAchievementOnFirstTurnDeath>() == null)
-            {
-                bossPrefab.AddComponent<UnlockAchievementOnFirstTurnDeath>();
-                bossPrefab.AddComponent<SpawnAchievementUnlockerForBattleEnd>().AchievementToUnlock = bossWinAchievement;
-            }
+            if (bossPrefab == null || bossPrefab.GetComponent<UnlockAchievementOnFirstTurnDeath>() != null) return;
+            bossPrefab.AddComponent<SpawnAchievementUnlockerForBattleEnd>().AchievementToUnlock = AchievementData.AchievementId.DEFEAT_SLIME_BOSS;
+            bossPrefab.AddComponent<UnlockAchievementOnThisEnemyDying>().AchToUnlock = AchievementData.AchievementId.DEFEAT_FOREST_BOSS3;
+            bossPrefab.AddComponent<UnlockAchievementOnFirstTurnDeath>();
         }
 
         /// <summary>
