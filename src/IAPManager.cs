@@ -8,11 +8,22 @@ public class IAPManager : MonoBehaviour, IStoreListener
 
 	public static bool IsFullGameLocked => PlatformRequiresIAPUnlock && !FullGamePurchased;
 	
+	private const string FULL_GAME_PRODUCT_ID = "peglin_full_game";
+
 	private IStoreController _storeController;
 
 	private void Awake()
 	{
 		PlatformRequiresIAPUnlock = Application.isMobilePlatform || Application.platform == RuntimePlatform.WebGLPlayer;
+		// This object is the store's listener: where the unlock is needed, the store is started with the full game product.
+		if (PlatformRequiresIAPUnlock)
+			UnityPurchasing.Initialize(this, ConfigurationBuilder.Instance(StandardPurchasingModule.Instance()).AddProduct(FULL_GAME_PRODUCT_ID, ProductType.NonConsumable));
+	}
+
+	/// <summary>The full-game unlock button's click: the store answers through ProcessPurchase or OnPurchaseFailed.</summary>
+	public void PurchaseFullGame()
+	{
+		_storeController?.InitiatePurchase(FULL_GAME_PRODUCT_ID);
 	}
 
 	public void OnInitializeFailed(InitializationFailureReason error)
@@ -55,7 +66,7 @@ public class IAPManager : MonoBehaviour, IStoreListener
 		_storeController = controller;
 		if (PlatformRequiresIAPUnlock)
 		{
-			FullGamePurchased = controller.products.WithID("peglin_full_game")?.hasReceipt ?? false;
+			FullGamePurchased = controller.products.WithID(FULL_GAME_PRODUCT_ID)?.hasReceipt ?? false;
 			Debug.Log("Store Initialized. Full Game Purchase Owned? " + FullGamePurchased);
 		}
 	}

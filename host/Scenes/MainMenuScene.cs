@@ -1,10 +1,295 @@
-// The main menu scene (title, class select, difficulty, loadout, purchase gate, demo mode).
+// The main menu scene (title, class select, difficulty, loadout, purchase gate, demo mode), built
+// as its scene file holds it: the title canvas, the run configuration canvas (character select with
+// the difficulty wheel, and the loadout screens), the class characters in the world, the input
+// system, the store and demo managers, the tooltips and the notice panel.
+using E;
+using PeglinUI;
+using PeglinUI.ControllerSupport;
+using PeglinUI.LoadoutManager;
+using PeglinUI.MainMenu;
+using PeglinUI.MainMenu.Cruciball;
+using Rewired.Integration.UnityUI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
 namespace Host
 {
     public static partial class HostScenes
     {
         private static void BuildMainMenu()
         {
+            GameAssets.LoadMenuTerms();
+
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
+            GameObject input = new GameObject("InputSystem") { tag = "InputSystem" };
+            input.AddComponent<RewiredEventSystem>();
+            input.AddComponent<ControllerMenuHookup>();
+            IAPManager iap = new GameObject("IAPManager").AddComponent<IAPManager>();
+            new GameObject("ReleaseDemoManager").AddComponent<ReleaseDemoManager>();
+            MenuTooltips();
+            MenuModalPanel();
+
+            GameObject particles = new GameObject("CruciballParticles");
+            particles.AddComponent<ParticleSystem>();
+            particles.AddComponent<ParticleSystemRenderer>();
+            CruciballParticleToggle particleToggle = particles.AddComponent<CruciballParticleToggle>();
+
+            // The class characters stand in the world below the title, where the camera moves to.
+            GameObject characterRow = new GameObject("CharacterSelect");
+            characterRow.transform.position = new Vector3(-4.5f, 1f, 0f);
+            CharacterSelectController characters = characterRow.AddComponent<CharacterSelectController>();
+            characters.characterSelectPrefabs = GameAssets.ClassCharacters();
+
+            // The run configuration canvas first, so the title's references to it exist.
+            GameObject runConfig = new GameObject("RunConfigCanvas");
+            runConfig.SetActive(false);
+            runConfig.AddComponent<Canvas>();
+            CanvasGroup runConfigGroup = runConfig.AddComponent<CanvasGroup>();
+            LoadoutManager loadout = runConfig.AddComponent<LoadoutManager>();
+
+            GameObject title = new GameObject("TitleCanvas");
+            title.AddComponent<Canvas>();
+            CanvasGroup titleGroup = title.AddComponent<CanvasGroup>();
+            GameObject fadeCanvas = new GameObject("FadeCanvas");
+            fadeCanvas.AddComponent<Canvas>();
+            Image fadePanel = GameAssets.UiImage(fadeCanvas, "FadePanel");
+            fadePanel.color = new Color(0f, 0f, 0f, 0f);
+            fadePanel.gameObject.SetActive(false);
+
+            Button play = MenuButton(title, "PlayButton", "Play", 0f, 0f);
+            play.gameObject.AddComponent<E.DOTweenSinWaveText>();
+            play.gameObject.AddComponent<EnsureButtonSelectable>();
+            PlayButton playButton = play.gameObject.AddComponent<PlayButton>();
+            play.onClick.AddPersistentListener(playButton, "MovetoCharacterSelect");
+            Button continueButton = MenuButton(title, "ContinueButton", "Continue", 0f, -1f);
+            continueButton.onClick.AddPersistentListener(playButton, "ContinueClicked");
+            playButton.fade = true;
+            playButton.fadePanel = fadePanel;
+            playButton.LoadMap = GameAssets.LoadMapData;
+            playButton._mainCanvasGroup = titleGroup;
+            playButton._characterSelectGroup = runConfigGroup;
+            playButton.continueButton = continueButton;
+            playButton.CruciballParticleSystem = particleToggle;
+
+            Button unlock = MenuButton(title, "UnlockFullGameButton", "Unlock the full game", 0f, -2f);
+            unlock.onClick.AddPersistentListener(iap, "PurchaseFullGame");
+            MainMenuIAPButtonController iapButtons = title.AddComponent<MainMenuIAPButtonController>();
+            iapButtons.FullGameUnlockButton = unlock;
+            iapButtons.RestorePurchasesButton = MenuButton(title, "RestorePurchasesButton", "Restore purchases", 0f, -3f);
+
+            CharacterSelectPanel(runConfig, characters, particleToggle, playButton, loadout);
+            LoadoutScreens(runConfig, loadout, characters, particleToggle);
+        }
+
+        /// <summary>
+        /// The character select: the arrows, the class's texts, the difficulty wheel and its toggle,
+        /// the custom loadout button and its warning, start and back.
+        /// </summary>
+        private static void CharacterSelectPanel(GameObject runConfig, CharacterSelectController characters,
+            CruciballParticleToggle particleToggle, PlayButton playButton, LoadoutManager loadout)
+        {
+            GameObject panel = GameAssets.UiChild(runConfig, "CharacterSelectPanel");
+            panel.AddComponent<CanvasGroup>();
+            characters.leftArrow = MenuButton(panel, "LeftArrow", "<", -3f, 0f);
+            characters.leftArrow.onClick.AddPersistentListener(characters, "ScrollClassLeft");
+            characters.rightArrow = MenuButton(panel, "RightArrow", ">", 3f, 0f);
+            characters.rightArrow.onClick.AddPersistentListener(characters, "ScrollClassRight");
+
+            GameObject info = GameAssets.UiChild(panel, "ClassInfo");
+            UpdateCharacterInfo classInfo = info.AddComponent<UpdateCharacterInfo>();
+            classInfo.characterSelectController = characters;
+            classInfo.classNameText = GameAssets.UiText(info, "ClassName");
+            classInfo.classDescriptionText = GameAssets.UiText(info, "ClassDescription");
+            classInfo.classRelicNameText = GameAssets.UiText(info, "ClassRelicName");
+            classInfo.classRelicDescriptonText = GameAssets.UiText(info, "ClassRelicDescription");
+            classInfo.classRelicIcon = GameAssets.UiImage(info, "ClassRelicIcon");
+
+            // The wheel turns under its group; the group's fade shows or hides the whole of it. The
+            // toggle rests below the screen until a completed class brings it up.
+            GameObject wheelGroup = GameAssets.UiChild(panel, "CruciballWheelGroup");
+            wheelGroup.transform.localPosition = new Vector3(0f, 1.5f, 0f);
+            wheelGroup.AddComponent<CanvasGroup>();
+            GameObject wheel = GameAssets.UiChild(wheelGroup, "CruciballWheel");
+            wheel.AddComponent<Image>().sprite = GameAssets.BlankSprite();
+            CruciballLevelSelector selector = wheel.AddComponent<CruciballLevelSelector>();
+            particleToggle.CruciballLevelSelector = selector;
+            selector.cruciballManager = GameAssets.CruciballManager;
+            selector.characterSelectController = characters;
+            selector.cruciballParticleToggle = particleToggle;
+            selector.cruciballDescriptionKeys = GameAssets.CruciballDescriptionKeys;
+            selector.cruciballCompletedSlices = new Image[GameAssets.CruciballDescriptionKeys.Length];
+            for (int i = 0; i < selector.cruciballCompletedSlices.Length; i++)
+                selector.cruciballCompletedSlices[i] = GameAssets.UiImage(wheel, "Slice" + (i + 1));
+            selector.currentLevelDescText = GameAssets.UiText(wheelGroup, "CurrentLevelText");
+            selector.lowerLevelButton = MenuButton(wheelGroup, "LowerLevelButton", "-", -1.5f, -1f);
+            selector.lowerLevelButton.onClick.AddPersistentListener(selector, "LowerCruciballLevel");
+            selector.raiseLevelButton = MenuButton(wheelGroup, "RaiseLevelButton", "+", 1.5f, -1f);
+            selector.raiseLevelButton.onClick.AddPersistentListener(selector, "RaiseCruciballLevel");
+            selector.cruciballCompleteOverlay = GameAssets.UiImage(wheelGroup, "CompleteOverlay");
+            GameObject number = GameAssets.UiChild(wheelGroup, "CruciballNumber");
+            CruciballNumberDisplayManager display = number.AddComponent<CruciballNumberDisplayManager>();
+            display.DigitOne = GameAssets.UiImage(number, "DigitOne").gameObject;
+            display.DigitTwo = GameAssets.UiImage(number, "DigitTwo").gameObject;
+            display.NumberSprites = new Sprite[10];
+            for (int i = 0; i < 10; i++) display.NumberSprites[i] = GameAssets.BlankSprite();
+            selector.CruciballNumberDisplay = display;
+            selector.cruciballToggleButton = MenuButton(panel, "CruciballToggleButton", "Cruciball", 0f, -8f);
+            selector.cruciballToggleButton.onClick.AddPersistentListener(selector, "ToggleCruciballActive");
+
+            selector.customLoadoutButton = MenuButton(panel, "CustomLoadoutButton", "Custom loadout", 4f, -3f);
+            selector.customLoadoutButton.onClick.AddPersistentListener(loadout, "MoveToLoadoutSelection");
+            loadout.customLoadoutWarning = GameAssets.UiText(panel, "CustomLoadoutWarning", "Custom loadout: achievements are off for this run.").gameObject;
+            loadout.customLoadoutWarning.SetActive(false);
+
+            // Start sets up the loadout for the new run, then starts it.
+            Button start = MenuButton(panel, "StartRunButton", "Start", 0f, -3f);
+            start.onClick.AddPersistentListener(loadout, "SetupDataForNewGame");
+            start.onClick.AddPersistentListener(playButton, "ConfirmRunConfigAndStartGame");
+            start.gameObject.AddComponent<EnsureButtonSelectable>();
+            panel.AddComponent<SetSelectedButton>()._objectToSet = start.gameObject;
+            Button back = MenuButton(panel, "BackButton", "Back", -4f, -3f);
+            back.onClick.AddPersistentListener(playButton, "ReturnFromCharacterSelect");
+            back.gameObject.AddComponent<MapButtonToInput>();
+
+            loadout.characterSelectController = characters;
+            loadout.characterSelectCanvasGroup = panel.GetComponent<CanvasGroup>();
+        }
+
+        /// <summary>
+        /// The loadout screens: the base display of the starting orbs and relics with its buttons,
+        /// and the orb and relic editors (a list of the chosen ones beside a catalog by pages).
+        /// </summary>
+        private static void LoadoutScreens(GameObject runConfig, LoadoutManager loadout, CharacterSelectController characters,
+            CruciballParticleToggle particleToggle)
+        {
+            GameObject screen = GameAssets.UiChild(runConfig, "LoadoutPanel");
+            screen.SetActive(false);
+            loadout.loadoutBaseDisplayCanvasGroup = screen.AddComponent<CanvasGroup>();
+            loadout.cam = Camera.main;
+            loadout.loadoutImagePrefab = GameAssets.LoadoutIconPrefab("LoadoutIcon", false);
+            loadout.ClassLoadouts = GameAssets.ClassLoadouts;
+            loadout.CruciballParticleSystem = particleToggle;
+            loadout.Set("_availableOrbs", GameAssets.AvailableOrbs);
+            loadout.Set("_specialOrbs", GameAssets.SpecialOrbs);
+            loadout.Set("_globalRelics", GameAssets.GlobalRelics);
+            loadout.Set("_relicManager", GameAssets.RelicManager);
+            loadout.Set("_deckManager", GameAssets.DeckManager);
+            loadout.Set("_cruciballManager", GameAssets.CruciballManager);
+
+            GameObject basePanel = GameAssets.UiChild(screen, "LoadoutBase");
+            loadout.loadoutBasePanel = basePanel;
+            loadout.orbImagesContainer = GameAssets.UiChild(basePanel, "OrbIcons").AddComponent<HorizontalLayoutGroup>();
+            loadout.orbImagesCarousel = Carousel(basePanel, "OrbIconsCarousel", false);
+            loadout.relicImagesContainer = GameAssets.UiChild(basePanel, "RelicIcons").AddComponent<HorizontalLayoutGroup>();
+            loadout.relicImagesCarousel = Carousel(basePanel, "RelicIconsCarousel", false);
+            Button editOrbs = MenuButton(basePanel, "EditOrbsButton", "Edit orbs", -2f, -2f);
+            editOrbs.onClick.AddPersistentListener(loadout, "MoveToOrbEditor");
+            loadout.editOrbsButton = editOrbs.gameObject;
+            MenuButton(basePanel, "EditRelicsButton", "Edit relics", 2f, -2f).onClick.AddPersistentListener(loadout, "MoveToRelicEditor");
+            MenuButton(basePanel, "DefaultLoadoutButton", "Default", -2f, -3f).onClick.AddPersistentListener(loadout, "DefaultLoadout");
+            MenuButton(basePanel, "AcceptLoadoutButton", "Accept", 0f, -3f).onClick.AddPersistentListener(loadout, "ReturnFromLoadoutSelection");
+            Button cancel = MenuButton(basePanel, "CancelLoadoutButton", "Cancel", 2f, -3f);
+            cancel.onClick.AddPersistentListener(loadout, "Cancel");
+            cancel.gameObject.AddComponent<MapButtonToInput>();
+
+            GameObject orbEditor = GameAssets.UiChild(screen, "OrbEditor");
+            orbEditor.SetActive(false);
+            LoadoutEditorOrbs orbs = orbEditor.AddComponent<LoadoutEditorOrbs>();
+            loadout.orbLoadoutEditorPanel = orbs;
+            orbs.orbDeckContainer = GameAssets.UiChild(orbEditor, "OrbDeck");
+            orbs.orbDeckContainer.AddComponent<SelectableObjectContainer>();
+            orbs.startingOrbsCarousel = Carousel(orbEditor, "OrbDeckCarousel", true);
+            orbs.orbCatalogContainer = GameAssets.UiChild(orbEditor, "OrbCatalog");
+            orbs.orbCatalogCarousel = Carousel(orbEditor, "OrbCatalogCarousel", true);
+            orbs.orbCatalogCarousel.gameObject.AddComponent<SelectableObjectContainer>();
+            orbs.orbDeckItemPrefab = GameAssets.OrbRowPrefab();
+            orbs.orbCatalogIconPrefab = GameAssets.LoadoutIconPrefab("OrbCatalogIcon", true);
+            EditorButtons(orbEditor, orbs, "SaveOrbLoadout", "Orbs");
+            CatalogTabs(orbEditor, orbs.orbDeckContainer, orbs.orbCatalogCarousel.gameObject);
+
+            GameObject relicEditor = GameAssets.UiChild(screen, "RelicEditor");
+            relicEditor.SetActive(false);
+            LoadoutEditorRelics relics = relicEditor.AddComponent<LoadoutEditorRelics>();
+            loadout.relicLoadoutEditorPanel = relics;
+            relics.relicDeckContainer = GameAssets.UiChild(relicEditor, "RelicDeck");
+            relics.relicDeckContainer.AddComponent<SelectableObjectContainer>();
+            relics.startingRelicsCarousel = Carousel(relicEditor, "RelicDeckCarousel", true);
+            relics.relicCatalogContainer = GameAssets.UiChild(relicEditor, "RelicCatalog");
+            relics.relicCatalogCarousel = Carousel(relicEditor, "RelicCatalogCarousel", true);
+            relics.relicCatalogCarousel.gameObject.AddComponent<SelectableObjectContainer>();
+            relics.relicIconPrefab = GameAssets.LoadoutIconPrefab("RelicIcon", true);
+            EditorButtons(relicEditor, relics, "SaveRelicLoadout", "Relics");
+            CatalogTabs(relicEditor, relics.relicDeckContainer, relics.relicCatalogCarousel.gameObject);
+        }
+
+        private static void EditorButtons(GameObject editor, Component target, string saveMethod, string what)
+        {
+            MenuButton(editor, "Accept" + what + "Button", "Accept", -1f, -4f).onClick.AddPersistentListener(target, saveMethod);
+            Button cancel = MenuButton(editor, "Cancel" + what + "Button", "Cancel", 1f, -4f);
+            cancel.onClick.AddPersistentListener(target, "Cancel");
+            cancel.gameObject.AddComponent<MapButtonToInput>();
+        }
+
+        /// <summary>The controller's tabs between an editor's list (left) and its catalog (right), with their prompts.</summary>
+        private static void CatalogTabs(GameObject editor, GameObject left, GameObject right)
+        {
+            CatalogManageSelection tabs = editor.AddComponent<CatalogManageSelection>();
+            tabs.leftPanel = left;
+            tabs.rightPanel = right;
+            tabs.leftPanelButtonImage = GameAssets.UiImage(editor, "TabLeftPrompt").gameObject;
+            tabs.rightPanelButtonImage = GameAssets.UiImage(editor, "TabRightPrompt").gameObject;
+        }
+
+        /// <summary>A carousel: its page arrows, its page's category and the controller's paging prompts.</summary>
+        private static ImageCarousel Carousel(GameObject parent, string name, bool navigable)
+        {
+            GameObject go = GameAssets.UiChild(parent, name);
+            ImageCarousel carousel = go.AddComponent<ImageCarousel>();
+            carousel.navigableIcons = navigable;
+            carousel.selectableParentEntity = go;
+            carousel.upArrow = MenuButton(go, name + "Up", "^", 0f, 1f);
+            carousel.downArrow = MenuButton(go, name + "Down", "v", 0f, -1f);
+            carousel.categoryText = GameAssets.UiText(go, name + "Category");
+            carousel.controllerButtonImageUp = GameAssets.UiImage(go, name + "UpPrompt");
+            carousel.controllerButtonImageDown = GameAssets.UiImage(go, name + "DownPrompt");
+            return carousel;
+        }
+
+        /// <summary>A button with its label, placed for the controller's navigation by position.</summary>
+        private static Button MenuButton(GameObject parent, string name, string label, float x, float y)
+        {
+            GameObject go = GameAssets.UiChild(parent, name);
+            go.transform.localPosition = new Vector3(x, y, 0f);
+            go.AddComponent<Image>().sprite = GameAssets.BlankSprite();
+            Button button = go.AddComponent<Button>();
+            GameAssets.UiText(go, name + "Label", label);
+            return button;
+        }
+
+        /// <summary>The tooltip cards over every scene (kept across loads once made).</summary>
+        private static void MenuTooltips()
+        {
+            GameObject go = new GameObject("TooltipCanvas");
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(20f, 12f);
+            go.AddComponent<Canvas>();
+            TooltipManager tooltips = go.AddComponent<TooltipManager>();
+            tooltips.Set("_tooltipPrefab", GameAssets.TooltipPrefab("OrbTooltip", true));
+            tooltips.Set("_tooltipRelicPrefab", GameAssets.TooltipPrefab("RelicTooltip", false));
+            tooltips.Set("_tooltipStatusEffectsPrefab", GameAssets.TooltipPrefab("StatusEffectTooltip", false));
+        }
+
+        /// <summary>The notice panel: a window with its message and OK button, hidden until a notice.</summary>
+        private static void MenuModalPanel()
+        {
+            GameObject canvas = new GameObject("ModalCanvas");
+            canvas.AddComponent<Canvas>();
+            GameObject go = GameAssets.UiChild(canvas, "ModalPanel");
+            ModalPanel modal = go.AddComponent<ModalPanel>();
+            GameObject window = GameAssets.UiChild(go, "ModalWindow");
+            modal.Set("_window", window);
+            modal.Set("_messageText", GameAssets.UiText(window, "ModalMessage"));
+            modal.Set("_okButton", MenuButton(window, "ModalOkButton", "OK", 0f, -1f));
         }
     }
 }

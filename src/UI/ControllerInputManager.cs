@@ -1,4 +1,5 @@
 using System;
+using Rewired;
 using UnityEngine;
 
 namespace UI
@@ -30,6 +31,23 @@ namespace UI
         }
 
         public static bool IsPointerBased => _primaryInputType == InputType.Mouse || _primaryInputType == InputType.Touch;
+
+        /// <summary>
+        /// Follows the device used last: a UI navigation action (move, submit, cancel) makes the
+        /// input the controller's, the pointer moving or pressing makes it the mouse's.
+        /// </summary>
+        public static void TrackLastInput(Player player)
+        {
+            if (player.GetButtonDown("UISubmit") || player.GetButtonDown("UICancel") ||
+                player.GetAxis("UIHorizontal") != 0f || player.GetAxis("UIVertical") != 0f)
+            {
+                primaryInputType = InputType.Controller;
+            }
+            else if (player.GetAxis("MouseMove") > 0f || Input.GetMouseButtonDown(0))
+            {
+                primaryInputType = InputType.Mouse;
+            }
+        }
 
         /// <summary>
         /// The stored click-to-aim choice, kept across starts.

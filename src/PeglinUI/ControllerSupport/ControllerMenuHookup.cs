@@ -51,6 +51,7 @@ namespace PeglinUI.ControllerSupport
 
         private void LateUpdate()
         {
+            ControllerInputManager.TrackLastInput(_player);
             if (_lastSelectedChangedThisTurn)
             {
                 _lastSelectedChangedThisTurn = false;

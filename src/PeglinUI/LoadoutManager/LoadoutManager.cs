@@ -87,6 +87,8 @@ namespace PeglinUI.LoadoutManager
 
 		private void Awake()
 		{
+			// Cleared before the first class fills the pools, not after.
+			_relicManager.ResetRelicPools();
 			// Sets a class before anything is subscribed, so StartingOrbs, StartingRelics and
 			// SelectedClassLoadout are never null when the screen first shows.
 			ClassChange(Class.Peglin);
@@ -99,8 +101,6 @@ namespace PeglinUI.LoadoutManager
 			orbLoadoutEditorPanel.OnCancelButtonClicked += ReturnToBaseLoadoutFromOrbEditor;
 			relicLoadoutEditorPanel.OnAcceptButtonClicked += SaveRelicsAndSwitchToBaseLoadout;
 			relicLoadoutEditorPanel.OnCancelButtonClicked += ReturnToBaseLoadoutFromRelicEditor;
-
-			_relicManager.ResetRelicPools();
 
 			// ClassLoadouts is shared as the same array reference, not a copy.
 			StaticGameData.classLoadouts = ClassLoadouts;
@@ -352,9 +352,10 @@ namespace PeglinUI.LoadoutManager
 		public void MoveToOrbEditor()
 		{
 			loadoutBasePanel.SetActive(false);
-			// The editor gets the live LoadoutOrbData objects, not copies.
-			orbLoadoutEditorPanel.Initialize(_startingOrbData, _deckManager);
+			// Shown first, so the icons it makes under it are active and found. The editor gets the
+			// live LoadoutOrbData objects, not copies.
 			orbLoadoutEditorPanel.gameObject.SetActive(true);
+			orbLoadoutEditorPanel.Initialize(_startingOrbData, _deckManager);
 		}
 
 		private void ReturnToBaseLoadoutFromOrbEditor()
@@ -370,8 +371,8 @@ namespace PeglinUI.LoadoutManager
 		public void MoveToRelicEditor()
 		{
 			loadoutBasePanel.SetActive(false);
-			relicLoadoutEditorPanel.Initialize(_relicManager, StartingRelics);
 			relicLoadoutEditorPanel.gameObject.SetActive(true);
+			relicLoadoutEditorPanel.Initialize(_relicManager, StartingRelics);
 		}
 
 		private void ReturnToBaseLoadoutFromRelicEditor()

@@ -157,9 +157,11 @@ namespace UnityEngine
 
     public static partial class Application
     {
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        /// <summary>The desktop player on Linux, unless the host names another in $GAME_PLATFORM (e.g. WebGLPlayer).</summary>
+        public static RuntimePlatform platform =>
+            Enum.TryParse(Environment.GetEnvironmentVariable("GAME_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
         public static bool isConsolePlatform => false;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused = true;

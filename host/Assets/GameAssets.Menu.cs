@@ -1,0 +1,244 @@
+// The main menu's own assets: the class characters of the character select (one prefab a class,
+// with its unlock, texts, animations and highlight), the icon and row prefabs of the loadout
+// screens, the tooltip cards, and the menu's localisation terms.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Battle.Attacks;
+using Peglin;
+using Peglin.Achievements;
+using Peglin.ClassSystem;
+using PeglinUI.LoadoutManager;
+using PeglinUI.MainMenu;
+using PeglinUI.StatusEffect;
+using Relics;
+using TMPro;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class GameAssets
+    {
+        /// <summary>The difficulty levels' description terms (under "Cruciball/"), level 1 first.</summary>
+        public static readonly string[] CruciballDescriptionKeys =
+        {
+            "additional_stones", "elites_in_scenario", "fewer_crit_pegs", "increased_misnavigation_damage",
+            "fewer_refresh_pegs", "regular_enemies_increased_health", "reduced_post_battle_heal", "less_gold_available",
+            "increased_rigged_damage", "bosses_increased_health", "discardable_dud_orb", "reduced_bomb_damage",
+            "less_healing_from_bosses", "lower_max_health", "double_enemy_reload_turns",
+        };
+
+        private static readonly string[] CruciballDescriptions =
+        {
+            "An extra weak Stone in the starting deck.", "Unknown rooms may hold elite battles.", "Fewer crit pegs.",
+            "Missing a navigation slot hurts more.", "Fewer refresh pegs.", "Regular enemies have more health.",
+            "Less healing after a battle.", "Less gold from battles.", "Rigged bombs hurt more.",
+            "Bosses have more health.", "A cursed orb in the starting deck.", "Bombs deal less damage.",
+            "Less healing from bosses.", "Lower max health.", "Enemies take an extra turn on a reload.",
+        };
+
+        /// <summary>The first class is open from the start; each other one opens with an achievement.</summary>
+        private static readonly AchievementData.AchievementId[] ClassUnlocks =
+        {
+            AchievementData.AchievementId.POISON_AMOUNT_ON_ENEMY, // unused: the first class starts unlocked
+            AchievementData.AchievementId.SHIELD_AMOUNT_AT_END_OF_BATTLE,
+            AchievementData.AchievementId.POISON_AMOUNT_ON_ENEMY,
+            AchievementData.AchievementId.MULTIPLE_SLIME_BOUNCES,
+        };
+
+        private static readonly string[] ClassDescriptions =
+        {
+            "A steady start: stones and a dagger.",
+            "A knight of the board who shields himself as he reloads.",
+            "A rogue whose attacks blind the enemy.",
+            "A tinkerer whose wall bounces count as peg hits.",
+        };
+
+        /// <summary>The achievement that unlocks a class on the character select.</summary>
+        public static AchievementData.AchievementId ClassUnlock(Class cl) => ClassUnlocks[(int)cl];
+
+        /// <summary>The character select's prefabs, one a class in the enum's order.</summary>
+        public static SelectableCharacter[] ClassCharacters()
+        {
+            var characters = new List<SelectableCharacter>();
+            foreach (Class cl in Enum.GetValues(typeof(Class)))
+                characters.Add(ClassCharacter(cl));
+            return characters.ToArray();
+        }
+
+        /// <summary>
+        /// A class's character: its body (sprite, animator, animation event relay), the highlight
+        /// shown while it is chosen, and the terms of its name, description and starting relic.
+        /// </summary>
+        private static SelectableCharacter ClassCharacter(Class cl)
+        {
+            GameObject go = GameObject.CreateAsset(cl.ToString());
+            GameObject body = go.CreateChild("Body");
+            body.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+            body.AddComponent<Animator>().runtimeAnimatorController = CharacterAnimations();
+            body.AddComponent<AnimationEventBroadcaster>();
+            GameObject highlight = go.CreateChild("Highlight");
+            highlight.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+            highlight.SetActive(false);
+
+            SelectableCharacter character = go.AddComponent<SelectableCharacter>();
+            character.characterClass = cl;
+            character.startsUnlocked = cl == default(Class);
+            character.unlockAchievementId = ClassUnlock(cl);
+            character.highlight = highlight;
+            string key = "Classes/" + cl.ToString().ToLowerInvariant();
+            character.classNameLocKey = key + "_name";
+            character.classDescriptionLocKey = key + "_desc";
+            Relic relic = Loadout(cl).StartingRelics[0];
+            character.classRelicNameLocKey = relic.nameKey;
+            character.classRelicDescriptionLocKey = relic.descKey;
+            character.classRelicIcon = relic.sprite;
+            return character;
+        }
+
+        /// <summary>Idle and walking loops, and the orb drop: the orb leaves at its middle, then back to idle.</summary>
+        private static RuntimeAnimatorController CharacterAnimations()
+        {
+            var controller = new RuntimeAnimatorController();
+            controller.AddState("idle", new AnimationClip { name = "idle", length = 1f, isLooping = true });
+            controller.AddState("moving", new AnimationClip { name = "moving", length = 0.5f, isLooping = true });
+            controller.AddState("drop_orb", new AnimationClip
+            {
+                name = "drop_orb",
+                length = 0.5f,
+                events = new[]
+                {
+                    new AnimationEvent { time = 0.25f, functionName = "AnimationAction" },
+                    new AnimationEvent { time = 0.48f, functionName = "AnimationFinished" },
+                },
+            }, "idle");
+            return controller;
+        }
+
+        /// <summary>A UI object: a child with a rectangle.</summary>
+        public static GameObject UiChild(GameObject parent, string name)
+        {
+            GameObject go = parent.CreateChild(name);
+            go.AddComponent<RectTransform>();
+            return go;
+        }
+
+        public static TextMeshProUGUI UiText(GameObject parent, string name, string text = "")
+        {
+            TextMeshProUGUI label = UiChild(parent, name).AddComponent<TextMeshProUGUI>();
+            label.text = text;
+            return label;
+        }
+
+        public static Image UiImage(GameObject parent, string name)
+        {
+            Image image = UiChild(parent, name).AddComponent<Image>();
+            image.sprite = BlankSprite();
+            return image;
+        }
+
+        /// <summary>
+        /// An orb or relic icon of the loadout screens: the icon, its count and, when it can be
+        /// chosen, a button with the arrow shown beside it while it is selected.
+        /// </summary>
+        public static GameObject LoadoutIconPrefab(string name, bool selectable)
+        {
+            GameObject go = GameObject.CreateAsset(name);
+            go.AddComponent<RectTransform>();
+            if (selectable)
+            {
+                go.AddComponent<Button>();
+                ArrowSelection arrow = go.AddComponent<ArrowSelection>();
+                GameObject arrowImage = UiImage(go, "Arrow").gameObject;
+                arrowImage.SetActive(false);
+                arrow.Set("_arrow", arrowImage);
+            }
+            LoadoutIcon icon = go.AddComponent<LoadoutIcon>();
+            icon.Set("_iconImage", UiImage(go, "Icon"));
+            icon.Set("_amountText", UiText(go, "Amount"));
+            return go;
+        }
+
+        /// <summary>
+        /// A row of the starting orb list in the orb editor: icon, name and count, the add, remove
+        /// and delete buttons, and the controller prompts shown while it is selected.
+        /// </summary>
+        public static GameObject OrbRowPrefab()
+        {
+            GameObject go = GameObject.CreateAsset("OrbRow");
+            go.AddComponent<RectTransform>();
+            go.AddComponent<Button>();
+            ArrowSelection arrow = go.AddComponent<ArrowSelection>();
+            GameObject arrowImage = UiImage(go, "Arrow").gameObject;
+            arrowImage.SetActive(false);
+            arrow.Set("_arrow", arrowImage);
+            LoadoutEditorOrbItem item = go.AddComponent<LoadoutEditorOrbItem>();
+            item.iconImage = UiImage(go, "Icon");
+            item.nameText = UiText(go, "Name");
+            item.amountText = UiText(go, "Amount");
+            var prompts = new List<GameObject>();
+            foreach (string prompt in new[] { "AddPrompt", "RemovePrompt", "DeletePrompt" })
+            {
+                GameObject p = UiImage(go, prompt).gameObject;
+                p.SetActive(false);
+                prompts.Add(p);
+            }
+            item.contextButtons = prompts.ToArray();
+            UiChild(go, "AddButton").AddComponent<Button>().onClick.AddPersistentListener(item, "AddOne");
+            UiChild(go, "RemoveButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOne");
+            UiChild(go, "DeleteButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOrb");
+            return go;
+        }
+
+        /// <summary>A tooltip card: its title, description and icon (and damage rows for orbs).</summary>
+        public static GameObject TooltipPrefab(string name, bool damageRows)
+        {
+            GameObject go = GameObject.CreateAsset(name);
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(3f, 2f);
+            Tooltip tooltip = go.AddComponent<Tooltip>();
+            tooltip.Set("_titleText", UiText(go, "Title"));
+            tooltip.Set("_descriptionText", UiText(go, "Description"));
+            tooltip.Set("_icon", UiImage(go, "Icon"));
+            if (damageRows)
+            {
+                GameObject details = UiChild(go, "DamageDetails");
+                tooltip.Set("_damageDetails", details);
+                tooltip.Set("_damageText", UiText(details, "Damage"));
+                tooltip.Set("_critDamageText", UiText(details, "CritDamage"));
+            }
+            return go;
+        }
+
+        /// <summary>The menu's terms: the classes, the difficulty levels, the catalog pages and the notices.</summary>
+        public static void LoadMenuTerms()
+        {
+            var terms = new List<string[]>
+            {
+                new[] { "Menu/save_data_corrupted", "Your save data was corrupted. It has been backed up and a new save started." },
+                new[] { "Menu/common_orbs_label", "Common Orbs" },
+                new[] { "Menu/uncommon_orbs_label", "Uncommon Orbs" },
+                new[] { "Menu/rare_orbs_label", "Rare Orbs" },
+                new[] { "Menu/scenario_only_orbs_label", "Scenario Orbs" },
+                new[] { "Menu/common_relics_label", "Common Relics" },
+                new[] { "Menu/rare_relics_label", "Rare Relics" },
+                new[] { "Menu/boss_relics_label", "Boss Relics" },
+                new[] { "Menu/scenario_only_relics_label", "Scenario Relics" },
+            };
+            foreach (Class cl in Enum.GetValues(typeof(Class)))
+            {
+                string key = "Classes/" + cl.ToString().ToLowerInvariant();
+                terms.Add(new[] { key + "_name", cl.ToString() });
+                terms.Add(new[] { key + "_desc", ClassDescriptions[(int)cl] });
+            }
+            for (int i = 0; i < CruciballDescriptionKeys.Length; i++)
+                terms.Add(new[] { "Cruciball/" + CruciballDescriptionKeys[i], CruciballDescriptions[i] });
+
+            var sb = new StringBuilder("Key,English [en]\n");
+            foreach (string[] row in terms)
+                sb.Append(row[0]).Append(",\"").Append(row[1].Replace("\"", "\"\"")).Append("\"\n");
+            I2.Loc.LocalizationManager.LoadCsv(sb.ToString());
+        }
+    }
+}
