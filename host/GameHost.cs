@@ -176,6 +176,7 @@ namespace Host
                 foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
                     if (p.Name == "text" && p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0)
                         sb.AppendLine("  " + type.Name + ".text: " + p.GetValue(c));
+                if (c is EventSystem eventSystem) sb.AppendLine("  selected: " + Format(eventSystem.currentSelectedGameObject));
                 if (type.Assembly == typeof(Object).Assembly) continue;
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
                     sb.AppendLine("  " + type.Name + "." + f.Name + ": " + Format(f.GetValue(c)));
@@ -187,6 +188,10 @@ namespace Host
                     sb.AppendLine("  " + type.Name + "." + p.Name + ": " + Format(value));
                 }
             }
+            // The texts shown under it (a list's rows, a panel's labels), by their path from it.
+            foreach (TMPro.TMP_Text text in go.GetComponentsInChildren<TMPro.TMP_Text>())
+                if (text.gameObject != go && text.text.Length > 0)
+                    sb.AppendLine("  " + Path(text.transform).Substring(Path(go.transform).Length + 1) + ": " + text.text);
             return sb.ToString();
         }
 

@@ -3,8 +3,6 @@
 // screens, the tooltip cards, and the menu's localisation terms.
 using System;
 using System.Collections.Generic;
-using System.Text;
-using Battle.Attacks;
 using Peglin;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
@@ -58,15 +56,6 @@ namespace Host
 
         /// <summary>The achievement that unlocks a class on the character select.</summary>
         public static AchievementData.AchievementId ClassUnlock(Class cl) => ClassUnlocks[(int)cl];
-
-        /// <summary>The character select's prefabs, one a class in the enum's order.</summary>
-        public static SelectableCharacter[] ClassCharacters()
-        {
-            var characters = new List<SelectableCharacter>();
-            foreach (Class cl in Enum.GetValues(typeof(Class)))
-                characters.Add(ClassCharacter(cl));
-            return characters.ToArray();
-        }
 
         /// <summary>
         /// A class's character: its body (sprite, animator, animation event relay), the highlight
@@ -211,34 +200,32 @@ namespace Host
             return go;
         }
 
-        /// <summary>The menu's terms: the classes, the difficulty levels, the catalog pages and the notices.</summary>
-        public static void LoadMenuTerms()
+        /// <summary>The class characters of the character select, one a class in the enum's order.</summary>
+        public static SelectableCharacter[] ClassCharacters { get; private set; }
+
+        /// <summary>The menu's assets: the class characters and the terms of the classes, the difficulty levels, the catalog pages and the notices.</summary>
+        static partial void CreateMenuAssets()
         {
-            var terms = new List<string[]>
-            {
-                new[] { "Menu/save_data_corrupted", "Your save data was corrupted. It has been backed up and a new save started." },
-                new[] { "Menu/common_orbs_label", "Common Orbs" },
-                new[] { "Menu/uncommon_orbs_label", "Uncommon Orbs" },
-                new[] { "Menu/rare_orbs_label", "Rare Orbs" },
-                new[] { "Menu/scenario_only_orbs_label", "Scenario Orbs" },
-                new[] { "Menu/common_relics_label", "Common Relics" },
-                new[] { "Menu/rare_relics_label", "Rare Relics" },
-                new[] { "Menu/boss_relics_label", "Boss Relics" },
-                new[] { "Menu/scenario_only_relics_label", "Scenario Relics" },
-            };
+            var characters = new List<SelectableCharacter>();
             foreach (Class cl in Enum.GetValues(typeof(Class)))
             {
+                characters.Add(ClassCharacter(cl));
                 string key = "Classes/" + cl.ToString().ToLowerInvariant();
-                terms.Add(new[] { key + "_name", cl.ToString() });
-                terms.Add(new[] { key + "_desc", ClassDescriptions[(int)cl] });
+                Term(key + "_name", cl.ToString());
+                Term(key + "_desc", ClassDescriptions[(int)cl]);
             }
+            ClassCharacters = characters.ToArray();
             for (int i = 0; i < CruciballDescriptionKeys.Length; i++)
-                terms.Add(new[] { "Cruciball/" + CruciballDescriptionKeys[i], CruciballDescriptions[i] });
-
-            var sb = new StringBuilder("Key,English [en]\n");
-            foreach (string[] row in terms)
-                sb.Append(row[0]).Append(",\"").Append(row[1].Replace("\"", "\"\"")).Append("\"\n");
-            I2.Loc.LocalizationManager.LoadCsv(sb.ToString());
+                Term("Cruciball/" + CruciballDescriptionKeys[i], CruciballDescriptions[i]);
+            Term("Menu/save_data_corrupted", "Your save data was corrupted. It has been backed up and a new save started.");
+            Term("Menu/common_orbs_label", "Common Orbs");
+            Term("Menu/uncommon_orbs_label", "Uncommon Orbs");
+            Term("Menu/rare_orbs_label", "Rare Orbs");
+            Term("Menu/scenario_only_orbs_label", "Scenario Orbs");
+            Term("Menu/common_relics_label", "Common Relics");
+            Term("Menu/rare_relics_label", "Rare Relics");
+            Term("Menu/boss_relics_label", "Boss Relics");
+            Term("Menu/scenario_only_relics_label", "Scenario Relics");
         }
     }
 }

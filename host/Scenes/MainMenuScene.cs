@@ -19,8 +19,6 @@ namespace Host
     {
         private static void BuildMainMenu()
         {
-            GameAssets.LoadMenuTerms();
-
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
             GameObject input = new GameObject("InputSystem") { tag = "InputSystem" };
             input.AddComponent<RewiredEventSystem>();
@@ -39,7 +37,7 @@ namespace Host
             GameObject characterRow = new GameObject("CharacterSelect");
             characterRow.transform.position = new Vector3(-4.5f, 1f, 0f);
             CharacterSelectController characters = characterRow.AddComponent<CharacterSelectController>();
-            characters.characterSelectPrefabs = GameAssets.ClassCharacters();
+            characters.characterSelectPrefabs = GameAssets.ClassCharacters;
 
             // The run configuration canvas first, so the title's references to it exist.
             GameObject runConfig = new GameObject("RunConfigCanvas");
@@ -126,6 +124,8 @@ namespace Host
             selector.lowerLevelButton.onClick.AddPersistentListener(selector, "LowerCruciballLevel");
             selector.raiseLevelButton = MenuButton(wheelGroup, "RaiseLevelButton", "+", 1.5f, -1f);
             selector.raiseLevelButton.onClick.AddPersistentListener(selector, "RaiseCruciballLevel");
+            selector.lowerLevelButton.gameObject.SetActive(false);
+            selector.raiseLevelButton.gameObject.SetActive(false);
             selector.cruciballCompleteOverlay = GameAssets.UiImage(wheelGroup, "CompleteOverlay");
             GameObject number = GameAssets.UiChild(wheelGroup, "CruciballNumber");
             CruciballNumberDisplayManager display = number.AddComponent<CruciballNumberDisplayManager>();
@@ -186,6 +186,7 @@ namespace Host
             Button editOrbs = MenuButton(basePanel, "EditOrbsButton", "Edit orbs", -2f, -2f);
             editOrbs.onClick.AddPersistentListener(loadout, "MoveToOrbEditor");
             loadout.editOrbsButton = editOrbs.gameObject;
+            screen.AddComponent<SetSelectedButton>()._objectToSet = editOrbs.gameObject;
             MenuButton(basePanel, "EditRelicsButton", "Edit relics", 2f, -2f).onClick.AddPersistentListener(loadout, "MoveToRelicEditor");
             MenuButton(basePanel, "DefaultLoadoutButton", "Default", -2f, -3f).onClick.AddPersistentListener(loadout, "DefaultLoadout");
             MenuButton(basePanel, "AcceptLoadoutButton", "Accept", 0f, -3f).onClick.AddPersistentListener(loadout, "ReturnFromLoadoutSelection");

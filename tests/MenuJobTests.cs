@@ -1,0 +1,251 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using Map;
+using Peglin.Achievements;
+using Peglin.ClassSystem;
+using PeglinUI.LoadoutManager;
+using Saving;
+using TMPro;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The main menu's jobs (title, class select, difficulty, loadout, purchase, demo, controller) through its scene.</summary>
+    public class MenuJobTests : HostTest, IDisposable
+    {
+        private static readonly Class First = default(Class);
+
+        private static string Text(string name) => GameHost.FindAny(name).GetComponent<TMP_Text>().text;
+        private static bool Active(string name) => GameHost.FindAny(name).activeInHierarchy;
+        private static float Alpha(string name) => GameHost.FindAny(name).GetComponent<CanvasGroup>().alpha;
+
+        /// <summary>A player who has played: the first class's best difficulty level and the achievements done, saved before the start.</summary>
+        private static void Played(int firstClassLevel, params AchievementData.AchievementId[] done)
+        {
+            StaticState.Restore();
+            PersistentPlayerData.Instance.CruciballLevels[First] = firstClassLevel;
+            foreach (AchievementData.AchievementId id in done) AchievementData.Achievements[id].Unlocked = true;
+            PersistentPlayerData.Instance.SavePersistentData();
+        }
+
+        private string ToCharacterSelect() => Host.Boot() + Run("click PlayButton", "wait 3");
+
+        // The achievements' unlocked flags live on shared objects: a test that unlocks some clears them.
+        void IDisposable.Dispose()
+        {
+            foreach (Achievement achievement in AchievementData.Achievements.Values) achievement.Unlocked = false;
+            Dispose();
+        }
+
+        [Fact]
+        public void PlayGoesToCharacterSelectAndContinueStaysHiddenWithoutARunSave()
+        {
+            Host.Boot();
+            Assert.False(Active("ContinueButton"));
+
+            Run("click PlayButton", "wait 3");
+
+            Assert.False(Active("TitleCanvas"));
+            Assert.True(Active("CharacterSelectPanel"));
+        }
+
+        [Fact]
+        public void ContinueShowsWithARunSaveAndResumesItsScene()
+        {
+            StaticState.Restore();
+            new MapControllerSaveData(HostScenes.ForestMap, MapControllerSaveData.STARTING_NODE, 0, 0, 0, 0, 0, true, 0, 0, 0, 0).Save();
+            SaveManager.SaveRun();
+            Host.Boot();
+            Assert.True(Active("ContinueButton"));
+
+            string output = Run("click ContinueButton", "wait 1");
+
+            Assert.Contains("scene " + HostScenes.RunStart, output);
+            Assert.True(GameAssets.LoadMapData.ContinueGame);
+            Assert.Equal(HostScenes.ForestMap, GameAssets.LoadMapData.SceneToLoad);
+        }
+
+        [Fact]
+        public void ACorruptedSaveShowsItsNoticeOnce()
+        {
+            File.WriteAllText(Path.Combine(DataPath, "save_run.json"), "not a save");
+
+            Host.Boot();
+            Assert.True(Active("ModalWindow"));
+            Assert.Contains("corrupted", Text("ModalMessage"));
+            Run("click ModalOkButton");
+            Assert.False(Active("ModalWindow"));
+
+            Host.Boot();
+            Assert.False(Active("ModalWindow"));
+        }
+
+        [Fact]
+        public void AFreshInstallShowsTheFirstClassOnlyWithItsTexts()
+        {
+            ToCharacterSelect();
+
+            Assert.Equal(First.ToString(), Text("ClassName"));
+            Assert.NotEqual("", Text("ClassDescription"));
+            Assert.Equal("Whetstone", Text("ClassRelicName"));
+            Assert.False(Active("RightArrow"));
+            // A locked class stays out of sight and out of reach.
+            Assert.Contains("not reachable", Run("click Balladin(Clone)"));
+            Assert.Equal(First, GameAssets.CruciballManager.currentClass);
+        }
+
+        [Fact]
+        public void ArrowsAndClicksMoveBetweenUnlockedClassesOnly()
+        {
+            Played(-1, GameAssets.ClassUnlock(Class.Balladin));
+            ToCharacterSelect();
+
+            Run("click RightArrow");
+            Assert.Equal("Balladin", Text("ClassName"));
+            // Past the last unlocked class, the arrow wraps to the first; the locked ones are skipped.
+            Run("click RightArrow");
+            Assert.Equal(First.ToString(), Text("ClassName"));
+            Run("click Balladin(Clone)");
+            Assert.Equal(Class.Balladin, GameAssets.CruciballManager.currentClass);
+            Assert.False(Active("Roundrel(Clone)"));
+        }
+
+        [Fact]
+        public void TheDifficultyRunsFromOneToOnePastTheBestAndGoesIntoTheRun()
+        {
+            Played(3);
+            ToCharacterSelect();
+            Assert.StartsWith("4. ", Text("CurrentLevelText"));
+
+            // Raising past the best plus one wraps to 1; lowering below 1 wraps to the top.
+            Run("click RaiseLevelButton");
+            Assert.StartsWith("1. ", Text("CurrentLevelText"));
+            Run("click LowerLevelButton", "click LowerLevelButton");
+            Assert.StartsWith("3. ", Text("CurrentLevelText"));
+
+            Run("click StartRunButton", "wait 1");
+            Assert.Equal(3, GameAssets.CruciballManager.currentCruciballLevel);
+            Assert.Equal(First, GameAssets.CruciballManager.currentClass);
+        }
+
+        [Fact]
+        public void TheToggleTurnsTheDifficultyOffForTheRun()
+        {
+            Played(3);
+            ToCharacterSelect();
+
+            Run("click CruciballToggleButton", "wait 0.5");
+
+            Assert.Equal(0f, Alpha("CruciballWheelGroup"));
+            Assert.False(Active("RaiseLevelButton"));
+            Assert.Equal(0, GameAssets.CruciballManager.currentCruciballLevel);
+        }
+
+        [Fact]
+        public void ACustomLoadoutGoesIntoTheRunWithAchievementsOff()
+        {
+            Played(0);
+            ToCharacterSelect();
+            Run("click CustomLoadoutButton", "wait 1", "click EditOrbsButton");
+            Assert.Equal(new[] { "Stone", "Dagger" }, GameHost.FindAny("OrbDeck").GetComponentsInChildren<LoadoutEditorOrbItem>().Select(i => i.nameText.text));
+
+            // The first catalog orb (a dagger) is added once more, then the first relic of the catalog.
+            Run("click OrbCatalogIcon(Clone)", "click AcceptOrbsButton", "click EditRelicsButton", "click RelicIcon(Clone)",
+                "click AcceptRelicsButton", "click AcceptLoadoutButton", "wait 1");
+            Assert.True(Active("CustomLoadoutWarning"));
+            Run("click StartRunButton", "wait 1");
+
+            Assert.False(AchievementManager.AchievementsOn);
+            Assert.Equal(2, StaticGameData.StartingOrbs.Count(o => o.name == "Dagger"));
+            Assert.Equal(2, StaticGameData.StartingRelics.Length);
+        }
+
+        [Fact]
+        public void CancelAndDefaultBringBackTheClassLoadout()
+        {
+            Played(0);
+            ToCharacterSelect();
+            Run("click CustomLoadoutButton", "wait 1", "click EditOrbsButton", "click DeleteButton", "click AcceptOrbsButton");
+            Assert.Single(GameHost.FindAny("OrbIcons").GetComponentsInChildren<LoadoutIcon>());
+            Run("click DefaultLoadoutButton");
+            Assert.Equal(2, GameHost.FindAny("OrbIcons").GetComponentsInChildren<LoadoutIcon>().Length);
+
+            Run("click EditOrbsButton", "click DeleteButton", "click AcceptOrbsButton", "click CancelLoadoutButton", "wait 1");
+            Assert.False(Active("CustomLoadoutWarning"));
+            Run("click StartRunButton", "wait 1");
+
+            Assert.True(AchievementManager.AchievementsOn);
+            Assert.Equal(GameAssets.Loadout(First).StartingOrbs, StaticGameData.StartingOrbs);
+        }
+
+        [Fact]
+        public void WhereTheFullGameMustBeBoughtTheStoreAnswersUnpaidAndTheGateStaysShut()
+        {
+            Played(3);
+            Environment.SetEnvironmentVariable("GAME_PLATFORM", "WebGLPlayer");
+            try
+            {
+                Host.Boot();
+                Assert.True(Active("UnlockFullGameButton"));
+
+                Run("click UnlockFullGameButton", "click PlayButton", "wait 3");
+
+                Assert.False(IAPManager.FullGamePurchased);
+                Assert.False(Active("CustomLoadoutButton"));
+                Assert.Equal(0f, Alpha("CruciballWheelGroup"));
+                Assert.Equal(0, GameAssets.CruciballManager.currentCruciballLevel);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_PLATFORM", null);
+            }
+        }
+
+        [Fact]
+        public void OnTheDesktopThereIsNoGate()
+        {
+            Played(3);
+            ToCharacterSelect();
+
+            Assert.False(Active("UnlockFullGameButton"));
+            Assert.True(Active("CustomLoadoutButton"));
+            Assert.Equal(1f, Alpha("CruciballWheelGroup"));
+        }
+
+        [Fact]
+        public void F7TogglesDemoModeWhichHidesTheDifficultyAndTheCustomLoadout()
+        {
+            Played(3);
+            Host.Boot();
+            Run("press F7", "click PlayButton", "wait 3");
+            Assert.False(Active("CustomLoadoutButton"));
+            Assert.Equal(0, GameAssets.CruciballManager.currentCruciballLevel);
+
+            Run("click BackButton", "wait 2", "press F7", "click PlayButton", "wait 3");
+            Assert.True(Active("CustomLoadoutButton"));
+        }
+
+        [Fact]
+        public void ControllerActionsMoveSelectAndConfirm()
+        {
+            Played(0);
+            Host.Boot();
+            Run("press UIVertical-");
+            Assert.Equal(InputType.Controller, ControllerInputManager.primaryInputType);
+            Assert.Equal("PlayButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+
+            Run("press UISubmit", "wait 3", "press UIHorizontal", "press UISubmit", "wait 1.5");
+            Assert.Equal("EditOrbsButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+            Run("press UISubmit", "press UISubmit", "press CatalogPanelTabLeft", "press CatalogAddOrb");
+            Assert.Equal(new[] { "x4", "x2" }, GameHost.FindAny("OrbDeck").GetComponentsInChildren<LoadoutEditorOrbItem>().Select(i => i.amountText.text));
+
+            Run("press UICancel");
+            Assert.True(Active("LoadoutBase"));
+            Assert.False(Active("OrbEditor"));
+        }
+    }
+}
