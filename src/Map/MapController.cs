@@ -43,6 +43,9 @@ namespace Map {
     public string pegMinigameScenarioName = "PegMinigame";
 
     public string shopScenarioName = "ShopScenario";
+
+    [Tooltip("Build index loaded after this act's boss is beaten: the next act's map, or the final win scene.")]
+    public int nextSceneIndexAfterBoss = FINAL_WIN_SCENE_INDEX;
     
     
     public float prePanWaitTime = 1f;
@@ -215,6 +218,11 @@ namespace Map {
     
     private void OnEnable()
     {
+        // A duplicate from a reload of the map scene is destroyed at the end of the frame; it must
+        // not answer the scene load or save its empty state over the run.
+        if (instance != this) {
+            return;
+        }
         SceneManager.sceneLoaded += OnSceneLoaded;
         SaveManager.OnSaveRequested += SaveData;
     }
@@ -965,6 +973,8 @@ namespace Map {
             var bossStreak = PlayerPrefs.GetInt(GameInit.BOSS_STREAK_PREF_STRING, 0);
             bossStreak++;
             PlayerPrefs.SetInt(GameInit.BOSS_STREAK_PREF_STRING, bossStreak);
+            // ProceedAfterBattle loads this once the boss is beaten.
+            StaticGameData.loadNextSceneIndex = nextSceneIndexAfterBoss;
         }
    
         // For some reason we can get here without data set and cause errors. Saw this during dev, this is a failsafe. 

@@ -1,0 +1,301 @@
+using System.Collections.Generic;
+using Host;
+using PeglinUI.PostBattle;
+using Peglin.ClassSystem;
+using Relics;
+using Saving;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Worldmap;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs 9-13: a new run, the map, navigation, the run's end, saving and continuing, through the
+    /// host's run scenes.
+    /// </summary>
+    public class RunJobTests : HostTest
+    {
+        /// <summary>
+        /// What the menu's confirm leaves for the run (class, level, the loadout's orbs and relics,
+        /// a new game) before it loads the run scene.
+        /// </summary>
+        private string StartRun(int level, Class cl = Class.Peglin)
+        {
+            Host.Boot("Init");
+            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(level, cl);
+            StaticGameData.StartingOrbs = GameAssets.Loadout(cl).StartingOrbs.ToArray();
+            StaticGameData.StartingRelics = GameAssets.Loadout(cl).StartingRelics.ToArray();
+            GameAssets.LoadMapData.NewGame = true;
+            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.1");
+        }
+
+        private static List<string> Deck()
+        {
+            var names = new List<string>();
+            foreach (GameObject orb in DeckManager.completeDeck) names.Add(orb.name.Replace("(Clone)", ""));
+            return names;
+        }
+
+        private static RelicIcon Offer(int i) => GameHost.FindAny("RelicChoice" + i).GetComponent<RelicIcon>();
+
+        [Fact]
+        public void NewRunResetsHealthBuildsTheDeckOffersThreeCommonRelicsAndTheChosenOneIsKept()
+        {
+            string output = StartRun(14);
+
+            Assert.Contains("scene RunStart", output);
+            // Level 14 lowers max health by a fifth; levels 1 and 11 add a stone and the cursed orb.
+            Assert.Equal(80f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(80f, GameAssets.PlayerHealth.Value);
+            Assert.Equal(new[] { "Stone", "Stone", "Stone", "Dagger", "Stone", "Dud" }, Deck());
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(RelicEffect.STR_ON_RELOAD));
+            var offered = new List<Relic>();
+            for (int i = 0; i < 3; i++) offered.Add(Offer(i).relic);
+            Assert.Equal(3, new HashSet<Relic>(offered).Count);
+            Assert.All(offered, r => Assert.Equal(RelicRarity.COMMON, r.globalRarity));
+
+            Run("click RelicChoice1");
+            Assert.Contains(offered[1].englishDisplayName, GameHost.Show("RelicConfirmationPanel/Details/NameText"));
+            Assert.False(GameAssets.RelicManager.RelicEffectActive(offered[1].effect));
+            output = Run("click ConfirmButton", "wait 1.5");
+
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(offered[1].effect));
+            Assert.Contains("scene ForestMap", output);
+        }
+
+        [Fact]
+        public void SkippingTheOfferKeepsNoRelicAndStillGoesToTheMap()
+        {
+            StartRun(0);
+            Relic[] offered = { Offer(0).relic, Offer(1).relic, Offer(2).relic };
+            Assert.Equal(100f, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(new[] { "Stone", "Stone", "Stone", "Dagger" }, Deck());
+
+            string output = Run("click SkipButton", "click RelicChoice0", "wait 1.5");
+
+            Assert.Contains("not reachable: RelicChoice0", output);
+            Assert.Contains("scene ForestMap", output);
+            Assert.All(offered, r => Assert.False(GameAssets.RelicManager.RelicEffectActive(r.effect)));
+        }
+        [Fact]
+        public void MapRollsTheNextNodeWalksInLoadsItsRoomAndAfterTheRoomTakesTheChosenChild()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            MapNode start = StaticGameData.currentNode;
+            Assert.Equal("Forest_Start", start.name);
+            Assert.Equal(MapDataType.EASY_BATTLE, start.MapDataType);
+            Assert.Contains((Data.MapDataBattle)StaticGameData.dataToLoad, GameAssets.EasyBattles);
+            Assert.True(SaveManager.Instance.HasRunSaveData());
+
+            // The room ends with the right-hand slot chosen and loads the map again; a click on a
+            // node that is not next changes nothing.
+            StaticGameData.chosenNextNodeIndex = 1;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            string output = Run("wait 0.5", "click Forest_Left1", "wait 5");
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
+                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
+            Assert.Equal("Forest_Start", saved.PreviousNodeName);
+            Assert.Equal(1, saved.ChosenNextNodeIndex);
+        }
+
+        [Fact]
+        public void AnUnknownNodeIsRolledIntoARoomWhenItComesNext()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            StaticGameData.chosenNextNodeIndex = 0;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Run("wait 5");
+
+            MapNode unknown = StaticGameData.currentNode;
+            Assert.Equal("Forest_Left1", unknown.name);
+            Assert.Equal(RoomType.UNKNOWN, unknown.RoomType);
+            Assert.NotNull(unknown.MapData);
+            Assert.NotEqual(MapDataType.NONE, unknown.MapDataType);
+            Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
+        }
+        /// <summary>
+        /// A run at level 3 that took a relic, won its first battle (40 gold, 37 damage taken, a
+        /// bramball added) and came back to the map heading right: the map saved it there.
+        /// </summary>
+        private Relic PlayUntilTheFirstReturnToTheMap()
+        {
+            StartRun(3);
+            Relic chosen = Offer(0).relic;
+            Run("click RelicChoice0", "click ConfirmButton", "wait 9");
+            Currency.CurrencyManager.Instance.AddGold(40);
+            GameAssets.PlayerHealth.Subtract(37f);
+            GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
+            StaticGameData.chosenNextNodeIndex = 1;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Run("wait 0.2");
+            return chosen;
+        }
+
+        /// <summary>A new start of the program, and Continue as the title screen does it.</summary>
+        private string RestartAndContinue()
+        {
+            Host.Boot("Init");
+            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
+                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
+            GameAssets.LoadMapData.SceneToLoad = saved.SceneName;
+            GameAssets.LoadMapData.NewGame = false;
+            GameAssets.LoadMapData.ContinueGame = true;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.5");
+        }
+
+        [Fact]
+        public void ContinueRestoresTheMapPositionDeckRelicsHealthGoldAndLevel()
+        {
+            Relic chosen = PlayUntilTheFirstReturnToTheMap();
+            List<string> deck = Deck();
+            float health = GameAssets.PlayerHealth.Value, maxHealth = GameAssets.PlayerMaxHealth.Value;
+
+            string output = RestartAndContinue();
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal(deck, Deck());
+            Assert.Contains("Bramball", deck);
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(chosen.effect));
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(RelicEffect.STR_ON_RELOAD));
+            Assert.Equal(maxHealth - 37f, health);
+            Assert.Equal(health, GameAssets.PlayerHealth.Value);
+            Assert.Equal(maxHealth, GameAssets.PlayerMaxHealth.Value);
+            Assert.Equal(55, Currency.CurrencyManager.Instance.GoldAmount);
+            Assert.Equal(3, GameAssets.CruciballManager.currentCruciballLevel);
+            Run("wait 9");
+            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ASaveOfTheOlderVersionIsMigratedAndContinues()
+        {
+            PlayUntilTheFirstReturnToTheMap();
+            float health = GameAssets.PlayerHealth.Value;
+            foreach (string file in new[] { "save_base.json", "save_run.json" })
+            {
+                string path = System.IO.Path.Combine(DataPath, file);
+                var root = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(path));
+                root.Remove("version");
+                System.IO.File.WriteAllText(path, root.ToJsonString());
+            }
+
+            string output = RestartAndContinue();
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.Equal(health, GameAssets.PlayerHealth.Value);
+            Assert.Contains("\"version\": \"1.1\"", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "save_run.json")));
+        }
+
+        [Fact]
+        public void ACorruptedRunSaveIsBackedUpFlaggedAndOffersNoContinue()
+        {
+            PlayUntilTheFirstReturnToTheMap();
+            string runFile = System.IO.Path.Combine(DataPath, "save_run.json");
+            System.IO.File.WriteAllText(runFile, "{ not json");
+
+            Host.Boot("Init");
+
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.True(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
+            Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
+        }
+        /// <summary>Each room ends choosing that child and loads the map again, which walks on.</summary>
+        private void WalkOn(params int[] choices)
+        {
+            foreach (int choice in choices)
+            {
+                StaticGameData.chosenNextNodeIndex = choice;
+                SceneManager.LoadScene(StaticGameData.activeMapScene);
+                Run("wait 6");
+            }
+        }
+
+        /// <summary>The battle's win after the final node's battle calls the end-scene loader.</summary>
+        private static void WinTheBossBattle() => new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
+
+        [Fact]
+        public void BeatingTheFirstBossGoesToTheNextActWithTheRunKept()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            WalkOn(1, 0, 1, 0);
+            Assert.Equal("Forest_Boss", StaticGameData.currentNode.name);
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            List<string> deck = Deck();
+            int gold = Currency.CurrencyManager.Instance.GoldAmount;
+
+            WinTheBossBattle();
+            string output = Run("wait 0.1");
+
+            Assert.Contains("scene CastleMap", output);
+            Assert.Equal(2, Map.MapController.instance.Act);
+            Assert.True(SaveManager.Instance.HasRunSaveData());
+            Run("wait 9");
+            Assert.Equal("Castle_Start", StaticGameData.currentNode.name);
+            Assert.Equal(deck, Deck());
+            Assert.Equal(gold, Currency.CurrencyManager.Instance.GoldAmount);
+        }
+
+        [Fact]
+        public void BeatingTheLastBossWinsTheRunRecordsUnlocksDeletesTheSaveAndTheSummaryGoesToTheMenu()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.MAX_HEALTH_SMALL));
+            GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
+            WalkOn(1, 0, 1, 0);
+            WinTheBossBattle();
+            Run("wait 9");
+            WalkOn(0, 0);
+            Assert.Equal("Castle_Boss", StaticGameData.currentNode.name);
+
+            WinTheBossBattle();
+            string output = Run("wait 0.5");
+
+            Assert.Contains("scene WinScene", output);
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.Equal(0, PersistentPlayerData.Instance.CruciballLevels[Class.Peglin]);
+            Assert.Contains(RelicEffect.MAX_HEALTH_MEDIUM, PersistentPlayerData.Instance.UnlockedRelics);
+            // The run's first stone, dagger and bramball were unlocked; the stone is never offered, so not shown.
+            var shown = new List<Sprite>();
+            foreach (UnityEngine.UI.Image image in GameHost.FindAny("OrbList").GetComponentsInChildren<UnityEngine.UI.Image>(true)) shown.Add(image.sprite);
+            Assert.Equal(new[] { GameAssets.Orb("Dagger").GetComponent<PachinkoBall>().sprite, GameAssets.Orb("Bramball").GetComponent<PachinkoBall>().sprite }, shown);
+            Assert.Equal(GameAssets.Relic(RelicEffect.MAX_HEALTH_MEDIUM).sprite,
+                GameHost.FindAny("RelicList").GetComponentInChildren<UnityEngine.UI.Image>(true).sprite);
+
+            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
+        }
+
+        [Fact]
+        public void LosingLoadsTheLoseSceneAndEndsTheRun()
+        {
+            var loaded = new List<string>();
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+
+            new GameObject("GameOver").AddComponent<LoadEndScenes>().LoadLoseScene();
+            Run("wait 0.1");
+
+            Assert.Equal("LoseScene", loaded[0]);
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.True(Map.MapController.instance == null);
+            // Nothing was ever unlocked on this install: the summary is skipped for the menu.
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        }
+    }
+}
