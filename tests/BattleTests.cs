@@ -96,6 +96,8 @@ namespace Tests
         private void BuildField(params StarterSpawn[] starters)
         {
             Host.Boot();
+            // The field is built over the title screen: the battle's camera takes the place of its camera.
+            Object.DestroyImmediate(Camera.main.gameObject);
             _relics = ScriptableObject.CreateInstance<RelicManager>();
             _cruciball = ScriptableObject.CreateInstance<CruciballManager>();
             StatusEffectData statusEffectData = BattleFieldBuilder.StatusEffectData();

@@ -64,7 +64,8 @@ namespace Tests
 
             string output = Run("click ContinueButton", "wait 1");
 
-            Assert.Contains("scene " + HostScenes.RunStart, output);
+            // The run's start passes it on to the saved map.
+            Assert.Contains("scene " + HostScenes.ForestMap, output);
             Assert.True(GameAssets.LoadMapData.ContinueGame);
             Assert.Equal(HostScenes.ForestMap, GameAssets.LoadMapData.SceneToLoad);
         }

@@ -210,7 +210,8 @@ namespace Tests
             Host.Boot("Init");
 
             Assert.False(SaveManager.Instance.HasRunSaveData());
-            Assert.True(SaveManager.SaveFileCorruptionDetector.Instance.SaveFileHasBeenCorrupted);
+            // The title screen shows the notice (and clears the flag, so it shows once).
+            Assert.True(GameHost.FindAny("ModalWindow").activeInHierarchy);
             Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
         }
         /// <summary>Each room ends choosing that child and loads the map again, which walks on.</summary>

@@ -78,6 +78,8 @@ namespace Host
 
             CharacterSelectPanel(runConfig, characters, particleToggle, playButton, loadout);
             LoadoutScreens(runConfig, loadout, characters, particleToggle);
+            // The music, options, how-to-play pages and debug helpers around the menus.
+            HostParts.MainMenuParts();
         }
 
         /// <summary>
