@@ -78,7 +78,7 @@ namespace Tests
             Host.Boot();
             Assert.True(Active("ModalWindow"));
             Assert.Contains("corrupted", Text("ModalMessage"));
-            Run("click ModalOkButton");
+            Run("press UICancel");
             Assert.False(Active("ModalWindow"));
 
             Host.Boot();

@@ -8,6 +8,7 @@ using PeglinUI.ControllerSupport;
 using PeglinUI.LoadoutManager;
 using PeglinUI.MainMenu;
 using PeglinUI.MainMenu.Cruciball;
+using PeglinUI.SettingsMenu;
 using Rewired.Integration.UnityUI;
 using TMPro;
 using UnityEngine;
@@ -292,7 +293,10 @@ namespace Host
             GameObject window = GameAssets.UiChild(go, "ModalWindow");
             modal.Set("_window", window);
             modal.Set("_messageText", GameAssets.UiText(window, "ModalMessage"));
-            modal.Set("_okButton", MenuButton(window, "ModalOkButton", "OK", 0f, -1f));
+            Button ok = MenuButton(window, "ModalOkButton", "OK", 0f, -1f);
+            modal.Set("_okButton", ok);
+            // The controller's cancel closes the notice too.
+            ok.gameObject.AddComponent<RewiredUIButtonTrigger>().buttonName = "UICancel";
         }
     }
 }
