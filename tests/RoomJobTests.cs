@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.IO;
 using Currency;
 using Host;
-using TMPro;
-using UnityEngine.UI;
 using Relics;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Worldmap;
 using Xunit;
 
@@ -34,6 +34,7 @@ namespace Tests
             StaticGameData.currentNode = node;
             StaticGameData.dataToLoad = data();
             StaticGameData.activeMapScene = HostScenes.ForestMap;
+            StaticGameData.chosenNextNodeIndex = -1;
             CurrencyManager.Instance.AddGold(gold);
             SceneManager.LoadScene(scene);
             Run("wait 0.1");
@@ -51,7 +52,6 @@ namespace Tests
         public void TreasureChestOffersARelicThenTheShotPicksTheNextNode()
         {
             Enter("Treasure", () => GameAssets.Treasure);
-            StaticGameData.chosenNextNodeIndex = -1;
             Run("wait 1", "click Chest", "wait 1", "click RelicChoice1");
             Relic offered = GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic;
             Run("click ConfirmButton", "wait 3");
@@ -60,6 +60,26 @@ namespace Tests
             string output = Run("aim 8 -6", "click PlayfieldMouseDetector", "wait 3");
             Assert.Equal(StaticGameData.currentNode.ChildNodes.Length - 1, StaticGameData.chosenNextNodeIndex);
             Assert.Contains("scene ForestMap", output);
+        }
+
+        [Theory]
+        [InlineData(0f, RelicRarity.COMMON)]
+        [InlineData(1f, RelicRarity.RARE)]
+        public void TheChestsRelicIsRareByTheRoomsChance(float rareChance, RelicRarity rarity)
+        {
+            Enter("Treasure", () => { GameAssets.Treasure.rareChance = rareChance; return GameAssets.Treasure; });
+            Run("wait 1", "click Chest", "wait 1");
+            Assert.Equal(rarity, GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic.globalRarity);
+        }
+
+        [Fact]
+        public void SkippingTheChestTakesNoRelicAndGoesStraightToNavigation()
+        {
+            Enter("Treasure", () => GameAssets.Treasure);
+            Run("wait 1", "click SkipButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
+            Assert.Contains("scene ForestMap", Run("wait 3"));
+            Assert.Equal(0, StaticGameData.chosenNextNodeIndex);
+            Assert.Empty(_relicsAdded);
         }
 
         [Fact]
@@ -95,16 +115,17 @@ namespace Tests
             Assert.Equal(40, CurrencyManager.Instance.GoldAmount);
             Assert.Empty(_relicsAdded);
 
+            // The next shop asks 60 for a removal.
+            SceneManager.LoadScene("ShopScenario");
+            Run("wait 1");
+            Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
+
             // Closing the shop leads to the navigation shot, which picks the left child.
-            Run("click CloseButton", "click ExitButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
+            Run("click ExitButton", "wait 3", "aim -8 -6", "click PlayfieldMouseDetector");
             Assert.Contains("scene ForestMap", Run("wait 3"));
             Assert.Equal(0, StaticGameData.chosenNextNodeIndex);
-
-            SceneManager.LoadScene("ShopScenario");
-            Run("wait 0.1");
-            Assert.Equal("60", GameHost.FindAny("RemoveCost").GetComponent<TMP_Text>().text);
         }
-    
+
         [Fact]
         public void ConversationHealsOnAChoiceThenItsEndStartsNavigation()
         {
@@ -169,7 +190,9 @@ namespace Tests
         public void UpgradeOffersOnlyUpgradeableOrbsAndClosingTheDeckChoosesNothing()
         {
             Enter("TextScenario", () => GameAssets.Scenario);
-            string output = Run("wait 1", "choose 5", "click InventoryOrb(Clone)", "click ConfirmButton");
+            Run("wait 1", "choose 5");
+            Assert.Equal(1, GameHost.FindAny("InventoryGrid").transform.childCount);
+            string output = Run("click InventoryOrb(Clone)", "click ConfirmButton");
             Assert.Contains("say Wanderer: 'There: Dagger (Lvl 2). Safe travels.'", output);
             Assert.Contains(DeckManager.completeDeck, o => o.name.StartsWith("Dagger-Lvl2"));
 
@@ -201,7 +224,10 @@ namespace Tests
             Assert.True(GameHost.FindAny("GameOver").activeSelf);
             Assert.False(GameHost.FindAny("TextAnimatorCanvas").activeSelf);
             Assert.False(File.Exists(Path.Combine(DataPath, "save_run.json")));
-            Assert.Contains("scene LoseScene", Run("wait 3"));
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+            Run("wait 3");
+            Assert.Equal("LoseScene", loaded[0]);
         }
 
         [Fact]
