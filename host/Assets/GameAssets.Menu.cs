@@ -3,6 +3,7 @@
 // screens, the tooltip cards, and the menu's localisation terms.
 using System;
 using System.Collections.Generic;
+using MoreMountains.Feedbacks;
 using Peglin;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
@@ -104,6 +105,45 @@ namespace Host
                 },
             }, "idle");
             return controller;
+        }
+
+        /// <summary>
+        /// A regular peg of the menu's boards: its solid collider and trigger, the popped ones and
+        /// the special-peg trigger (off) on children, its sprite for each state and its buff text.
+        /// </summary>
+        public static RegularPeg MenuPeg(GameObject parent, string name, Vector3 localPosition, GameObject pegText)
+        {
+            GameObject go = parent.CreateChild(name);
+            go.transform.localPosition = localPosition;
+            go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+            go.AddComponent<Animator>();
+            go.AddComponent<MMFeedbacks>();
+            CircleCollider2D solid = go.AddComponent<CircleCollider2D>();
+            solid.radius = 0.3f;
+            solid.sharedMaterial = new PhysicsMaterial2D { name = "MenuPeg", bounciness = 0.55f };
+            CircleCollider2D trigger = go.AddComponent<CircleCollider2D>();
+            trigger.radius = 0.35f;
+            trigger.isTrigger = true;
+            GameObject popped = go.CreateChild("Popped");
+            CircleCollider2D poppedCollider = popped.AddComponent<CircleCollider2D>();
+            poppedCollider.radius = 0.3f;
+            poppedCollider.enabled = false;
+            CircleCollider2D poppedTrigger = popped.AddComponent<CircleCollider2D>();
+            poppedTrigger.radius = 0.35f;
+            poppedTrigger.isTrigger = true;
+            poppedTrigger.enabled = false;
+            CircleCollider2D special = go.CreateChild("Special").AddComponent<CircleCollider2D>();
+            special.isTrigger = true;
+            special.enabled = false;
+
+            RegularPeg peg = go.AddComponent<RegularPeg>();
+            peg.Set("_collider", solid).Set("_trigger", trigger).Set("_poppedPegCollider", poppedCollider)
+                .Set("_poppedPegTrigger", poppedTrigger).Set("_specialPegCollider", special);
+            foreach (string sprite in new[] { "_regularSprite", "_previouslyClearedSprite", "_bonusSprite", "_resetSprite", "_critSprite", "_destroyedSprite" })
+                peg.Set(sprite, BlankSprite());
+            peg.relicManager = RelicManager;
+            peg.pegTextPrefab = pegText;
+            return peg;
         }
 
         /// <summary>A UI object: a child with a rectangle.</summary>

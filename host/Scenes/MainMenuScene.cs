@@ -2,6 +2,7 @@
 // as its scene file holds it: the title canvas, the run configuration canvas (character select with
 // the difficulty wheel, and the loadout screens), the class characters in the world, the input
 // system, the store and demo managers, the tooltips and the notice panel.
+using Battle.PegBehaviour;
 using E;
 using PeglinUI;
 using PeglinUI.ControllerSupport;
@@ -39,6 +40,7 @@ namespace Host
             characterRow.transform.position = new Vector3(-4.5f, 1f, 0f);
             CharacterSelectController characters = characterRow.AddComponent<CharacterSelectController>();
             characters.characterSelectPrefabs = GameAssets.ClassCharacters;
+            OrbDrop();
 
             // The run configuration canvas first, so the title's references to it exist.
             GameObject runConfig = new GameObject("RunConfigCanvas");
@@ -269,6 +271,36 @@ namespace Host
             Button button = go.AddComponent<Button>();
             GameAssets.UiText(go, name + "Label", label);
             return button;
+        }
+
+        /// <summary>
+        /// The boards behind the menus: two fields of pegs, the orbs that the unlocked characters
+        /// drop onto them (one a character, staying that many) and the floor that takes a fallen orb.
+        /// </summary>
+        private static void OrbDrop()
+        {
+            GameObject go = new GameObject("MenuOrbDrop");
+            go.transform.position = new Vector3(0f, -4f, 0f);
+            MainMenuRandomOrbDrop drop = go.AddComponent<MainMenuRandomOrbDrop>();
+            drop.availableOrbs = GameAssets.AvailableOrbs;
+            GameObject pegText = GameObject.CreateAsset("PegText");
+            pegText.AddComponent<TextMeshPro>();
+            drop.Set("_pegFields", new[] { PegField("LeftPegField", -4f, pegText), PegField("RightPegField", 4f, pegText) });
+            GameObject floor = new GameObject("MenuBoardFloor");
+            floor.transform.position = new Vector3(0f, -9f, 0f);
+            floor.AddComponent<BoxCollider2D>().size = new Vector2(30f, 1f);
+            floor.GetComponent<BoxCollider2D>().isTrigger = true;
+            floor.AddComponent<Destroyer>();
+        }
+
+        /// <summary>A field of six pegs in two staggered rows around x.</summary>
+        private static RandomPegField PegField(string name, float x, GameObject pegText)
+        {
+            GameObject field = new GameObject(name);
+            field.transform.position = new Vector3(x, -5f, 0f);
+            for (int i = 0; i < 6; i++)
+                GameAssets.MenuPeg(field, "Peg" + i, new Vector3(i % 3 * 1.2f - 1.2f + (i / 3) * 0.6f, -(i / 3) * 1.2f, 0f), pegText);
+            return field.AddComponent<RandomPegField>();
         }
 
         /// <summary>The tooltip cards over every scene (kept across loads once made).</summary>

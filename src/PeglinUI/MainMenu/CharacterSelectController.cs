@@ -159,7 +159,7 @@ public class CharacterSelectController : MonoBehaviour
 	private void ChooseCharacterToMove(Vector2 pos)
 	{
 		// The idle argument has no effect; the search only skips characters already dropping an
-		// orb.
+		// orb and those not shown (locked), whose animation would never drop it.
 		SelectableCharacter selectableCharacter = FindClosestPeglin(pos, idle: true);
 		if (selectableCharacter != null)
 		{
@@ -173,7 +173,7 @@ public class CharacterSelectController : MonoBehaviour
 		SelectableCharacter result = null;
 		foreach (SelectableCharacter characterSelectInstance in _characterSelectInstances)
 		{
-			if (!characterSelectInstance.droppingOrb)
+			if (!characterSelectInstance.droppingOrb && characterSelectInstance.gameObject.activeSelf)
 			{
 				float magnitude = (characterSelectInstance.transform.position - (Vector3)pos).magnitude;
 				if (magnitude < num)
