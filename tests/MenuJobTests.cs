@@ -100,6 +100,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheShownCharacterDropsOrbsOntoTheMenuBoards()
+        {
+            Host.Boot();
+            int drops = 0;
+            PeglinUI.MainMenu.SelectableCharacter.OnDropOrbAnimationTrigger += position => drops++;
+
+            Run("wait 3");
+
+            Assert.True(drops >= 1);
+        }
+
+        [Fact]
         public void ArrowsAndClicksMoveBetweenUnlockedClassesOnly()
         {
             Played(-1, GameAssets.ClassUnlock(Class.Balladin));
