@@ -22,8 +22,8 @@ namespace Host
             {
                 if (!field.IsInitOnly) field.SetValue(null, Copy(value));
                 else if (field.GetValue(null) is Array array && value is Array savedArray) Array.Copy(savedArray, array, array.Length);
-                else if (field.GetValue(null) is IList list && value is IList saved) { list.Clear(); foreach (object o in saved) list.Add(o); }
-                else if (field.GetValue(null) is IDictionary dict && value is IDictionary savedDict) { dict.Clear(); foreach (DictionaryEntry e in savedDict) dict[e.Key] = e.Value; }
+                else if (field.GetValue(null) is IList list && value is IList saved) { list.Clear(); foreach (object o in saved) list.Add(CopyItem(o)); }
+                else if (field.GetValue(null) is IDictionary dict && value is IDictionary savedDict) { dict.Clear(); foreach (DictionaryEntry e in savedDict) dict[e.Key] = CopyItem(e.Value); }
             }
         }
 
@@ -44,18 +44,38 @@ namespace Host
             }
         }
 
-        // Collections are copied so that a restored field starts from its first contents.
+        private static readonly MethodInfo MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        // Collections are copied so that a restored field starts from its first contents; the game's
+        // own plain objects in them (an achievement and its unlocked flag) are copied too.
         private static object Copy(object value)
         {
             if (value is Array array) return array.Clone();
+            if (value is IDictionary dict && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (DictionaryEntry e in dict) copy[e.Key] = CopyItem(e.Value);
+                return copy;
+            }
+            if (value is IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (object o in list) copy.Add(CopyItem(o));
+                return copy;
+            }
             if (value is ICollection && value.GetType().IsGenericType)
             {
                 Type t = value.GetType();
                 Type def = t.GetGenericTypeDefinition();
-                if (def == typeof(List<>) || def == typeof(Dictionary<,>) || def == typeof(HashSet<>) || def == typeof(Stack<>) || def == typeof(Queue<>))
+                if (def == typeof(HashSet<>) || def == typeof(Stack<>) || def == typeof(Queue<>))
                     return Activator.CreateInstance(t, value);
             }
             return value;
         }
+
+        private static object CopyItem(object o) =>
+            o != null && !o.GetType().IsValueType && o.GetType().Assembly == typeof(MainMenuInit).Assembly && !(o is UnityEngine.Object) && !(o is Delegate)
+                ? MemberwiseClone.Invoke(o, null)
+                : o;
     }
 }

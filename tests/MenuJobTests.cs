@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The main menu's jobs (title, class select, difficulty, loadout, purchase, demo, controller) through its scene.</summary>
-    public class MenuJobTests : HostTest, IDisposable
+    public class MenuJobTests : HostTest
     {
         private static readonly Class First = default(Class);
 
@@ -33,13 +33,6 @@ namespace Tests
         }
 
         private string ToCharacterSelect() => Host.Boot() + Run("click PlayButton", "wait 3");
-
-        // The achievements' unlocked flags live on shared objects: a test that unlocks some clears them.
-        void IDisposable.Dispose()
-        {
-            foreach (Achievement achievement in AchievementData.Achievements.Values) achievement.Unlocked = false;
-            Dispose();
-        }
 
         [Fact]
         public void PlayGoesToCharacterSelectAndContinueStaysHiddenWithoutARunSave()
