@@ -44,7 +44,7 @@ namespace Host
             }
         }
 
-        private static readonly MethodInfo MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly MethodInfo CloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         // Collections are copied so that a restored field starts from its first contents; the game's
         // own plain objects in them (an achievement and its unlocked flag) are copied too.
@@ -75,7 +75,7 @@ namespace Host
 
         private static object CopyItem(object o) =>
             o != null && !o.GetType().IsValueType && o.GetType().Assembly == typeof(MainMenuInit).Assembly && !(o is UnityEngine.Object) && !(o is Delegate)
-                ? MemberwiseClone.Invoke(o, null)
+                ? CloneMethod.Invoke(o, null)
                 : o;
     }
 }
