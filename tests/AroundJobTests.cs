@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Battle.Enemies;
+using Data;
+using Peglin.Achievements;
+using Tutorial;
+using UI.OrbDisplay;
 using Host;
 using Peglin.ClassSystem;
 using Saving;
@@ -14,13 +21,11 @@ namespace Tests
     /// <summary>The jobs around the game: achievements, settings, pause, speed-up, tutorials, audio, debug helpers.</summary>
     public class AroundJobTests : HostTest
     {
-        // Until the menu and map scenes hold these parts, the test builds them into its own copies.
-        private string BootWith(string scene, Action parts)
+        /// <summary>A new start of the program: the first scene, then the title screen.</summary>
+        private string BootMenu()
         {
             Host.Boot();
-            SceneManager.RegisterScene(scene, parts);
-            SceneManager.LoadScene(scene);
-            return Run("wait 0.04");
+            return Run("wait 0.1");
         }
 
         /// <summary>A new run as the menu's confirm starts it; the relic offer skipped, the forest map shown.</summary>
@@ -44,7 +49,7 @@ namespace Tests
         [Fact]
         public void SettingsApplyAtOnceAndAreKeptAfterANewStart()
         {
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             string output = Run("click OptionsButton", "select BGMSlider", "press UIHorizontal-", "select SFXSlider", "press UIHorizontal+",
                 "click LanguageRight", "click SpeedupLevelRight", "click ClickToAimRight", "click VignetteLeft", "click ScreenshakeLeft",
                 "show BGMPercent", "show BGMLabel", "show ScreenshakeText");
@@ -55,7 +60,7 @@ namespace Tests
             Assert.Equal(Mathf.Log10(0.35f) * 24, Mixer(GameAssets.Shared.BgmMixer, "BGMVolume"), 3);
             Assert.Equal(Mathf.Log10(0.45f) * 20, Mixer(GameAssets.Shared.SfxMixer, "SFXVolume"), 3);
 
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             output = Run("click OptionsButton", "show BGMSlider", "show BGMLabel", "show SpeedupLevelText", "show ClickToAimText", "show VignetteText", "show ScreenshakeText");
             Assert.Equal("French", LocalizationManager.CurrentLanguage);
             Assert.Equal(0.35f, GameHost.FindAny("BGMSlider").GetComponent<UnityEngine.UI.Slider>().value, 3);
@@ -71,7 +76,7 @@ namespace Tests
         [Fact]
         public void AVolumePushedPastItsRangeStopsAtTheTop()
         {
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             string output = Run("click OptionsButton", "select BGMSlider", "hold UIHorizontal+", "wait 3", "release UIHorizontal+", "show BGMPercent");
             Assert.Contains("TextMeshProUGUI.text: 100%", output);
             Assert.Equal(Mathf.Log10(0.5f) * 24, Mixer(GameAssets.Shared.BgmMixer, "BGMVolume"), 3);
@@ -100,7 +105,6 @@ namespace Tests
             Assert.False(PauseMenu.Paused);
             Assert.Equal(1f, Time.timeScale);
 
-            SceneManager.RegisterScene("MainMenu", HostParts.MainMenuParts);
             Assert.Contains("scene MainMenu", Run("click PauseButton", "click QuitToMenuButton", "wait 0.04"));
             Run("click OptionsButton", "click QuitButton");
             Assert.True(Host.Quit);
@@ -140,7 +144,7 @@ namespace Tests
         [Fact]
         public void HowToPlayPagesTurn()
         {
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             string output = Run("click HowToPlayButton", "show HowToPlayPageNumber", "show HowToPlayPrev", "click HowToPlayNext", "click HowToPlayNext",
                 "show HowToPlayPageNumber", "show HowToPlayPage3", "show HowToPlayNext");
             Assert.Contains("TextMeshProUGUI.text: 1/3", output);
@@ -154,7 +158,7 @@ namespace Tests
         [Fact]
         public void MusicFollowsTheScenes()
         {
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             Assert.Contains("Speakers.Music: [menu_theme]", Run("show Speakers"));
             StartRun();
             Assert.Contains("Speakers.Music: [forest_map_theme]", Run("show Speakers"));
@@ -180,7 +184,7 @@ namespace Tests
         [Fact]
         public void DebugHelpersCheckTheAchievementDataAndHideTheMenu()
         {
-            BootWith("MainMenu", HostParts.MainMenuParts);
+            BootMenu();
             string output = Run("click CheckAchievementDataButton", "show DebugMenu");
             Assert.DoesNotContain("error", output);
             Assert.Contains("DebugMenu inactive", output);
