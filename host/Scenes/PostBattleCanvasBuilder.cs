@@ -99,9 +99,9 @@ namespace Host
         /// The orb view with its details and the confirm button, whose option type the panel
         /// rewrites for what it shows; it closes itself and gives the focus back.
         /// </summary>
-        private static UpgradeConfirmationPanel BuildConfirmationPanel(GameObject parent)
+        public static UpgradeConfirmationPanel BuildConfirmationPanel(GameObject parent, string name = "UpgradeConfirmationPanel")
         {
-            GameObject go = Node(parent, "UpgradeConfirmationPanel");
+            GameObject go = Node(parent, name);
             go.SetActive(false);
             UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
             SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
@@ -135,7 +135,7 @@ namespace Host
         /// <summary>
         /// An orb button prefab (an asset): its orb's icon, and a price when it is sold.
         /// </summary>
-        private static GameObject OrbOptionPrefab(string name, bool priced)
+        public static GameObject OrbOptionPrefab(string name, bool priced)
         {
             GameObject prefab = GameObject.CreateAsset(name);
             prefab.AddComponent<RectTransform>();
