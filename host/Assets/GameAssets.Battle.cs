@@ -65,7 +65,7 @@ namespace Host
             EasyBattle = Battle("EasyBattle", 0, Starter(SlimeEnemy, 2), Starter(ArcherEnemy, 4));
             HardBattle = Battle("HardBattle", 5, Starter(SlimeEnemy, 1), Starter(ArcherEnemy, 3), Starter(SlimeEnemy, 5));
             BossBattle = Battle("BossBattle", 10, Starter(BossEnemy, 3), Starter(SlimeEnemy, 1));
-            BossBattle.grantedRelicRarity = Relics.RelicRarity.BOSS;
+            BossBattle.grantedRelicRarity = global::Relics.RelicRarity.BOSS;
 
             Term("Battle/crit", "CRIT!");
             Term("Menu/floor_label", "Floor");
@@ -534,6 +534,12 @@ namespace Host
             poppedTrigger.size = solid.size;
             poppedTrigger.isTrigger = true;
             poppedTrigger.enabled = false;
+            GameObject special = go.CreateChild("Special");
+            special.layer = PoppedPegLayer;
+            BoxCollider2D specialTrigger = special.AddComponent<BoxCollider2D>();
+            specialTrigger.size = solid.size * 1.2f;
+            specialTrigger.isTrigger = true;
+            specialTrigger.enabled = false;
             GameObject slime = go.CreateChild("LongPegSlime");
             slime.SetActive(false);
             slime.AddComponent<MeshRenderer>();
@@ -545,6 +551,7 @@ namespace Host
             peg.Set("_collider", solid);
             peg.Set("_poppedPegCollider", poppedCollider);
             peg.Set("_poppedPegTrigger", poppedTrigger);
+            peg.Set("_specialPegCollider", specialTrigger);
             peg.Set("_bombPrefab", bomb);
             peg.Set("pegCoinOverlayPrefab", coin);
             peg.Set("pegShieldOverlayPrefab", shield);

@@ -53,7 +53,6 @@ namespace Host
             UpcomingEnemies();
 
             GameObject battle = new GameObject("BattleController");
-            battle.SetActive(false);
             battle.AddComponent<AudioSource>();
             AttackManager attackManager = battle.AddComponent<AttackManager>();
             attackManager.Set("_sfxAudioSource", battle.GetComponent<AudioSource>());
@@ -89,7 +88,6 @@ namespace Host
             controller.Set("_pegLayout", GameAssets.BattleBoard);
             controller.Set("_waveGroups", GameAssets.EasyBattle.waveGroups);
             controller.Set("_starterSpawns", GameAssets.EasyBattle.starterSpawns);
-            battle.SetActive(true);
         }
 
         /// <summary>The main camera with its shaker, its way back after a shake and the damage vignette.</summary>
@@ -119,7 +117,6 @@ namespace Host
         private static PlayerHealthController Player()
         {
             GameObject go = new GameObject("Player") { tag = "Player" };
-            go.SetActive(false);
             go.transform.position = PlayerPosition;
             Animator animator = go.AddComponent<Animator>();
             RuntimeAnimatorController clips = new RuntimeAnimatorController();
@@ -166,7 +163,6 @@ namespace Host
             player.Set("HealParticleAnim", heal);
             player.GameOverObj = EndScreen("GameOver", "LoadLoseScene");
             GameAssets.StatusIcons(canvas.CreateChild("PlayerStatusEffects"));
-            go.SetActive(true);
             return player;
         }
 
@@ -195,7 +191,6 @@ namespace Host
         private static PredictionManager Prediction()
         {
             GameObject go = new GameObject("PredictionManager");
-            go.SetActive(false);
             LineRenderer line = go.AddComponent<LineRenderer>();
             line.material = new Material(Shader.Find("AimLine"));
             line.enabled = false;
@@ -203,7 +198,6 @@ namespace Host
             GameObject marker = GameObject.CreateAsset("BounceIndicator");
             marker.AddComponent<SpriteRenderer>().sprite = GameAssets.BlankSprite();
             prediction.Set("BounceIndicatorPrefab", marker);
-            go.SetActive(true);
             return prediction;
         }
 
@@ -229,7 +223,6 @@ namespace Host
             discard.AddComponent<OrbDiscardButton>();
 
             GameObject info = new GameObject("PlayerInfo");
-            info.SetActive(false);
             info.AddComponent<Canvas>();
             PlayerInfoUI playerInfo = info.AddComponent<PlayerInfoUI>();
             playerInfo.goldText = Node(info, "GoldText").AddComponent<TextMeshProUGUI>();
@@ -240,7 +233,6 @@ namespace Host
             playerInfo.mapTitle = Node(info, "MapTitle");
             playerInfo.mapTitleText = Node(playerInfo.mapTitle, "MapTitleText").AddComponent<TextMeshProUGUI>();
             playerInfo.mapTitle.SetActive(false);
-            info.SetActive(true);
             return hud;
         }
 
@@ -284,7 +276,6 @@ namespace Host
         private static void DeckDisplay(GameObject hud)
         {
             GameObject go = new GameObject("OrbDeckDisplay");
-            go.SetActive(false);
             go.transform.position = new Vector3(10f, 0f, 0f);
             DeckInfoManager manager = go.AddComponent<DeckInfoManager>();
             GameObject top = go.CreateChild("Top");
@@ -333,7 +324,6 @@ namespace Host
             manager.Set("_ballInfoCanvas", infoCanvas.AddComponent<Canvas>());
             manager.Set("_plungerGraphic", plungerGraphic.transform);
             manager.Set("_currentOrbLevelRingRenderer", ring);
-            go.SetActive(true);
         }
 
         /// <summary>
@@ -343,7 +333,6 @@ namespace Host
         private static InventoryViewController DeckView(GameObject hud, GameObject playfield)
         {
             GameObject go = new GameObject("DeckView");
-            go.SetActive(false);
             go.AddComponent<Canvas>();
             InventoryViewController view = go.AddComponent<InventoryViewController>();
             GameObject container = Node(go, "DeckContainer");
@@ -365,7 +354,6 @@ namespace Host
             GameObject deckButton = Node(hud, "DeckButton");
             deckButton.AddComponent<Image>();
             deckButton.AddComponent<Button>().onClick.AddPersistentListener(view, "DeckButtonPressed");
-            go.SetActive(true);
             return view;
         }
 
@@ -415,14 +403,12 @@ namespace Host
         private static void TooltipCanvas()
         {
             GameObject go = new GameObject("TooltipCanvas");
-            go.SetActive(false);
             go.AddComponent<RectTransform>();
             go.AddComponent<Canvas>();
             TooltipManager manager = go.AddComponent<TooltipManager>();
             manager.Set("_tooltipPrefab", TooltipPrefab("OrbTooltip", true));
             manager.Set("_tooltipRelicPrefab", TooltipPrefab("RelicTooltip", false));
             manager.Set("_tooltipStatusEffectsPrefab", TooltipPrefab("StatusEffectTooltip", false));
-            go.SetActive(true);
         }
 
         private static GameObject TooltipPrefab(string name, bool damage)
