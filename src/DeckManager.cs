@@ -287,8 +287,9 @@ public class DeckManager : ScriptableObject
     public void ClearCurrentPersistCharges(PersistentOrb currentPersist)
     {
         // This pops one entry only when the current orb has already spent some charge. The popped
-        // orb's persistence is reset, so it shows as unused if drawn again.
-        if (shuffledDeck.Count > 0 && currentPersist.remainingPersistence >= 0 && currentPersist.remainingPersistence < currentPersist.modifiedPersistLevel)
+        // orb's persistence is reset, so it shows as unused if drawn again. An orb that does not
+        // persist (null) has nothing to clear.
+        if (shuffledDeck.Count > 0 && currentPersist != null && currentPersist.remainingPersistence >= 0 && currentPersist.remainingPersistence < currentPersist.modifiedPersistLevel)
         {
             shuffledDeck.Pop().GetComponent<PersistentOrb>().ResetPersistenceLevel();
         }

@@ -401,7 +401,7 @@ namespace Host
             GameObject go = layout.CreateChild(name);
             go.transform.localPosition = position;
             SlimeOnlyPeg peg = go.AddComponent<SlimeOnlyPeg>();
-            WirePeg(go, peg, pegText, coin, shield);
+            WirePeg(go, peg, pegText, coin, shield, true);
             peg.Set("_bombPrefab", bomb);
             GameObject slime = go.CreateChild("Slime");
             SpriteRenderer slimeRenderer = slime.AddComponent<SpriteRenderer>();
@@ -411,12 +411,11 @@ namespace Host
             GameObject shine = go.CreateChild("SlimeShine");
             peg.Set("_slimeShineRenderer", shine.AddComponent<SpriteRenderer>());
             peg.Set("_slimeShineAnimator", shine.AddComponent<Animator>());
-            // The ball passes through the slime: its collider is a trigger.
-            go.GetComponent<CircleCollider2D>().isTrigger = true;
             return go;
         }
 
-        private static void WirePeg(GameObject go, RegularPeg peg, GameObject pegText, PegCoinOverlay coin, PegShieldOverlay shield)
+        /// <summary>The ball passes through a slimy peg: its one collider is a trigger.</summary>
+        private static void WirePeg(GameObject go, RegularPeg peg, GameObject pegText, PegCoinOverlay coin, PegShieldOverlay shield, bool slimy = false)
         {
             go.tag = "Peg";
             go.layer = PegLayer;
@@ -427,9 +426,14 @@ namespace Host
             CircleCollider2D solid = go.AddComponent<CircleCollider2D>();
             solid.radius = 0.3f;
             solid.sharedMaterial = PegMaterial();
-            CircleCollider2D trigger = go.AddComponent<CircleCollider2D>();
-            trigger.radius = 0.35f;
-            trigger.isTrigger = true;
+            solid.isTrigger = slimy;
+            CircleCollider2D trigger = solid;
+            if (!slimy)
+            {
+                trigger = go.AddComponent<CircleCollider2D>();
+                trigger.radius = 0.35f;
+                trigger.isTrigger = true;
+            }
 
             GameObject popped = go.CreateChild("Popped");
             popped.layer = PoppedPegLayer;

@@ -88,6 +88,8 @@ namespace Host
             controller.Set("_pegLayout", GameAssets.BattleBoard);
             controller.Set("_waveGroups", GameAssets.EasyBattle.waveGroups);
             controller.Set("_starterSpawns", GameAssets.EasyBattle.starterSpawns);
+            // The host's account of the battle.
+            new GameObject("BattleReport").AddComponent<BattleReport>();
         }
 
         /// <summary>The main camera with its shaker, its way back after a shake and the damage vignette.</summary>

@@ -11,17 +11,29 @@ namespace Rewired
         private static readonly Dictionary<int, string> _actionNames = new Dictionary<int, string>();
         private static readonly PlayerHelper _players = new PlayerHelper();
 
-        // Input as it was during the last frame (LastHeld, LastPointer) and the one before it
-        // (PrevPointer), taken once a frame: GetAxisPrev and the mouse-move axis read them.
-        internal static HashSet<string> LastHeld = new HashSet<string>();
-        internal static Vector2 LastPointer;
-        internal static Vector2 PrevPointer;
+        // The input of the last frames, recorded once a frame when its tweens step (after Update
+        // and the coroutines): "last" is the frame before the current one, "prev" the one before
+        // that, whether the reader runs in Update or in LateUpdate. GetAxisPrev and the mouse-move
+        // axis read them.
+        private static readonly List<(int frame, Vector2 pointer, HashSet<string> held)> _record =
+            new List<(int, Vector2, HashSet<string>)>();
+
+        internal static HashSet<string> LastHeld => Before(1).held ?? new HashSet<string>();
+        internal static Vector2 LastPointer => Before(1).pointer;
+        internal static Vector2 PrevPointer => Before(2).pointer;
 
         static ReInput()
         {
-            LastPointer = PrevPointer = HostInput.Pointer;
             EngineLoop.TweenStep += (dt, unscaledDt) => TakeSnapshot();
             EngineLoop.ResetAll += Reset;
+        }
+
+        // The n-th recorded frame before the current one; the pointer as it is now when none is.
+        private static (int frame, Vector2 pointer, HashSet<string> held) Before(int n)
+        {
+            for (int i = _record.Count - 1; i >= 0; i--)
+                if (_record[i].frame < Time.frameCount && --n == 0) return _record[i];
+            return (0, HostInput.Pointer, null);
         }
 
         public static PlayerHelper players => _players;
@@ -35,21 +47,20 @@ namespace Rewired
 
         internal static string ActionName(int id) => _actionNames.TryGetValue(id, out string name) ? name : id.ToString();
 
-        // Runs once a frame: what is held now becomes "previous" for the next frame.
+        // Runs once a frame: what is held now becomes "previous" for the next frames.
         private static void TakeSnapshot()
         {
-            PrevPointer = LastPointer;
-            LastHeld = new HashSet<string>(HostInput.Held);
-            LastHeld.UnionWith(HostInput.Pressed);
-            LastPointer = HostInput.Pointer;
+            var held = new HashSet<string>(HostInput.Held);
+            held.UnionWith(HostInput.Pressed);
+            _record.Add((Time.frameCount, HostInput.Pointer, held));
+            if (_record.Count > 3) _record.RemoveAt(0);
         }
 
         // Players and last-frame input are state; the registered action names are configuration and stay.
         private static void Reset()
         {
             _players.Clear();
-            LastHeld = new HashSet<string>();
-            PrevPointer = LastPointer = HostInput.Pointer;
+            _record.Clear();
         }
 
         public sealed class PlayerHelper
