@@ -206,7 +206,9 @@ namespace Host
                 enemy.HealthBarObj = healthBar;
                 enemy.Set("_healthText", healthBar.CreateChild("HealthText").AddComponent<TextMeshProUGUI>());
             }
-            StatusIcons(canvas.CreateChild("StatusEffects"));
+            GameObject status = canvas.CreateChild("StatusEffects");
+            status.transform.localPosition = new Vector3(0f, -0.9f, 0f);
+            StatusIcons(status);
             GameObject floatingText = canvas.CreateChild("FloatingText");
             floatingText.AddComponent<TextMeshPro>();
             floatingText.AddComponent<FloatingText>();
@@ -319,7 +321,7 @@ namespace Host
                     }
                     if (r == 4 && Mathf.Approximately(x, -6f))
                     {
-                        BouncerPeg(layout, "Bouncer", position);
+                        BouncerPeg(layout, "Bouncer", position, pegText);
                         continue;
                     }
                     if (r == 4 && Mathf.Approximately(x, 4.5f))
@@ -494,7 +496,7 @@ namespace Host
         }
 
         /// <summary>A bouncer: never cleared, it pushes the ball away.</summary>
-        private static void BouncerPeg(GameObject layout, string name, Vector3 position)
+        private static void BouncerPeg(GameObject layout, string name, Vector3 position, GameObject pegText)
         {
             GameObject go = layout.CreateChild(name);
             go.transform.localPosition = position;
@@ -506,6 +508,7 @@ namespace Host
             BouncerPeg peg = go.AddComponent<BouncerPeg>();
             peg.pegType = Peg.PegType.BOUNCER;
             peg.relicManager = RelicManager;
+            peg.pegTextPrefab = pegText;
             peg.Set("_collider", solid);
         }
 

@@ -164,7 +164,9 @@ namespace Host
             heal.SetActive(false);
             player.Set("HealParticleAnim", heal);
             player.GameOverObj = EndScreen("GameOver", "LoadLoseScene");
-            GameAssets.StatusIcons(canvas.CreateChild("PlayerStatusEffects"));
+            GameObject status = canvas.CreateChild("PlayerStatusEffects");
+            status.transform.localPosition = new Vector3(0f, -0.9f, 0f);
+            GameAssets.StatusIcons(status);
             return player;
         }
 

@@ -38,8 +38,10 @@ namespace Host
             GameObject panel = Node(root, "Panel");
             ((RectTransform)panel.transform).sizeDelta = new Vector2(120f, 60f);
 
+            // The suggested orbs hide while the deck grid or the relic choice shows; the reward
+            // buttons stay (skip also passes on the relic).
             GameObject main = Node(panel, "MainOptions");
-            Button heal = CostButton(main, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
+            Button heal = CostButton(panel, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
             heal.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
             // Faded out once the heal is bought.
             heal.gameObject.AddComponent<CanvasGroup>();
@@ -48,7 +50,7 @@ namespace Host
             healLabel.AddComponent<LocalizationParamsManager>();
             healLabel.AddComponent<Localize>();
 
-            Button upgrade = CostButton(main, "UpgradeButton", null);
+            Button upgrade = CostButton(panel, "UpgradeButton", null);
             upgrade.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
             upgrade.onClick.AddPersistentListener(canvas, "ShowInventoryForUpgrade");
 
@@ -57,7 +59,7 @@ namespace Host
             Set(suggestionOrbs, "_deckManager", deckManager);
             Set(suggestionOrbs, "_suggestionOrbPrefab", OrbOptionPrefab("SuggestionOrb", true));
 
-            Button skip = CostButton(main, "SkipButton", UpgradeOption.UpgradeType.SKIP);
+            Button skip = CostButton(panel, "SkipButton", UpgradeOption.UpgradeType.SKIP);
 
             GameObject inventory = Node(panel, "BallInventory");
             inventory.SetActive(false);
@@ -74,8 +76,13 @@ namespace Host
             for (int i = 1; i <= 3; i++)
             {
                 GameObject choice = Node(relicPanel, "RelicChoice" + i);
+                choice.transform.position = new Vector3(3f * (i - 2), -10f, 0f);
                 Clickable(choice, UpgradeOption.UpgradeType.INSPECT_RELIC);
-                Node(choice, "RelicIcon").AddComponent<Image>().gameObject.AddComponent<RelicIcon>();
+                // The icon shows the relic's tooltip while the pointer is over it.
+                GameObject icon = Node(choice, "RelicIcon");
+                icon.AddComponent<Image>();
+                icon.AddComponent<RelicIcon>();
+                icon.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
             }
 
             UpgradeConfirmationPanel confirmation = BuildConfirmationPanel(panel);
