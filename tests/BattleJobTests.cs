@@ -2,80 +2,465 @@ using System.Collections.Generic;
 using System.Linq;
 using Battle;
 using Battle.Enemies;
+using Battle.PegBehaviour;
+using Battle.StatusEffects;
+using Currency;
+using Data;
 using Host;
+using Map;
+using PeglinUI.OrbDisplay;
+using PeglinUI.PostBattle;
+using Relics;
+using Saving;
+using TMPro;
+using UI.OrbDisplay;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
     /// <summary>
-    /// The battle as the host builds it (opened on its own: the easy battle's slime and archer, the
-    /// battle sampler deck), driven with the host's commands.
+    /// The battle as the host builds it, driven with the host's commands. Opened on its own it is
+    /// the easy battle (a slime in slot 2 and an archer in slot 4, 30 and 20 HP) with the battle
+    /// sampler deck; a shot aimed at (0, -3) falls straight down from (0, 4) onto Peg5 at (0, 2.5).
+    /// The random seed is fixed, so each shot takes the same path every run.
     /// </summary>
-    public class BattleJobTests : HostTest
+    public class BattleJobTests : HostTest, System.IDisposable
     {
-        private readonly ITestOutputHelper _log;
+        private readonly Xunit.Abstractions.ITestOutputHelper _log;
+        public BattleJobTests(Xunit.Abstractions.ITestOutputHelper log) { _log = log; }
+        void System.IDisposable.Dispose() { foreach (string l in BattleReport.Lines) _log.WriteLine(l); Dispose(); }
 
-        public BattleJobTests(ITestOutputHelper log)
-        {
-            _log = log;
-        }
+        private static BattleController Battle => Object.FindObjectOfType<BattleController>();
+        private static EnemyManager Enemies => Battle.GetComponent<EnemyManager>();
+        private static Enemy Slime => Enemies.Enemies.First(e => e.name.StartsWith("Slime"));
+        private static Enemy Archer => Enemies.Enemies.First(e => e.name.StartsWith("Archer"));
+        private static PlayerHealthController Player => Object.FindObjectOfType<PlayerHealthController>();
+        private static PlayerStatusEffectController PlayerStatus => Player.GetComponent<PlayerStatusEffectController>();
+        private static PachinkoBall Ball => Battle.activePachinkoBall.GetComponent<PachinkoBall>();
+        private static T Find<T>(string name) where T : Component => GameHost.FindAny(name).GetComponent<T>();
+        private static Peg Peg(string name) => Battle.GetComponentsInChildren<Peg>(true).First(p => p.name == name);
 
-        private BattleController Battle => Object.FindObjectOfType<BattleController>();
+        // ---- 14 battle-setup ----
 
         [Fact]
-        public void Explore()
+        public void SetupPlacesTheBoardEnemiesSpecialPegsCoinsAndBombAndDrawsTheFirstOrb()
         {
-            Open("Stone", 3);
-            foreach (Enemy e in Battle.GetComponent<EnemyManager>().Enemies) e.CurrentHealth = 1;
-            Shoot(0.5f, -3f);
-            Shoot(0.5f, -3f);
-            string o = Run("wait 2", "show BattleUpgradeCanvas", "click HealButton", "wait 1", "click UpgradeButton", "wait 1", "show InventoryGrid", "click SkipButton", "wait 2", "scene");
-            _log.WriteLine(o);
-            foreach (string line in BattleReport.Lines) _log.WriteLine(line);
+            string output = Boot();
+            Assert.Contains("scene Battle", output);
+            WaitUntilArmed();
+
+            Assert.Equal(new[] { "Slime 30/30 HP", "Archer 20/20 HP" }, Report().Where(l => l.StartsWith("Slime") || l.StartsWith("Archer")));
+            Assert.Equal(2, Battle.pegManager.CountSpecialPegsOnBoard(global::Peg.PegType.CRIT));
+            Assert.Equal(2, Battle.pegManager.CountSpecialPegsOnBoard(global::Peg.PegType.RESET));
+            // A battle opened on its own puts 50 coins on the board.
+            Assert.Equal(50, Battle.GetComponentsInChildren<global::Peg>().Sum(p => p.NumCoins()));
+            Assert.Single(Battle.GetComponentsInChildren<Bomb>());
+            // The sampler deck's seven orbs are shuffled; the first is drawn, armed, and shown.
+            Assert.Equal(6, GameAssets.DeckManager.shuffledDeck.Count);
+            string drawn = Battle.activePachinkoBall.GetComponent<Battle.Attacks.Attack>().GetNameWithLevel();
+            Assert.Contains("orb drawn: " + drawn + ", 6 left in the deck", Report());
+            UpcomingOrbDisplay shown = Object.FindObjectsOfType<UpcomingOrbDisplay>().Single(d => d.transform.position == new Vector3(10f, 4.5f, 0f));
+            Assert.Equal(drawn, shown.attack.GetNameWithLevel());
+        }
+
+        [Fact]
+        public void FiringBeforeTheOrbIsArmedDoesNothing()
+        {
+            Boot();
+            Run("aim 0 -3", "press Confirm", "click FireButton");
+            WaitUntilArmed();
+            Assert.DoesNotContain(Report(), l => l.StartsWith("shot fired"));
+            Assert.True(Ball.IsAiming());
+        }
+
+        // ---- 15 shoot ----
+
+        [Fact]
+        public void AnAimedShotBouncesThroughThePegsAndEachHitAddsTheOrbsDamage()
+        {
+            Open("Stone");
+            Run("aim 1 -3");
+            Assert.Contains(Report(), l => l.StartsWith("aim preview: 35 points"));
+            Shoot(1, -3);
+
+            List<string> hits = Report().Where(l => l.Contains(" peg hit: ")).ToList();
+            Assert.NotEmpty(hits);
+            // Stone: 2 a peg; the count shown after the last hit is what the slime takes.
+            Assert.EndsWith("damage " + 2 * hits.Count, hits.Last());
+            Assert.Contains("the ball left the board", Report());
+            Assert.Equal(30 - 2 * hits.Count, Slime.CurrentHealth);
+        }
+
+        [Fact]
+        public void ACritPegMakesEveryPegOfTheShotACritPeg()
+        {
+            Open("Stone");
+            Peg("Peg5").ConvertPegToType(global::Peg.PegType.CRIT);
+            Shoot(0, -3);
+
+            Assert.Contains(Report(), l => l.StartsWith("crit peg hit: Peg5"));
+            Assert.Contains("critical hit", Report());
+            int pegs = Report().Count(l => l.Contains(" peg hit: ") && !l.StartsWith("crit"));
+            // Stone: 3 a crit peg; the crit peg itself adds none.
+            Assert.Equal(30 - 3 * pegs, Slime.CurrentHealth);
+        }
+
+        [Fact]
+        public void ARefreshPegBringsBackThePoppedPegs()
+        {
+            Open("Stone");
+            Shoot(-3, -3);
+            List<global::Peg> popped = Battle.GetComponentsInChildren<global::Peg>().Where(p => p.IsDisabled()).ToList();
+            Assert.NotEmpty(popped);
+
+            Peg("Peg5").ConvertPegToType(global::Peg.PegType.RESET);
+            Run("aim 0 -3", "press Confirm");
+            WaitFor(() => Report().Any(l => l.StartsWith("refresh peg hit: Peg5")));
+            Run("wait 0.02");
+            Assert.All(popped, p => Assert.False(p.IsDisabled(), p.name));
+        }
+
+        [Fact]
+        public void CoinsOnTheHitPegsBecomeGold()
+        {
+            Open("Stone");
+            int coins = Battle.GetComponentsInChildren<global::Peg>().Sum(p => p.NumCoins());
+            Shoot(0, -3);
+            int collected = coins - Battle.GetComponentsInChildren<global::Peg>(true).Sum(p => p.NumCoins());
+            Assert.True(collected > 0);
+            Assert.Equal(collected, CurrencyManager.Instance.GoldAmount);
+            Assert.Equal(collected.ToString(), Find<TMP_Text>("GoldText").text);
+        }
+
+        [Fact]
+        public void ASlimingOrbSlimesThePegsItHitsAndTheyStay()
+        {
+            Open("Sludgorb");
+            Shoot(0, -3);
+            global::Peg first = Peg("Peg5");
+            Assert.Equal(global::Peg.SlimeType.Slow, first.slimeType);
+            Assert.False(first.IsDisabled());
+        }
+
+        [Fact]
+        public void AShieldedPegTakesFourHitsThenPops()
+        {
+            Open(null);
+            global::Peg peg = Peg("ShieldPeg");
+            Assert.True(peg.shielded);
+            for (int i = 0; i < 4; i++) peg.PegActivated();
+            Assert.True(peg.shielded);
+            Assert.False(peg.IsDisabled());
+            peg.PegActivated();
+            Assert.False(peg.shielded);
+            Assert.True(peg.IsDisabled());
+        }
+
+        [Fact]
+        public void AMultiballOrbSplitsAndTheShotEndsWhenBothBallsAreGone()
+        {
+            Open("Matryorb");
+            Shoot(0, -3);
+            List<string> report = Report();
+            int attack = report.IndexOf("battle: do attack");
+            Assert.Equal(2, report.Take(attack).Count(l => l == "the ball left the board"));
+        }
+
+        // ---- 16 attack ----
+
+        [Fact]
+        public void TheAttackHitsTheClickedTargetWithStatusAndRelicModifiers()
+        {
+            // The bramball's spell falls on its target (a stone's shot would hit the slime in front).
+            Open("Bramball");
+            Run("click Archer(Clone)");
+            Assert.Contains("target: Archer", Report());
+            // Strength 2 adds 2 a peg; the skull wand doubles each peg: (2 + 2) x 2 = 8 a peg.
+            PlayerStatus.ApplyStatusEffect(new StatusEffect(StatusEffectType.Strength, 2));
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.DOUBLE_DAMAGE_HURT_ON_PEG));
+            Shoot(1, -3);
+
+            List<string> hits = Report().Where(l => l.Contains(" peg hit: ")).ToList();
+            Assert.EndsWith("damage " + 8 * hits.Count, hits.Last());
+            Assert.Equal(Mathf.Max(0, 20 - 8 * hits.Count), Archer.CurrentHealth);
+            Assert.Equal(30, Slime.CurrentHealth);
+        }
+
+        // ---- 17 enemy-turn ----
+
+        [Fact]
+        public void EnemiesMoveAndAttackThroughTheBallwarkAndPoisonTicks()
+        {
+            Open("Bramball");
+            Run("click Archer(Clone)");
+            Slime.ApplyStatusEffect(new StatusEffect(StatusEffectType.Poison, 2));
+            Assert.Equal("2", Slime.GetComponentInChildren<StatusEffectIcon>().transform.Find("Intensity").GetComponent<TMP_Text>().text);
+            Archer.CurrentHealth = 20;
+            PlayerStatus.ApplyStatusEffect(new StatusEffect(StatusEffectType.Ballwark, 2));
+            float slimeX = Slime.transform.position.x;
+            Shoot(-6, 0);
+
+            // The slime steps one slot closer; the archer shoots for 3, of which the ballwark takes 2.
+            Assert.True(Slime.transform.position.x < slimeX);
+            Assert.Contains("Archer attacks for 3", Report());
+            Assert.Equal(99f, Player.CurrentHealth);
+            Assert.False(PlayerStatus.HasEffect(StatusEffectType.Ballwark));
+            // Poison deals 10 a stack at the end of the turn and wears off by one.
+            Assert.Equal(10f, Slime.CurrentHealth);
+            Assert.Equal(1, Slime.GetEffectIntensity(StatusEffectType.Poison));
+            Assert.Equal("1", Slime.GetComponentInChildren<StatusEffectIcon>().transform.Find("Intensity").GetComponent<TMP_Text>().text);
+        }
+
+        // ---- 18 discard-reload ----
+
+        [Fact]
+        public void OneDiscardATurnASecondIsRefused()
+        {
+            Open("Stone");
+            GameObject first = Battle.activePachinkoBall;
+            Run("click DiscardButton");
+            Assert.Contains("orb discarded", Report());
+            WaitUntilArmed();
+            GameObject second = Battle.activePachinkoBall;
+            Assert.NotSame(first, second);
+
+            Run("click DiscardButton", "wait 1");
+            Assert.Single(Report(), "orb discarded");
+            Assert.Same(second, Battle.activePachinkoBall);
+            Assert.Equal(1, Battle.NumShotsDiscarded);
+        }
+
+        [Fact]
+        public void DiscardingTheLastOrbReloadsAfterAnEnemyTurnAndReshufflesTheDeck()
+        {
+            Open("Stone", deckSize: 1);
+            Run("click DiscardButton");
+            WaitUntilArmed();
+
+            List<string> report = Report();
+            int reload = report.IndexOf("reload: the deck is shuffled again");
+            Assert.True(reload > 0);
+            // The enemies take the reload turn: the archer shoots before the deck comes back.
+            Assert.True(report.IndexOf("Archer attacks for 3") < reload);
+            Assert.Equal(97f, Player.CurrentHealth);
+            Assert.Equal(6, GameAssets.DeckManager.shuffledDeck.Count);
+        }
+
+        // ---- 19 bombs ----
+
+        [Fact]
+        public void ABombHitTwiceIsThrownAtTheEnemies()
+        {
+            Open("Stone");
+            Shoot(0, -3);
+
+            List<string> report = Report();
+            Assert.Contains("bomb peg hit: Bomb, the bomb goes off", report);
+            Assert.Single(report, "a bomb explodes on the enemies");
+            // 50 to every enemy: the archer, whom the shot does not reach, falls to it.
+            Assert.True(report.IndexOf("Archer 0/20 HP") > report.IndexOf("a bomb explodes on the enemies"));
+        }
+
+        // ---- 20 victory and defeat ----
+
+        [Fact]
+        public void WinningOpensTheRewardsHealUpgradeAndBuyThenTheMapLoads()
+        {
+            Open("Stone");
+            GameAssets.PlayerHealth.Set(50f);
+            CurrencyManager.Instance.AddGold(100);
+            Archer.CurrentHealth = 1;
+            Slime.CurrentHealth = 1;
+            Shoot(0, -3);
+            Shoot(0, -3);
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            Assert.Contains("victory", Report());
+            int gold = CurrencyManager.Instance.GoldAmount;
+
+            // The heal: 20% of max health for 25 gold, once.
+            float health = Player.CurrentHealth;
+            Run("click HealButton", "wait 0.5", "click HealButton", "wait 0.5");
+            Assert.Equal(health + 20f, Player.CurrentHealth);
+            Assert.Equal(gold - 25, CurrencyManager.Instance.GoldAmount);
+
+            // An upgrade: the dagger, from the deck grid, confirmed for 25; the next costs 35.
+            Run("click UpgradeButton", "wait 0.5");
+            UpgradeOptionClick(GameHost.FindAny("InventoryGrid"), "Dagger");
+            Run("click ConfirmButton", "wait 0.5");
+            Assert.Contains(DeckManager.completeDeck, o => o.name.StartsWith("Dagger-Lvl2"));
+            Assert.Equal(gold - 50, CurrencyManager.Instance.GoldAmount);
+            Assert.Equal("35", GameHost.FindAny("UpgradeButton").GetComponentInChildren<SimpleCostText>(true).GetComponent<TMP_Text>().text);
+
+            // A suggested orb costs 25 too, which the gold left no longer covers: its price turns
+            // red and the click does nothing.
+            CurrencyManager.Instance.RemoveGold(CurrencyManager.Instance.GoldAmount - 10);
+            GameObject suggestion = GameHost.FindAny("SuggestionOrbs").GetComponentInChildren<PeglinUI.PostBattle.UpgradeOption>().gameObject;
+            Assert.Equal(Color.red, suggestion.GetComponentInChildren<SimpleCostText>().GetComponent<TMP_Text>().color);
+            int deck = DeckManager.completeDeck.Count;
+            Run("click " + suggestion.name, "wait 0.5");
+            Assert.Equal(deck, DeckManager.completeDeck.Count);
+            Assert.False(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
+
+            // Skip: no relic for an easy battle opened on its own; the map loads.
+            string output = Run("click SkipButton", "wait 2");
+            Assert.Contains("scene ForestMap", output);
+        }
+
+        [Fact]
+        public void AtZeroHealthTheRunEndsItsSaveIsDeletedAndTheLoseSceneLoads()
+        {
+            Open("Stone");
+            GameAssets.DeckManager.SaveDeckData();
+            SaveManager.SaveRun();
+            Assert.True(SaveManager.Instance.HasRunSaveData());
+            GameAssets.PlayerHealth.Set(2f);
+            Shoot(-6, 0);
+
+            Assert.Contains("the player is defeated: game over", Report());
+            Assert.True(GameHost.FindAny("GameOver").activeInHierarchy);
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+            Assert.Contains("scene LoseScene", Run("wait 2.5"));
+        }
+
+        [Fact]
+        public void FromAMapNodeTheNodesBattleIsFoughtAndABossGrantsAChoiceOfRelics()
+        {
+            Host.Boot("LoseScene");
+            StaticGameData.dataToLoad = GameAssets.BossBattle;
+            StaticGameData.activeMapScene = HostScenes.CastleMap;
+            SceneManager.LoadScene("Battle");
+            Run("wait 0.1");
+            Assert.Equal(new[] { "SlimeKing(Clone)", "Slime(Clone)" }, Enemies.Enemies.Select(e => e.name));
+            // The boss has no bar of its own: it takes the boss health bar.
+            Assert.Equal(GameHost.FindAny("BossHealthBar1"), Enemies.Enemies[0].HealthBarObj);
+            WaitUntilArmed();
+            foreach (Enemy enemy in Enemies.Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+
+            Run("click SkipButton", "wait 1");
+            Assert.True(GameHost.FindAny("RelicPanel").activeInHierarchy);
+            Relic offered = GameHost.FindAny("RelicChoice1").GetComponentInChildren<RelicIcon>().relic;
+            Assert.Equal(RelicRarity.BOSS, offered.globalRarity);
+            // Inspecting a relic shows its name and description; confirming takes it.
+            Run("click RelicChoice1", "wait 0.5");
+            Assert.Equal(offered.englishDisplayName, Find<TMP_Text>("DetailsName").text);
+            string output = Run("click ConfirmButton", "wait 2");
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(offered.effect));
+            Assert.Contains("scene CastleMap", output);
+        }
+
+        // ---- 21 deck-view ----
+
+        [Fact]
+        public void TheDeckViewListsTheDeckAndShowsAnOrb()
+        {
+            Open("Stone");
+            Run("click DeckButton", "wait 0.5");
+            PeglinUI.PostBattle.UpgradeOption[] orbs = GameHost.FindAny("DeckGrid").GetComponentsInChildren<PeglinUI.PostBattle.UpgradeOption>();
+            Assert.Equal(7, orbs.Length);
+            UpgradeOptionClick(GameHost.FindAny("DeckGrid"), "Mender");
+            Assert.True(GameHost.FindAny("DeckOrbPanel").activeInHierarchy);
+            Assert.Equal("Mender (Lvl 1)", GameHost.FindAny("DeckOrbPanel").transform.Find("Details/DetailsName").GetComponent<TMP_Text>().text);
+
+            Run("click DeckBackButton", "wait 0.5");
+            Assert.False(GameHost.FindAny("DeckContainer").activeInHierarchy);
+            Assert.True(GameHost.FindAny("Playfield").activeInHierarchy);
+        }
+
+        // ---- 22 hud-tooltips ----
+
+        [Fact]
+        public void TheHudShowsGoldAndFloorAndHoveringShowsTheOrbAndStatusTooltips()
+        {
+            Open("Stone");
+            CurrencyManager.Instance.AddGold(7, true);
+            // The map, kept across scenes, names the floor when a scene loads.
+            MapController.OnNodeSelectionEvent?.Invoke("Forest", 3, 0);
+            Run("wait 0.1");
+            Assert.Equal("7", Find<TMP_Text>("GoldText").text);
+            Assert.Equal("Forest - Floor 3", Find<TMP_Text>("FloorText").text);
+
+            // The orb in play, at (10, 4.5): its card after a short hover.
+            Run("aim 10 4.5", "wait 0.5");
+            Assert.Equal("Stone (Lvl 1)", Find<TMP_Text>("OrbName").text);
+            Assert.Equal("2", Find<TMP_Text>("OrbDamage").text);
+
+            // A status effect icon under the slime.
+            Slime.ApplyStatusEffect(new StatusEffect(StatusEffectType.Poison, 3));
+            Vector3 icon = Slime.GetComponentInChildren<StatusEffectIcon>().transform.position;
+            Run(System.FormattableString.Invariant($"aim {icon.x} {icon.y}"), "wait 0.1");
+            Assert.True(GameHost.FindAny("StatusEffectTooltip(Clone)").activeInHierarchy);
+            Assert.StartsWith("Poison:", Find<TMP_Text>("StatusEffectTooltipDescription").text);
+        }
+
+        // ---- helpers ----
+
+        private string Boot(int seed = 1)
+        {
+            Random.InitState(seed);
+            return Host.Boot("Battle");
         }
 
         /// <summary>
-        /// Boots the battle scene with a fixed random seed; the named orb is put on top of the
-        /// shuffled deck before the first draw, and the test waits until it is armed.
+        /// Boots the battle on a board without crit and refresh pegs; the named orb goes on top of
+        /// the shuffled deck before the first draw (with deckSize, only that many orbs stay), and
+        /// the test waits until it is armed.
         /// </summary>
-        private void Open(string firstOrb, int seed = 1)
+        private void Open(string firstOrb, int seed = 1, int deckSize = 0)
         {
-            Random.InitState(seed);
-            Host.Boot("Battle");
-            if (firstOrb != null) PutOnTop(firstOrb);
-            WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                          && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming());
+            Boot(seed);
+            // A plain board: the crit and refresh pegs the battle placed become regular again.
+            foreach (global::Peg peg in Battle.GetComponentsInChildren<global::Peg>())
+            {
+                if (peg.IsSpecialPeg()) peg.Reset();
+            }
+            if (firstOrb != null)
+            {
+                Stack<GameObject> deck = GameAssets.DeckManager.shuffledDeck;
+                List<GameObject> order = deck.ToList();
+                GameObject wanted = order.First(o => o.name.StartsWith(firstOrb));
+                order.Remove(wanted);
+                order.Insert(0, wanted);
+                if (deckSize > 0) order = order.Take(deckSize).ToList();
+                deck.Clear();
+                for (int i = order.Count - 1; i >= 0; i--) deck.Push(order[i]);
+            }
+            WaitUntilArmed();
         }
 
-        private static void PutOnTop(string orb)
+        private static List<string> Report() => BattleReport.Lines;
+
+        /// <summary>Until the orb is armed and shown in the orb display.</summary>
+        private void WaitUntilArmed()
         {
-            Stack<GameObject> deck = GameAssets.DeckManager.shuffledDeck;
-            List<GameObject> order = deck.ToList();
-            GameObject wanted = order.First(o => o.name.StartsWith(orb));
-            order.Remove(wanted);
-            order.Insert(0, wanted);
-            deck.Clear();
-            for (int i = order.Count - 1; i >= 0; i--) deck.Push(order[i]);
+            WaitFor(Armed);
         }
 
-        /// <summary>Aims at the point, fires and waits until the next orb is armed (or the battle ends).</summary>
-        private string Shoot(float x, float y)
+        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+                                       && Battle.activePachinkoBall != null && Ball.IsAiming() && !DeckInfoManager.populatingDisplayOrb;
+
+        /// <summary>Aims at the point, fires and waits until the next orb is armed or the battle is over.</summary>
+        private void Shoot(float x, float y)
         {
-            string output = Run(FormattableString($"aim {x} {y}"), "press Confirm");
-            WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                          && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
-                          || BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER);
-            return output;
+            Run(System.FormattableString.Invariant($"aim {x} {y}"), "press Confirm");
+            Assert.Contains(Report(), l => l.StartsWith("shot fired"));
+            WaitFor(() => Armed() || BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER);
         }
 
-        private static string FormattableString(System.FormattableString s) => System.FormattableString.Invariant(s);
+        private void UpgradeOptionClick(GameObject grid, string orb)
+        {
+            GameObject option = grid.GetComponentsInChildren<PeglinUI.PostBattle.UpgradeOption>()
+                .First(o => o.SpecifiedOrb.name.StartsWith(orb)).gameObject;
+            Assert.True(UnityEngine.EventSystems.HostEvents.Click(option));
+            Run("wait 0.5");
+        }
 
         private void WaitFor(System.Func<bool> condition, float seconds = 30f)
         {
             for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out: " + BattleController.CurrentBattleState);
+            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
         }
     }
 }

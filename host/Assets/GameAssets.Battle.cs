@@ -295,12 +295,9 @@ namespace Host
             coin.CreateChild("CoinCount").AddComponent<TextMeshPro>();
             PegCoinOverlay coinOverlay = coin.AddComponent<PegCoinOverlay>();
 
-            GameObject shieldAsset = GameObject.CreateAsset("PegShield");
-            shieldAsset.AddComponent<SpriteRenderer>().sprite = BlankSprite();
-            shieldAsset.AddComponent<Animator>();
-            PegShieldOverlay shield = shieldAsset.AddComponent<PegShieldOverlay>();
-
-            GameObject bomb = BombPeg("Bomb");
+            PegShieldOverlay shield = ShieldOverlay(GameObject.CreateAsset("PegShield"));
+            GameObject bomb = GameObject.CreateAsset("Bomb");
+            WireBomb(bomb);
 
             GameObject layout = GameObject.CreateAsset("ForestPegLayout");
             float[] rows = { 2.5f, 1f, -0.5f, -2f, -3.5f };
@@ -314,9 +311,9 @@ namespace Host
                     index++;
                     if (r == 4 && Mathf.Approximately(x, 0f))
                     {
-                        GameObject placed = Object.Instantiate(bomb, layout.transform);
-                        placed.name = "Bomb";
+                        GameObject placed = layout.CreateChild("Bomb");
                         placed.transform.localPosition = position;
+                        WireBomb(placed);
                         continue;
                     }
                     if (r == 4 && Mathf.Approximately(x, -6f))
@@ -336,8 +333,7 @@ namespace Host
                     if (r == 2 && Mathf.Approximately(x, 1.5f))
                     {
                         // A shield over the peg in the prefab: the peg starts shielded.
-                        GameObject over = Object.Instantiate(shieldAsset, peg.transform);
-                        over.name = "Shield";
+                        ShieldOverlay(peg.CreateChild("Shield"));
                         peg.name = "ShieldPeg";
                     }
                 }
@@ -475,10 +471,16 @@ namespace Host
             peg.Set("pegShieldOverlayPrefab", shield);
         }
 
-        /// <summary>A bomb on the board: lit by the first hit, it goes off on the second and is thrown at the end of the turn.</summary>
-        private static GameObject BombPeg(string name)
+        private static PegShieldOverlay ShieldOverlay(GameObject go)
         {
-            GameObject go = GameObject.CreateAsset(name);
+            go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+            go.AddComponent<Animator>();
+            return go.AddComponent<PegShieldOverlay>();
+        }
+
+        /// <summary>A bomb on the board: lit by the first hit, it goes off on the second and is thrown at the end of the turn.</summary>
+        private static void WireBomb(GameObject go)
+        {
             go.tag = "Bomb";
             go.layer = BombLayer;
             go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
@@ -492,7 +494,6 @@ namespace Host
             bomb.Set("_collider", solid);
             bomb.Set("_bombSprite", BlankSprite());
             bomb.Set("_riggedBombSprite", BlankSprite());
-            return go;
         }
 
         /// <summary>A bouncer: never cleared, it pushes the ball away.</summary>
