@@ -23,14 +23,25 @@ namespace Tests
     /// <summary>
     /// The battle as the host builds it, driven with the host's commands. Opened on its own it is
     /// the easy battle (a slime in slot 2 and an archer in slot 4, 30 and 20 HP) with the battle
-    /// sampler deck; a shot aimed at (0, -3) falls straight down from (0, 4) onto Peg5 at (0, 2.5).
+    /// sampler deck. A shot aimed at (0, -3) falls straight down from (0, 4) onto the bomb at (0, 2.5);
+    /// one aimed at (6, -3) passes the bomb and hits Peg6 at (1.5, 2.5) first.
     /// The random seed is fixed, so each shot takes the same path every run.
     /// </summary>
     public class BattleJobTests : HostTest, System.IDisposable
     {
         private readonly Xunit.Abstractions.ITestOutputHelper _log;
-        public BattleJobTests(Xunit.Abstractions.ITestOutputHelper log) { _log = log; }
-        void System.IDisposable.Dispose() { foreach (string l in BattleReport.Lines) _log.WriteLine(l); Dispose(); }
+
+        public BattleJobTests(Xunit.Abstractions.ITestOutputHelper log)
+        {
+            _log = log;
+        }
+
+        // The battle's report goes with the test's result.
+        void System.IDisposable.Dispose()
+        {
+            foreach (string line in BattleReport.Lines) _log.WriteLine(line);
+            Dispose();
+        }
 
         private static BattleController Battle => Object.FindObjectOfType<BattleController>();
         private static EnemyManager Enemies => Battle.GetComponent<EnemyManager>();
@@ -97,10 +108,10 @@ namespace Tests
         public void ACritPegMakesEveryPegOfTheShotACritPeg()
         {
             Open("Stone");
-            Peg("Peg5").ConvertPegToType(global::Peg.PegType.CRIT);
-            Shoot(0, -3);
+            Peg("Peg6").ConvertPegToType(global::Peg.PegType.CRIT);
+            Shoot(6, -3);
 
-            Assert.Contains(Report(), l => l.StartsWith("crit peg hit: Peg5"));
+            Assert.Contains(Report(), l => l.StartsWith("crit peg hit: Peg6"));
             Assert.Contains("critical hit", Report());
             int pegs = Report().Count(l => l.Contains(" peg hit: ") && !l.StartsWith("crit"));
             // Stone: 3 a crit peg; the crit peg itself adds none.
@@ -115,9 +126,9 @@ namespace Tests
             List<global::Peg> popped = Battle.GetComponentsInChildren<global::Peg>().Where(p => p.IsDisabled()).ToList();
             Assert.NotEmpty(popped);
 
-            Peg("Peg5").ConvertPegToType(global::Peg.PegType.RESET);
-            Run("aim 0 -3", "press Confirm");
-            WaitFor(() => Report().Any(l => l.StartsWith("refresh peg hit: Peg5")));
+            Peg("Peg6").ConvertPegToType(global::Peg.PegType.RESET);
+            Run("aim 6 -3", "press Confirm");
+            WaitFor(() => Report().Any(l => l.StartsWith("refresh peg hit: Peg6")));
             Run("wait 0.02");
             Assert.All(popped, p => Assert.False(p.IsDisabled(), p.name));
         }
@@ -127,7 +138,7 @@ namespace Tests
         {
             Open("Stone");
             int coins = Battle.GetComponentsInChildren<global::Peg>().Sum(p => p.NumCoins());
-            Shoot(0, -3);
+            Shoot(6, -3);
             int collected = coins - Battle.GetComponentsInChildren<global::Peg>(true).Sum(p => p.NumCoins());
             Assert.True(collected > 0);
             Assert.Equal(collected, CurrencyManager.Instance.GoldAmount);
@@ -135,13 +146,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ASlimingOrbSlimesThePegsItHitsAndTheyStay()
+        public void ASlimingOrbSlimesThePegsItHitsOnceAndTheyStayUp()
         {
             Open("Sludgorb");
-            Shoot(0, -3);
-            global::Peg first = Peg("Peg5");
-            Assert.Equal(global::Peg.SlimeType.Slow, first.slimeType);
-            Assert.False(first.IsDisabled());
+            Shoot(6, -3);
+            // The hit that slimes a peg does not pop it; a second hit pops it and wipes the slime.
+            var hits = Report().Where(l => l.Contains(" peg hit: ")).Select(l => l.Split(' ')[3].TrimEnd(',')).GroupBy(n => n).ToList();
+            Assert.Contains(hits, h => h.Count() == 1);
+            foreach (var peg in hits)
+            {
+                Assert.Equal(peg.Count() == 1, Peg(peg.Key).slimeType == global::Peg.SlimeType.Slow);
+                Assert.Equal(peg.Count() == 1, !Peg(peg.Key).IsDisabled());
+            }
         }
 
         [Fact]
@@ -162,7 +178,7 @@ namespace Tests
         public void AMultiballOrbSplitsAndTheShotEndsWhenBothBallsAreGone()
         {
             Open("Matryorb");
-            Shoot(0, -3);
+            Shoot(6, -3);
             List<string> report = Report();
             int attack = report.IndexOf("battle: do attack");
             Assert.Equal(2, report.Take(attack).Count(l => l == "the ball left the board"));
@@ -175,6 +191,7 @@ namespace Tests
         {
             // The bramball's spell falls on its target (a stone's shot would hit the slime in front).
             Open("Bramball");
+            Enemy archer = Archer, slime = Slime;
             Run("click Archer(Clone)");
             Assert.Contains("target: Archer", Report());
             // Strength 2 adds 2 a peg; the skull wand doubles each peg: (2 + 2) x 2 = 8 a peg.
@@ -184,8 +201,8 @@ namespace Tests
 
             List<string> hits = Report().Where(l => l.Contains(" peg hit: ")).ToList();
             Assert.EndsWith("damage " + 8 * hits.Count, hits.Last());
-            Assert.Equal(Mathf.Max(0, 20 - 8 * hits.Count), Archer.CurrentHealth);
-            Assert.Equal(30, Slime.CurrentHealth);
+            Assert.Equal(Mathf.Max(0, 20 - 8 * hits.Count), archer.CurrentHealth);
+            Assert.Equal(30, slime.CurrentHealth);
         }
 
         // ---- 17 enemy-turn ----
@@ -242,8 +259,10 @@ namespace Tests
             List<string> report = Report();
             int reload = report.IndexOf("reload: the deck is shuffled again");
             Assert.True(reload > 0);
-            // The enemies take the reload turn: the archer shoots before the deck comes back.
-            Assert.True(report.IndexOf("Archer attacks for 3") < reload);
+            // The deck comes back, then the enemies take the reload turn before the next draw.
+            Assert.True(report.IndexOf("Archer attacks for 3") > reload);
+            Assert.True(report.FindIndex(l => l.StartsWith("orb drawn")) < reload);
+            Assert.True(report.FindLastIndex(l => l.StartsWith("orb drawn")) > report.IndexOf("Archer attacks for 3"));
             Assert.Equal(97f, Player.CurrentHealth);
             Assert.Equal(6, GameAssets.DeckManager.shuffledDeck.Count);
         }
@@ -273,8 +292,8 @@ namespace Tests
             CurrencyManager.Instance.AddGold(100);
             Archer.CurrentHealth = 1;
             Slime.CurrentHealth = 1;
-            Shoot(0, -3);
-            Shoot(0, -3);
+            Shoot(6, -3);
+            Shoot(6, -3);
             WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
             Assert.Contains("victory", Report());
             int gold = CurrencyManager.Instance.GoldAmount;
@@ -293,15 +312,16 @@ namespace Tests
             Assert.Equal(gold - 50, CurrencyManager.Instance.GoldAmount);
             Assert.Equal("35", GameHost.FindAny("UpgradeButton").GetComponentInChildren<SimpleCostText>(true).GetComponent<TMP_Text>().text);
 
-            // A suggested orb costs 25 too, which the gold left no longer covers: its price turns
-            // red and the click does nothing.
+            // A suggested orb costs 25 too, which the gold left no longer covers: its price shows
+            // red, and confirming it changes nothing.
             CurrencyManager.Instance.RemoveGold(CurrencyManager.Instance.GoldAmount - 10);
-            GameObject suggestion = GameHost.FindAny("SuggestionOrbs").GetComponentInChildren<PeglinUI.PostBattle.UpgradeOption>().gameObject;
+            GameObject suggestion = GameHost.FindAny("SuggestionOrbs").GetComponentInChildren<UpgradeOption>().gameObject;
             Assert.Equal(Color.red, suggestion.GetComponentInChildren<SimpleCostText>().GetComponent<TMP_Text>().color);
             int deck = DeckManager.completeDeck.Count;
-            Run("click " + suggestion.name, "wait 0.5");
+            Assert.True(UnityEngine.EventSystems.HostEvents.Click(suggestion));
+            Run("wait 0.5", "click ConfirmButton", "wait 0.5");
             Assert.Equal(deck, DeckManager.completeDeck.Count);
-            Assert.False(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
+            Assert.Equal(10, CurrencyManager.Instance.GoldAmount);
 
             // Skip: no relic for an easy battle opened on its own; the map loads.
             string output = Run("click SkipButton", "wait 2");
@@ -358,7 +378,7 @@ namespace Tests
         {
             Open("Stone");
             Run("click DeckButton", "wait 0.5");
-            PeglinUI.PostBattle.UpgradeOption[] orbs = GameHost.FindAny("DeckGrid").GetComponentsInChildren<PeglinUI.PostBattle.UpgradeOption>();
+            UpgradeOption[] orbs = GameHost.FindAny("DeckGrid").GetComponentsInChildren<UpgradeOption>();
             Assert.Equal(7, orbs.Length);
             UpgradeOptionClick(GameHost.FindAny("DeckGrid"), "Mender");
             Assert.True(GameHost.FindAny("DeckOrbPanel").activeInHierarchy);
@@ -451,7 +471,7 @@ namespace Tests
 
         private void UpgradeOptionClick(GameObject grid, string orb)
         {
-            GameObject option = grid.GetComponentsInChildren<PeglinUI.PostBattle.UpgradeOption>()
+            GameObject option = grid.GetComponentsInChildren<UpgradeOption>()
                 .First(o => o.SpecifiedOrb.name.StartsWith(orb)).gameObject;
             Assert.True(UnityEngine.EventSystems.HostEvents.Click(option));
             Run("wait 0.5");

@@ -281,8 +281,8 @@ namespace Host
 
         /// <summary>
         /// The board: five staggered rows of round pegs between y 2.5 and -3.5 (two of them slimy
-        /// and one shielded), a long peg, a bouncer and a bomb in the bottom row; walls at x ±8.5
-        /// and a drain under the board. The ball starts at (0, 4).
+        /// and one shielded), a bomb right under the ball's start, a long peg and a bouncer in the
+        /// bottom row; walls at x ±8.5 and a drain under the board. The ball starts at (0, 4).
         /// </summary>
         private static void CreateBoard()
         {
@@ -309,7 +309,7 @@ namespace Host
                 {
                     Vector3 position = new Vector3(x, rows[r], 0f);
                     index++;
-                    if (r == 4 && Mathf.Approximately(x, 0f))
+                    if (r == 0 && Mathf.Approximately(x, 0f))
                     {
                         GameObject placed = layout.CreateChild("Bomb");
                         placed.transform.localPosition = position;

@@ -30,6 +30,7 @@ namespace Host
         private LineRenderer _aimLine;
         private string _aim;
         private readonly Dictionary<Enemy, string> _enemyState = new Dictionary<Enemy, string>();
+        private readonly HashSet<Bomb> _litBombs = new HashSet<Bomb>();
         private string _state;
         private string _playerState;
         private int _gold = -1;
@@ -102,6 +103,15 @@ namespace Host
             {
                 _aim = aim;
                 if (aim != null) Print(aim);
+            }
+
+            // A bomb hit once is lit (its animator's "Lit"); the second hit sets it off.
+            foreach (Bomb bomb in _battle.GetComponentsInChildren<Bomb>())
+            {
+                Animator animator = bomb.GetComponent<Animator>();
+                bool lit = animator != null && animator.GetBool("Lit");
+                if (lit && _litBombs.Add(bomb)) Print("bomb lit: " + bomb.name);
+                else if (!lit) _litBombs.Remove(bomb);
             }
 
             foreach (Enemy enemy in _enemies.Enemies)
