@@ -11,29 +11,26 @@ namespace Rewired
         private static readonly Dictionary<int, string> _actionNames = new Dictionary<int, string>();
         private static readonly PlayerHelper _players = new PlayerHelper();
 
-        // The input of the last frames, recorded once a frame when its tweens step (after Update
-        // and the coroutines): "last" is the frame before the current one, "prev" the one before
-        // that, whether the reader runs in Update or in LateUpdate. GetAxisPrev and the mouse-move
-        // axis read them.
-        private static readonly List<(int frame, Vector2 pointer, HashSet<string> held)> _record =
-            new List<(int, Vector2, HashSet<string>)>();
+        // Input as it was during a frame, taken once a frame (before LateUpdate): GetAxisPrev and the
+        // mouse-move axis read the last frame's, which is the snapshot before this frame's once it
+        // is taken.
+        private static HashSet<string> _held = new HashSet<string>();
+        private static HashSet<string> _heldBefore = new HashSet<string>();
+        private static Vector2 _pointer;
+        private static Vector2 _pointerBefore;
+        private static Vector2 _pointerBeforeThat;
+        private static int _snapshotFrame = -1;
 
-        internal static HashSet<string> LastHeld => Before(1).held ?? new HashSet<string>();
-        internal static Vector2 LastPointer => Before(1).pointer;
-        internal static Vector2 PrevPointer => Before(2).pointer;
+        private static bool TakenThisFrame => _snapshotFrame == Time.frameCount;
+        internal static HashSet<string> LastHeld => TakenThisFrame ? _heldBefore : _held;
+        internal static Vector2 LastPointer => TakenThisFrame ? _pointerBefore : _pointer;
+        internal static Vector2 PrevPointer => TakenThisFrame ? _pointerBeforeThat : _pointerBefore;
 
         static ReInput()
         {
+            _pointer = _pointerBefore = _pointerBeforeThat = HostInput.Pointer;
             EngineLoop.TweenStep += (dt, unscaledDt) => TakeSnapshot();
             EngineLoop.ResetAll += Reset;
-        }
-
-        // The n-th recorded frame before the current one; the pointer as it is now when none is.
-        private static (int frame, Vector2 pointer, HashSet<string> held) Before(int n)
-        {
-            for (int i = _record.Count - 1; i >= 0; i--)
-                if (_record[i].frame < Time.frameCount && --n == 0) return _record[i];
-            return (0, HostInput.Pointer, null);
         }
 
         public static PlayerHelper players => _players;
@@ -47,20 +44,26 @@ namespace Rewired
 
         internal static string ActionName(int id) => _actionNames.TryGetValue(id, out string name) ? name : id.ToString();
 
-        // Runs once a frame: what is held now becomes "previous" for the next frames.
+        // Runs once a frame: what is held now becomes "previous" for the next frame.
         private static void TakeSnapshot()
         {
-            var held = new HashSet<string>(HostInput.Held);
-            held.UnionWith(HostInput.Pressed);
-            _record.Add((Time.frameCount, HostInput.Pointer, held));
-            if (_record.Count > 3) _record.RemoveAt(0);
+            _pointerBeforeThat = _pointerBefore;
+            _pointerBefore = _pointer;
+            _heldBefore = _held;
+            _held = new HashSet<string>(HostInput.Held);
+            _held.UnionWith(HostInput.Pressed);
+            _pointer = HostInput.Pointer;
+            _snapshotFrame = Time.frameCount;
         }
 
         // Players and last-frame input are state; the registered action names are configuration and stay.
         private static void Reset()
         {
             _players.Clear();
-            _record.Clear();
+            _held = new HashSet<string>();
+            _heldBefore = new HashSet<string>();
+            _pointer = _pointerBefore = _pointerBeforeThat = HostInput.Pointer;
+            _snapshotFrame = -1;
         }
 
         public sealed class PlayerHelper
