@@ -341,7 +341,11 @@ namespace Tests
             Assert.Contains("the player is defeated: game over", Report());
             Assert.True(GameHost.FindAny("GameOver").activeInHierarchy);
             Assert.False(SaveManager.Instance.HasRunSaveData());
-            Assert.Contains("scene LoseScene", Run("wait 2.5"));
+            // The game over clip ends in two seconds and loads the lose scene (which goes on to the menu).
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+            Run("wait 2.5");
+            Assert.Equal("LoseScene", loaded.First());
         }
 
         [Fact]

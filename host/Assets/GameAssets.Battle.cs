@@ -35,13 +35,13 @@ namespace Host
         public static GameObject BossEnemy { get; private set; }
         /// <summary>The board: the layout of pegs, the frame (walls, drain) and the background.</summary>
         public static PegLayout BattleBoard { get; private set; }
-        public static GameObject PegboardFrame { get; private set; }
+        public static GameObject BattleFrame { get; private set; }
         public static GameObject BattleBackground { get; private set; }
         /// <summary>The bombs the player lobs at the enemies at the end of a turn.</summary>
         public static GameObject TossableBomb { get; private set; }
         public static GameObject TossableRiggedBomb { get; private set; }
         /// <summary>The ball shot after a battle to choose the next node.</summary>
-        public static GameObject NavigationOrb { get; private set; }
+        public static GameObject BattleNavigationOrb { get; private set; }
         /// <summary>The battles a map node can hold: an easy one, a harder one, the boss.</summary>
         public static MapDataBattle EasyBattle { get; private set; }
         public static MapDataBattle HardBattle { get; private set; }
@@ -66,6 +66,11 @@ namespace Host
             HardBattle = Battle("HardBattle", 5, Starter(SlimeEnemy, 1), Starter(ArcherEnemy, 3), Starter(SlimeEnemy, 5));
             BossBattle = Battle("BossBattle", 10, Starter(BossEnemy, 3), Starter(SlimeEnemy, 1));
             BossBattle.grantedRelicRarity = global::Relics.RelicRarity.BOSS;
+            // The map's battles (the run's assets name them): this board and these enemies.
+            foreach (MapDataBattle battle in EasyBattles) Fill(battle, EasyBattle);
+            foreach (MapDataBattle battle in RandomBattles) Fill(battle, HardBattle);
+            foreach (MapDataBattle battle in EliteBattles) Fill(battle, HardBattle);
+            foreach (MapDataBattle battle in BossBattles) Fill(battle, BossBattle);
 
             Term("Battle/crit", "CRIT!");
             Term("Menu/floor_label", "Floor");
@@ -131,7 +136,7 @@ namespace Host
             // A battle opened on its own (no run) plays this deck.
             DeckManager.Set("_debugDeck", BattleSamplerDeck);
 
-            NavigationOrb = BallOrb<EmptyAction>("NavigationOrb", "navigation", "Navigation Orb", "Choose where to go next.", 1, 0f, 0f,
+            BattleNavigationOrb = BallOrb<EmptyAction>("BattleNavigationOrb", "navigation", "Navigation Orb", "Choose where to go next.", 1, 0f, 0f,
                 PachinkoBall.OrbRarity.NOT_PRESENT);
         }
 
@@ -344,18 +349,18 @@ namespace Host
             BattleBoard.PegLayoutPrefab = layout;
             BattleBoard.BallStartingPosition = new Vector2(0f, 4f);
 
-            PegboardFrame = GameObject.CreateAsset("PegboardFrame");
+            BattleFrame = GameObject.CreateAsset("BattleFrame");
             PhysicsMaterial2D wallMaterial = new PhysicsMaterial2D { name = "Wall", bounciness = 0.6f };
             foreach (float x in new[] { -8.5f, 8.5f })
             {
-                GameObject wall = PegboardFrame.CreateChild(x < 0 ? "LeftWall" : "RightWall");
+                GameObject wall = BattleFrame.CreateChild(x < 0 ? "LeftWall" : "RightWall");
                 wall.tag = "Wall";
                 wall.transform.localPosition = new Vector3(x, -3f, 0f);
                 BoxCollider2D box = wall.AddComponent<BoxCollider2D>();
                 box.size = new Vector2(1f, 16f);
                 box.sharedMaterial = wallMaterial;
             }
-            GameObject drain = PegboardFrame.CreateChild("Drain");
+            GameObject drain = BattleFrame.CreateChild("Drain");
             drain.transform.localPosition = new Vector3(0f, -8f, 0f);
             BoxCollider2D drainBox = drain.AddComponent<BoxCollider2D>();
             drainBox.size = new Vector2(18f, 1f);
@@ -598,12 +603,22 @@ namespace Host
             MapDataBattle battle = ScriptableObject.CreateInstance<MapDataBattle>();
             battle.name = name;
             battle.pegLayout = BattleBoard;
-            battle.pegboardFrame = PegboardFrame;
+            battle.pegboardFrame = BattleFrame;
             battle.background = BattleBackground;
             battle.waveGroups = new WaveGroup[0];
             battle.starterSpawns = new List<StarterSpawn>(starters);
             battle.availableGoldModifier = goldModifier;
             return battle;
+        }
+
+        /// <summary>Gives a battle of the map the board, frame, background and enemies of one of these.</summary>
+        private static void Fill(MapDataBattle battle, MapDataBattle like)
+        {
+            battle.pegLayout = like.pegLayout;
+            battle.pegboardFrame = like.pegboardFrame;
+            battle.background = like.background;
+            battle.starterSpawns = new List<StarterSpawn>(like.starterSpawns);
+            battle.availableGoldModifier = like.availableGoldModifier;
         }
 
         #endregion

@@ -73,7 +73,7 @@ namespace Host
             controller.Set("_deckManager", GameAssets.DeckManager);
             controller.Set("_relicManager", GameAssets.RelicManager);
             controller.Set("_predictionManager", prediction);
-            controller.Set("_navigationOrb", GameAssets.NavigationOrb);
+            controller.Set("_navigationOrb", GameAssets.BattleNavigationOrb);
             controller.Set("_playerTransform", player.transform);
             controller.Set("_postBattleController", postBattle);
             controller.Set("_lastSlotSpawnLocation", lastSlot.transform);
@@ -83,7 +83,7 @@ namespace Host
             controller.Set("_discardOrbClip", new AudioClip { name = "Discard" });
             // The battle when the scene is opened on its own: the board, its frame and the enemies
             // of the easy battle.
-            controller.Set("_debugPegBoards", new[] { GameAssets.PegboardFrame });
+            controller.Set("_debugPegBoards", new[] { GameAssets.BattleFrame });
             controller.Set("_debugBackground", GameAssets.BattleBackground);
             controller.Set("_pegLayout", GameAssets.BattleBoard);
             controller.Set("_waveGroups", GameAssets.EasyBattle.waveGroups);
