@@ -375,6 +375,33 @@ namespace Tests
             Assert.Contains("scene CastleMap", output);
         }
 
+        [Fact]
+        public void AfterTheRewardsTheNavigationShotFallsIntoASlotThatChoosesTheNextNode()
+        {
+            Open(null);
+            StaticGameData.currentNode = Node("Here", Node("Left"), Node("Right"));
+            foreach (Enemy enemy in Enemies.Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+
+            Run("click SkipButton");
+            for (int shot = 0; shot < 5 && loaded.Count == 0; shot++)
+            {
+                WaitFor(() => loaded.Count > 0 || Battle.IsNavigating() && Battle.activePachinkoBall != null && Ball.IsAiming());
+                if (loaded.Count == 0) Run("aim 6 -3", "press Confirm", "wait 4");
+            }
+            Assert.Equal(new[] { "ForestMap" }, loaded);
+            Assert.Contains(StaticGameData.chosenNextNodeIndex, new[] { 0, 1 });
+        }
+
+        private static Worldmap.MapNode Node(string name, params Worldmap.MapNode[] children)
+        {
+            Worldmap.MapNode node = new GameObject(name).AddComponent<Worldmap.MapNode>();
+            node.ChildNodes = children;
+            return node;
+        }
+
         // ---- 21 deck-view ----
 
         [Fact]

@@ -31,6 +31,7 @@ namespace Host
         private string _aim;
         private readonly Dictionary<Enemy, string> _enemyState = new Dictionary<Enemy, string>();
         private readonly HashSet<Bomb> _litBombs = new HashSet<Bomb>();
+        private readonly HashSet<PachinkoBall> _goneBalls = new HashSet<PachinkoBall>();
         private string _state;
         private string _playerState;
         private int _gold = -1;
@@ -63,6 +64,7 @@ namespace Host
             BattleController.OnVictory += Victory;
             PlayerHealthController.OnHealthDepleted += Defeat;
             Enemy.OnEnemyAttack += EnemyAttack;
+            SlotTrigger.onSlotTriggerActivated += SlotReached;
         }
 
         private void OnDisable()
@@ -78,6 +80,7 @@ namespace Host
             BattleController.OnVictory -= Victory;
             PlayerHealthController.OnHealthDepleted -= Defeat;
             Enemy.OnEnemyAttack -= EnemyAttack;
+            SlotTrigger.onSlotTriggerActivated -= SlotReached;
         }
 
         public static void Print(string line)
@@ -168,8 +171,7 @@ namespace Host
 
         private void ShotFired(Vector2 aim)
         {
-            if (_battle.IsNavigating()) return;
-            Print("shot fired toward " + Vector(aim));
+            Print((_battle.IsNavigating() ? "navigation shot fired toward " : "shot fired toward ") + Vector(aim));
         }
 
         private void PegHit(Peg.PegType type, Peg peg)
@@ -185,9 +187,11 @@ namespace Host
 
         private void Crit() => Print("critical hit");
 
+        private void SlotReached(int index) => Print("the ball falls into slot " + index);
+
         private void BallGone(PachinkoBall ball)
         {
-            if (!ball.IsDummy) Print("the ball left the board");
+            if (!ball.IsDummy && _goneBalls.Add(ball)) Print("the ball left the board");
         }
 
         private void Discarded() => Print("orb discarded");
