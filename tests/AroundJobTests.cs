@@ -40,6 +40,55 @@ namespace Tests
             return Run("wait 0.1", "click SkipButton", "wait 1.5");
         }
 
+        private static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
+
+        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+            && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming() && !DeckInfoManager.populatingDisplayOrb;
+
+        private static bool Over() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER;
+
+        private void WaitFor(Func<bool> condition, float seconds = 30f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
+            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
+        }
+
+        /// <summary>
+        /// A battle (the easy one, or the boss's as the map loads it) with the named orbs drawn
+        /// first, in that order (added on top of the deck if the deck lacks them).
+        /// </summary>
+        private void OpenBattle(string[] firstOrbs, bool boss = false, float enemyHealth = 0f)
+        {
+            Host.Boot("Init");
+            if (enemyHealth > 0f)
+                foreach (GameObject prefab in new[] { GameAssets.BossEnemy, GameAssets.SlimeEnemy, GameAssets.ArcherEnemy })
+                    prefab.GetComponent<Enemy>().StartingHealth = prefab.GetComponent<Enemy>().StartingHealthFirstCruciball = enemyHealth;
+            Run("wait 0.1");
+            StaticGameData.dataToLoad = boss ? GameAssets.BossBattle : null;
+            StaticGameData.activeMapScene = HostScenes.ForestMap;
+            SceneManager.LoadScene("Battle");
+            Run("wait 0.1");
+            List<GameObject> order = GameAssets.DeckManager.shuffledDeck.ToList();
+            for (int i = firstOrbs.Length - 1; i >= 0; i--)
+            {
+                GameObject wanted = order.FirstOrDefault(o => o.name.StartsWith(firstOrbs[i])) ?? GameAssets.Orb(firstOrbs[i]);
+                order.Remove(wanted);
+                order.Insert(0, wanted);
+            }
+            GameAssets.DeckManager.shuffledDeck.Clear();
+            for (int i = order.Count - 1; i >= 0; i--) GameAssets.DeckManager.shuffledDeck.Push(order[i]);
+            // The board's bomb is taken off, so that no shot ends the battle by itself.
+            foreach (Bomb bomb in Battle.GetComponentsInChildren<Bomb>()) bomb.gameObject.SetActive(false);
+        }
+
+        private void Shoot(string target, int aimX = 0)
+        {
+            WaitFor(Armed);
+            if (target != null) Run("click " + target);
+            Run("aim " + aimX + " -3", "press Confirm");
+            WaitFor(() => Armed() || Over());
+        }
+
         private static float Mixer(UnityEngine.Audio.AudioMixer mixer, string name)
         {
             Assert.True(mixer.GetFloat(name, out float value));
@@ -162,6 +211,127 @@ namespace Tests
             Assert.Contains("Speakers.Music: [menu_theme]", Run("show Speakers"));
             StartRun();
             Assert.Contains("Speakers.Music: [forest_map_theme]", Run("show Speakers"));
+        }
+
+        [Fact]
+        public void TheBossKilledOnTheFirstTurnAndItsBattleWonUnlockTheirAchievementsKeptInTheSave()
+        {
+            // The bramball's spell falls on the boss (the slime stands in front of it).
+            OpenBattle(new[] { "Bramball", "Dagger" }, true, 5f);
+            Shoot("SlimeKing(Clone)");
+            Assert.Contains("StoreOverlay.Unlocked: [Defeat any boss on the first turn, Defeat forest boss 3]", Run("show StoreOverlay"));
+            Shoot("Slime(Clone)", 1);
+            Assert.Contains("StoreOverlay.Unlocked: [Defeat Slime Boss, Defeat any boss on the first turn, Defeat forest boss 3]", Run("show StoreOverlay"));
+
+            // A new start: the catalogue begins locked, and the persistent save unlocks them again.
+            Host.Boot("Init");
+            Assert.False(AchievementData.Achievements[AchievementData.AchievementId.DEFEAT_SLIME_BOSS].Unlocked);
+            Assert.True(PersistentPlayerData.Instance.AchievementsLoaded);
+            foreach (AchievementData.AchievementId id in new[] { AchievementData.AchievementId.DEFEAT_ANY_BOSS_FIRST_TURN,
+                AchievementData.AchievementId.DEFEAT_FOREST_BOSS3, AchievementData.AchievementId.DEFEAT_SLIME_BOSS })
+                Assert.True(AchievementData.Achievements[id].Unlocked, id.ToString());
+            Assert.False(AchievementData.Achievements[AchievementData.AchievementId.HIT_X_PEGS_IN_ONE_SHOT].Unlocked);
+        }
+
+        [Fact]
+        public void AThousandPegsInOneShotUnlockTheirAchievementWhenTheAttackStarts()
+        {
+            // The board holds a few dozen pegs: the shot's thousand hits are told as the pegs tell them.
+            OpenBattle(new[] { "Stone", "Dagger" });
+            WaitFor(Armed);
+            Peg peg = Battle.GetComponentsInChildren<RegularPeg>().First();
+            Run("aim 0 -3", "press Confirm");
+            for (int i = 0; i < 1000; i++) Peg.OnPegHit(Peg.PegType.REGULAR, peg);
+            WaitFor(() => Armed() || Over());
+            Assert.Contains("Hit X pegs in one shot", Run("show StoreOverlay"));
+        }
+
+        [Fact]
+        public void VignetteScreenshakeAndClickToAimChangeTheBattle()
+        {
+            // A player at 40 HP whom each peg hurts (the skull wand), so that the damage vignette shows.
+            OpenBattle(new[] { "Stone", "Dagger" });
+            GameAssets.PlayerHealth.Set(40f);
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(Relics.RelicEffect.DOUBLE_DAMAGE_HURT_ON_PEG));
+            (float shake, float vignette) = ShotEffects(() => Run("aim 0 -3", "click Playfield"));
+            Assert.True(shake > 0f && vignette > 0f, shake + " " + vignette);
+
+            Run("click PauseButton", "click ClickToAimRight", "click VignetteLeft", "click VignetteLeft", "click ScreenshakeLeft", "click ScreenshakeLeft", "click ResumeButton");
+            (shake, vignette) = ShotEffects(() =>
+            {
+                // With click-to-aim a click on the board only aims; the fire button fires.
+                Run("aim 0 -3", "click Playfield", "wait 0.5");
+                Assert.Single(BattleReport.Lines, l => l.StartsWith("shot fired"));
+                Run("click FireButton");
+            });
+            Assert.Equal(2, BattleReport.Lines.Count(l => l.StartsWith("shot fired")));
+            Assert.Equal((0f, 0f), (shake, vignette));
+        }
+
+        /// <summary>
+        /// Fires as told and follows the shot and the enemies' turn (and at least the first eight
+        /// seconds, in which the vignette's slow pulse first shows): how far the camera shook, how
+        /// strong the vignette grew.
+        /// </summary>
+        private (float shake, float vignette) ShotEffects(Action fire)
+        {
+            WaitFor(Armed);
+            Camera camera = Camera.main;
+            Vector3 rest = camera.transform.position;
+            var volume = camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            volume.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.Vignette vignette);
+            float shake = 0f, strongest = 0f;
+            fire();
+            for (int i = 0; i < 1000 && (i < 5 || !(Armed() || Over()) || Time.unscaledTime < 8f); i++)
+            {
+                Run("wait 0.02");
+                shake = Mathf.Max(shake, (camera.transform.position - rest).magnitude);
+                strongest = Mathf.Max(strongest, vignette.intensity.value);
+            }
+            return (shake, strongest);
+        }
+
+        [Fact]
+        public void TheFirstDrawOfTheCursedOrbOpensItsPagedTutorialOnce()
+        {
+            OpenBattle(new[] { "Dud" });
+            WaitFor(() => TutorialWindow.isOpen);
+            string output = Run("show TutorialText", "show TutorialPages", "show Clock", "press Pause", "show PausePanel", "show TutorialPrevious");
+            Assert.Contains("TextMeshProUGUI.text: The cursed orb deals no damage.", output);
+            Assert.Contains("TextMeshProUGUI.text: 1/3", output);
+            Assert.Contains("Clock.TimeScale: 0", output);
+            // The pause is blocked while the tutorial is open.
+            Assert.Contains("PausePanel inactive", output);
+            Assert.Contains("TutorialPrevious inactive", output);
+
+            Assert.Contains("TextMeshProUGUI.text: 2/3", Run("click TutorialNext", "show TutorialPages"));
+            Assert.Contains("TextMeshProUGUI.text: 1/3", Run("click TutorialPrevious", "show TutorialPages"));
+            output = Run("click TutorialNext", "click TutorialNext", "show TutorialText", "show TutorialNext", "show TutorialFinish");
+            Assert.Contains("TextMeshProUGUI.text: You will not see this again.", output);
+            Assert.Contains("TutorialNext inactive", output);
+            Assert.Contains("TutorialFinish active", output);
+            output = Run("click TutorialFinish", "show Clock", "show TutorialFade");
+            Assert.Contains("Clock.TimeScale: 1", output);
+            Assert.Contains("TutorialFade inactive", output);
+
+            OpenBattle(new[] { "Dud" });
+            WaitFor(Armed);
+            Assert.False(TutorialWindow.isOpen);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void BattleMusicPegSoundsRiseInPitchAndTheVictoryJinglePlays()
+        {
+            OpenBattle(new[] { "Bramball", "Dagger" }, false, 5f);
+            Assert.Contains("Speakers.Music: [battle_theme]", Run("show Speakers"));
+
+            Shoot(null);
+            string output = Run("show Speakers");
+            Assert.Contains("peg_hit (pitch 1.1)", output);
+            Assert.Contains("peg_hit (pitch 1.2)", output);
+            Shoot(null, 1);
+            Assert.Contains("victory_jingle", Run("wait 1", "show Speakers"));
         }
 
         [Fact]

@@ -81,9 +81,9 @@ namespace Host
             public SharedSet()
             {
                 LocalizationManager.LoadCsv(Terms);
-                // The bramball's tutorial: shown the first time it is drawn.
-                GameObject bramball = Orb("Bramball");
-                if (bramball != null && bramball.GetComponent<TutorialElement>() == null) AddTutorial(bramball, "Bramball", 3);
+                // The cursed orb's tutorial: shown the first time it is drawn.
+                GameObject dud = Orb("Dud");
+                if (dud != null && dud.GetComponent<TutorialElement>() == null) AddTutorial(dud, "Dud", 3);
             }
 
             private static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
@@ -128,9 +128,9 @@ namespace Host
                 "HowToPlay/Page1,Aim with the pointer and fire your orb into the pegs.,Visez avec le pointeur et tirez votre orbe dans les picots.\n" +
                 "HowToPlay/Page2,Every peg hit adds damage; crit pegs make the shot critical.,Chaque picot touché ajoute des dégâts; les picots critiques rendent le tir critique.\n" +
                 "HowToPlay/Page3,Refresh pegs bring back the pegs you hit.,Les picots de rafraîchissement ramènent les picots touchés.\n" +
-                "Tutorial/Bramball1,The bramball hits its target and the enemy beside it.,La ronce frappe sa cible et l'ennemi voisin.\n" +
-                "Tutorial/Bramball2,Aim it where the enemies stand close together.,Visez là où les ennemis se tiennent côte à côte.\n" +
-                "Tutorial/Bramball3,You will not see this again.,Vous ne reverrez plus ceci.\n";
+                "Tutorial/Dud1,The cursed orb deals no damage.,L'orbe maudit n'inflige aucun dégât.\n" +
+                "Tutorial/Dud2,Fire it or discard it to draw the next orb.,Tirez-le ou défaussez-le pour piocher l'orbe suivant.\n" +
+                "Tutorial/Dud3,You will not see this again.,Vous ne reverrez plus ceci.\n";
         }
     }
 }

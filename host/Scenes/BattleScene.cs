@@ -90,6 +90,7 @@ namespace Host
             controller.Set("_starterSpawns", GameAssets.EasyBattle.starterSpawns);
             // The host's account of the battle.
             new GameObject("BattleReport").AddComponent<BattleReport>();
+            HostParts.BattleParts(controller, player.GameOverObj, GameAssets.BossEnemy);
         }
 
         /// <summary>The main camera with its shaker, its way back after a shake and the damage vignette.</summary>
