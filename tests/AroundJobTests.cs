@@ -211,6 +211,12 @@ namespace Tests
             Assert.Contains("Speakers.Music: [menu_theme]", Run("show Speakers"));
             StartRun();
             Assert.Contains("Speakers.Music: [forest_map_theme]", Run("show Speakers"));
+            // The walk enters the first battle; its end goes back to the map, whose music goes on.
+            Assert.Contains("scene Battle", Run("wait 9"));
+            Assert.Contains("Speakers.Music: [battle_theme]", Run("wait 0.1", "show Speakers"));
+            StaticGameData.chosenNextNodeIndex = 1;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Assert.Contains("Speakers.Music: [forest_map_theme]", Run("wait 0.1", "show Speakers"));
         }
 
         [Fact]

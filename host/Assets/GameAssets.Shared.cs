@@ -1,11 +1,9 @@
 // The assets that the menus, music and helpers around the game share, made anew at each boot as the
 // engine would load them: the two audio mixers, the music and jingle clips, the peg sounds, the
-// option assets of the settings menu, the tutorial pages that an orb can carry, and the terms of
-// what these parts show (in two languages, so that the language switch changes the texts).
+// tutorial pages that an orb carries, and the terms of what these parts show (in two languages, so
+// that the language switch changes the texts).
 using Audio;
 using I2.Loc;
-using Peglin.Achievements;
-using PeglinUI.SettingsMenu.Options;
 using Tutorial;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -31,19 +29,14 @@ namespace Host
             }
         }
 
-        // A new start of the program: the assets are loaded again and the static achievement
-        // catalogue starts locked (the persistent save unlocks what it holds).
-        private static void ClearShared()
-        {
-            _shared = null;
-            foreach (Achievement achievement in AchievementData.Achievements.Values) achievement.Unlocked = false;
-        }
+        // A new start of the program: the assets are loaded again.
+        private static void ClearShared() => _shared = null;
 
         /// <summary>
         /// Gives an orb prefab its tutorial: pages of the terms "Tutorial/" + key + page number, and the
         /// player pref that marks it seen.
         /// </summary>
-        public static TutorialElement AddTutorial(GameObject orbPrefab, string key, int pages)
+        private static TutorialElement AddTutorial(GameObject orbPrefab, string key, int pages)
         {
             string[] keys = new string[pages];
             for (int i = 0; i < pages; i++) keys[i] = key + (i + 1);
@@ -75,9 +68,6 @@ namespace Host
             public readonly AudioClip WallBounce = Clip("wall_bounce", 0.1f);
             public readonly AudioClip BombExplosion = Clip("bomb_explosion", 0.8f);
 
-            /// <summary>The settings menu's option asset: pause when the window loses focus (off, on).</summary>
-            public readonly BooleanOption PauseOnFocusLost = Option<BooleanOption>("PauseOnFocusLost", "Options/Off", "Options/On");
-
             public SharedSet()
             {
                 LocalizationManager.LoadCsv(Terms);
@@ -87,14 +77,6 @@ namespace Host
             }
 
             private static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
-
-            private static T Option<T>(string name, params string[] locStrings) where T : Option
-            {
-                T option = ScriptableObject.CreateInstance<T>();
-                option.name = name;
-                option.locStrings = locStrings;
-                return option;
-            }
 
             private const string Terms =
                 "Key,English [en],French [fr]\n" +
