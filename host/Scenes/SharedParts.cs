@@ -21,7 +21,7 @@ namespace Host
     public static class HostParts
     {
         /// <summary>The event system tagged "InputSystem" that menus select through, unless the scene has one.</summary>
-        public static void InputSystem()
+        private static void InputSystem()
         {
             foreach (RewiredEventSystem system in Object.FindObjectsOfType<RewiredEventSystem>(true))
                 if (system.gameObject.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()) return;
@@ -35,10 +35,7 @@ namespace Host
         /// </summary>
         public static PauseMenu PersistentUI(AudioClip track, bool battleMusic = false)
         {
-            InputSystem();
-            new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
-            Senses();
-            Music(track, battleMusic);
+            Managers(track, battleMusic);
             return PauseMenu(false);
         }
 
@@ -72,14 +69,20 @@ namespace Host
         /// </summary>
         public static void MainMenuParts()
         {
-            InputSystem();
-            new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
-            Senses();
-            Music(GameAssets.Shared.MenuMusic, false);
+            Managers(GameAssets.Shared.MenuMusic, false);
             new GameObject("MainMenuBGM").AddComponent<LoadMainMenuBGM>().MainMenuBGM = GameAssets.Shared.MenuMusic;
             PauseMenu(true);
             HowToPlay();
             DebugHelpers(false);
+        }
+
+        // The event system (unless the scene has one), the time-scale manager, the senses and the music.
+        private static void Managers(AudioClip track, bool battleMusic)
+        {
+            InputSystem();
+            new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
+            Senses();
+            Music(track, battleMusic);
         }
 
         /// <summary>
@@ -87,7 +90,7 @@ namespace Host
         /// Speakers" (the music playing and the sounds heard), "show Clock" (the game speed) and "show
         /// StoreOverlay" (the achievements unlocked, as the store's overlay would list them).
         /// </summary>
-        public static void Senses()
+        private static void Senses()
         {
             if (Object.FindObjectOfType<Speakers>() != null) return;
             GameObject go = new GameObject("Speakers");
@@ -102,7 +105,7 @@ namespace Host
         }
 
         /// <summary>The music controller: map, battle and jingle sources, the two mixers, the jingles.</summary>
-        public static BGMController Music(AudioClip track, bool battleMusic)
+        private static BGMController Music(AudioClip track, bool battleMusic)
         {
             GameAssets.SharedSet assets = GameAssets.Shared;
             GameObject go = new GameObject("BGMController");
@@ -125,7 +128,7 @@ namespace Host
         /// sub-menu (the title screen's options) an options button opens it and a close button
         /// shuts it, and the run's buttons are left out.
         /// </summary>
-        public static PauseMenu PauseMenu(bool subMenu)
+        private static PauseMenu PauseMenu(bool subMenu)
         {
             GameObject canvas = new GameObject(subMenu ? "OptionsCanvas" : "PauseCanvas");
             canvas.AddComponent<Canvas>();
@@ -158,7 +161,7 @@ namespace Host
         /// language switch, the click-to-aim toggle and the carousels of speed-up level and mode,
         /// click-to-aim, vignette, screen shake and pause-when-unfocused.
         /// </summary>
-        public static SettingsManager SettingsMenu(GameObject holder, GameObject menu, PauseMenu pauseMenu)
+        private static SettingsManager SettingsMenu(GameObject holder, GameObject menu, PauseMenu pauseMenu)
         {
             Slider bgm = VolumeSlider(menu, "BGM", "Menu/Music", pauseMenu, "UpdateBGMVol");
             Slider sfx = VolumeSlider(menu, "SFX", "Menu/Sounds", pauseMenu, "UpdateSFXVol");
@@ -197,7 +200,7 @@ namespace Host
         }
 
         /// <summary>The title screen's how-to-play pages, opened by its button.</summary>
-        public static HowToPlayController HowToPlay()
+        private static HowToPlayController HowToPlay()
         {
             GameObject canvas = new GameObject("HowToPlayCanvas");
             canvas.AddComponent<Canvas>();
@@ -220,7 +223,7 @@ namespace Host
         /// The battle's tutorial manager: its canvas (shown with a tutorial), the fade panel and the
         /// prefab of the paged window with its text, page count and buttons.
         /// </summary>
-        public static TutorialManager Tutorial()
+        private static TutorialManager Tutorial()
         {
             GameObject canvas = new GameObject("TutorialCanvas");
             canvas.AddComponent<Canvas>();
@@ -242,7 +245,7 @@ namespace Host
         }
 
         /// <summary>The peg sounds on the battle object: a source for pegs (pitch rises) and one for the rest.</summary>
-        public static PegAudioManager PegAudio(GameObject battleObject)
+        private static PegAudioManager PegAudio(GameObject battleObject)
         {
             GameAssets.SharedSet assets = GameAssets.Shared;
             PegAudioManager pegAudio = battleObject.AddComponent<PegAudioManager>();
@@ -259,7 +262,7 @@ namespace Host
         /// unlocks (added once to the prefab of this boot): the slime boss's achievement when its
         /// battle is won, the forest's boss achievement when it dies, and the first-turn kill.
         /// </summary>
-        public static void Achievements(GameObject bossPrefab)
+        private static void Achievements(GameObject bossPrefab)
         {
             new GameObject("PegCountAchievementChecker").AddComponent<PegCountAchievementChecker>();
             if (bossPrefab == null || bossPrefab.GetComponent<UnlockAchievementOnFirstTurnDeath>() != null) return;
@@ -273,7 +276,7 @@ namespace Host
         /// achievement unlocker with its check button, the store client's debug line and the debug
         /// menu (which hides itself).
         /// </summary>
-        public static void DebugHelpers(bool map)
+        private static void DebugHelpers(bool map)
         {
             if (map)
             {
