@@ -250,6 +250,7 @@ namespace Host
             summary.orbCapsulePrefab = Capsule("OrbCapsule");
             summary.relicCapsulePrefab = Capsule("RelicCapsule");
             summaryObject.SetActive(true);
+            HostParts.PersistentUI(null);
         }
 
         private static ImageCarousel Carousel(GameObject parent, string name)
