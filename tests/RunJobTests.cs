@@ -47,7 +47,7 @@ namespace Tests
         {
             string output = StartRun(14);
 
-            Assert.Contains("scene RunStart", output);
+            Assert.Contains("scene " + HostScenes.RunStart, output);
             // Level 14 lowers max health by a fifth; levels 1 and 11 add a stone and the cursed orb.
             Assert.Equal(80f, GameAssets.PlayerMaxHealth.Value);
             Assert.Equal(80f, GameAssets.PlayerHealth.Value);
@@ -267,6 +267,7 @@ namespace Tests
             string output = Run("wait 0.5");
 
             Assert.Contains("scene WinScene", output);
+            Run("click ContinueButton");
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.Equal(0, PersistentPlayerData.Instance.CruciballLevels[Class.Peglin]);
             Assert.Contains(RelicEffect.MAX_HEALTH_MEDIUM, PersistentPlayerData.Instance.UnlockedRelics);
@@ -277,25 +278,22 @@ namespace Tests
             Assert.Equal(GameAssets.Relic(RelicEffect.MAX_HEALTH_MEDIUM).sprite,
                 GameHost.FindAny("RelicList").GetComponentInChildren<UnityEngine.UI.Image>(true).sprite);
 
-            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
+            Assert.Contains("scene MainMenu", Run("click MainMenuButton"));
         }
 
         [Fact]
         public void LosingLoadsTheLoseSceneAndEndsTheRun()
         {
-            var loaded = new List<string>();
             StartRun(0);
             Run("click SkipButton", "wait 9");
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
 
             new GameObject("GameOver").AddComponent<LoadEndScenes>().LoadLoseScene();
-            Run("wait 0.1");
+            Assert.Contains("scene LoseScene", Run("wait 0.1"));
 
-            Assert.Equal("LoseScene", loaded[0]);
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.True(Map.MapController.instance == null);
             // Nothing was ever unlocked on this install: the summary is skipped for the menu.
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
         }
     }
 }

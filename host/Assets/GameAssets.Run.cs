@@ -1,11 +1,9 @@
-// The run's assets: the map data that the maps' nodes and the map controller's pools draw from
-// (easy, random, elite and boss battles, a treasure, a shop, a scenario and a minigame), and the
-// terms that the run's scenes show. The battles' boards and enemies are the battle's assets,
-// filled in by its own part (CreateBattleAssets runs after this).
+// The run's assets: the battles that the maps' nodes and the map controller's pools draw from
+// (easy, random, elite and boss; the rooms' map data are the rooms' own assets) and the terms
+// that the run's scenes show. The battles' boards and enemies are the battle's assets, filled in
+// by its own part (CreateBattleAssets runs after this).
 using System.Collections.Generic;
 using Data;
-using Data.Scenarios;
-using Peglin.PegMinigame;
 using Relics;
 using UnityEngine;
 
@@ -18,13 +16,6 @@ namespace Host
         public static List<MapDataBattle> EliteBattles { get; private set; }
         /// <summary>The act's boss battles (the map's final node).</summary>
         public static List<MapDataBattle> BossBattles { get; private set; }
-        public static MapDataTreasure MapTreasure { get; private set; }
-        public static MapDataShop MapShop { get; private set; }
-        public static List<MapDataScenario> MapScenarios { get; private set; }
-        public static List<MapDataPegMinigame> MapMinigames { get; private set; }
-        /// <summary>The backgrounds of the map's rooms, two rooms each.</summary>
-        public static GameObject MapBackground { get; private set; }
-        public static GameObject MapBouncer { get; private set; }
 
         static partial void CreateRunAssets()
         {
@@ -33,27 +24,10 @@ namespace Host
             EliteBattles = new List<MapDataBattle> { BattleData("EliteBattle", RelicRarity.RARE) };
             BossBattles = new List<MapDataBattle> { BattleData("BossBattle", RelicRarity.BOSS) };
 
-            MapBackground = GameObject.CreateAsset("MapRoomBackground");
-            MapBackground.AddComponent<SpriteRenderer>().sprite = BlankSprite();
-            MapBouncer = GameObject.CreateAsset("MapBouncer");
-            MapBouncer.AddComponent<SpriteRenderer>().sprite = BlankSprite();
-
-            MapTreasure = MapDataOf<MapDataTreasure>("MapTreasure");
-            MapTreasure.scenarioDoodads = new GameObject[0];
-            MapShop = MapDataOf<MapDataShop>("MapShop");
-            MapDataScenario scenario = MapDataOf<MapDataScenario>("Wanderer");
-            scenario.scenarioName = "Wanderer";
-            scenario.scenarioDoodads = new GameObject[0];
-            MapScenarios = new List<MapDataScenario> { scenario };
-            MapDataPegMinigameOrbs minigame = MapDataOf<MapDataPegMinigameOrbs>("OrbMinigame");
-            minigame.deckManager = DeckManager;
-            MapMinigames = new List<MapDataPegMinigame> { minigame };
-
             Term("Map/forest_name", "Forest");
             Term("Map/castle_name", "Castle");
             Term("Menu/floor_label", "Floor");
             Term("Menu/play_cruciball", "Cruciball");
-            Term("Menu/Add", "Add");
             Term("Menu/save_data_corrupted", "Your save data was corrupted. It was backed up and a new save was started.");
         }
 

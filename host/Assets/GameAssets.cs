@@ -50,7 +50,6 @@ namespace Host
             LoadMapData.name = "LoadMapData";
             LoadMapData.NewGameScene = HostScenes.ForestMap;
             LoadMapData.SceneToLoad = HostScenes.ForestMap;
-            LoadMapData.NewGame = true;
 
             CreateOrbs();
             CreateRelics();

@@ -219,8 +219,9 @@ namespace Host
         }
 
         /// <summary>
-        /// An end scene: its title, the fade curtain, the run save deleted and the map controller
-        /// let go, and the run summary (the orbs and relics newly unlocked, and Continue to the menu).
+        /// An end scene: its title and Continue, the fade curtain, the run save deleted and the map
+        /// controller let go; Continue opens the run summary (the orbs and relics newly unlocked, and
+        /// the way back to the menu), which goes straight to the menu when there is nothing to show.
         /// </summary>
         public static void EndScene(string title)
         {
@@ -242,11 +243,11 @@ namespace Host
             summary.relicList = summaryObject.CreateChild("RelicList").transform;
             summary.orbsCarousel = Carousel(summaryObject, "OrbsCarousel");
             summary.relicsCarousel = Carousel(summaryObject, "RelicsCarousel");
-            summary.continueButton = Button(summaryObject, "ContinueButton", "Continue", summary, "LoadMainMenu").gameObject;
+            summary.continueButton = Button(summaryObject, "MainMenuButton", "Main menu", summary, "LoadMainMenu").gameObject;
             summary.newClassUnlockedInfo = Text(summaryObject, "NewClassUnlocked", "New class unlocked!").gameObject;
             summary.orbCapsulePrefab = Capsule("OrbCapsule");
             summary.relicCapsulePrefab = Capsule("RelicCapsule");
-            summaryObject.SetActive(true);
+            Button(canvas, "ContinueButton", "Continue", summaryObject, "SetActive", true);
         }
 
         private static ImageCarousel Carousel(GameObject parent, string name)
@@ -312,25 +313,25 @@ namespace Host
                 _controller.minEliteNodes = 0;
                 var backgroundData = new BackgroundData[backgrounds];
                 for (int i = 0; i < backgrounds; i++)
-                    backgroundData[i] = new BackgroundData { lengthOfRooms = 2, Background = GameAssets.MapBackground, BouncerPrefab = GameAssets.MapBouncer };
+                    backgroundData[i] = new BackgroundData { lengthOfRooms = 2, Background = GameAssets.RoomBackground, BouncerPrefab = GameAssets.OrbMinigame.bouncerPrefab };
                 _controller.backgroundData = backgroundData;
                 _controller.battlePegboardFrame = new GameObject[0];
-                _controller.scenarioPegboardFrame = new GameObject[0];
-                _controller.pegMinigamePegboardFrame = new GameObject[0];
+                _controller.scenarioPegboardFrame = new[] { GameAssets.PegboardFrame };
+                _controller.pegMinigamePegboardFrame = new[] { GameAssets.PegboardFrame };
                 _controller.Set("_cruciballManager", GameAssets.CruciballManager);
                 _controller.Set("_deckManager", GameAssets.DeckManager);
                 _controller.Set("_relicManager", GameAssets.RelicManager);
-                _controller.Set("_treasureMapData", GameAssets.MapTreasure);
-                _controller.Set("_shopMapData", GameAssets.MapShop);
+                _controller.Set("_treasureMapData", GameAssets.Treasure);
+                _controller.Set("_shopMapData", GameAssets.Shop);
                 _controller.Set("_loadMapData", GameAssets.LoadMapData);
                 _controller.Set("_playerHealth", GameAssets.PlayerHealth);
                 _controller.Set("_playerMaxHealth", GameAssets.PlayerMaxHealth);
                 _controller.Set("_potentialEasyBattles", new List<MapDataBattle>(GameAssets.EasyBattles));
                 _controller.Set("_potentialRandomBattles", new List<MapDataBattle>(GameAssets.RandomBattles));
                 _controller.Set("_potentialEliteBattles", new List<MapDataBattle>(GameAssets.EliteBattles));
-                _controller.Set("_potentialRandomScenarios", new List<Data.Scenarios.MapDataScenario>(GameAssets.MapScenarios));
+                _controller.Set("_potentialRandomScenarios", new List<Data.Scenarios.MapDataScenario> { GameAssets.Scenario });
                 _controller.Set("_visitedScenarios", new List<Data.Scenarios.MapDataScenario>());
-                _controller.Set("_potentialPegMinigameScenarios", new List<MapDataPegMinigame>(GameAssets.MapMinigames));
+                _controller.Set("_potentialPegMinigameScenarios", new List<MapDataPegMinigame> { GameAssets.OrbMinigame, GameAssets.RelicMinigame });
                 ScenarioBossFightData bossFights = _controllerObject.AddComponent<ScenarioBossFightData>();
                 bossFights.availableBossFights = new List<MapDataBattle>(GameAssets.BossBattles);
             }
