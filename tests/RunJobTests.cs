@@ -295,5 +295,23 @@ namespace Tests
             // Nothing was ever unlocked on this install: the summary is skipped for the menu.
             Assert.Contains("scene MainMenu", Run("click ContinueButton"));
         }
+        [Fact]
+        public void AfterTheShopTheShotIntoTheRightSlotTakesTheRightChild()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            WalkOn(1);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+            // The chest's room leads on to the shop alone: no shot is needed.
+            Run("wait 1", "click Chest", "wait 1", "click RelicChoice1", "click ConfirmButton", "wait 9");
+            Assert.Equal("Forest_Shop", StaticGameData.currentNode.name);
+            Assert.Equal("ShopScenario", SceneManager.GetActiveScene().name);
+
+            Run("click CloseButton", "click ExitButton", "wait 3", "aim 8 -6", "click PlayfieldMouseDetector", "wait 9");
+
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
+            Assert.Equal("Forest_Right3", StaticGameData.currentNode.name);
+            Assert.Equal("TextScenario", SceneManager.GetActiveScene().name);
+        }
     }
 }
