@@ -273,8 +273,8 @@ namespace Host
         }
 
         /// <summary>
-        /// Builds a map scene: the camera (starting over the boss), the curtain, the top bar, and the
-        /// map controller that outlives scene loads, whose first child holds the player and the nodes.
+        /// Builds a map scene: the camera (starting over the boss), the curtain, the top bar, the deck
+        /// button and its deck view, and the map controller that outlives scene loads, whose first child holds the player and the nodes.
         /// </summary>
         public class MapBuilder
         {
@@ -293,6 +293,7 @@ namespace Host
                 canvas.AddComponent<Canvas>();
                 Curtain(canvas);
                 PersistentUI();
+                RoomParts.DeckButton(canvas, RoomParts.InventoryView(canvas, null));
 
                 _controllerObject = new GameObject("MapController");
                 _map = _controllerObject.CreateChild("Map");
