@@ -18,19 +18,19 @@ namespace Tests
     public class RunJobTests : HostTest
     {
         /// <summary>
-        /// What the menu's confirm leaves for the run (class, level, the loadout's orbs and relics,
-        /// a new game) before it loads the run scene.
+        /// A new run from the title screen: Play, then Start with the first class at the level one
+        /// past the best played before (none before: no level).
         /// </summary>
-        private string StartRun(int level, Class cl = Class.Peglin)
+        private string StartRun(int level)
         {
-            Host.Boot("Init");
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(level, cl);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(cl).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(cl).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.1");
+            if (level > 0)
+            {
+                StaticState.Restore();
+                PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = level - 1;
+                PersistentPlayerData.Instance.SavePersistentData();
+            }
+            Host.Boot();
+            return Run("click PlayButton", "wait 3", "click StartRunButton", "wait 1");
         }
 
         private static List<string> Deck()
@@ -143,17 +143,11 @@ namespace Tests
             return chosen;
         }
 
-        /// <summary>A new start of the program, and Continue as the title screen does it.</summary>
+        /// <summary>A new start of the program, and Continue on the title screen.</summary>
         private string RestartAndContinue()
         {
-            Host.Boot("Init");
-            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
-                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
-            GameAssets.LoadMapData.SceneToLoad = saved.SceneName;
-            GameAssets.LoadMapData.NewGame = false;
-            GameAssets.LoadMapData.ContinueGame = true;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.5");
+            Host.Boot();
+            return Run("click ContinueButton", "wait 1");
         }
 
         [Fact]

@@ -9,7 +9,6 @@ using PeglinUI;
 using PeglinUI.LoadoutManager;
 using PeglinUI.PostBattle;
 using PeglinUI.RunSummary;
-using Rewired.Integration.UnityUI;
 using Saving;
 using TMPro;
 using UnityEngine;
@@ -27,7 +26,8 @@ namespace Host
         private static void BuildRunStart()
         {
             RunParts.MainCamera(Vector3.zero);
-            RunParts.InputSystem();
+            RoomParts.InputSystem();
+            HostParts.PersistentUI(GameAssets.Shared.ForestMusic);
             RunParts.PersistentUI();
             GameInit init = new GameObject("GameInit").AddComponent<GameInit>();
 
@@ -76,7 +76,7 @@ namespace Host
         /// </summary>
         private static void BuildForestMap()
         {
-            var map = new RunParts.MapBuilder("Forest", 1, "Map/forest_name", 12, 2);
+            var map = new RunParts.MapBuilder("Forest", 1, "Map/forest_name", 12, 2, GameAssets.Shared.ForestMusic);
             MapNode start = map.Node("Start", RoomType.BATTLE, 0f, 0f);
             MapNode left1 = map.Node("Left1", RoomType.UNKNOWN, -2f, -3f);
             MapNode right1 = map.Node("Right1", RoomType.TREASURE, 2f, -3f);
@@ -100,7 +100,7 @@ namespace Host
         /// </summary>
         private static void BuildCastleMap()
         {
-            var map = new RunParts.MapBuilder("Castle", 2, "Map/castle_name", 8, 3);
+            var map = new RunParts.MapBuilder("Castle", 2, "Map/castle_name", 8, 3, GameAssets.Shared.CastleMusic);
             MapNode start = map.Node("Start", RoomType.BATTLE, 0f, 0f);
             MapNode left = map.Node("Left", RoomType.TREASURE, -2f, -3f);
             MapNode right = map.Node("Right", RoomType.STORE, 2f, -3f);
@@ -125,12 +125,12 @@ namespace Host
         }
 
         /// <summary>The boss of the last act is beaten: the run is won.</summary>
-        private static void BuildWinScene() => RunParts.EndScene("You won the run!");
+        private static void BuildWinScene() => RunParts.EndScene("You won the run!", GameAssets.Shared.VictoryJingle);
 
-        private static void BuildLoseScene() => RunParts.EndScene("You have been defeated.");
+        private static void BuildLoseScene() => RunParts.EndScene("You have been defeated.", GameAssets.Shared.GameOverMusic);
 
         /// <summary>A win reached without the last act's scene index (a boss beaten from a scenario).</summary>
-        private static void BuildFinalWinScene() => RunParts.EndScene("Cruciball complete!");
+        private static void BuildFinalWinScene() => RunParts.EndScene("Cruciball complete!", GameAssets.Shared.VictoryJingle);
     }
 
     /// <summary>The parts that the run's scenes share, built as their scene files hold them.</summary>
@@ -141,12 +141,6 @@ namespace Host
             GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
             go.transform.position = position + new Vector3(0f, 0f, -10f);
             return go.AddComponent<Camera>();
-        }
-
-        public static void InputSystem()
-        {
-            GameObject go = new GameObject("InputSystem") { tag = "InputSystem" };
-            go.AddComponent<RewiredEventSystem>();
         }
 
         /// <summary>The full-screen fade image that the code finds by its tag, clear to begin with.</summary>
@@ -223,10 +217,11 @@ namespace Host
         /// controller let go; Continue opens the run summary (the orbs and relics newly unlocked, and
         /// the way back to the menu), which goes straight to the menu when there is nothing to show.
         /// </summary>
-        public static void EndScene(string title)
+        public static void EndScene(string title, AudioClip track)
         {
             MainCamera(Vector3.zero);
-            InputSystem();
+            RoomParts.InputSystem();
+            HostParts.PersistentUI(track);
             GameObject canvas = new GameObject("EndCanvas");
             canvas.AddComponent<Canvas>();
             Text(canvas, "Title", title);
@@ -285,10 +280,11 @@ namespace Host
             private readonly List<MapNode> _nodes = new List<MapNode>();
             private MapNode _boss;
 
-            public MapBuilder(string prefix, int act, string nameKey, int sceneIndexAfterBoss, int backgrounds)
+            public MapBuilder(string prefix, int act, string nameKey, int sceneIndexAfterBoss, int backgrounds, AudioClip track)
             {
                 _prefix = prefix;
-                InputSystem();
+                RoomParts.InputSystem();
+                HostParts.MapParts(track);
                 GameObject canvas = new GameObject("MapCanvas");
                 canvas.AddComponent<Canvas>();
                 Curtain(canvas);
