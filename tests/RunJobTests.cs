@@ -195,16 +195,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ACorruptedRunSaveIsBackedUpFlaggedAndOffersNoContinue()
+        public void ACorruptedRunSaveIsBackedUpItsNoticeShownAndNoContinueOffered()
         {
             PlayUntilTheFirstReturnToTheMap();
             string runFile = System.IO.Path.Combine(DataPath, "save_run.json");
             System.IO.File.WriteAllText(runFile, "{ not json");
 
-            Host.Boot("Init");
+            Host.Boot();
 
-            Assert.False(SaveManager.Instance.HasRunSaveData());
-            // The title screen shows the notice (and clears the flag, so it shows once).
+            // The title screen offers no Continue and shows the notice.
+            Assert.False(GameHost.FindAny("ContinueButton").activeInHierarchy);
             Assert.True(GameHost.FindAny("ModalWindow").activeInHierarchy);
             Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
         }
