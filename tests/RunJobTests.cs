@@ -30,6 +30,8 @@ namespace Tests
                 PersistentPlayerData.Instance.SavePersistentData();
             }
             Host.Boot();
+            // The same rolls each run: the offers, the map's picks, the shots.
+            UnityEngine.Random.InitState(1);
             return Run("click PlayButton", "wait 3", "click StartRunButton", "wait 1");
         }
 
@@ -213,14 +215,36 @@ namespace Tests
         {
             foreach (int choice in choices)
             {
+                if (SceneManager.GetActiveScene().name == "Battle") WaitForTheShot();
                 StaticGameData.chosenNextNodeIndex = choice;
                 SceneManager.LoadScene(StaticGameData.activeMapScene);
                 Run("wait 6");
             }
         }
 
-        /// <summary>The battle's win after the final node's battle calls the end-scene loader.</summary>
-        private static void WinTheBossBattle() => new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
+        private void WaitFor(System.Func<bool> condition, float seconds = 20f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
+            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
+        }
+
+        /// <summary>Until the battle's orb is armed and aimed, as the battle waits for the shot.</summary>
+        private void WaitForTheShot() => WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+            && Object.FindObjectOfType<BattleController>().activePachinkoBall != null
+            && Object.FindObjectOfType<BattleController>().activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
+            && !DeckInfoManager.populatingDisplayOrb);
+
+        /// <summary>
+        /// The boss battle's enemies fall; the win clip of the final node's battle plays for two
+        /// seconds and calls the end-scene loader.
+        /// </summary>
+        private void WinTheBossBattle()
+        {
+            WaitForTheShot();
+            foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("WinTimeline").activeInHierarchy);
+            Run("wait 2.1");
+        }
 
         [Fact]
         public void BeatingTheFirstBossGoesToTheNextActWithTheRunKept()
@@ -234,9 +258,8 @@ namespace Tests
             int gold = Currency.CurrencyManager.Instance.GoldAmount;
 
             WinTheBossBattle();
-            string output = Run("wait 0.1");
 
-            Assert.Contains("scene CastleMap", output);
+            Assert.Equal("CastleMap", SceneManager.GetActiveScene().name);
             Assert.Equal(2, Map.MapController.instance.Act);
             Assert.True(SaveManager.Instance.HasRunSaveData());
             Run("wait 9");
@@ -259,9 +282,8 @@ namespace Tests
             Assert.Equal("Castle_Boss", StaticGameData.currentNode.name);
 
             WinTheBossBattle();
-            string output = Run("wait 0.5");
 
-            Assert.Contains("scene WinScene", output);
+            Assert.Equal("WinScene", SceneManager.GetActiveScene().name);
             Run("click ContinueButton");
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.Equal(0, PersistentPlayerData.Instance.CruciballLevels[Class.Peglin]);
@@ -282,8 +304,15 @@ namespace Tests
             StartRun(0);
             Run("click SkipButton", "wait 9");
 
-            new GameObject("GameOver").AddComponent<LoadEndScenes>().LoadLoseScene();
-            Assert.Contains("scene LoseScene", Run("wait 0.1"));
+            // Down to its last 2 health, the player falls to the enemies' turn after a shot; the
+            // game over clip plays for two seconds and calls the end-scene loader.
+            WaitForTheShot();
+            GameAssets.PlayerHealth.Set(2f);
+            Run("aim -6 0", "press Confirm");
+            WaitFor(() => GameHost.FindAny("GameOver").activeInHierarchy);
+            Run("wait 2.1");
+
+            Assert.Equal("LoseScene", SceneManager.GetActiveScene().name);
 
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.True(Map.MapController.instance == null);

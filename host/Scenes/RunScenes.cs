@@ -312,7 +312,7 @@ namespace Host
                 for (int i = 0; i < backgrounds; i++)
                     backgroundData[i] = new BackgroundData { lengthOfRooms = 2, Background = GameAssets.RoomBackground, BouncerPrefab = GameAssets.OrbMinigame.bouncerPrefab };
                 _controller.backgroundData = backgroundData;
-                _controller.battlePegboardFrame = new GameObject[0];
+                _controller.battlePegboardFrame = new[] { GameAssets.BattleFrame };
                 _controller.scenarioPegboardFrame = new[] { GameAssets.PegboardFrame };
                 _controller.pegMinigamePegboardFrame = new[] { GameAssets.PegboardFrame };
                 _controller.Set("_cruciballManager", GameAssets.CruciballManager);
