@@ -96,19 +96,29 @@ namespace Tests
             Assert.Contains((Data.MapDataBattle)StaticGameData.dataToLoad, GameAssets.EasyBattles);
             Assert.True(SaveManager.Instance.HasRunSaveData());
 
-            // The room ends with the right-hand slot chosen and loads the map again; a click on a
-            // node that is not next changes nothing.
-            StaticGameData.chosenNextNodeIndex = 1;
-            SceneManager.LoadScene(StaticGameData.activeMapScene);
-            string output = Run("wait 0.5", "click Forest_Left1", "wait 5");
+            // The battle is won, its rewards skipped, and the navigation shot falls into a slot,
+            // which loads the map again; a click on a node that is not next changes nothing.
+            WaitForTheShot();
+            foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            Run("click SkipButton");
+            for (int shot = 0; shot < 5 && SceneManager.GetActiveScene().name == "Battle"; shot++)
+            {
+                WaitFor(() => SceneManager.GetActiveScene().name != "Battle" || Object.FindObjectOfType<BattleController>().IsNavigating()
+                    && Object.FindObjectOfType<BattleController>().activePachinkoBall != null);
+                if (SceneManager.GetActiveScene().name == "Battle") Run("aim 6 -3", "press Confirm", "wait 4");
+            }
+            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
+            MapNode chosen = start.ChildNodes[StaticGameData.chosenNextNodeIndex];
+            MapNode other = start.ChildNodes[1 - StaticGameData.chosenNextNodeIndex];
+            Run("wait 0.5", "click " + other.name, "wait 5");
 
-            Assert.Contains("scene ForestMap", output);
-            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
-            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            Assert.Equal(chosen, StaticGameData.currentNode);
+            Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
             var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
                 Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
             Assert.Equal("Forest_Start", saved.PreviousNodeName);
-            Assert.Equal(1, saved.ChosenNextNodeIndex);
+            Assert.Equal(StaticGameData.chosenNextNodeIndex, saved.ChosenNextNodeIndex);
         }
 
         [Fact]
