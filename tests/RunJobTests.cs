@@ -18,19 +18,21 @@ namespace Tests
     public class RunJobTests : HostTest
     {
         /// <summary>
-        /// What the menu's confirm leaves for the run (class, level, the loadout's orbs and relics,
-        /// a new game) before it loads the run scene.
+        /// A new run from the title screen: Play, then Start with the first class at the level one
+        /// past the best played before (none before: no level).
         /// </summary>
-        private string StartRun(int level, Class cl = Class.Peglin)
+        private string StartRun(int level)
         {
-            Host.Boot("Init");
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(level, cl);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(cl).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(cl).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.1");
+            if (level > 0)
+            {
+                StaticState.Restore();
+                PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = level - 1;
+                PersistentPlayerData.Instance.SavePersistentData();
+            }
+            Host.Boot();
+            // The same rolls each run: the offers, the map's picks, the shots.
+            UnityEngine.Random.InitState(1);
+            return Run("click PlayButton", "wait 3", "click StartRunButton", "wait 1");
         }
 
         private static List<string> Deck()
@@ -94,19 +96,29 @@ namespace Tests
             Assert.Contains((Data.MapDataBattle)StaticGameData.dataToLoad, GameAssets.EasyBattles);
             Assert.True(SaveManager.Instance.HasRunSaveData());
 
-            // The room ends with the right-hand slot chosen and loads the map again; a click on a
-            // node that is not next changes nothing.
-            StaticGameData.chosenNextNodeIndex = 1;
-            SceneManager.LoadScene(StaticGameData.activeMapScene);
-            string output = Run("wait 0.5", "click Forest_Left1", "wait 5");
+            // The battle is won, its rewards skipped, and the navigation shot falls into a slot,
+            // which loads the map again; a click on a node that is not next changes nothing.
+            WaitForTheShot();
+            foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            Run("click SkipButton");
+            for (int shot = 0; shot < 5 && SceneManager.GetActiveScene().name == "Battle"; shot++)
+            {
+                WaitFor(() => SceneManager.GetActiveScene().name != "Battle" || Object.FindObjectOfType<BattleController>().IsNavigating()
+                    && Object.FindObjectOfType<BattleController>().activePachinkoBall != null);
+                if (SceneManager.GetActiveScene().name == "Battle") Run("aim 6 -3", "press Confirm", "wait 4");
+            }
+            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
+            MapNode chosen = start.ChildNodes[StaticGameData.chosenNextNodeIndex];
+            MapNode other = start.ChildNodes[1 - StaticGameData.chosenNextNodeIndex];
+            Run("wait 0.5", "click " + other.name, "wait 5");
 
-            Assert.Contains("scene ForestMap", output);
-            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
-            Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
+            Assert.Equal(chosen, StaticGameData.currentNode);
+            Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
             var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
                 Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
             Assert.Equal("Forest_Start", saved.PreviousNodeName);
-            Assert.Equal(1, saved.ChosenNextNodeIndex);
+            Assert.Equal(StaticGameData.chosenNextNodeIndex, saved.ChosenNextNodeIndex);
         }
 
         [Fact]
@@ -143,17 +155,11 @@ namespace Tests
             return chosen;
         }
 
-        /// <summary>A new start of the program, and Continue as the title screen does it.</summary>
+        /// <summary>A new start of the program, and Continue on the title screen.</summary>
         private string RestartAndContinue()
         {
-            Host.Boot("Init");
-            var saved = (Map.MapControllerSaveData)ToolBox.Serialization.DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(
-                Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, ToolBox.Serialization.DataSerializer.SaveType.RUN);
-            GameAssets.LoadMapData.SceneToLoad = saved.SceneName;
-            GameAssets.LoadMapData.NewGame = false;
-            GameAssets.LoadMapData.ContinueGame = true;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.5");
+            Host.Boot();
+            return Run("click ContinueButton", "wait 1");
         }
 
         [Fact]
@@ -201,16 +207,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ACorruptedRunSaveIsBackedUpFlaggedAndOffersNoContinue()
+        public void ACorruptedRunSaveIsBackedUpItsNoticeShownAndNoContinueOffered()
         {
             PlayUntilTheFirstReturnToTheMap();
             string runFile = System.IO.Path.Combine(DataPath, "save_run.json");
             System.IO.File.WriteAllText(runFile, "{ not json");
 
-            Host.Boot("Init");
+            Host.Boot();
 
-            Assert.False(SaveManager.Instance.HasRunSaveData());
-            // The title screen shows the notice (and clears the flag, so it shows once).
+            // The title screen offers no Continue and shows the notice.
+            Assert.False(GameHost.FindAny("ContinueButton").activeInHierarchy);
             Assert.True(GameHost.FindAny("ModalWindow").activeInHierarchy);
             Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
         }
@@ -219,14 +225,36 @@ namespace Tests
         {
             foreach (int choice in choices)
             {
+                if (SceneManager.GetActiveScene().name == "Battle") WaitForTheShot();
                 StaticGameData.chosenNextNodeIndex = choice;
                 SceneManager.LoadScene(StaticGameData.activeMapScene);
                 Run("wait 6");
             }
         }
 
-        /// <summary>The battle's win after the final node's battle calls the end-scene loader.</summary>
-        private static void WinTheBossBattle() => new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
+        private void WaitFor(System.Func<bool> condition, float seconds = 20f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
+            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
+        }
+
+        /// <summary>Until the battle's orb is armed and aimed, as the battle waits for the shot.</summary>
+        private void WaitForTheShot() => WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+            && Object.FindObjectOfType<BattleController>().activePachinkoBall != null
+            && Object.FindObjectOfType<BattleController>().activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
+            && !DeckInfoManager.populatingDisplayOrb);
+
+        /// <summary>
+        /// The boss battle's enemies fall; the win clip of the final node's battle plays for two
+        /// seconds and calls the end-scene loader.
+        /// </summary>
+        private void WinTheBossBattle()
+        {
+            WaitForTheShot();
+            foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("WinTimeline").activeInHierarchy);
+            Run("wait 2.1");
+        }
 
         [Fact]
         public void BeatingTheFirstBossGoesToTheNextActWithTheRunKept()
@@ -240,9 +268,8 @@ namespace Tests
             int gold = Currency.CurrencyManager.Instance.GoldAmount;
 
             WinTheBossBattle();
-            string output = Run("wait 0.1");
 
-            Assert.Contains("scene CastleMap", output);
+            Assert.Equal("CastleMap", SceneManager.GetActiveScene().name);
             Assert.Equal(2, Map.MapController.instance.Act);
             Assert.True(SaveManager.Instance.HasRunSaveData());
             Run("wait 9");
@@ -265,9 +292,9 @@ namespace Tests
             Assert.Equal("Castle_Boss", StaticGameData.currentNode.name);
 
             WinTheBossBattle();
-            string output = Run("wait 0.5");
 
-            Assert.Contains("scene WinScene", output);
+            Assert.Equal("WinScene", SceneManager.GetActiveScene().name);
+            Run("click ContinueButton");
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.Equal(0, PersistentPlayerData.Instance.CruciballLevels[Class.Peglin]);
             Assert.Contains(RelicEffect.MAX_HEALTH_MEDIUM, PersistentPlayerData.Instance.UnlockedRelics);
@@ -278,25 +305,47 @@ namespace Tests
             Assert.Equal(GameAssets.Relic(RelicEffect.MAX_HEALTH_MEDIUM).sprite,
                 GameHost.FindAny("RelicList").GetComponentInChildren<UnityEngine.UI.Image>(true).sprite);
 
-            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
+            Assert.Contains("scene MainMenu", Run("click MainMenuButton"));
         }
 
         [Fact]
         public void LosingLoadsTheLoseSceneAndEndsTheRun()
         {
-            var loaded = new List<string>();
             StartRun(0);
             Run("click SkipButton", "wait 9");
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
 
-            new GameObject("GameOver").AddComponent<LoadEndScenes>().LoadLoseScene();
-            Run("wait 0.1");
+            // Down to its last 2 health, the player falls to the enemies' turn after a shot; the
+            // game over clip plays for two seconds and calls the end-scene loader.
+            WaitForTheShot();
+            GameAssets.PlayerHealth.Set(2f);
+            Run("aim -6 0", "press Confirm");
+            WaitFor(() => GameHost.FindAny("GameOver").activeInHierarchy);
+            Run("wait 2.1");
 
-            Assert.Equal("LoseScene", loaded[0]);
+            Assert.Equal("LoseScene", SceneManager.GetActiveScene().name);
+
             Assert.False(SaveManager.Instance.HasRunSaveData());
             Assert.True(Map.MapController.instance == null);
             // Nothing was ever unlocked on this install: the summary is skipped for the menu.
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Contains("scene MainMenu", Run("click ContinueButton"));
+        }
+        [Fact]
+        public void AfterTheShopTheShotIntoTheRightSlotTakesTheRightChild()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            WalkOn(1);
+            Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
+            // The chest's room leads on to the shop alone: no shot is needed.
+            Run("wait 1", "click Chest", "wait 1", "click RelicChoice1", "click ConfirmButton", "wait 9");
+            Assert.Equal("Forest_Shop", StaticGameData.currentNode.name);
+            Assert.Equal("ShopScenario", SceneManager.GetActiveScene().name);
+
+            Run("click CloseButton", "click ExitButton", "wait 3", "aim 8 -6", "click PlayfieldMouseDetector", "wait 9");
+
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
+            Assert.Equal("Forest_Right3", StaticGameData.currentNode.name);
+            Assert.Equal("TextScenario", SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -9,7 +9,6 @@ using PeglinUI;
 using PeglinUI.LoadoutManager;
 using PeglinUI.PostBattle;
 using PeglinUI.RunSummary;
-using Rewired.Integration.UnityUI;
 using Saving;
 using TMPro;
 using UnityEngine;
@@ -27,7 +26,8 @@ namespace Host
         private static void BuildRunStart()
         {
             RunParts.MainCamera(Vector3.zero);
-            RunParts.InputSystem();
+            RoomParts.InputSystem();
+            HostParts.PersistentUI(GameAssets.Shared.ForestMusic);
             RunParts.PersistentUI();
             GameInit init = new GameObject("GameInit").AddComponent<GameInit>();
 
@@ -77,7 +77,7 @@ namespace Host
         /// </summary>
         private static void BuildForestMap()
         {
-            var map = new RunParts.MapBuilder("Forest", 1, "Map/forest_name", 12, 2);
+            var map = new RunParts.MapBuilder("Forest", 1, "Map/forest_name", 12, 2, GameAssets.Shared.ForestMusic);
             MapNode start = map.Node("Start", RoomType.BATTLE, 0f, 0f);
             MapNode left1 = map.Node("Left1", RoomType.UNKNOWN, -2f, -3f);
             MapNode right1 = map.Node("Right1", RoomType.TREASURE, 2f, -3f);
@@ -102,7 +102,7 @@ namespace Host
         /// </summary>
         private static void BuildCastleMap()
         {
-            var map = new RunParts.MapBuilder("Castle", 2, "Map/castle_name", 8, 3);
+            var map = new RunParts.MapBuilder("Castle", 2, "Map/castle_name", 8, 3, GameAssets.Shared.CastleMusic);
             MapNode start = map.Node("Start", RoomType.BATTLE, 0f, 0f);
             MapNode left = map.Node("Left", RoomType.TREASURE, -2f, -3f);
             MapNode right = map.Node("Right", RoomType.STORE, 2f, -3f);
@@ -128,12 +128,12 @@ namespace Host
         }
 
         /// <summary>The boss of the last act is beaten: the run is won.</summary>
-        private static void BuildWinScene() => RunParts.EndScene("You won the run!");
+        private static void BuildWinScene() => RunParts.EndScene("You won the run!", GameAssets.Shared.VictoryJingle);
 
-        private static void BuildLoseScene() => RunParts.EndScene("You have been defeated.");
+        private static void BuildLoseScene() => RunParts.EndScene("You have been defeated.", GameAssets.Shared.GameOverMusic);
 
         /// <summary>A win reached without the last act's scene index (a boss beaten from a scenario).</summary>
-        private static void BuildFinalWinScene() => RunParts.EndScene("Cruciball complete!");
+        private static void BuildFinalWinScene() => RunParts.EndScene("Cruciball complete!", GameAssets.Shared.VictoryJingle);
     }
 
     /// <summary>The parts that the run's scenes share, built as their scene files hold them.</summary>
@@ -144,12 +144,6 @@ namespace Host
             GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
             go.transform.position = position + new Vector3(0f, 0f, -10f);
             return go.AddComponent<Camera>();
-        }
-
-        public static void InputSystem()
-        {
-            GameObject go = new GameObject("InputSystem") { tag = "InputSystem" };
-            go.AddComponent<RewiredEventSystem>();
         }
 
         /// <summary>The full-screen fade image that the code finds by its tag, clear to begin with.</summary>
@@ -222,13 +216,15 @@ namespace Host
         }
 
         /// <summary>
-        /// An end scene: its title, the fade curtain, the run save deleted and the map controller
-        /// let go, and the run summary (the orbs and relics newly unlocked, and Continue to the menu).
+        /// An end scene: its title and Continue, the fade curtain, the run save deleted and the map
+        /// controller let go; Continue opens the run summary (the orbs and relics newly unlocked, and
+        /// the way back to the menu), which goes straight to the menu when there is nothing to show.
         /// </summary>
-        public static void EndScene(string title)
+        public static void EndScene(string title, AudioClip track)
         {
             MainCamera(Vector3.zero);
-            InputSystem();
+            RoomParts.InputSystem();
+            HostParts.PersistentUI(track);
             GameObject canvas = new GameObject("EndCanvas");
             canvas.AddComponent<Canvas>();
             Text(canvas, "Title", title);
@@ -245,12 +241,11 @@ namespace Host
             summary.relicList = summaryObject.CreateChild("RelicList").transform;
             summary.orbsCarousel = Carousel(summaryObject, "OrbsCarousel");
             summary.relicsCarousel = Carousel(summaryObject, "RelicsCarousel");
-            summary.continueButton = Button(summaryObject, "ContinueButton", "Continue", summary, "LoadMainMenu").gameObject;
+            summary.continueButton = Button(summaryObject, "MainMenuButton", "Main menu", summary, "LoadMainMenu").gameObject;
             summary.newClassUnlockedInfo = Text(summaryObject, "NewClassUnlocked", "New class unlocked!").gameObject;
             summary.orbCapsulePrefab = Capsule("OrbCapsule");
             summary.relicCapsulePrefab = Capsule("RelicCapsule");
-            summaryObject.SetActive(true);
-            HostParts.PersistentUI(null);
+            Button(canvas, "ContinueButton", "Continue", summaryObject, "SetActive", true);
         }
 
         private static ImageCarousel Carousel(GameObject parent, string name)
@@ -276,8 +271,8 @@ namespace Host
         }
 
         /// <summary>
-        /// Builds a map scene: the camera (starting over the boss), the curtain, the top bar, and the
-        /// map controller that outlives scene loads, whose first child holds the player and the nodes.
+        /// Builds a map scene: the camera (starting over the boss), the curtain, the top bar, the deck
+        /// button and its deck view, and the map controller that outlives scene loads, whose first child holds the player and the nodes.
         /// </summary>
         public class MapBuilder
         {
@@ -288,14 +283,16 @@ namespace Host
             private readonly List<MapNode> _nodes = new List<MapNode>();
             private MapNode _boss;
 
-            public MapBuilder(string prefix, int act, string nameKey, int sceneIndexAfterBoss, int backgrounds)
+            public MapBuilder(string prefix, int act, string nameKey, int sceneIndexAfterBoss, int backgrounds, AudioClip track)
             {
                 _prefix = prefix;
-                InputSystem();
+                RoomParts.InputSystem();
+                HostParts.MapParts(track);
                 GameObject canvas = new GameObject("MapCanvas");
                 canvas.AddComponent<Canvas>();
                 Curtain(canvas);
                 PersistentUI();
+                RoomParts.DeckButton(canvas, RoomParts.InventoryView(canvas, null));
 
                 _controllerObject = new GameObject("MapController");
                 _map = _controllerObject.CreateChild("Map");
@@ -316,25 +313,25 @@ namespace Host
                 _controller.minEliteNodes = 0;
                 var backgroundData = new BackgroundData[backgrounds];
                 for (int i = 0; i < backgrounds; i++)
-                    backgroundData[i] = new BackgroundData { lengthOfRooms = 2, Background = GameAssets.MapBackground, BouncerPrefab = GameAssets.MapBouncer };
+                    backgroundData[i] = new BackgroundData { lengthOfRooms = 2, Background = GameAssets.RoomBackground, BouncerPrefab = GameAssets.OrbMinigame.bouncerPrefab };
                 _controller.backgroundData = backgroundData;
-                _controller.battlePegboardFrame = new GameObject[0];
-                _controller.scenarioPegboardFrame = new GameObject[0];
-                _controller.pegMinigamePegboardFrame = new GameObject[0];
+                _controller.battlePegboardFrame = new[] { GameAssets.BattleFrame };
+                _controller.scenarioPegboardFrame = new[] { GameAssets.PegboardFrame };
+                _controller.pegMinigamePegboardFrame = new[] { GameAssets.PegboardFrame };
                 _controller.Set("_cruciballManager", GameAssets.CruciballManager);
                 _controller.Set("_deckManager", GameAssets.DeckManager);
                 _controller.Set("_relicManager", GameAssets.RelicManager);
-                _controller.Set("_treasureMapData", GameAssets.MapTreasure);
-                _controller.Set("_shopMapData", GameAssets.MapShop);
+                _controller.Set("_treasureMapData", GameAssets.Treasure);
+                _controller.Set("_shopMapData", GameAssets.Shop);
                 _controller.Set("_loadMapData", GameAssets.LoadMapData);
                 _controller.Set("_playerHealth", GameAssets.PlayerHealth);
                 _controller.Set("_playerMaxHealth", GameAssets.PlayerMaxHealth);
                 _controller.Set("_potentialEasyBattles", new List<MapDataBattle>(GameAssets.EasyBattles));
                 _controller.Set("_potentialRandomBattles", new List<MapDataBattle>(GameAssets.RandomBattles));
                 _controller.Set("_potentialEliteBattles", new List<MapDataBattle>(GameAssets.EliteBattles));
-                _controller.Set("_potentialRandomScenarios", new List<Data.Scenarios.MapDataScenario>(GameAssets.MapScenarios));
+                _controller.Set("_potentialRandomScenarios", new List<Data.Scenarios.MapDataScenario> { GameAssets.Scenario });
                 _controller.Set("_visitedScenarios", new List<Data.Scenarios.MapDataScenario>());
-                _controller.Set("_potentialPegMinigameScenarios", new List<MapDataPegMinigame>(GameAssets.MapMinigames));
+                _controller.Set("_potentialPegMinigameScenarios", new List<MapDataPegMinigame> { GameAssets.OrbMinigame, GameAssets.RelicMinigame });
                 ScenarioBossFightData bossFights = _controllerObject.AddComponent<ScenarioBossFightData>();
                 bossFights.availableBossFights = new List<MapDataBattle>(GameAssets.BossBattles);
             }
