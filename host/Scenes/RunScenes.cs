@@ -68,7 +68,6 @@ namespace Host
             init.Set("_chooseRelicIcons", icons);
             init.Set("_upgradeConfirmationPanel", panel);
             init.Set("LoadData", GameAssets.LoadMapData);
-            HostParts.PersistentUI(GameAssets.Shared.ForestMusic);
         }
 
         /// <summary>
@@ -92,7 +91,6 @@ namespace Host
             map.Link(left3, boss);
             map.Link(right3, boss);
             map.Finish(start);
-            HostParts.MapParts(GameAssets.Shared.ForestMusic);
         }
 
         /// <summary>
@@ -124,7 +122,6 @@ namespace Host
             timeOfDay.shadowDayTint = timeOfDay.lightDayTint = Color.white;
             timeOfDay.shadowEveningTint = timeOfDay.lightEveningTint = new Color(1f, 0.6f, 0.4f);
             timeOfDay.shadowNightTint = timeOfDay.lightNightTint = new Color(0.2f, 0.2f, 0.5f);
-            HostParts.MapParts(GameAssets.Shared.CastleMusic);
         }
 
         /// <summary>The boss of the last act is beaten: the run is won.</summary>
