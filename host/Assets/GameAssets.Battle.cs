@@ -1,5 +1,5 @@
 // The battle's own assets: the status effect data, the orbs only the battle sampler deck holds
-// (multiball, slime, self-buff), three enemies (a melee slime, a ranged archer, a boss), the board
+// (multiball, slime, self-buff), a persistent orb, three enemies (a melee slime, a ranged archer, a boss), the board
 // (its pegs of each kind, the frame with walls and the drain, the peg layout), the bombs the player
 // throws, the navigation ball and the battles a map node can hold (MapDataBattle).
 using System.Collections.Generic;
@@ -126,6 +126,11 @@ namespace Host
             selfBuff.pegCountPerStack = 4f;
             selfBuff.Set("_shotPrefab", ShotPrefab("BulwarbShot"));
             selfBuff.Set("_criticalShotPrefab", ShotPrefab("BulwarbCritShot"));
+
+            // An orb that comes back: at persistence level 1 (its default) it is drawn twice before
+            // it leaves the deck. No deck holds it; a test or a run adds it.
+            ProjectileOrb("Boomerorb", "boomerorb", "Boomerorb", "Comes back once after it is fired.", 1, 2f, 3f,
+                PachinkoBall.OrbRarity.UNCOMMON).AddComponent<PersistentOrb>();
 
             BattleSamplerDeck = ScriptableObject.CreateInstance<DeckData>();
             BattleSamplerDeck.name = "BattleSamplerDeck";
