@@ -64,6 +64,8 @@ namespace Tests
                 foreach (GameObject prefab in new[] { GameAssets.BossEnemy, GameAssets.SlimeEnemy, GameAssets.ArcherEnemy })
                     prefab.GetComponent<Enemy>().StartingHealth = prefab.GetComponent<Enemy>().StartingHealthFirstCruciball = enemyHealth;
             Run("wait 0.1");
+            // A fixed seed: each shot takes the same path every run.
+            UnityEngine.Random.InitState(1);
             StaticGameData.dataToLoad = boss ? GameAssets.BossBattle : null;
             StaticGameData.activeMapScene = HostScenes.ForestMap;
             SceneManager.LoadScene("Battle");
