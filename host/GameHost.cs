@@ -19,7 +19,7 @@ namespace Host
     {
         public const string FirstScene = "Init";
 
-        private string _lastScene;
+        private int _lastScene;
 
         // The game's static state is recorded before any of its code runs.
         static GameHost() => StaticState.Restore();
@@ -128,11 +128,12 @@ namespace Host
         private string Changes()
         {
             var output = new StringBuilder();
-            string scene = SceneManager.GetActiveScene().name;
-            if (scene != _lastScene)
+            // A scene loaded again (a restart, a reload) is a new scene too.
+            Scene scene = SceneManager.GetActiveScene();
+            if (scene.handle != _lastScene)
             {
-                output.AppendLine("scene " + scene);
-                _lastScene = scene;
+                output.AppendLine("scene " + scene.name);
+                _lastScene = scene.handle;
             }
             string line = DialogueManager.isConversationActive ? DialogueManager.CurrentActor + ": " + DialogueManager.CurrentLine : null;
             if (line != _lastLine)

@@ -367,11 +367,21 @@ namespace Tests
             Assert.DoesNotContain("error", output);
             Assert.Contains("DebugMenu inactive", output);
 
-            // F5 reloads the map in the editor only; this is the player.
+            // F5 reloads the map in the editor only.
             StartRun();
             GameObject map = GameHost.FindAny("MapDebug");
             Run("press F5", "wait 0.04");
             Assert.True(map != null);
+            Environment.SetEnvironmentVariable("GAME_PLATFORM", "LinuxEditor");
+            try
+            {
+                Assert.Contains("scene " + HostScenes.ForestMap, Run("press F5", "wait 0.04"));
+                Assert.True(map == null);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_PLATFORM", null);
+            }
         }
     }
 }

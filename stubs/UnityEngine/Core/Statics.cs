@@ -157,12 +157,13 @@ namespace UnityEngine
 
     public static partial class Application
     {
-        /// <summary>The desktop player on Linux, unless the host names another in $GAME_PLATFORM (e.g. WebGLPlayer).</summary>
+        /// <summary>The desktop player on Linux, unless the host names another in $GAME_PLATFORM (e.g. WebGLPlayer,
+        /// or LinuxEditor for the game run in the editor).</summary>
         public static RuntimePlatform platform =>
             Enum.TryParse(Environment.GetEnvironmentVariable("GAME_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
         public static bool isConsolePlatform => false;
         public static bool isMobilePlatform => platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
-        public static bool isEditor => false;
+        public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
         public static bool isPlaying => true;
         public static bool isFocused = true;
         public static bool runInBackground;
