@@ -86,6 +86,9 @@ namespace Host
             CreateBattleAssets();
             CreateRoomAssets();
             CreateMenuAssets();
+            CreateOrbCatalog();
+            CreateEnemyCatalog();
+            CreateBoardCatalog();
             I2.Loc.LocalizationManager.LoadCsv(Csv());
         }
 
@@ -93,6 +96,9 @@ namespace Host
         static partial void CreateBattleAssets();
         static partial void CreateRoomAssets();
         static partial void CreateMenuAssets();
+        static partial void CreateOrbCatalog();
+        static partial void CreateEnemyCatalog();
+        static partial void CreateBoardCatalog();
 
         /// <summary>The orb prefab of that name (as saved and loaded from "Prefabs/Orbs/"), or null.</summary>
         public static GameObject Orb(string name) => _orbs.TryGetValue(name, out GameObject orb) ? orb : null;
