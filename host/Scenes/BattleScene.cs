@@ -91,6 +91,7 @@ namespace Host
             // The host's account of the battle.
             new GameObject("BattleReport").AddComponent<BattleReport>();
             HostParts.BattleParts(controller, player.GameOverObj, GameAssets.BossEnemy);
+            ExtraParts.Battle(hud, playfield, player.gameObject);
         }
 
         /// <summary>The main camera with its shaker, its way back after a shake and the damage vignette.</summary>

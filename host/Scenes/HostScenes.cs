@@ -42,6 +42,7 @@ namespace Host
         private static void BuildInit()
         {
             new GameObject("MainMenuInit").AddComponent<MainMenuInit>();
+            ExtraParts.Init();
         }
     }
 }

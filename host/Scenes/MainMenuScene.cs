@@ -83,6 +83,7 @@ namespace Host
             LoadoutScreens(runConfig, loadout, characters, particleToggle);
             // The music, options, how-to-play pages and debug helpers around the menus.
             HostParts.MainMenuParts();
+            ExtraParts.MainMenu(fadeCanvas);
         }
 
         /// <summary>

@@ -83,6 +83,7 @@ namespace Host
                 icon.AddComponent<Image>();
                 icon.AddComponent<RelicIcon>();
                 icon.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+                ExtraParts.RelicChoice(choice, icon);
             }
 
             UpgradeConfirmationPanel confirmation = BuildConfirmationPanel(panel);

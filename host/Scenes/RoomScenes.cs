@@ -143,6 +143,7 @@ namespace Host
             shop.relicManager = GameAssets.RelicManager;
             shop.deckManager = GameAssets.DeckManager;
             exit.onClick.AddPersistentListener(shop, "CloseStore");
+            ExtraParts.Shop(nav);
             RoomParts.Tooltips();
             HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
@@ -221,6 +222,7 @@ namespace Host
             scenario.mainTextAnimatorCanvas = textCanvas.GetComponent<CanvasGroup>();
             scenario.textScenarioInteractions = interactions;
             scenario.relicManager = GameAssets.RelicManager;
+            ExtraParts.TextScenario(canvas);
             HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }
 
@@ -258,6 +260,7 @@ namespace Host
             manager.Set("_fullCurtain", curtain);
             manager.Set("_predictionManager", prediction);
             manager.Set("_playfieldMouseDetection", playfield.gameObject);
+            ExtraParts.PegMinigame(go);
             RoomParts.Tooltips();
             HostParts.PersistentUI(GameAssets.Shared.RoomMusic);
         }

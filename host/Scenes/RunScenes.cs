@@ -298,6 +298,7 @@ namespace Host
                 player.transform.position = new Vector3(0f, 2f, 0f);
                 player.AddComponent<SpriteRenderer>().sprite = GameAssets.BlankSprite();
                 player.AddComponent<Animator>();
+                ExtraParts.Map(_controllerObject, player);
 
                 _controller = _controllerObject.AddComponent<MapController>();
                 _controller.Act = act;
@@ -349,6 +350,7 @@ namespace Host
                 }
                 node.Set("_roomIcons", icons);
                 node.GenerateIcon();
+                ExtraParts.Node(node);
                 _nodes.Add(node);
                 return node;
             }

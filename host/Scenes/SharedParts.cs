@@ -83,6 +83,7 @@ namespace Host
             new GameObject("TimescaleManager").AddComponent<TimescaleManager>();
             Senses();
             Music(track, battleMusic);
+            ExtraParts.Managers();
         }
 
         /// <summary>
@@ -196,6 +197,7 @@ namespace Host
             pair.Set("option", focusPause).Set("carousel", Carousel<CarouselOptionsInt>(menu, "PauseOnFocusLost"));
             pairs.SetValue(pair, 0);
             settings.Set("_optionCarousels", pairs);
+            ExtraParts.Settings(settings, menu, pauseMenu);
             return settings;
         }
 
