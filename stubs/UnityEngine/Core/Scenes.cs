@@ -99,16 +99,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.data == null) return false;
-            Scene old = GetActiveScene();
-            _active = scene.data;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-        public static Scene GetSceneByName(string name) => new Scene(_loaded.Find(s => s.name == name));
-        public static Scene GetSceneAt(int index) => new Scene(_loaded[index]);
 
         public static Scene CreateScene(string name) => CreateScene(name, new CreateSceneParameters(LocalPhysicsMode.None));
         public static Scene CreateScene(string name, CreateSceneParameters parameters) => new Scene(NewScene(name, parameters.localPhysicsMode));
@@ -124,14 +114,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int buildIndex) => Queue(NameOf(buildIndex), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int buildIndex, LoadSceneMode mode) => Queue(NameOf(buildIndex), mode);
 
-        public static AsyncOperation UnloadSceneAsync(string name) => UnloadSceneAsync(GetSceneByName(name));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new AsyncOperation();
-            if (scene.data != null) Unload(scene.data);
-            op.Complete();
-            return op;
-        }
 
         private static string NameOf(int buildIndex) =>
             buildIndex >= 0 && buildIndex < _buildOrder.Count ? _buildOrder[buildIndex] : throw new ArgumentException("Scene with build index " + buildIndex + " is not in the build order");
