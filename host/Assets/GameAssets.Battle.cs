@@ -179,6 +179,10 @@ namespace Host
         /// half-way.
         /// </summary>
         public static GameObject EnemyPrefab(string name, float health, float meleeDamage, float rangedDamage, bool ownHealthBar)
+            => EnemyPrefab<Enemy>(name, health, meleeDamage, rangedDamage, ownHealthBar);
+
+        /// <summary>The same, with an enemy of that kind.</summary>
+        public static GameObject EnemyPrefab<T>(string name, float health, float meleeDamage, float rangedDamage, bool ownHealthBar) where T : Enemy
         {
             EnemyAttack attack = ScriptableObject.CreateInstance<EnemyAttack>();
             attack.name = name + "Attack";
@@ -189,7 +193,7 @@ namespace Host
             box.size = new Vector2(1f, 1f);
             go.AddComponent<AudioSource>();
             go.AddComponent<Animator>().runtimeAnimatorController = EnemyAnimations(attack);
-            Enemy enemy = go.AddComponent<Enemy>();
+            Enemy enemy = go.AddComponent<T>();
             enemy.StartingHealth = health;
             enemy.StartingHealthFirstCruciball = health;
             enemy.DamagePerMeleeAttack = meleeDamage;

@@ -94,7 +94,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The second and last act: a battle, a treasure or a shop, and the boss, after which the
+        /// The second and last act: a battle, a treasure or a shop (then the demon wall), and the boss, after which the
         /// final win (build index 8) follows. The castle's windows follow the time of day, one
         /// stretch of backgrounds after another.
         /// </summary>
@@ -105,9 +105,13 @@ namespace Host
             MapNode left = map.Node("Left", RoomType.TREASURE, -2f, -3f);
             MapNode right = map.Node("Right", RoomType.STORE, 2f, -3f);
             MapNode boss = map.Boss("Boss", -6f);
+            // Past the shop, the demon wall bars the way.
+            MapNode wall = map.Node("Wall", RoomType.MINI_BOSS, 2f, -4.5f);
+            wall.potentialMapData = new MapData[] { GameAssets.DemonWallBattle };
             map.Link(start, left, right);
             map.Link(left, boss);
-            map.Link(right, boss);
+            map.Link(right, wall);
+            map.Link(wall, boss);
             map.Finish(start);
 
             CastleTimeOfDayManager timeOfDay = new GameObject("CastleTimeOfDay").AddComponent<CastleTimeOfDayManager>();
