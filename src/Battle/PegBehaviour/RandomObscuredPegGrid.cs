@@ -52,8 +52,9 @@ public class RandomObscuredPegGrid : NonDummyPegboardBehaviour
     void Start()
     {
         _spriteRenderer = GetComponent<SpriteRenderer>();
-        // The sprite only sets the grid's size and is hidden once that is read.
-        _spriteRenderer.enabled = false;
+        // The sprite only sets the grid's size and is hidden once that is read; the aim preview's
+        // copy has had its renderers removed.
+        if (_spriteRenderer != null) _spriteRenderer.enabled = false;
 
         // Cells are assumed square, with size taken from the collider's x.
         _cellSize = pegGridObscurerPrefab.GetComponentInChildren<BoxCollider2D>().size.x;
