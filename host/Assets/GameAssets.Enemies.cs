@@ -162,8 +162,9 @@ namespace Host
         }
 
         /// <summary>
-        /// A knight carrying a barricade before it: shots and bombs meet the barricade first, which
-        /// is hidden once broken. Armoured against poison; blindness never spoils its swing.
+        /// A knight carrying a barricade before it (an enemy of its own, marked as a part of the
+        /// knight): shots and bombs meet the barricade first, which is hidden once broken. Armoured
+        /// against poison; blindness never spoils its swing.
         /// </summary>
         private static GameObject ShieldKnight()
         {
