@@ -294,8 +294,8 @@ namespace Host
             Parameters(go, ("moving", AnimatorControllerParameterType.Bool));
         }
 
-        /// <summary>The "!" over a head (hidden until shown).</summary>
-        public static Emoter Emoter(GameObject go)
+        /// <summary>The "!" over a head (hidden until shown): the fodder's and the ballista crew's.</summary>
+        private static Emoter Emoter(GameObject go)
         {
             Emoter emoter = go.AddComponent<Emoter>();
             GameObject text = go.CreateChild("Emote");

@@ -168,8 +168,6 @@ namespace Host
             GameObject status = canvas.CreateChild("PlayerStatusEffects");
             status.transform.localPosition = new Vector3(0f, -0.9f, 0f);
             GameAssets.StatusIcons(status);
-            // The "!" over the player's head (the demon wall's swallow shows it).
-            GameAssets.Emoter(go);
             return player;
         }
 
