@@ -59,7 +59,12 @@ namespace UnityEngine
                 if (value)
                 {
                     if (!awoken) AwakeAndEnable();
-                    else Messages.Call(this, "OnEnable");
+                    else
+                    {
+                        Messages.Call(this, "OnEnable");
+                        // One that woke disabled starts (and then updates) once it is enabled.
+                        if (!started) EngineLoop.PendingStart(this);
+                    }
                 }
                 else if (awoken) Messages.Call(this, "OnDisable");
             }

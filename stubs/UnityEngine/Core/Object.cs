@@ -206,7 +206,10 @@ namespace UnityEngine
             }
             if (!IsSerializableType(vt)) return value;
             if (vt.IsValueType && SerializedFields(vt).Count == 0) return value;
-            object clone = vt.IsValueType ? value : Activator.CreateInstance(vt, true);
+            // A serializable class without a parameterless constructor is made without running one.
+            object clone = vt.IsValueType ? value
+                : vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(vt, true) : RuntimeHelpers.GetUninitializedObject(vt);
             if (!vt.IsValueType) map[value] = clone;
             foreach (FieldInfo f in SerializedFields(vt))
                 f.SetValue(clone, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
