@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value; }
 
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
 
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
@@ -44,8 +43,6 @@ namespace UnityEngine
             else EngineLoop.QueueDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj) => DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyNow(obj);
 
         internal static void DestroyNow(Object obj)
         {
@@ -206,7 +203,10 @@ namespace UnityEngine
             }
             if (!IsSerializableType(vt)) return value;
             if (vt.IsValueType && SerializedFields(vt).Count == 0) return value;
-            object clone = vt.IsValueType ? value : Activator.CreateInstance(vt, true);
+            // A serializable class without a parameterless constructor is made without running one.
+            object clone = vt.IsValueType ? value
+                : vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(vt, true) : RuntimeHelpers.GetUninitializedObject(vt);
             if (!vt.IsValueType) map[value] = clone;
             foreach (FieldInfo f in SerializedFields(vt))
                 f.SetValue(clone, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
