@@ -353,7 +353,7 @@ namespace Host
             view.deckManager = GameAssets.DeckManager;
             view.Set("_mainContainer", container);
             view.inventoryGridPopulator = grid;
-            view.upgradeConfirmationPanel = PostBattleCanvasBuilder.BuildConfirmationPanel(go, "DeckOrbPanel");
+            view.upgradeConfirmationPanel = RoomParts.ConfirmationPanel(go, false, "DeckOrbPanel");
             view.backButton = back;
             view.playfieldMouseDetector = playfield;
 

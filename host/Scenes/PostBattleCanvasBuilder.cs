@@ -86,7 +86,7 @@ namespace Host
                 ExtraParts.RelicChoice(choice, icon);
             }
 
-            UpgradeConfirmationPanel confirmation = BuildConfirmationPanel(panel);
+            UpgradeConfirmationPanel confirmation = RoomParts.ConfirmationPanel(panel, false);
 
             Set(canvas, "_mainCanvasGroup", mainGroup);
             Set(canvas, "_upgradeConfirmationPanel", confirmation);
@@ -101,43 +101,6 @@ namespace Host
             Set(canvas, "_cruciballManager", cruciballManager);
             Set(canvas, "_relicManager", relicManager);
             return canvas;
-        }
-
-        /// <summary>
-        /// The orb view with its details and the confirm button, whose option type the panel
-        /// rewrites for what it shows; it closes itself and gives the focus back.
-        /// </summary>
-        public static UpgradeConfirmationPanel BuildConfirmationPanel(GameObject parent, string name = "UpgradeConfirmationPanel")
-        {
-            GameObject go = Node(parent, name);
-            go.SetActive(false);
-            UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
-            SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
-            UIControlsSelf controlsSelf = go.AddComponent<UIControlsSelf>();
-
-            Image orbImage = Node(go, "OrbImage").AddComponent<Image>();
-            Image levelBadge = Node(go, "LevelBadge").AddComponent<Image>();
-            Button confirm = CostButton(go, "ConfirmButton", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED);
-            TextMeshProUGUI confirmText = Node(confirm.gameObject, "ConfirmText").AddComponent<TextMeshProUGUI>();
-            Button close = Node(go, "CloseButton").AddComponent<Button>();
-            close.onClick.AddPersistentListener(controlsSelf, "Close");
-
-            GameObject detailsObject = Node(go, "Details");
-            UpgradeDetailsManager details = detailsObject.AddComponent<UpgradeDetailsManager>();
-            GameObject damage = Node(detailsObject, "DetailsDamage");
-            Set(details, "_nameText", Node(detailsObject, "DetailsName").AddComponent<TextMeshProUGUI>());
-            Set(details, "_descriptionText", Node(detailsObject, "DetailsDescription").AddComponent<TextMeshProUGUI>());
-            Set(details, "_damageDetails", damage);
-            Set(details, "_damageText", Node(damage, "DetailsDamageText").AddComponent<TextMeshProUGUI>());
-            Set(details, "_critDamageText", Node(damage, "DetailsCritText").AddComponent<TextMeshProUGUI>());
-
-            Set(panel, "_orbImage", orbImage);
-            Set(panel, "_levelTextHolder", levelBadge);
-            Set(panel, "_confirmationButton", confirm.gameObject);
-            Set(panel, "_confirmationText", confirmText);
-            Set(panel, "_upgradeDetailsManager", details);
-            Set(connection, "_firstSelected", confirm.gameObject);
-            return panel;
         }
 
         /// <summary>

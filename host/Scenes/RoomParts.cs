@@ -132,9 +132,9 @@ namespace Host
         /// The orb or relic view with its details and the confirm button, whose option type the
         /// panel rewrites for what it shows, and a close button; a skip button when asked for.
         /// </summary>
-        public static UpgradeConfirmationPanel ConfirmationPanel(GameObject parent, bool withSkip)
+        public static UpgradeConfirmationPanel ConfirmationPanel(GameObject parent, bool withSkip, string name = "UpgradeConfirmationPanel")
         {
-            GameObject go = Node(parent, "UpgradeConfirmationPanel");
+            GameObject go = Node(parent, name);
             go.SetActive(false);
             UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
             SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
