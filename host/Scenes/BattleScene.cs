@@ -215,29 +215,29 @@ namespace Host
         {
             GameObject hud = new GameObject("BattleHUD");
             hud.AddComponent<Canvas>();
-            playfield = Node(hud, "Playfield");
+            playfield = RoomParts.Node(hud, "Playfield");
             playfield.AddComponent<Image>();
             playfield.AddComponent<PlayfieldMouseDetector>();
 
-            GameObject fire = Node(hud, "FireButton");
+            GameObject fire = RoomParts.Node(hud, "FireButton");
             fire.AddComponent<Image>();
             fire.AddComponent<Button>();
             fire.AddComponent<PachinkoFireButton>();
 
-            GameObject discard = Node(hud, "DiscardButton");
+            GameObject discard = RoomParts.Node(hud, "DiscardButton");
             discard.AddComponent<Image>();
             discard.AddComponent<OrbDiscardButton>();
 
             GameObject info = new GameObject("PlayerInfo");
             info.AddComponent<Canvas>();
             PlayerInfoUI playerInfo = info.AddComponent<PlayerInfoUI>();
-            playerInfo.goldText = Node(info, "GoldText").AddComponent<TextMeshProUGUI>();
-            playerInfo.goldChangeText = Node(info, "GoldChangeText").AddComponent<TextMeshProUGUI>();
+            playerInfo.goldText = RoomParts.Node(info, "GoldText").AddComponent<TextMeshProUGUI>();
+            playerInfo.goldChangeText = RoomParts.Node(info, "GoldChangeText").AddComponent<TextMeshProUGUI>();
             playerInfo.goldChangeText.gameObject.SetActive(false);
-            playerInfo.floorText = Node(info, "FloorText").AddComponent<TextMeshProUGUI>();
-            playerInfo.cruciballText = Node(info, "CruciballText").AddComponent<TextMeshProUGUI>();
-            playerInfo.mapTitle = Node(info, "MapTitle");
-            playerInfo.mapTitleText = Node(playerInfo.mapTitle, "MapTitleText").AddComponent<TextMeshProUGUI>();
+            playerInfo.floorText = RoomParts.Node(info, "FloorText").AddComponent<TextMeshProUGUI>();
+            playerInfo.cruciballText = RoomParts.Node(info, "CruciballText").AddComponent<TextMeshProUGUI>();
+            playerInfo.mapTitle = RoomParts.Node(info, "MapTitle");
+            playerInfo.mapTitleText = RoomParts.Node(playerInfo.mapTitle, "MapTitleText").AddComponent<TextMeshProUGUI>();
             playerInfo.mapTitle.SetActive(false);
             return hud;
         }
@@ -249,11 +249,11 @@ namespace Host
             go.AddComponent<Canvas>();
             for (int i = 0; i < 2; i++)
             {
-                GameObject bar = Node(go, "BossHealthBar" + (i + 1));
+                GameObject bar = RoomParts.Node(go, "BossHealthBar" + (i + 1));
                 bar.AddComponent<CanvasGroup>().alpha = 0f;
                 GameAssets.HealthBar(bar);
-                Node(bar, "BossHealthText").AddComponent<TextMeshProUGUI>();
-                Node(bar, "BossIcon").AddComponent<Image>().gameObject.AddComponent<BossHealthBarIconLocator>();
+                RoomParts.Node(bar, "BossHealthText").AddComponent<TextMeshProUGUI>();
+                RoomParts.Node(bar, "BossIcon").AddComponent<Image>().gameObject.AddComponent<BossHealthBarIconLocator>();
             }
         }
 
@@ -269,10 +269,10 @@ namespace Host
             EnemyInfoElement info = element.AddComponent<EnemyInfoElement>();
             info.Set("_enemyImage", element.CreateChild("EnemyImage").AddComponent<Image>());
             manager.Set("_enemyInfoElementPrefab", info);
-            manager.Set("_moreUpcomingEnemiesIndicator", Node(go, "MoreEnemies").AddComponent<TextMeshProUGUI>());
-            manager.Set("_enemyInfoContainer", Node(go, "EnemyInfoContainer").transform);
+            manager.Set("_moreUpcomingEnemiesIndicator", RoomParts.Node(go, "MoreEnemies").AddComponent<TextMeshProUGUI>());
+            manager.Set("_enemyInfoContainer", RoomParts.Node(go, "EnemyInfoContainer").transform);
             manager._scrollAnim = go.AddComponent<Animator>();
-            manager._mask = Node(go, "ScrollMask").AddComponent<Mask>();
+            manager._mask = RoomParts.Node(go, "ScrollMask").AddComponent<Mask>();
         }
 
         /// <summary>
@@ -298,10 +298,10 @@ namespace Host
             GameObject widget = GameObject.CreateAsset("OrbInfoWidget");
             widget.AddComponent<RectTransform>();
             OrbInfoWidget card = widget.AddComponent<OrbInfoWidget>();
-            card.Set("_nameText", Node(widget, "OrbName").AddComponent<TextMeshProUGUI>());
-            card.Set("_descriptionText", Node(widget, "OrbDescription").AddComponent<TextMeshProUGUI>());
-            card.Set("_damageText", Node(widget, "OrbDamage").AddComponent<TextMeshProUGUI>());
-            card.Set("_critDamageText", Node(widget, "OrbCritDamage").AddComponent<TextMeshProUGUI>());
+            card.Set("_nameText", RoomParts.Node(widget, "OrbName").AddComponent<TextMeshProUGUI>());
+            card.Set("_descriptionText", RoomParts.Node(widget, "OrbDescription").AddComponent<TextMeshProUGUI>());
+            card.Set("_damageText", RoomParts.Node(widget, "OrbDamage").AddComponent<TextMeshProUGUI>());
+            card.Set("_critDamageText", RoomParts.Node(widget, "OrbCritDamage").AddComponent<TextMeshProUGUI>());
 
             GameObject display = GameObject.CreateAsset("UpcomingOrb");
             display.AddComponent<SpriteRenderer>();
@@ -311,7 +311,7 @@ namespace Host
             GameObject text = display.CreateChild("PersistText");
             text.AddComponent<Canvas>();
             orb.Set("_textCanvas", text.AddComponent<CanvasGroup>());
-            Node(text, "PersistCount").AddComponent<TextMeshProUGUI>();
+            RoomParts.Node(text, "PersistCount").AddComponent<TextMeshProUGUI>();
             orb.Set("_levelSpecificFrame", display.CreateChild("LevelFrame").AddComponent<SpriteRenderer>());
             orb.Set("_orbLevel2Sprite", GameAssets.BlankSprite());
             orb.Set("_orbLevel3Sprite", GameAssets.BlankSprite());
@@ -320,7 +320,7 @@ namespace Host
             orb.Set("_mainOrbLevelFrameMask", mask);
             orb.Set("_infoWidgetPrefab", widget);
 
-            GameObject infoCanvas = Node(hud, "OrbInfoCanvas");
+            GameObject infoCanvas = RoomParts.Node(hud, "OrbInfoCanvas");
             manager.Set("_orbLevelDisplaySprites", new[] { GameAssets.BlankSprite(), GameAssets.BlankSprite(), GameAssets.BlankSprite() });
             manager.Set("_displayObjectPrefab", display);
             manager.Set("_topTransform", top.transform);
@@ -341,14 +341,14 @@ namespace Host
             GameObject go = new GameObject("DeckView");
             go.AddComponent<Canvas>();
             InventoryViewController view = go.AddComponent<InventoryViewController>();
-            GameObject container = Node(go, "DeckContainer");
+            GameObject container = RoomParts.Node(go, "DeckContainer");
             container.SetActive(false);
-            InventoryGridPopulator grid = Node(container, "DeckGrid").AddComponent<InventoryGridPopulator>();
+            InventoryGridPopulator grid = RoomParts.Node(container, "DeckGrid").AddComponent<InventoryGridPopulator>();
             grid.deckManager = GameAssets.DeckManager;
             grid.relicManager = GameAssets.RelicManager;
             grid.cruciballManager = GameAssets.CruciballManager;
             grid.upgradeOptionPrefab = PostBattleCanvasBuilder.OrbOptionPrefab("DeckOrb", false);
-            Button back = Node(container, "DeckBackButton").AddComponent<Button>();
+            Button back = RoomParts.Node(container, "DeckBackButton").AddComponent<Button>();
             back.onClick.AddPersistentListener(view, "HideInventory");
             view.deckManager = GameAssets.DeckManager;
             view.Set("_mainContainer", container);
@@ -357,7 +357,7 @@ namespace Host
             view.backButton = back;
             view.playfieldMouseDetector = playfield;
 
-            GameObject deckButton = Node(hud, "DeckButton");
+            GameObject deckButton = RoomParts.Node(hud, "DeckButton");
             deckButton.AddComponent<Image>();
             deckButton.AddComponent<Button>().onClick.AddPersistentListener(view, "DeckButtonPressed");
             return view;
@@ -422,18 +422,18 @@ namespace Host
             GameObject go = GameObject.CreateAsset(name);
             go.AddComponent<RectTransform>();
             Tooltip tooltip = go.AddComponent<Tooltip>();
-            tooltip.Set("_titleText", Node(go, name + "Title").AddComponent<TextMeshProUGUI>());
-            GameObject description = Node(go, name + "Description");
+            tooltip.Set("_titleText", RoomParts.Node(go, name + "Title").AddComponent<TextMeshProUGUI>());
+            GameObject description = RoomParts.Node(go, name + "Description");
             tooltip.Set("_descriptionText", description.AddComponent<TextMeshProUGUI>());
             description.AddComponent<LocalizationParamsManager>();
-            tooltip.Set("_icon", Node(go, name + "Icon").AddComponent<Image>());
+            tooltip.Set("_icon", RoomParts.Node(go, name + "Icon").AddComponent<Image>());
             tooltip.Set("_statusEffectData", GameAssets.StatusEffectData);
             if (damage)
             {
-                GameObject details = Node(go, name + "Damage");
+                GameObject details = RoomParts.Node(go, name + "Damage");
                 tooltip.Set("_damageDetails", details);
-                tooltip.Set("_damageText", Node(details, name + "DamageText").AddComponent<TextMeshProUGUI>());
-                tooltip.Set("_critDamageText", Node(details, name + "CritText").AddComponent<TextMeshProUGUI>());
+                tooltip.Set("_damageText", RoomParts.Node(details, name + "DamageText").AddComponent<TextMeshProUGUI>());
+                tooltip.Set("_critDamageText", RoomParts.Node(details, name + "CritText").AddComponent<TextMeshProUGUI>());
             }
             return go;
         }
@@ -444,14 +444,6 @@ namespace Host
             GameObject go = parent.CreateChild(name);
             go.SetActive(false);
             return go.AddComponent<TextMeshPro>();
-        }
-
-        /// <summary>A child with a rect, in the same scene or asset as its parent.</summary>
-        private static GameObject Node(GameObject parent, string name)
-        {
-            GameObject child = parent.CreateChild(name);
-            child.AddComponent<RectTransform>();
-            return child;
         }
     }
 }

@@ -170,15 +170,21 @@ namespace Host
             return panel;
         }
 
-        /// <summary>A button that raises its option type when clicked.</summary>
-        public static Button Option(GameObject parent, string name, UpgradeOption.UpgradeType type)
+        /// <summary>
+        /// A button (under parent, or parent itself when no name is given) that raises its option
+        /// type when clicked, or none.
+        /// </summary>
+        public static Button Option(GameObject parent, string name, UpgradeOption.UpgradeType? type)
         {
             GameObject go = name != null ? Node(parent, name) : parent;
             go.AddComponent<Image>();
             Button button = go.AddComponent<Button>();
             go.AddComponent<UIButtonClickEventDispatcher>();
             go.AddComponent<ButtonHandleHover>();
-            go.AddComponent<UpgradeOption>().upgradeType = type;
+            if (type.HasValue)
+            {
+                go.AddComponent<UpgradeOption>().upgradeType = type.Value;
+            }
             return button;
         }
 
@@ -203,7 +209,7 @@ namespace Host
             grid.deckManager = GameAssets.DeckManager;
             grid.relicManager = GameAssets.RelicManager;
             grid.cruciballManager = GameAssets.CruciballManager;
-            grid.upgradeOptionPrefab = InventoryOrbPrefab();
+            grid.upgradeOptionPrefab = PostBattleCanvasBuilder.OrbOptionPrefab("InventoryOrb", false);
             Button back = Node(main, "BackButton").AddComponent<Button>();
             back.gameObject.AddComponent<Image>();
             back.onClick.AddPersistentListener(view, "HideInventory");
@@ -215,15 +221,6 @@ namespace Host
             view.backButton = back;
             view.playfieldMouseDetector = playfield;
             return view;
-        }
-
-        private static GameObject InventoryOrbPrefab()
-        {
-            GameObject prefab = GameObject.CreateAsset("InventoryOrb");
-            prefab.AddComponent<RectTransform>();
-            Option(prefab, null, UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE);
-            prefab.GetComponent<UpgradeOption>().Set("_orbImage", Node(prefab, "OrbImage").AddComponent<Image>());
-            return prefab;
         }
 
         /// <summary>The tooltips' canvas with its orb, relic and status effect tooltips.</summary>
