@@ -122,16 +122,8 @@ namespace Host
         private static GameObject NavOrb()
         {
             GameObject orb = GameObject.CreateAsset("NavigationOrb");
-            CircleCollider2D collider = orb.AddComponent<CircleCollider2D>();
-            collider.radius = 0.2f;
-            collider.sharedMaterial = new PhysicsMaterial2D { name = "Ball", bounciness = 0.5f };
-            orb.AddComponent<Rigidbody2D>();
-            SpriteRenderer sprite = orb.CreateChild("Sprite").AddComponent<SpriteRenderer>();
-            sprite.sprite = BlankSprite();
-            orb.CreateChild("AimLine").AddComponent<LineRenderer>();
-            orb.AddComponent<TrajectorySimulation>();
-            PachinkoBall ball = orb.AddComponent<PachinkoBall>();
-            ball.Set("_renderer", sprite);
+            OrbBody(orb);
+            orb.GetComponent<CircleCollider2D>().sharedMaterial = new PhysicsMaterial2D { name = "Ball", bounciness = 0.5f };
             return orb;
         }
 

@@ -153,6 +153,20 @@ namespace Host
             return orb;
         }
 
+        /// <summary>The ball that every orb prefab is: its collider, body, sprite, aim line and trajectory.</summary>
+        private static PachinkoBall OrbBody(GameObject orb)
+        {
+            orb.AddComponent<CircleCollider2D>().radius = 0.2f;
+            orb.AddComponent<Rigidbody2D>();
+            SpriteRenderer sprite = orb.CreateChild("Sprite").AddComponent<SpriteRenderer>();
+            sprite.sprite = BlankSprite();
+            orb.CreateChild("AimLine").AddComponent<LineRenderer>();
+            orb.AddComponent<TrajectorySimulation>();
+            PachinkoBall ball = orb.AddComponent<PachinkoBall>();
+            ball.Set("_renderer", sprite);
+            return ball;
+        }
+
         /// <summary>
         /// An orb prefab: its attack (damage a peg and a crit peg), its ball (collider, body, sprite,
         /// aim guide) and its rarity; registered under Resources as the save loads it.
@@ -167,15 +181,7 @@ namespace Host
             attack.Level = level;
             attack.DamagePerPeg = damage;
             attack.CritDamagePerPeg = crit;
-            orb.AddComponent<CircleCollider2D>().radius = 0.2f;
-            orb.AddComponent<Rigidbody2D>();
-            SpriteRenderer sprite = orb.CreateChild("Sprite").AddComponent<SpriteRenderer>();
-            sprite.sprite = BlankSprite();
-            orb.CreateChild("AimLine").AddComponent<LineRenderer>();
-            orb.AddComponent<TrajectorySimulation>();
-            PachinkoBall ball = orb.AddComponent<PachinkoBall>();
-            ball.Set("_renderer", sprite);
-            ball.orbRarity = rarity;
+            OrbBody(orb).orbRarity = rarity;
             _orbs[name] = orb;
             Resources.Register("Prefabs/Orbs/" + name, orb);
             Term("Orbs/" + locName + "_name", english);
