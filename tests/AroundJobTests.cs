@@ -31,13 +31,7 @@ namespace Tests
         /// <summary>A new run as the menu's confirm starts it; the relic offer skipped, the forest map shown.</summary>
         private string StartRun()
         {
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.1", "click SkipButton", "wait 1.5");
+            return NewRun() + Run("wait 1.5");
         }
 
         private static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();

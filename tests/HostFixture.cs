@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
+using Peglin.ClassSystem;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +28,21 @@ namespace Tests
             string output = "";
             foreach (string command in commands) output += Host.Execute(command);
             return output;
+        }
+
+        /// <summary>
+        /// A new run at level 0 with the first class's loadout, as the menu's confirm starts it:
+        /// the run's start scene loads and its relic offer is skipped.
+        /// </summary>
+        protected string NewRun()
+        {
+            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
+            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
+            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
+            GameAssets.LoadMapData.NewGame = true;
+            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.1", "click SkipButton");
         }
 
         public void Dispose()

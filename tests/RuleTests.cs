@@ -167,13 +167,8 @@ namespace Tests
         private void StartRunIntoTheFirstBattle()
         {
             Host.Boot("Init");
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            Run("wait 0.1", "click SkipButton", "wait 9");
+            NewRun();
+            Run("wait 9");
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
         }
 
