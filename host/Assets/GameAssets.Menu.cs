@@ -146,24 +146,9 @@ namespace Host
             return peg;
         }
 
-        /// <summary>A UI object: a child with a rectangle.</summary>
-        public static GameObject UiChild(GameObject parent, string name)
-        {
-            GameObject go = parent.CreateChild(name);
-            go.AddComponent<RectTransform>();
-            return go;
-        }
-
-        public static TextMeshProUGUI UiText(GameObject parent, string name, string text = "")
-        {
-            TextMeshProUGUI label = UiChild(parent, name).AddComponent<TextMeshProUGUI>();
-            label.text = text;
-            return label;
-        }
-
         public static Image UiImage(GameObject parent, string name)
         {
-            Image image = UiChild(parent, name).AddComponent<Image>();
+            Image image = RoomParts.Node(parent, name).AddComponent<Image>();
             image.sprite = BlankSprite();
             return image;
         }
@@ -186,7 +171,7 @@ namespace Host
             }
             LoadoutIcon icon = go.AddComponent<LoadoutIcon>();
             icon.Set("_iconImage", UiImage(go, "Icon"));
-            icon.Set("_amountText", UiText(go, "Amount"));
+            icon.Set("_amountText", RoomParts.Text(go, "Amount"));
             return go;
         }
 
@@ -205,8 +190,8 @@ namespace Host
             arrow.Set("_arrow", arrowImage);
             LoadoutEditorOrbItem item = go.AddComponent<LoadoutEditorOrbItem>();
             item.iconImage = UiImage(go, "Icon");
-            item.nameText = UiText(go, "Name");
-            item.amountText = UiText(go, "Amount");
+            item.nameText = RoomParts.Text(go, "Name");
+            item.amountText = RoomParts.Text(go, "Amount");
             var prompts = new List<GameObject>();
             foreach (string prompt in new[] { "AddPrompt", "RemovePrompt", "DeletePrompt" })
             {
@@ -215,9 +200,9 @@ namespace Host
                 prompts.Add(p);
             }
             item.contextButtons = prompts.ToArray();
-            UiChild(go, "AddButton").AddComponent<Button>().onClick.AddPersistentListener(item, "AddOne");
-            UiChild(go, "RemoveButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOne");
-            UiChild(go, "DeleteButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOrb");
+            RoomParts.Node(go, "AddButton").AddComponent<Button>().onClick.AddPersistentListener(item, "AddOne");
+            RoomParts.Node(go, "RemoveButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOne");
+            RoomParts.Node(go, "DeleteButton").AddComponent<Button>().onClick.AddPersistentListener(item, "DeleteOrb");
             return go;
         }
 
@@ -227,15 +212,15 @@ namespace Host
             GameObject go = GameObject.CreateAsset(name);
             go.AddComponent<RectTransform>().sizeDelta = new Vector2(3f, 2f);
             Tooltip tooltip = go.AddComponent<Tooltip>();
-            tooltip.Set("_titleText", UiText(go, "Title"));
-            tooltip.Set("_descriptionText", UiText(go, "Description"));
+            tooltip.Set("_titleText", RoomParts.Text(go, "Title"));
+            tooltip.Set("_descriptionText", RoomParts.Text(go, "Description"));
             tooltip.Set("_icon", UiImage(go, "Icon"));
             if (damageRows)
             {
-                GameObject details = UiChild(go, "DamageDetails");
+                GameObject details = RoomParts.Node(go, "DamageDetails");
                 tooltip.Set("_damageDetails", details);
-                tooltip.Set("_damageText", UiText(details, "Damage"));
-                tooltip.Set("_critDamageText", UiText(details, "CritDamage"));
+                tooltip.Set("_damageText", RoomParts.Text(details, "Damage"));
+                tooltip.Set("_critDamageText", RoomParts.Text(details, "CritDamage"));
             }
             return go;
         }

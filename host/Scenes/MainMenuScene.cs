@@ -93,28 +93,28 @@ namespace Host
         private static void CharacterSelectPanel(GameObject runConfig, CharacterSelectController characters,
             CruciballParticleToggle particleToggle, PlayButton playButton, LoadoutManager loadout)
         {
-            GameObject panel = GameAssets.UiChild(runConfig, "CharacterSelectPanel");
+            GameObject panel = RoomParts.Node(runConfig, "CharacterSelectPanel");
             panel.AddComponent<CanvasGroup>();
             characters.leftArrow = MenuButton(panel, "LeftArrow", "<", -3f, 0f);
             characters.leftArrow.onClick.AddPersistentListener(characters, "ScrollClassLeft");
             characters.rightArrow = MenuButton(panel, "RightArrow", ">", 3f, 0f);
             characters.rightArrow.onClick.AddPersistentListener(characters, "ScrollClassRight");
 
-            GameObject info = GameAssets.UiChild(panel, "ClassInfo");
+            GameObject info = RoomParts.Node(panel, "ClassInfo");
             UpdateCharacterInfo classInfo = info.AddComponent<UpdateCharacterInfo>();
             classInfo.characterSelectController = characters;
-            classInfo.classNameText = GameAssets.UiText(info, "ClassName");
-            classInfo.classDescriptionText = GameAssets.UiText(info, "ClassDescription");
-            classInfo.classRelicNameText = GameAssets.UiText(info, "ClassRelicName");
-            classInfo.classRelicDescriptonText = GameAssets.UiText(info, "ClassRelicDescription");
+            classInfo.classNameText = RoomParts.Text(info, "ClassName");
+            classInfo.classDescriptionText = RoomParts.Text(info, "ClassDescription");
+            classInfo.classRelicNameText = RoomParts.Text(info, "ClassRelicName");
+            classInfo.classRelicDescriptonText = RoomParts.Text(info, "ClassRelicDescription");
             classInfo.classRelicIcon = GameAssets.UiImage(info, "ClassRelicIcon");
 
             // The wheel turns under its group; the group's fade shows or hides the whole of it. The
             // toggle rests below the screen until a completed class brings it up.
-            GameObject wheelGroup = GameAssets.UiChild(panel, "CruciballWheelGroup");
+            GameObject wheelGroup = RoomParts.Node(panel, "CruciballWheelGroup");
             wheelGroup.transform.localPosition = new Vector3(0f, 1.5f, 0f);
             wheelGroup.AddComponent<CanvasGroup>();
-            GameObject wheel = GameAssets.UiChild(wheelGroup, "CruciballWheel");
+            GameObject wheel = RoomParts.Node(wheelGroup, "CruciballWheel");
             wheel.AddComponent<Image>().sprite = GameAssets.BlankSprite();
             CruciballLevelSelector selector = wheel.AddComponent<CruciballLevelSelector>();
             particleToggle.CruciballLevelSelector = selector;
@@ -125,7 +125,7 @@ namespace Host
             selector.cruciballCompletedSlices = new Image[GameAssets.CruciballDescriptionKeys.Length];
             for (int i = 0; i < selector.cruciballCompletedSlices.Length; i++)
                 selector.cruciballCompletedSlices[i] = GameAssets.UiImage(wheel, "Slice" + (i + 1));
-            selector.currentLevelDescText = GameAssets.UiText(wheelGroup, "CurrentLevelText");
+            selector.currentLevelDescText = RoomParts.Text(wheelGroup, "CurrentLevelText");
             selector.lowerLevelButton = MenuButton(wheelGroup, "LowerLevelButton", "-", -1.5f, -1f);
             selector.lowerLevelButton.onClick.AddPersistentListener(selector, "LowerCruciballLevel");
             selector.raiseLevelButton = MenuButton(wheelGroup, "RaiseLevelButton", "+", 1.5f, -1f);
@@ -133,7 +133,7 @@ namespace Host
             selector.lowerLevelButton.gameObject.SetActive(false);
             selector.raiseLevelButton.gameObject.SetActive(false);
             selector.cruciballCompleteOverlay = GameAssets.UiImage(wheelGroup, "CompleteOverlay");
-            GameObject number = GameAssets.UiChild(wheelGroup, "CruciballNumber");
+            GameObject number = RoomParts.Node(wheelGroup, "CruciballNumber");
             CruciballNumberDisplayManager display = number.AddComponent<CruciballNumberDisplayManager>();
             display.DigitOne = GameAssets.UiImage(number, "DigitOne").gameObject;
             display.DigitTwo = GameAssets.UiImage(number, "DigitTwo").gameObject;
@@ -145,7 +145,7 @@ namespace Host
 
             selector.customLoadoutButton = MenuButton(panel, "CustomLoadoutButton", "Custom loadout", 4f, -3f);
             selector.customLoadoutButton.onClick.AddPersistentListener(loadout, "MoveToLoadoutSelection");
-            loadout.customLoadoutWarning = GameAssets.UiText(panel, "CustomLoadoutWarning", "Custom loadout: achievements are off for this run.").gameObject;
+            loadout.customLoadoutWarning = RoomParts.Text(panel, "CustomLoadoutWarning", "Custom loadout: achievements are off for this run.").gameObject;
             loadout.customLoadoutWarning.SetActive(false);
 
             // Start sets up the loadout for the new run, then starts it.
@@ -169,7 +169,7 @@ namespace Host
         private static void LoadoutScreens(GameObject runConfig, LoadoutManager loadout, CharacterSelectController characters,
             CruciballParticleToggle particleToggle)
         {
-            GameObject screen = GameAssets.UiChild(runConfig, "LoadoutPanel");
+            GameObject screen = RoomParts.Node(runConfig, "LoadoutPanel");
             screen.SetActive(false);
             loadout.loadoutBaseDisplayCanvasGroup = screen.AddComponent<CanvasGroup>();
             loadout.cam = Camera.main;
@@ -183,11 +183,11 @@ namespace Host
             loadout.Set("_deckManager", GameAssets.DeckManager);
             loadout.Set("_cruciballManager", GameAssets.CruciballManager);
 
-            GameObject basePanel = GameAssets.UiChild(screen, "LoadoutBase");
+            GameObject basePanel = RoomParts.Node(screen, "LoadoutBase");
             loadout.loadoutBasePanel = basePanel;
-            loadout.orbImagesContainer = GameAssets.UiChild(basePanel, "OrbIcons").AddComponent<HorizontalLayoutGroup>();
+            loadout.orbImagesContainer = RoomParts.Node(basePanel, "OrbIcons").AddComponent<HorizontalLayoutGroup>();
             loadout.orbImagesCarousel = Carousel(basePanel, "OrbIconsCarousel", false);
-            loadout.relicImagesContainer = GameAssets.UiChild(basePanel, "RelicIcons").AddComponent<HorizontalLayoutGroup>();
+            loadout.relicImagesContainer = RoomParts.Node(basePanel, "RelicIcons").AddComponent<HorizontalLayoutGroup>();
             loadout.relicImagesCarousel = Carousel(basePanel, "RelicIconsCarousel", false);
             Button editOrbs = MenuButton(basePanel, "EditOrbsButton", "Edit orbs", -2f, -2f);
             editOrbs.onClick.AddPersistentListener(loadout, "MoveToOrbEditor");
@@ -200,14 +200,14 @@ namespace Host
             cancel.onClick.AddPersistentListener(loadout, "Cancel");
             cancel.gameObject.AddComponent<MapButtonToInput>();
 
-            GameObject orbEditor = GameAssets.UiChild(screen, "OrbEditor");
+            GameObject orbEditor = RoomParts.Node(screen, "OrbEditor");
             orbEditor.SetActive(false);
             LoadoutEditorOrbs orbs = orbEditor.AddComponent<LoadoutEditorOrbs>();
             loadout.orbLoadoutEditorPanel = orbs;
-            orbs.orbDeckContainer = GameAssets.UiChild(orbEditor, "OrbDeck");
+            orbs.orbDeckContainer = RoomParts.Node(orbEditor, "OrbDeck");
             orbs.orbDeckContainer.AddComponent<SelectableObjectContainer>();
             orbs.startingOrbsCarousel = Carousel(orbEditor, "OrbDeckCarousel", true);
-            orbs.orbCatalogContainer = GameAssets.UiChild(orbEditor, "OrbCatalog");
+            orbs.orbCatalogContainer = RoomParts.Node(orbEditor, "OrbCatalog");
             orbs.orbCatalogCarousel = Carousel(orbEditor, "OrbCatalogCarousel", true);
             orbs.orbCatalogCarousel.gameObject.AddComponent<SelectableObjectContainer>();
             orbs.orbDeckItemPrefab = GameAssets.OrbRowPrefab();
@@ -215,14 +215,14 @@ namespace Host
             EditorButtons(orbEditor, orbs, "SaveOrbLoadout", "Orbs");
             CatalogTabs(orbEditor, orbs.orbDeckContainer, orbs.orbCatalogCarousel.gameObject);
 
-            GameObject relicEditor = GameAssets.UiChild(screen, "RelicEditor");
+            GameObject relicEditor = RoomParts.Node(screen, "RelicEditor");
             relicEditor.SetActive(false);
             LoadoutEditorRelics relics = relicEditor.AddComponent<LoadoutEditorRelics>();
             loadout.relicLoadoutEditorPanel = relics;
-            relics.relicDeckContainer = GameAssets.UiChild(relicEditor, "RelicDeck");
+            relics.relicDeckContainer = RoomParts.Node(relicEditor, "RelicDeck");
             relics.relicDeckContainer.AddComponent<SelectableObjectContainer>();
             relics.startingRelicsCarousel = Carousel(relicEditor, "RelicDeckCarousel", true);
-            relics.relicCatalogContainer = GameAssets.UiChild(relicEditor, "RelicCatalog");
+            relics.relicCatalogContainer = RoomParts.Node(relicEditor, "RelicCatalog");
             relics.relicCatalogCarousel = Carousel(relicEditor, "RelicCatalogCarousel", true);
             relics.relicCatalogCarousel.gameObject.AddComponent<SelectableObjectContainer>();
             relics.relicIconPrefab = GameAssets.LoadoutIconPrefab("RelicIcon", true);
@@ -251,13 +251,13 @@ namespace Host
         /// <summary>A carousel: its page arrows, its page's category and the controller's paging prompts.</summary>
         private static ImageCarousel Carousel(GameObject parent, string name, bool navigable)
         {
-            GameObject go = GameAssets.UiChild(parent, name);
+            GameObject go = RoomParts.Node(parent, name);
             ImageCarousel carousel = go.AddComponent<ImageCarousel>();
             carousel.navigableIcons = navigable;
             carousel.selectableParentEntity = go;
             carousel.upArrow = MenuButton(go, name + "Up", "^", 0f, 1f);
             carousel.downArrow = MenuButton(go, name + "Down", "v", 0f, -1f);
-            carousel.categoryText = GameAssets.UiText(go, name + "Category");
+            carousel.categoryText = RoomParts.Text(go, name + "Category");
             carousel.controllerButtonImageUp = GameAssets.UiImage(go, name + "UpPrompt");
             carousel.controllerButtonImageDown = GameAssets.UiImage(go, name + "DownPrompt");
             return carousel;
@@ -266,11 +266,11 @@ namespace Host
         /// <summary>A button with its label, placed for the controller's navigation by position.</summary>
         private static Button MenuButton(GameObject parent, string name, string label, float x, float y)
         {
-            GameObject go = GameAssets.UiChild(parent, name);
+            GameObject go = RoomParts.Node(parent, name);
             go.transform.localPosition = new Vector3(x, y, 0f);
             go.AddComponent<Image>().sprite = GameAssets.BlankSprite();
             Button button = go.AddComponent<Button>();
-            GameAssets.UiText(go, name + "Label", label);
+            RoomParts.Text(go, name + "Label", label);
             return button;
         }
 
@@ -321,11 +321,11 @@ namespace Host
         {
             GameObject canvas = new GameObject("ModalCanvas");
             canvas.AddComponent<Canvas>();
-            GameObject go = GameAssets.UiChild(canvas, "ModalPanel");
+            GameObject go = RoomParts.Node(canvas, "ModalPanel");
             ModalPanel modal = go.AddComponent<ModalPanel>();
-            GameObject window = GameAssets.UiChild(go, "ModalWindow");
+            GameObject window = RoomParts.Node(go, "ModalWindow");
             modal.Set("_window", window);
-            modal.Set("_messageText", GameAssets.UiText(window, "ModalMessage"));
+            modal.Set("_messageText", RoomParts.Text(window, "ModalMessage"));
             Button ok = MenuButton(window, "ModalOkButton", "OK", 0f, -1f);
             modal.Set("_okButton", ok);
             // The controller's cancel closes the notice too.

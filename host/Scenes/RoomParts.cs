@@ -42,9 +42,11 @@ namespace Host
             return child;
         }
 
-        public static TextMeshProUGUI Text(GameObject parent, string name)
+        public static TextMeshProUGUI Text(GameObject parent, string name, string text = "")
         {
-            return Node(parent, name).AddComponent<TextMeshProUGUI>();
+            TextMeshProUGUI label = Node(parent, name).AddComponent<TextMeshProUGUI>();
+            label.text = text;
+            return label;
         }
 
         /// <summary>A full-screen image, opaque: the room fades it out as it starts.</summary>
