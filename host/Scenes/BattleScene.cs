@@ -39,7 +39,7 @@ namespace Host
         public static void Build()
         {
             MainCamera();
-            InputSystem();
+            RoomParts.InputSystem("InputSystem");
             TooltipCanvas();
 
             PlayerHealthController player = Player();
@@ -104,13 +104,6 @@ namespace Host
             volume.profile.AddSettings<Vignette>();
             go.AddComponent<ScreenShaker>();
             go.AddComponent<ReturnCameraToDefaultPos>();
-        }
-
-        private static void InputSystem()
-        {
-            GameObject go = new GameObject("InputSystem") { tag = "InputSystem" };
-            go.AddComponent<RewiredEventSystem>();
-            go.AddComponent<ControllerMenuHookup>();
         }
 
         /// <summary>

@@ -21,10 +21,8 @@ namespace Host
     {
         private static void BuildMainMenu()
         {
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
-            GameObject input = new GameObject("InputSystem") { tag = "InputSystem" };
-            input.AddComponent<RewiredEventSystem>();
-            input.AddComponent<ControllerMenuHookup>();
+            RoomParts.MainCamera();
+            RoomParts.InputSystem("InputSystem");
             IAPManager iap = new GameObject("IAPManager").AddComponent<IAPManager>();
             new GameObject("ReleaseDemoManager").AddComponent<ReleaseDemoManager>();
             MenuTooltips();

@@ -19,10 +19,11 @@ namespace Host
 {
     public static class RoomParts
     {
-        public static Camera MainCamera()
+        /// <summary>The main camera, looking at the position from in front of the board.</summary>
+        public static Camera MainCamera(Vector3 position = default)
         {
             GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
-            go.transform.position = new Vector3(0f, 0f, -10f);
+            go.transform.position = position + new Vector3(0f, 0f, -10f);
             return go.AddComponent<Camera>();
         }
 
@@ -62,9 +63,9 @@ namespace Host
         }
 
         /// <summary>The object tagged InputSystem: the event system and its controller hook-up.</summary>
-        public static RewiredEventSystem InputSystem()
+        public static RewiredEventSystem InputSystem(string name = "Rewired Event System")
         {
-            GameObject go = new GameObject("Rewired Event System") { tag = "InputSystem" };
+            GameObject go = new GameObject(name) { tag = "InputSystem" };
             RewiredEventSystem events = go.AddComponent<RewiredEventSystem>();
             go.AddComponent<ControllerMenuHookup>();
             return events;

@@ -25,7 +25,7 @@ namespace Host
         /// </summary>
         private static void BuildRunStart()
         {
-            RunParts.MainCamera(Vector3.zero);
+            RoomParts.MainCamera();
             RoomParts.InputSystem();
             HostParts.PersistentUI(GameAssets.Shared.ForestMusic);
             RunParts.PersistentUI();
@@ -140,13 +140,6 @@ namespace Host
     /// <summary>The parts that the run's scenes share, built as their scene files hold them.</summary>
     internal static class RunParts
     {
-        public static Camera MainCamera(Vector3 position)
-        {
-            GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
-            go.transform.position = position + new Vector3(0f, 0f, -10f);
-            return go.AddComponent<Camera>();
-        }
-
         /// <summary>The full-screen fade image that the code finds by its tag, clear to begin with.</summary>
         public static Image Curtain(GameObject canvas)
         {
@@ -223,7 +216,7 @@ namespace Host
         /// </summary>
         public static void EndScene(string title, AudioClip track)
         {
-            MainCamera(Vector3.zero);
+            RoomParts.MainCamera();
             RoomParts.InputSystem();
             HostParts.PersistentUI(track);
             GameObject canvas = new GameObject("EndCanvas");
@@ -387,7 +380,7 @@ namespace Host
                 CameraFollowPoint follow = _controllerObject.AddComponent<CameraFollowPoint>();
                 follow.Set("_targetTransform", _map.transform.Find("Player"));
                 follow.Set("_bossIconTransform", _boss.transform);
-                MainCamera(_boss.transform.position);
+                RoomParts.MainCamera(_boss.transform.position);
             }
         }
     }
