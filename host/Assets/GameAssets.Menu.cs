@@ -161,18 +161,21 @@ namespace Host
         {
             GameObject go = GameObject.CreateAsset(name);
             go.AddComponent<RectTransform>();
-            if (selectable)
-            {
-                go.AddComponent<Button>();
-                ArrowSelection arrow = go.AddComponent<ArrowSelection>();
-                GameObject arrowImage = UiImage(go, "Arrow").gameObject;
-                arrowImage.SetActive(false);
-                arrow.Set("_arrow", arrowImage);
-            }
+            if (selectable) ArrowButton(go);
             LoadoutIcon icon = go.AddComponent<LoadoutIcon>();
             icon.Set("_iconImage", UiImage(go, "Icon"));
             icon.Set("_amountText", RoomParts.Text(go, "Amount"));
             return go;
+        }
+
+        /// <summary>A button with the arrow shown beside it while it is selected.</summary>
+        private static void ArrowButton(GameObject go)
+        {
+            go.AddComponent<Button>();
+            ArrowSelection arrow = go.AddComponent<ArrowSelection>();
+            GameObject arrowImage = UiImage(go, "Arrow").gameObject;
+            arrowImage.SetActive(false);
+            arrow.Set("_arrow", arrowImage);
         }
 
         /// <summary>
@@ -183,11 +186,7 @@ namespace Host
         {
             GameObject go = GameObject.CreateAsset("OrbRow");
             go.AddComponent<RectTransform>();
-            go.AddComponent<Button>();
-            ArrowSelection arrow = go.AddComponent<ArrowSelection>();
-            GameObject arrowImage = UiImage(go, "Arrow").gameObject;
-            arrowImage.SetActive(false);
-            arrow.Set("_arrow", arrowImage);
+            ArrowButton(go);
             LoadoutEditorOrbItem item = go.AddComponent<LoadoutEditorOrbItem>();
             item.iconImage = UiImage(go, "Icon");
             item.nameText = RoomParts.Text(go, "Name");
