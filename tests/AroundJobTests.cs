@@ -41,12 +41,6 @@ namespace Tests
 
         private static bool Over() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER;
 
-        private void WaitFor(Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
-        }
-
         /// <summary>
         /// A battle (the easy one, or the boss's as the map loads it) with the named orbs drawn
         /// first, in that order (added on top of the deck if the deck lacks them).

@@ -507,11 +507,5 @@ namespace Tests
             Assert.True(UnityEngine.EventSystems.HostEvents.Click(option));
             Run("wait 0.5");
         }
-
-        private void WaitFor(System.Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
-        }
     }
 }

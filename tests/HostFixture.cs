@@ -45,6 +45,16 @@ namespace Tests
             return Run("wait 0.1", "click SkipButton");
         }
 
+        /// <summary>Runs frames a tenth of a second at a time until the condition holds, for at most the seconds.</summary>
+        protected void WaitFor(Func<bool> condition, float seconds = 30f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
+            Assert.True(condition(), TimedOut());
+        }
+
+        /// <summary>What a test's failed wait reports.</summary>
+        protected virtual string TimedOut() => "timed out in " + BattleController.CurrentBattleState;
+
         public void Dispose()
         {
             try { Directory.Delete(DataPath, true); } catch (IOException) { }

@@ -155,11 +155,7 @@ namespace Tests
             WaitFor(() => Armed() || BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER);
         }
 
-        private void WaitFor(System.Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), string.Join("\n", Report()));
-        }
+        protected override string TimedOut() => string.Join("\n", Report());
 
         // ---- the map ----
 

@@ -232,12 +232,6 @@ namespace Tests
             }
         }
 
-        private void WaitFor(System.Func<bool> condition, float seconds = 20f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
-        }
-
         /// <summary>Until the battle's orb is armed and aimed, as the battle waits for the shot.</summary>
         private void WaitForTheShot() => WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
             && Object.FindObjectOfType<BattleController>().activePachinkoBall != null
