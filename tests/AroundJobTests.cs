@@ -34,11 +34,6 @@ namespace Tests
             return NewRun() + Run("wait 1.5");
         }
 
-        private static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
-
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-            && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming() && !DeckInfoManager.populatingDisplayOrb;
-
         private static bool Over() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER;
 
         /// <summary>

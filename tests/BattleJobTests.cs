@@ -43,7 +43,6 @@ namespace Tests
             Dispose();
         }
 
-        private static BattleController Battle => Object.FindObjectOfType<BattleController>();
         private static EnemyManager Enemies => Battle.GetComponent<EnemyManager>();
         private static Enemy Slime => Enemies.Enemies.First(e => e.name.StartsWith("Slime"));
         private static Enemy Archer => Enemies.Enemies.First(e => e.name.StartsWith("Archer"));
@@ -488,9 +487,6 @@ namespace Tests
         {
             WaitFor(Armed);
         }
-
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                                       && Battle.activePachinkoBall != null && Ball.IsAiming() && !DeckInfoManager.populatingDisplayOrb;
 
         /// <summary>Aims at the point, fires and waits until the next orb is armed or the battle is over.</summary>
         private void Shoot(float x, float y)

@@ -45,6 +45,13 @@ namespace Tests
             return Run("wait 0.1", "click SkipButton");
         }
 
+        protected static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
+
+        /// <summary>The battle waits for the shot: its orb is armed and aimed, the next orb shown.</summary>
+        protected static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+            && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
+            && !DeckInfoManager.populatingDisplayOrb;
+
         /// <summary>Runs frames a tenth of a second at a time until the condition holds, for at most the seconds.</summary>
         protected void WaitFor(Func<bool> condition, float seconds = 30f)
         {

@@ -26,7 +26,6 @@ namespace Tests
     /// </summary>
     public class RuleTests : HostTest
     {
-        private static BattleController Battle => Object.FindObjectOfType<BattleController>();
         private static List<Enemy> Enemies => Battle.GetComponent<EnemyManager>().Enemies;
         private static List<string> Report() => BattleReport.Lines;
 
@@ -142,11 +141,6 @@ namespace Tests
             for (int i = order.Count - 1; i >= 0; i--) GameAssets.DeckManager.shuffledDeck.Push(order[i]);
             WaitFor(Armed);
         }
-
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                                       && Battle.activePachinkoBall != null
-                                       && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
-                                       && !DeckInfoManager.populatingDisplayOrb;
 
         /// <summary>Aims at the point and fires; waits for the next orb or the battle's end.</summary>
         private void Shoot(float x = 1, float y = -3)

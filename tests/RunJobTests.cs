@@ -233,10 +233,7 @@ namespace Tests
         }
 
         /// <summary>Until the battle's orb is armed and aimed, as the battle waits for the shot.</summary>
-        private void WaitForTheShot() => WaitFor(() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-            && Object.FindObjectOfType<BattleController>().activePachinkoBall != null
-            && Object.FindObjectOfType<BattleController>().activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
-            && !DeckInfoManager.populatingDisplayOrb);
+        private void WaitForTheShot() => WaitFor(Armed);
 
         /// <summary>
         /// The boss battle's enemies fall; the win clip of the final node's battle plays for two
