@@ -31,27 +31,10 @@ namespace Tests
         /// <summary>A new run as the menu's confirm starts it; the relic offer skipped, the forest map shown.</summary>
         private string StartRun()
         {
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            return Run("wait 0.1", "click SkipButton", "wait 1.5");
+            return NewRun() + Run("wait 1.5");
         }
-
-        private static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
-
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-            && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming() && !DeckInfoManager.populatingDisplayOrb;
 
         private static bool Over() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER;
-
-        private void WaitFor(Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
-        }
 
         /// <summary>
         /// A battle (the easy one, or the boss's as the map loads it) with the named orbs drawn

@@ -43,7 +43,6 @@ namespace Tests
             Dispose();
         }
 
-        private static BattleController Battle => Object.FindObjectOfType<BattleController>();
         private static EnemyManager Enemies => Battle.GetComponent<EnemyManager>();
         private static Enemy Slime => Enemies.Enemies.First(e => e.name.StartsWith("Slime"));
         private static Enemy Archer => Enemies.Enemies.First(e => e.name.StartsWith("Archer"));
@@ -489,9 +488,6 @@ namespace Tests
             WaitFor(Armed);
         }
 
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                                       && Battle.activePachinkoBall != null && Ball.IsAiming() && !DeckInfoManager.populatingDisplayOrb;
-
         /// <summary>Aims at the point, fires and waits until the next orb is armed or the battle is over.</summary>
         private void Shoot(float x, float y)
         {
@@ -506,12 +502,6 @@ namespace Tests
                 .First(o => o.SpecifiedOrb.name.StartsWith(orb)).gameObject;
             Assert.True(UnityEngine.EventSystems.HostEvents.Click(option));
             Run("wait 0.5");
-        }
-
-        private void WaitFor(System.Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), "timed out in " + BattleController.CurrentBattleState);
         }
     }
 }

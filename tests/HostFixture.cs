@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
+using Peglin.ClassSystem;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +29,38 @@ namespace Tests
             foreach (string command in commands) output += Host.Execute(command);
             return output;
         }
+
+        /// <summary>
+        /// A new run at level 0 with the first class's loadout, as the menu's confirm starts it:
+        /// the run's start scene loads and its relic offer is skipped.
+        /// </summary>
+        protected string NewRun()
+        {
+            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
+            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
+            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
+            GameAssets.LoadMapData.NewGame = true;
+            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
+            SceneManager.LoadScene(HostScenes.RunStart);
+            return Run("wait 0.1", "click SkipButton");
+        }
+
+        protected static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
+
+        /// <summary>The battle waits for the shot: its orb is armed and aimed, the next orb shown.</summary>
+        protected static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
+            && Battle.activePachinkoBall != null && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
+            && !DeckInfoManager.populatingDisplayOrb;
+
+        /// <summary>Runs frames a tenth of a second at a time until the condition holds, for at most the seconds.</summary>
+        protected void WaitFor(Func<bool> condition, float seconds = 30f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
+            Assert.True(condition(), TimedOut());
+        }
+
+        /// <summary>What a test's failed wait reports.</summary>
+        protected virtual string TimedOut() => "timed out in " + BattleController.CurrentBattleState;
 
         public void Dispose()
         {

@@ -26,7 +26,6 @@ namespace Tests
     /// </summary>
     public class RuleTests : HostTest
     {
-        private static BattleController Battle => Object.FindObjectOfType<BattleController>();
         private static List<Enemy> Enemies => Battle.GetComponent<EnemyManager>().Enemies;
         private static List<string> Report() => BattleReport.Lines;
 
@@ -143,11 +142,6 @@ namespace Tests
             WaitFor(Armed);
         }
 
-        private static bool Armed() => BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_SHOT
-                                       && Battle.activePachinkoBall != null
-                                       && Battle.activePachinkoBall.GetComponent<PachinkoBall>().IsAiming()
-                                       && !DeckInfoManager.populatingDisplayOrb;
-
         /// <summary>Aims at the point and fires; waits for the next orb or the battle's end.</summary>
         private void Shoot(float x = 1, float y = -3)
         {
@@ -155,11 +149,7 @@ namespace Tests
             WaitFor(() => Armed() || BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER);
         }
 
-        private void WaitFor(System.Func<bool> condition, float seconds = 30f)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f) Run("wait 0.1");
-            Assert.True(condition(), string.Join("\n", Report()));
-        }
+        protected override string TimedOut() => string.Join("\n", Report());
 
         // ---- the map ----
 
@@ -167,13 +157,8 @@ namespace Tests
         private void StartRunIntoTheFirstBattle()
         {
             Host.Boot("Init");
-            GameAssets.CruciballManager.SetRunCruciballLevelAndClass(0, Class.Peglin);
-            StaticGameData.StartingOrbs = GameAssets.Loadout(Class.Peglin).StartingOrbs.ToArray();
-            StaticGameData.StartingRelics = GameAssets.Loadout(Class.Peglin).StartingRelics.ToArray();
-            GameAssets.LoadMapData.NewGame = true;
-            GameAssets.LoadMapData.SceneToLoad = GameAssets.LoadMapData.NewGameScene;
-            SceneManager.LoadScene(HostScenes.RunStart);
-            Run("wait 0.1", "click SkipButton", "wait 9");
+            NewRun();
+            Run("wait 9");
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
         }
 

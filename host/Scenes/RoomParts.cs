@@ -19,10 +19,11 @@ namespace Host
 {
     public static class RoomParts
     {
-        public static Camera MainCamera()
+        /// <summary>The main camera, looking at the position from in front of the board.</summary>
+        public static Camera MainCamera(Vector3 position = default)
         {
             GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
-            go.transform.position = new Vector3(0f, 0f, -10f);
+            go.transform.position = position + new Vector3(0f, 0f, -10f);
             return go.AddComponent<Camera>();
         }
 
@@ -42,9 +43,11 @@ namespace Host
             return child;
         }
 
-        public static TextMeshProUGUI Text(GameObject parent, string name)
+        public static TextMeshProUGUI Text(GameObject parent, string name, string text = "")
         {
-            return Node(parent, name).AddComponent<TextMeshProUGUI>();
+            TextMeshProUGUI label = Node(parent, name).AddComponent<TextMeshProUGUI>();
+            label.text = text;
+            return label;
         }
 
         /// <summary>A full-screen image, opaque: the room fades it out as it starts.</summary>
@@ -60,9 +63,9 @@ namespace Host
         }
 
         /// <summary>The object tagged InputSystem: the event system and its controller hook-up.</summary>
-        public static RewiredEventSystem InputSystem()
+        public static RewiredEventSystem InputSystem(string name = "Rewired Event System")
         {
-            GameObject go = new GameObject("Rewired Event System") { tag = "InputSystem" };
+            GameObject go = new GameObject(name) { tag = "InputSystem" };
             RewiredEventSystem events = go.AddComponent<RewiredEventSystem>();
             go.AddComponent<ControllerMenuHookup>();
             return events;
@@ -132,9 +135,9 @@ namespace Host
         /// The orb or relic view with its details and the confirm button, whose option type the
         /// panel rewrites for what it shows, and a close button; a skip button when asked for.
         /// </summary>
-        public static UpgradeConfirmationPanel ConfirmationPanel(GameObject parent, bool withSkip)
+        public static UpgradeConfirmationPanel ConfirmationPanel(GameObject parent, bool withSkip, string name = "UpgradeConfirmationPanel")
         {
-            GameObject go = Node(parent, "UpgradeConfirmationPanel");
+            GameObject go = Node(parent, name);
             go.SetActive(false);
             UpgradeConfirmationPanel panel = go.AddComponent<UpgradeConfirmationPanel>();
             SubMenuControllerConnection connection = go.AddComponent<SubMenuControllerConnection>();
@@ -170,15 +173,21 @@ namespace Host
             return panel;
         }
 
-        /// <summary>A button that raises its option type when clicked.</summary>
-        public static Button Option(GameObject parent, string name, UpgradeOption.UpgradeType type)
+        /// <summary>
+        /// A button (under parent, or parent itself when no name is given) that raises its option
+        /// type when clicked, or none.
+        /// </summary>
+        public static Button Option(GameObject parent, string name, UpgradeOption.UpgradeType? type)
         {
             GameObject go = name != null ? Node(parent, name) : parent;
             go.AddComponent<Image>();
             Button button = go.AddComponent<Button>();
             go.AddComponent<UIButtonClickEventDispatcher>();
             go.AddComponent<ButtonHandleHover>();
-            go.AddComponent<UpgradeOption>().upgradeType = type;
+            if (type.HasValue)
+            {
+                go.AddComponent<UpgradeOption>().upgradeType = type.Value;
+            }
             return button;
         }
 
@@ -203,7 +212,7 @@ namespace Host
             grid.deckManager = GameAssets.DeckManager;
             grid.relicManager = GameAssets.RelicManager;
             grid.cruciballManager = GameAssets.CruciballManager;
-            grid.upgradeOptionPrefab = InventoryOrbPrefab();
+            grid.upgradeOptionPrefab = PostBattleCanvasBuilder.OrbOptionPrefab("InventoryOrb", false);
             Button back = Node(main, "BackButton").AddComponent<Button>();
             back.gameObject.AddComponent<Image>();
             back.onClick.AddPersistentListener(view, "HideInventory");
@@ -215,15 +224,6 @@ namespace Host
             view.backButton = back;
             view.playfieldMouseDetector = playfield;
             return view;
-        }
-
-        private static GameObject InventoryOrbPrefab()
-        {
-            GameObject prefab = GameObject.CreateAsset("InventoryOrb");
-            prefab.AddComponent<RectTransform>();
-            Option(prefab, null, UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE);
-            prefab.GetComponent<UpgradeOption>().Set("_orbImage", Node(prefab, "OrbImage").AddComponent<Image>());
-            return prefab;
         }
 
         /// <summary>The tooltips' canvas with its orb, relic and status effect tooltips.</summary>
