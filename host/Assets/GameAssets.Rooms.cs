@@ -144,7 +144,7 @@ namespace Host
 {""id"":6,""actor"":""Player"",""text"":""Ask for an orb to be copied"",""call"":""ChooseOrbForDuplication"",""waitFor"":""MenuClosed"",""links"":[13,15]},
 {""id"":7,""actor"":""Player"",""text"":""Draw your weapon"",""links"":[14]},
 {""id"":10,""actor"":""Wanderer"",""text"":""'Brave feet. Take this, and safe travels.'"",""call"":""OfferCommonRelic"",""links"":[21]},
-{""id"":11,""actor"":""Wanderer"",""text"":""'[var=chosenOrb] will serve me well. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
+{""id"":11,""actor"":""Wanderer"",""text"":""'[var=chosenOrb] will serve me well. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""call"":""OrbAccepted"",""links"":[21]},
 {""id"":12,""actor"":""Wanderer"",""text"":""'There: [var=upgradedOrb]. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
 {""id"":13,""actor"":""Wanderer"",""text"":""'Now you have two of [var=chosenOrb]. Safe travels.'"",""condition"":""chosenOrb ~= nil"",""links"":[21]},
 {""id"":14,""actor"":""Wanderer"",""text"":""'So be it!'"",""links"":[22]},
