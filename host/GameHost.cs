@@ -19,7 +19,7 @@ namespace Host
     {
         public const string FirstScene = "Init";
 
-        private int _lastScene;
+        private readonly List<string> _scenesLoaded = new List<string>();
 
         // The game's static state is recorded before any of its code runs.
         static GameHost() => StaticState.Restore();
@@ -32,8 +32,10 @@ namespace Host
             EngineLoop.Reset();
             StaticState.Restore();
             HostScenes.Register();
+            SceneManager.sceneLoaded += (loaded, mode) => _scenesLoaded.Add(loaded.name);
             SceneManager.LoadNow(scene ?? FirstScene);
             EngineLoop.Step();
+            _scenesLoaded.Remove(FirstScene);
             return Changes();
         }
 
@@ -128,13 +130,9 @@ namespace Host
         private string Changes()
         {
             var output = new StringBuilder();
-            // A scene loaded again (a restart, a reload) is a new scene too.
-            Scene scene = SceneManager.GetActiveScene();
-            if (scene.handle != _lastScene)
-            {
-                output.AppendLine("scene " + scene.name);
-                _lastScene = scene.handle;
-            }
+            // Each scene loaded since the last command, a scene loaded again (a restart) too.
+            foreach (string name in _scenesLoaded) output.AppendLine("scene " + name);
+            _scenesLoaded.Clear();
             string line = DialogueManager.isConversationActive ? DialogueManager.CurrentActor + ": " + DialogueManager.CurrentLine : null;
             if (line != _lastLine)
             {
