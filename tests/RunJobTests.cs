@@ -187,6 +187,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ARunQuitInTheRoomReachedFromTheMapContinuesIntoThatSameRoom()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 9");
+            StaticGameData.chosenNextNodeIndex = 0;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Run("wait 9");
+            string room = SceneManager.GetActiveScene().name, data = StaticGameData.dataToLoad.name;
+
+            RestartAndContinue();
+            Run("wait 9");
+
+            Assert.Equal("Forest_Left1", StaticGameData.currentNode.name);
+            Assert.Equal(room, SceneManager.GetActiveScene().name);
+            Assert.Equal(data, StaticGameData.dataToLoad.name);
+        }
+
+        [Fact]
         public void ASaveOfTheOlderVersionIsMigratedAndContinues()
         {
             PlayUntilTheFirstReturnToTheMap();

@@ -445,10 +445,10 @@ namespace Map {
                     
                     
                     // Save our node after we've loaded
-                    SaveManager.RequestSave();
                     foreach (var node in _nodes) {
                         node.SaveNode();
                     }
+                    SaveManager.RequestSave();
                 }
             } else {
                 // Leaving the map hides the first child until a later Awake re-shows it, and stops
