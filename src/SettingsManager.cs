@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using I2.Loc;
 using PeglinUI.SettingsMenu.Options;
 using UI;
@@ -31,6 +32,7 @@ public class SettingsManager : MonoBehaviour
     {
         public Option option;
         public CarouselOptionsInt carousel;
+        [NonSerialized] public int chosen;
     }
 
     [Header("Options menu")]
@@ -178,6 +180,7 @@ public class SettingsManager : MonoBehaviour
                 if (pair.option == null || pair.carousel == null) continue;
                 pair.carousel.locStrings = pair.option.locStrings;
                 pair.carousel.changeSettingAction += pair.option.ApplyOption;
+                pair.carousel.changeSettingAction += index => pair.chosen = index;
             }
         }
     }
@@ -206,6 +209,17 @@ public class SettingsManager : MonoBehaviour
         if (_clickToAimCarousel != null) _clickToAimCarousel.ShowOption(ClickToAim);
         if (_vignetteCarousel != null) _vignetteCarousel.ShowOption(_vignetteIntensity);
         if (_screenshakeCarousel != null) _screenshakeCarousel.ShowOption(_screenshakeIntensity);
+        if (_optionCarousels == null) return;
+        foreach (OptionCarousel pair in _optionCarousels)
+        {
+            if (pair.option == null || pair.carousel == null) continue;
+            // The control mode is click-to-aim's; the float option (the music level) the level
+            // nearest the music volume; another (pause when unfocused) the entry last chosen here,
+            // as what it sets is held for the scene only.
+            pair.carousel.ShowOption(pair.option is ControlModeOption ? (ClickToAim ? 1 : 0)
+                : pair.option is FloatOption level ? Array.IndexOf(level.floatValues, level.floatValues.OrderBy(v => Mathf.Abs(v - _bgmVol)).First())
+                : pair.chosen);
+        }
     }
 
     public void SaveSoundSettings()

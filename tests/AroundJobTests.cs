@@ -108,6 +108,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TheOptionCarouselsAndVolumesShowTheChoicesInForceEachTimeTheMenuOpens()
+        {
+            string[] Shown() => new[] { "ControlModeText", "MusicLevelText", "PauseOnFocusLostText", "BGMPercent", "SFXPercent" }
+                .Select(name => GameHost.FindAny(name).GetComponent<TMPro.TMP_Text>().text).ToArray();
+            BootMenu();
+            // Click-to-aim is turned on through its own carousel; the music level goes one down from full.
+            Run("click OptionsButton", "click ClickToAimRight", "click MusicLevelLeft", "click PauseOnFocusLostRight", "click CloseOptionsButton",
+                "click OptionsButton", "click LanguageRight");
+            Assert.Equal(new[] { "Cliquer pour viser", "Moyen", "Oui", "50%", "80%" }, Shown());
+
+            // After a new start the pause menu holds pause-when-unfocused off again.
+            BootMenu();
+            Run("click OptionsButton");
+            Assert.Equal(new[] { "Cliquer pour viser", "Moyen", "Non", "50%", "80%" }, Shown());
+        }
+
+        [Fact]
         public void AVolumePushedPastItsRangeStopsAtTheTop()
         {
             BootMenu();

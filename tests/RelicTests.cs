@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Battle.Attacks;
 using Data.Deck;
+using Host;
 using Relics;
 using UnityEngine;
 using Xunit;
@@ -124,6 +125,27 @@ namespace Tests
             Relic[] commons = loaded.GetMultipleRelicsOfRarity(5, RelicRarity.COMMON, true);
             Assert.Equal(new HashSet<Relic> { b, c }, new HashSet<Relic>(commons));
             Assert.Empty(loaded.GetMultipleRelicsOfRarity(1, RelicRarity.RARE, true));
+        }
+
+        [Fact]
+        public void TheRandomStatusRelicGivesEachEnemyHitOneEffectAtRandom()
+        {
+            Random.InitState(3);
+            Host.Boot("Battle");
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.RANDOM_STATUS_EFFECT_ON_HIT));
+            GameAssets.DeckManager.shuffledDeck.Push(GameAssets.Orb("Stone"));
+            GameAssets.DeckManager.shuffledDeck.Push(GameAssets.Orb("Stone"));
+            foreach (string aim in new[] { "aim -6 0", "aim 6 -3" })
+            {
+                WaitFor(Armed);
+                Run(aim, "press Confirm");
+                WaitFor(() => Armed() || BattleController.CurrentBattleState == BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER);
+            }
+
+            // The line after each attack is the enemy it hit: the slime got poison and, once the
+            // poison killed it, the archer blind, each at its orb's intensity.
+            List<string> hits = BattleReport.Lines.Where((line, i) => i > 0 && BattleReport.Lines[i - 1] == "battle: attacking").ToList();
+            Assert.Collection(hits, hit => Assert.Matches("^Slime .* HP, poison 5$", hit), hit => Assert.Matches("^Archer .* HP, blind 1$", hit));
         }
 
         private static Relic NewRelic(RelicEffect effect, RelicRarity rarity)

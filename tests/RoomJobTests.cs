@@ -127,6 +127,29 @@ namespace Tests
         }
 
         [Fact]
+        public void UnderTheDoubledPricesRelicTheShownPriceBuysAndOneGoldLessIsRefused()
+        {
+            Enter("ShopScenario", () => GameAssets.Shop);
+            Relic relic = ScriptableObject.CreateInstance<Relic>();
+            relic.name = relic.locKey = "double_prices";
+            relic.effect = RelicEffect.DOUBLE_COINS_AND_PRICES;
+            relic.sprite = GameAssets.BlankSprite();
+            GameAssets.RelicManager.AddRelic(relic);
+            SceneManager.LoadScene("ShopScenario");
+            Run("wait 1");
+
+            // The orb shows its doubled price; one gold less is refused, the price itself buys it.
+            int price = int.Parse(GameHost.FindAny("Orbs").GetComponentInChildren<TMP_Text>().text);
+            Assert.Contains(price, new[] { 50, 70, 90 });
+            CurrencyManager.Instance.AddGold(price - 1);
+            Run("click Orbs/ShopItem(Clone)/BuyButton", "click ConfirmButton");
+            Assert.Equal(price - 1, CurrencyManager.Instance.GoldAmount);
+            CurrencyManager.Instance.AddGold(1);
+            Run("click ConfirmButton");
+            Assert.Equal(0, CurrencyManager.Instance.GoldAmount);
+        }
+
+        [Fact]
         public void ConversationHealsOnAChoiceThenItsEndStartsNavigation()
         {
             Enter("TextScenario", () => GameAssets.Scenario);

@@ -230,6 +230,7 @@ namespace Host
                 NewRelic("max_hp_medium", RelicEffect.MAX_HEALTH_MEDIUM, RelicRarity.RARE, "Hearty Meal", "Gain 20 max HP."),
                 NewRelic("extra_discard", RelicEffect.ADDITIONAL_DISCARD, RelicRarity.RARE, "Spare Pocket", "One more discard each turn."),
                 NewRelic("echo", RelicEffect.ALL_ATTACKS_ECHO, RelicRarity.RARE, "Echo Chamber", "Attacks echo for half their damage."),
+                NewRelic("random_status", RelicEffect.RANDOM_STATUS_EFFECT_ON_HIT, RelicRarity.RARE, "Hex Pouch", "Each enemy hit gets a random status effect."),
                 NewRelic("matryoshka", RelicEffect.MATRYOSHKA, RelicRarity.BOSS, "Nesting Doll", "Every orb splits in two."),
                 NewRelic("skull_wand", RelicEffect.DOUBLE_DAMAGE_HURT_ON_PEG, RelicRarity.BOSS, "Skull Wand", "Double peg damage; each peg hurts you."),
                 NewRelic("peg_heal", RelicEffect.HEAL_ON_PEG_HITS, RelicRarity.NONE, "Mending Moss", "Pegs hit heal you a little."),

@@ -23,6 +23,9 @@ public class SliderOption : MonoBehaviour
 	{
 		slider.minValue = minValue;
 		slider.maxValue = maxValue;
+		// The menu sets the stored value without notifying; its listeners (the percentage text)
+		// show it as the menu opens.
+		slider.onValueChanged.Invoke(slider.value);
 		_player = ReInput.players.GetPlayer(0);
 	}
 

@@ -88,13 +88,8 @@ namespace Scenarios.Shop
             {
                 return;
             }
+            // The item's cost already holds the doubled-prices relic's multiplier.
             int cost = _item.GetCost();
-            // Only the affordability check doubles the cost; the displayed price is not doubled.
-            if (_sm.relicManager.RelicEffectActive(RelicEffect.DOUBLE_COINS_AND_PRICES))
-            {
-                cost *= 2;
-            }
-            
             bool affordable = Currency.CurrencyManager.Instance.GoldAmount >= cost;
             goldText.color = affordable ? affordableColor : unaffordableColor;
             _grayscaleEffect.enabled = !affordable;
