@@ -1,9 +1,13 @@
 using System;
+using System.Linq;
 using Battle;
 using Host;
+using PeglinUI.PostBattle;
+using Relics;
 using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -55,6 +59,43 @@ namespace Tests
             string output = Run("press UISubmit", "wait 0.1");
             Assert.Contains("say Wanderer: ", output);
             Assert.Equal(105f, GameAssets.PlayerMaxHealth.Value);
+        }
+
+        [Fact]
+        public void ControllerActionsChooseOrSkipTheRunStartRelic()
+        {
+            Host.Boot("Init");
+            foreach (bool choose in new[] { true, false })
+            {
+                GameAssets.LoadMapData.NewGame = true;
+                SceneManager.LoadScene(HostScenes.RunStart);
+                // The first press makes the input the controller's, and the first relic takes the focus.
+                Run("wait 0.1", "press UIVertical+", "wait 0.1");
+                Relic offered = GameHost.FindAny("RelicChoice1").GetComponent<RelicIcon>().relic;
+                Run(choose ? new[] { "press UIHorizontal+", "press UISubmit", "wait 0.1", "press UISubmit" } : new[] { "press UIVertical-", "press UISubmit" });
+                Run("wait 3");
+                Assert.Equal(choose, GameAssets.RelicManager.RelicEffectActive(offered.effect));
+                Assert.Equal(HostScenes.ForestMap, SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void TheSeventhAnswerIsReachedByMovesAndByClickAndStartsTheFight()
+        {
+            Host.Boot("Init");
+            // Into the run's first node, so the scenario's fight has a map to start it from.
+            NewRun();
+            WaitFor(() => SceneManager.GetActiveScene().name == "Battle");
+            string[] byMoves = Enumerable.Repeat("press UIVertical-", 7).Concat(new[] { "press UISubmit", "press UISubmit" }).ToArray();
+            foreach (string[] answers in new[] { byMoves, new[] { "click AnswerButton7", "click AnswerButton1" } })
+            {
+                StaticGameData.dataToLoad = GameAssets.Scenario;
+                SceneManager.LoadScene("TextScenario");
+                Run("wait 1");
+                Assert.Contains("say Wanderer: 'So be it!'", Run(answers));
+                Run("wait 2");
+                Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            }
         }
     }
 }

@@ -189,6 +189,23 @@ namespace Tests
         }
 
         [Fact]
+        public void CancelWithoutAnEditKeepsTheChosenClassAndTheAcceptedLoadout()
+        {
+            Played(0, GameAssets.ClassUnlock(Class.Balladin));
+            PersistentPlayerData.Instance.CruciballLevels[Class.Balladin] = 0;
+            PersistentPlayerData.Instance.SavePersistentData();
+            ToCharacterSelect();
+            Run("click RightArrow", "click CustomLoadoutButton", "wait 1", "click CancelLoadoutButton", "wait 1",
+                "click CustomLoadoutButton", "wait 1", "click EditOrbsButton", "click OrbCatalogIcon(Clone)", "click AcceptOrbsButton",
+                "click AcceptLoadoutButton", "wait 1", "click CustomLoadoutButton", "wait 1", "click CancelLoadoutButton", "wait 1");
+            Run("click StartRunButton", "wait 1");
+
+            Assert.Equal(GameAssets.Loadout(Class.Balladin).StartingRelics, StaticGameData.StartingRelics);
+            Assert.Equal(GameAssets.Loadout(Class.Balladin).StartingOrbs.Count + 1, StaticGameData.StartingOrbs.Length);
+            Assert.False(AchievementManager.AchievementsOn);
+        }
+
+        [Fact]
         public void WhereTheFullGameMustBeBoughtTheStoreAnswersUnpaidAndTheGateStaysShut()
         {
             Played(3);
@@ -252,6 +269,19 @@ namespace Tests
             Run("press UICancel");
             Assert.True(Active("LoadoutBase"));
             Assert.False(Active("OrbEditor"));
+        }
+
+        [Fact]
+        public void TheControllersStartButtonAcceptsAnEditorsEditIntoTheRun()
+        {
+            Played(0);
+            Host.Boot();
+            Run("press UIVertical-", "press UISubmit", "wait 3", "press UIHorizontal", "press UISubmit", "wait 1.5",
+                "press UISubmit", "press UISubmit", "press Pause", "wait 0.1");
+            Assert.False(Active("OrbEditor"));
+
+            Run("press UIHorizontal+", "press UISubmit", "wait 1.5", "press UISubmit", "wait 1");
+            Assert.Equal(2, DeckManager.completeDeck.Count(o => o.name.StartsWith("Dagger")));
         }
     }
 }

@@ -216,7 +216,8 @@ namespace Host
         {
             GameObject menuObject = RoomParts.Node(canvas, "ResponseMenu");
             ResponseMenu menu = menuObject.AddComponent<ResponseMenu>();
-            menu.buttons = new ScenarioAnswerButton[6];
+            // As many buttons as the most responses a line offers (the wanderer's seven).
+            menu.buttons = new ScenarioAnswerButton[7];
             for (int i = 0; i < menu.buttons.Length; i++)
             {
                 GameObject go = RoomParts.Node(menuObject, "AnswerButton" + (i + 1));

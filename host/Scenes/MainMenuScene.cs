@@ -46,6 +46,9 @@ namespace Host
             runConfig.AddComponent<Canvas>();
             CanvasGroup runConfigGroup = runConfig.AddComponent<CanvasGroup>();
             LoadoutManager loadout = runConfig.AddComponent<LoadoutManager>();
+            // It wakes with character select (so it follows each class change) but is switched on
+            // only while the loadout is open, so its OnEnable takes Cancel's snapshot as it opens.
+            loadout.enabled = false;
 
             GameObject title = new GameObject("TitleCanvas");
             title.AddComponent<Canvas>();
@@ -143,6 +146,7 @@ namespace Host
 
             selector.customLoadoutButton = MenuButton(panel, "CustomLoadoutButton", "Custom loadout", 4f, -3f);
             selector.customLoadoutButton.onClick.AddPersistentListener(loadout, "MoveToLoadoutSelection");
+            selector.customLoadoutButton.onClick.AddPersistentListener(loadout, "set_enabled", true);
             loadout.customLoadoutWarning = RoomParts.Text(panel, "CustomLoadoutWarning", "Custom loadout: achievements are off for this run.").gameObject;
             loadout.customLoadoutWarning.SetActive(false);
 
@@ -193,9 +197,12 @@ namespace Host
             screen.AddComponent<SetSelectedButton>()._objectToSet = editOrbs.gameObject;
             MenuButton(basePanel, "EditRelicsButton", "Edit relics", 2f, -2f).onClick.AddPersistentListener(loadout, "MoveToRelicEditor");
             MenuButton(basePanel, "DefaultLoadoutButton", "Default", -2f, -3f).onClick.AddPersistentListener(loadout, "DefaultLoadout");
-            MenuButton(basePanel, "AcceptLoadoutButton", "Accept", 0f, -3f).onClick.AddPersistentListener(loadout, "ReturnFromLoadoutSelection");
+            Button accept = MenuButton(basePanel, "AcceptLoadoutButton", "Accept", 0f, -3f);
+            accept.onClick.AddPersistentListener(loadout, "ReturnFromLoadoutSelection");
+            accept.onClick.AddPersistentListener(loadout, "set_enabled", false);
             Button cancel = MenuButton(basePanel, "CancelLoadoutButton", "Cancel", 2f, -3f);
             cancel.onClick.AddPersistentListener(loadout, "Cancel");
+            cancel.onClick.AddPersistentListener(loadout, "set_enabled", false);
             cancel.gameObject.AddComponent<MapButtonToInput>();
 
             GameObject orbEditor = RoomParts.Node(screen, "OrbEditor");
@@ -230,7 +237,11 @@ namespace Host
 
         private static void EditorButtons(GameObject editor, Component target, string saveMethod, string what)
         {
-            MenuButton(editor, "Accept" + what + "Button", "Accept", -1f, -4f).onClick.AddPersistentListener(target, saveMethod);
+            Button accept = MenuButton(editor, "Accept" + what + "Button", "Accept", -1f, -4f);
+            accept.onClick.AddPersistentListener(target, saveMethod);
+            // The moves stay among the editor's icons, so the controller's start button (the pause
+            // action, which the menu's options don't read) accepts.
+            accept.gameObject.AddComponent<MapButtonToInput>().Set("_rewiredAction", "Pause");
             Button cancel = MenuButton(editor, "Cancel" + what + "Button", "Cancel", 1f, -4f);
             cancel.onClick.AddPersistentListener(target, "Cancel");
             cancel.gameObject.AddComponent<MapButtonToInput>();

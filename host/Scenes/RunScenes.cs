@@ -6,6 +6,7 @@ using Map;
 using Map.BackgroundScrollers;
 using Peglin;
 using PeglinUI;
+using PeglinUI.ControllerSupport;
 using PeglinUI.LoadoutManager;
 using PeglinUI.PostBattle;
 using PeglinUI.RunSummary;
@@ -44,14 +45,22 @@ namespace Host
                 choice.AddComponent<Button>().onClick.AddPersistentListener(init, "ChooseRelic", i);
                 icons[i] = choice.AddComponent<RelicIcon>().Set("_image", image);
             }
-            RunParts.Button(canvas, "SkipButton", "Skip", init, "SkipRelic");
+            Button skip = RunParts.Button(canvas, "SkipButton", "Skip", init, "SkipRelic");
+            // The controller's moves: along the choices and down to skip; the first choice takes the focus.
+            Button[] choices = System.Array.ConvertAll(icons, icon => icon.GetComponent<Button>());
+            for (int i = 0; i < choices.Length; i++)
+                choices[i].navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip,
+                    selectOnLeft = i > 0 ? choices[i - 1] : null, selectOnRight = i + 1 < choices.Length ? choices[i + 1] : null };
+            skip.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = choices[0] };
+            choices[0].gameObject.AddComponent<EnsureButtonSelectable>();
 
             GameObject panelObject = canvas.CreateChild("RelicConfirmationPanel");
             panelObject.SetActive(false);
             UpgradeConfirmationPanel panel = panelObject.AddComponent<UpgradeConfirmationPanel>();
             Button confirm = RunParts.Button(panelObject, "ConfirmButton", "", init, "AddRelic");
             confirm.gameObject.AddComponent<UpgradeOption>();
-            RunParts.Button(panelObject, "BackButton", "Back", panelObject, "SetActive", false);
+            RunParts.Button(panelObject, "BackButton", "Back", panelObject, "SetActive", false).gameObject.AddComponent<MapButtonToInput>();
+            panelObject.AddComponent<SetSelectedButton>()._objectToSet = confirm.gameObject;
             panel.Set("_orbImage", panelObject.CreateChild("RelicImage").AddComponent<Image>());
             panel.Set("_levelTextHolder", panelObject.CreateChild("LevelBadge").AddComponent<Image>());
             panel.Set("_confirmationButton", confirm.gameObject);

@@ -52,6 +52,7 @@ namespace PeglinUI.LoadoutManager
 		/// </summary>
 		private List<GameObject> _originalStartingOrbs = new List<GameObject>();
 		private List<Relic> _originalStartingRelics = new List<Relic>();
+		private bool _originalHasCustomLoadout;
 		/// <summary>
 		/// Holds one entry per distinct orb name together with its count. PopulateOrbUI rebuilds
 		/// it, and the orb editor receives it.
@@ -124,6 +125,7 @@ namespace PeglinUI.LoadoutManager
 			
 			_originalStartingRelics.Clear();
 			_originalStartingRelics.AddRange(StartingRelics);
+			_originalHasCustomLoadout = _hasCustomLoadout;
 			
 			EventSystem.current.SetSelectedGameObject(editOrbsButton);
 		}
@@ -290,10 +292,6 @@ namespace PeglinUI.LoadoutManager
 			_hasCustomLoadout = false;
 		}
 
-		/// <summary>
-		/// This clears _hasCustomLoadout even if the snapshot from OnEnable was itself a custom
-		/// loadout.
-		/// </summary>
 		public void Cancel()
 		{
 			StartingOrbs.Clear();
@@ -302,7 +300,7 @@ namespace PeglinUI.LoadoutManager
 			StartingRelics.Clear();
 			StartingRelics.AddRange(_originalStartingRelics);
 			
-			_hasCustomLoadout = false;
+			_hasCustomLoadout = _originalHasCustomLoadout;
 			
 			ReturnFromLoadoutSelection();
 		}
