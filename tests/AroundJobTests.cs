@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Battle.Enemies;
+using Battle.StatusEffects;
 using Data;
 using Peglin.Achievements;
 using Tutorial;
@@ -14,6 +15,7 @@ using Worldmap;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using TMPro;
 using Xunit;
 
 namespace Tests
@@ -222,6 +224,31 @@ namespace Tests
                 AchievementData.AchievementId.DEFEAT_FOREST_BOSS3, AchievementData.AchievementId.DEFEAT_SLIME_BOSS })
                 Assert.True(AchievementData.Achievements[id].Unlocked, id.ToString());
             Assert.False(AchievementData.Achievements[AchievementData.AchievementId.HIT_X_PEGS_IN_ONE_SHOT].Unlocked);
+        }
+
+        [Fact]
+        public void InARunFromTheMenuAStatusIconsTooltipNamesAndDescribesItsEffect()
+        {
+            OpenBattle(new[] { "Stone" });
+            UnityEngine.Object.FindObjectOfType<Enemy>().ApplyStatusEffect(new StatusEffect(StatusEffectType.Poison, 3));
+            AimAt("StatusEffectIcon(Clone)");
+            Run("wait 0.1");
+            Assert.True(GameHost.FindAny("StatusEffectTooltip(Clone)").activeInHierarchy);
+            Assert.StartsWith("Poison: takes damage", GameHost.FindAny("StatusEffectTooltipDescription").GetComponent<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void AnOfferedRelicShowsItsTooltipUnderThePointerAndHidesItWhenThePointerLeaves()
+        {
+            BootMenu();
+            Run("click PlayButton", "wait 3", "click StartRunButton", "wait 1");
+            AimAt("RelicChoice1");
+            Run("wait 0.1");
+            Assert.True(GameHost.FindAny("RelicTooltip(Clone)").activeInHierarchy);
+            Assert.Equal(GameHost.FindAny("RelicChoice1").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic.englishDisplayName,
+                GameHost.FindAny("RelicTooltipTitle").GetComponent<TMP_Text>().text);
+            Run("aim 9 9", "wait 0.1");
+            Assert.False(GameHost.FindAny("RelicTooltip(Clone)").activeInHierarchy);
         }
 
         [Fact]

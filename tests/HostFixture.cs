@@ -45,6 +45,13 @@ namespace Tests
             return Run("wait 0.1", "click SkipButton");
         }
 
+        /// <summary>Puts the pointer over the named object.</summary>
+        protected string AimAt(string name)
+        {
+            UnityEngine.Vector3 p = GameHost.FindAny(name).transform.position;
+            return Run(FormattableString.Invariant($"aim {p.x} {p.y}"));
+        }
+
         protected static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
 
         /// <summary>The battle waits for the shot: its orb is armed and aimed, the next orb shown.</summary>

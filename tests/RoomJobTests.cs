@@ -89,13 +89,23 @@ namespace Tests
             Run("wait 1");
             int deckSize = DeckManager.completeDeck.Count;
 
-            // The first orb: its price shown, bought through its details panel.
-            GameObject orb = GameHost.FindAny("Orbs").transform.GetChild(0).gameObject;
-            int price = int.Parse(orb.GetComponentInChildren<TMP_Text>().text);
+            // Each item under the pointer shows its own tooltip.
+            AimAt("RelicSlot1");
+            Run("wait 0.5");
+            Assert.True(GameHost.FindAny("RelicTooltip(Clone)").activeInHierarchy);
+            AimAt("OrbSlot2");
+            Run("wait 0.5");
+            Assert.False(GameHost.FindAny("RelicTooltip(Clone)").activeInHierarchy);
+            Assert.True(GameHost.FindAny("OrbTooltip(Clone)").activeInHierarchy);
+            string name = GameHost.FindAny("OrbTooltipTitle").GetComponent<TMP_Text>().text;
+
+            // The second orb, by its slot's name: its price shown, bought through its details panel.
+            int price = int.Parse(GameHost.FindAny("OrbSlot2").GetComponentInChildren<TMP_Text>().text);
             Assert.Contains(price, new[] { 25, 35, 45 });
-            Run("click Orbs/ShopItem(Clone)/BuyButton", "click ConfirmButton");
+            Run("click OrbSlot2/BuyButton", "click ConfirmButton");
             Assert.Equal(150 - price, CurrencyManager.Instance.GoldAmount);
             Assert.Equal(deckSize + 1, DeckManager.completeDeck.Count);
+            Assert.Equal(name, DeckManager.completeDeck[deckSize].GetComponent<Battle.Attacks.Attack>().GetNameWithLevel());
             Run("wait 2");
             Assert.Equal((150 - price).ToString(), GameHost.FindAny("PlayerGold").GetComponent<TMP_Text>().text);
 
@@ -110,7 +120,7 @@ namespace Tests
 
             // A relic costs 50; with too little gold the purchase is refused.
             CurrencyManager.Instance.RemoveGold(CurrencyManager.Instance.GoldAmount - 40);
-            Run("click Relics/ShopItem(Clone)/BuyButton", "click ConfirmButton");
+            Run("click RelicSlot1/BuyButton", "click ConfirmButton");
             Assert.Equal("50", GameHost.FindAny("Relics").GetComponentInChildren<TMP_Text>().text);
             Assert.Equal(40, CurrencyManager.Instance.GoldAmount);
             Assert.Empty(_relicsAdded);

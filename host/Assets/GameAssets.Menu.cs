@@ -205,21 +205,28 @@ namespace Host
             return go;
         }
 
-        /// <summary>A tooltip card: its title, description and icon (and damage rows for orbs).</summary>
-        public static GameObject TooltipPrefab(string name, bool damageRows)
+        /// <summary>The tooltip cards of every scene's tooltip canvas: the orb's, the relic's and the status effect's.</summary>
+        public static GameObject[] TooltipPrefabs { get; private set; }
+
+        /// <summary>A tooltip card: its title, description (a term with its parameters) and icon, the status effects' data (and damage rows for orbs).</summary>
+        private static GameObject TooltipPrefab(string name, bool damageRows)
         {
             GameObject go = GameObject.CreateAsset(name);
             go.AddComponent<RectTransform>().sizeDelta = new Vector2(3f, 2f);
             Tooltip tooltip = go.AddComponent<Tooltip>();
-            tooltip.Set("_titleText", RoomParts.Text(go, "Title"));
-            tooltip.Set("_descriptionText", RoomParts.Text(go, "Description"));
-            tooltip.Set("_icon", UiImage(go, "Icon"));
+            tooltip.Set("_titleText", RoomParts.Text(go, name + "Title"));
+            TextMeshProUGUI description = RoomParts.Text(go, name + "Description");
+            description.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+            description.gameObject.AddComponent<I2.Loc.Localize>();
+            tooltip.Set("_descriptionText", description);
+            tooltip.Set("_icon", UiImage(go, name + "Icon"));
+            tooltip.Set("_statusEffectData", StatusEffectData);
             if (damageRows)
             {
-                GameObject details = RoomParts.Node(go, "DamageDetails");
+                GameObject details = RoomParts.Node(go, name + "Damage");
                 tooltip.Set("_damageDetails", details);
-                tooltip.Set("_damageText", RoomParts.Text(details, "Damage"));
-                tooltip.Set("_critDamageText", RoomParts.Text(details, "CritDamage"));
+                tooltip.Set("_damageText", RoomParts.Text(details, name + "DamageText"));
+                tooltip.Set("_critDamageText", RoomParts.Text(details, name + "CritText"));
             }
             return go;
         }
@@ -239,6 +246,7 @@ namespace Host
                 Term(key + "_desc", ClassDescriptions[(int)cl]);
             }
             ClassCharacters = characters.ToArray();
+            TooltipPrefabs = new[] { TooltipPrefab("OrbTooltip", true), TooltipPrefab("RelicTooltip", false), TooltipPrefab("StatusEffectTooltip", false) };
             for (int i = 0; i < CruciballDescriptionKeys.Length; i++)
                 Term("Cruciball/" + CruciballDescriptionKeys[i], CruciballDescriptions[i]);
             Term("Menu/save_data_corrupted", "Your save data was corrupted. It has been backed up and a new save started.");

@@ -8,12 +8,10 @@ using Battle.Attacks;
 using Battle.Enemies;
 using Battle.StatusEffects;
 using Currency;
-using I2.Loc;
 using PeglinUI;
 using PeglinUI.ControllerSupport;
 using PeglinUI.OrbDisplay;
 using PeglinUI.PostBattle;
-using PeglinUI.StatusEffect;
 using PeglinUtils.Locators;
 using Rewired.Integration.UnityUI;
 using TMPro;
@@ -40,7 +38,7 @@ namespace Host
         {
             MainCamera();
             RoomParts.InputSystem("InputSystem");
-            TooltipCanvas();
+            RoomParts.Tooltips();
 
             PlayerHealthController player = Player();
             GameObject ground = new GameObject("Ground");
@@ -393,42 +391,6 @@ namespace Host
                 trigger.icon = slot.CreateChild("Icon").AddComponent<SpriteRenderer>();
             }
             return manager;
-        }
-
-        /// <summary>
-        /// The tooltip canvas (kept across scenes once made): the orb, relic and status effect
-        /// cards with their title, description and damage rows.
-        /// </summary>
-        private static void TooltipCanvas()
-        {
-            GameObject go = new GameObject("TooltipCanvas");
-            go.AddComponent<RectTransform>();
-            go.AddComponent<Canvas>();
-            TooltipManager manager = go.AddComponent<TooltipManager>();
-            manager.Set("_tooltipPrefab", TooltipPrefab("OrbTooltip", true));
-            manager.Set("_tooltipRelicPrefab", TooltipPrefab("RelicTooltip", false));
-            manager.Set("_tooltipStatusEffectsPrefab", TooltipPrefab("StatusEffectTooltip", false));
-        }
-
-        private static GameObject TooltipPrefab(string name, bool damage)
-        {
-            GameObject go = GameObject.CreateAsset(name);
-            go.AddComponent<RectTransform>();
-            Tooltip tooltip = go.AddComponent<Tooltip>();
-            tooltip.Set("_titleText", RoomParts.Node(go, name + "Title").AddComponent<TextMeshProUGUI>());
-            GameObject description = RoomParts.Node(go, name + "Description");
-            tooltip.Set("_descriptionText", description.AddComponent<TextMeshProUGUI>());
-            description.AddComponent<LocalizationParamsManager>();
-            tooltip.Set("_icon", RoomParts.Node(go, name + "Icon").AddComponent<Image>());
-            tooltip.Set("_statusEffectData", GameAssets.StatusEffectData);
-            if (damage)
-            {
-                GameObject details = RoomParts.Node(go, name + "Damage");
-                tooltip.Set("_damageDetails", details);
-                tooltip.Set("_damageText", RoomParts.Node(details, name + "DamageText").AddComponent<TextMeshProUGUI>());
-                tooltip.Set("_critDamageText", RoomParts.Node(details, name + "CritText").AddComponent<TextMeshProUGUI>());
-            }
-            return go;
         }
 
         /// <summary>A number shown over the board (the damage count, the crit text), hidden until shown.</summary>

@@ -25,7 +25,7 @@ namespace Host
             RoomParts.InputSystem("InputSystem");
             IAPManager iap = new GameObject("IAPManager").AddComponent<IAPManager>();
             new GameObject("ReleaseDemoManager").AddComponent<ReleaseDemoManager>();
-            MenuTooltips();
+            RoomParts.Tooltips();
             MenuModalPanel();
 
             GameObject particles = new GameObject("CruciballParticles");
@@ -300,18 +300,6 @@ namespace Host
             for (int i = 0; i < 6; i++)
                 GameAssets.MenuPeg(field, "Peg" + i, new Vector3(i % 3 * 1.2f - 1.2f + (i / 3) * 0.6f, -(i / 3) * 1.2f, 0f), pegText);
             return field.AddComponent<RandomPegField>();
-        }
-
-        /// <summary>The tooltip cards over every scene (kept across loads once made).</summary>
-        private static void MenuTooltips()
-        {
-            GameObject go = new GameObject("TooltipCanvas");
-            go.AddComponent<RectTransform>().sizeDelta = new Vector2(20f, 12f);
-            go.AddComponent<Canvas>();
-            TooltipManager tooltips = go.AddComponent<TooltipManager>();
-            tooltips.Set("_tooltipPrefab", GameAssets.TooltipPrefab("OrbTooltip", true));
-            tooltips.Set("_tooltipRelicPrefab", GameAssets.TooltipPrefab("RelicTooltip", false));
-            tooltips.Set("_tooltipStatusEffectsPrefab", GameAssets.TooltipPrefab("StatusEffectTooltip", false));
         }
 
         /// <summary>The notice panel: a window with its message and OK button, hidden until a notice.</summary>

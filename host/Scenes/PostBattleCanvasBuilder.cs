@@ -76,12 +76,7 @@ namespace Host
                 GameObject choice = RoomParts.Node(relicPanel, "RelicChoice" + i);
                 choice.transform.position = new Vector3(3f * (i - 2), -10f, 0f);
                 RoomParts.Option(choice, null, UpgradeOption.UpgradeType.INSPECT_RELIC);
-                // The icon shows the relic's tooltip while the pointer is over it.
-                GameObject icon = RoomParts.Node(choice, "RelicIcon");
-                icon.AddComponent<Image>();
-                icon.AddComponent<RelicIcon>();
-                icon.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
-                ExtraParts.RelicChoice(choice, icon);
+                ExtraParts.RelicChoice(choice, RoomParts.RelicIcon(choice));
             }
 
             UpgradeConfirmationPanel confirmation = RoomParts.ConfirmationPanel(panel, false);

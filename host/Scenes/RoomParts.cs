@@ -6,7 +6,6 @@ using Coffee.UIEffects;
 using PeglinUI;
 using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
-using PeglinUI.StatusEffect;
 using PeglinUI.UI;
 using Relics;
 using Rewired.Integration.UnityUI;
@@ -191,6 +190,16 @@ namespace Host
             return button;
         }
 
+        /// <summary>An offered relic's icon: it shows the relic's tooltip while the pointer is over it.</summary>
+        public static GameObject RelicIcon(GameObject choice)
+        {
+            GameObject icon = Node(choice, "RelicIcon");
+            icon.AddComponent<Image>();
+            icon.AddComponent<RelicIcon>();
+            icon.AddComponent<BoxCollider2D>().size = Vector2.one;
+            return icon;
+        }
+
         /// <summary>A price: "Cost" is the part hidden at a price of zero, "CostText" the number.</summary>
         public static void CostText(GameObject parent)
         {
@@ -226,32 +235,16 @@ namespace Host
             return view;
         }
 
-        /// <summary>The tooltips' canvas with its orb, relic and status effect tooltips.</summary>
+        /// <summary>The tooltips' canvas (kept across scenes once made) with its orb, relic and status effect tooltips.</summary>
         public static void Tooltips()
         {
-            GameObject go = UiCanvas("TooltipCanvas");
+            GameObject go = new GameObject("TooltipCanvas");
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(20f, 12f);
+            go.AddComponent<Canvas>();
             TooltipManager manager = go.AddComponent<TooltipManager>();
-            manager.Set("_tooltipPrefab", TooltipPrefab("OrbTooltip"));
-            manager.Set("_tooltipRelicPrefab", TooltipPrefab("RelicTooltip"));
-            manager.Set("_tooltipStatusEffectsPrefab", TooltipPrefab("StatusEffectTooltip"));
-        }
-
-        private static GameObject TooltipPrefab(string name)
-        {
-            GameObject prefab = GameObject.CreateAsset(name);
-            prefab.AddComponent<RectTransform>();
-            Tooltip tooltip = prefab.AddComponent<Tooltip>();
-            tooltip.Set("_titleText", Text(prefab, "Title"));
-            TextMeshProUGUI description = Text(prefab, "Description");
-            description.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-            description.gameObject.AddComponent<I2.Loc.Localize>();
-            tooltip.Set("_descriptionText", description);
-            tooltip.Set("_icon", Node(prefab, "Icon").AddComponent<Image>());
-            GameObject damage = Node(prefab, "Damage");
-            tooltip.Set("_damageDetails", damage);
-            tooltip.Set("_damageText", Text(damage, "DamageText"));
-            tooltip.Set("_critDamageText", Text(damage, "CritText"));
-            return prefab;
+            manager.Set("_tooltipPrefab", GameAssets.TooltipPrefabs[0]);
+            manager.Set("_tooltipRelicPrefab", GameAssets.TooltipPrefabs[1]);
+            manager.Set("_tooltipStatusEffectsPrefab", GameAssets.TooltipPrefabs[2]);
         }
 
         /// <summary>

@@ -102,7 +102,11 @@ namespace Host
             shopUI.animationDuration = 0.5f;
             // The shelves stay out of the sliding panel: their items are set up while it is hidden.
             GameObject orbs = RoomParts.Node(canvas, "Orbs");
+            orbs.transform.position = new Vector3(-5f, 3f, 0f);
+            orbs.AddComponent<ShopShelf>().slotName = "OrbSlot";
             GameObject relics = RoomParts.Node(canvas, "Relics");
+            relics.transform.position = new Vector3(-5f, 1f, 0f);
+            relics.AddComponent<ShopShelf>().slotName = "RelicSlot";
             GameObject removeObject = RoomParts.Node(panel, "RemoveOrbButton");
             removeObject.AddComponent<Image>();
             Button removeButton = removeObject.AddComponent<Button>();
@@ -177,7 +181,8 @@ namespace Host
             for (int i = 1; i <= 3; i++)
             {
                 Button choice = RoomParts.Option(relicPanel, "RelicChoice" + i, UpgradeOption.UpgradeType.INSPECT_RELIC);
-                RoomParts.Node(choice.gameObject, "RelicIcon").AddComponent<Image>().gameObject.AddComponent<RelicIcon>();
+                choice.transform.position = new Vector3(3f * (i - 2), 2f, 0f);
+                RoomParts.RelicIcon(choice.gameObject);
             }
             Button skipRelic = RoomParts.Option(interactionsObject, "SkipRelicButton", UpgradeOption.UpgradeType.SKIP);
             interactions.relicManager = GameAssets.RelicManager;
@@ -317,6 +322,7 @@ namespace Host
             RoomParts.Grayscale(item.itemImage.gameObject);
             item.itemObject = item.itemImage.gameObject;
             item.button = RoomParts.Node(prefab, "BuyButton").AddComponent<Button>();
+            ((RectTransform)item.button.transform).sizeDelta = new Vector2(1.5f, 1.5f);
             item.button.gameObject.AddComponent<Image>();
             item.button.gameObject.AddComponent<PeglinUI.UI.ButtonHandleHover>();
             item.button.gameObject.AddComponent<SelectionEventListener>();
@@ -346,6 +352,25 @@ namespace Host
             gameOver.AddComponent<LoadEndScenes>();
             gameOver.SetActive(false);
             return gameOver;
+        }
+    }
+
+    /// <summary>
+    /// A shop shelf as its layout group holds it: the items in a row, two units apart, each slot
+    /// named for its place (OrbSlot1, OrbSlot2, ...), so that a command reaches each one.
+    /// </summary>
+    public class ShopShelf : MonoBehaviour
+    {
+        public string slotName;
+
+        private void LateUpdate()
+        {
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                Transform slot = transform.GetChild(i);
+                slot.name = slotName + (i + 1);
+                slot.localPosition = new Vector3(2f * i, 0f, 0f);
+            }
         }
     }
 }

@@ -40,6 +40,9 @@ namespace Host
             for (int i = 0; i < icons.Length; i++)
             {
                 GameObject choice = canvas.CreateChild("RelicChoice" + i);
+                // Under the pointer, its collider brings the relic's tooltip.
+                choice.transform.position = new Vector3(3f * (i - 1), 2f, 0f);
+                choice.AddComponent<BoxCollider2D>().size = Vector2.one;
                 Image image = choice.AddComponent<Image>();
                 choice.AddComponent<Button>().onClick.AddPersistentListener(init, "ChooseRelic", i);
                 icons[i] = choice.AddComponent<RelicIcon>().Set("_image", image);

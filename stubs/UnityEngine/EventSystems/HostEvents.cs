@@ -1,14 +1,16 @@
 // Stand-in for the engine's input module (UnityEngine.EventSystems): the entry points through which the
-// host's click/select/aim commands reach the pointer and selection handlers, as the event system would.
+// host's click/select/aim commands reach the pointer (enter, exit, press, drag) and selection handlers, as
+// the event system would.
 namespace UnityEngine.EventSystems
 {
     public static class HostEvents
     {
         private static PointerEventData s_Pointer;
+        private static GameObject s_Entered;
 
         static HostEvents()
         {
-            EngineLoop.ResetAll += () => s_Pointer = null;
+            EngineLoop.ResetAll += () => { s_Pointer = null; s_Entered = null; };
         }
 
         /// <summary>A press and a release on the object: pointer down, up and click (Button.onClick, a toggle's
@@ -46,9 +48,11 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>The pointer moved (the host's aim) while pressed: begin drag once, then drag.</summary>
+        /// <summary>The pointer moved (the host's aim): pointer exit and enter as it leaves and reaches objects,
+        /// and while pressed, begin drag once, then drag.</summary>
         public static void Aim()
         {
+            Hover();
             PointerEventData data = s_Pointer;
             if (data == null || data.pointerDrag == null) return;
             Vector2 position = Input.mousePosition;
@@ -67,6 +71,26 @@ namespace UnityEngine.EventSystems
                 }
             }
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+        }
+
+        /// <summary>As the graphic raycaster finds it, the object under the pointer is the last reachable UI graphic
+        /// whose rectangle holds the pointer. The objects left get pointer exit and those reached pointer enter, up
+        /// to the parent they share.</summary>
+        private static void Hover()
+        {
+            GameObject over = null;
+            foreach (UI.Graphic graphic in Object.FindObjectsOfType<UI.Graphic>())
+                if (graphic.enabled && graphic.rectTransform.rect.Contains((Vector2)graphic.transform.InverseTransformPoint(Input.mousePosition)) && CanReach(graphic.gameObject))
+                    over = graphic.gameObject;
+            Transform shared = null;
+            for (Transform t = s_Entered != null && over != null ? s_Entered.transform : null; t != null && shared == null; t = t.parent)
+                if (over.transform.IsChildOf(t)) shared = t;
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+            for (Transform t = s_Entered != null ? s_Entered.transform : null; t != null && t != shared; t = t.parent)
+                ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
+            for (Transform t = over != null ? over.transform : null; t != null && t != shared; t = t.parent)
+                ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
+            s_Entered = over;
         }
 
         /// <summary>Pointer up on the pressed object, the click if still eligible, and the end of a drag.</summary>
