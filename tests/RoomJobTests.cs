@@ -152,7 +152,7 @@ namespace Tests
             int price = int.Parse(GameHost.FindAny("Orbs").GetComponentInChildren<TMP_Text>().text);
             Assert.Contains(price, new[] { 50, 70, 90 });
             CurrencyManager.Instance.AddGold(price - 1);
-            Run("click Orbs/ShopItem(Clone)/BuyButton", "click ConfirmButton");
+            Run("click OrbSlot1/BuyButton", "click ConfirmButton");
             Assert.Equal(price - 1, CurrencyManager.Instance.GoldAmount);
             CurrencyManager.Instance.AddGold(1);
             Run("click ConfirmButton");
