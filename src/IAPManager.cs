@@ -20,12 +20,6 @@ public class IAPManager : MonoBehaviour, IStoreListener
 			UnityPurchasing.Initialize(this, ConfigurationBuilder.Instance(StandardPurchasingModule.Instance()).AddProduct(FULL_GAME_PRODUCT_ID, ProductType.NonConsumable));
 	}
 
-	/// <summary>The full-game unlock button's click: the store answers through ProcessPurchase or OnPurchaseFailed.</summary>
-	public void PurchaseFullGame()
-	{
-		_storeController?.InitiatePurchase(FULL_GAME_PRODUCT_ID);
-	}
-
 	public void OnInitializeFailed(InitializationFailureReason error)
 	{
 		Debug.LogWarning("Unity Purchasing Initialization Failed.");

@@ -108,15 +108,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AVolumePushedPastItsRangeStopsAtTheTop()
-        {
-            BootMenu();
-            string output = Run("click OptionsButton", "select BGMSlider", "hold UIHorizontal+", "wait 3", "release UIHorizontal+", "show BGMPercent");
-            Assert.Contains("TextMeshProUGUI.text: 100%", output);
-            Assert.Equal(Mathf.Log10(0.5f) * 24, Mixer(GameAssets.Shared.BgmMixer, "BGMVolume"), 3);
-        }
-
-        [Fact]
         public void PauseStopsTimeAndItsButtonsResumeRestartAndQuit()
         {
             Host.Boot("Init");

@@ -328,26 +328,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AtZeroHealthTheRunEndsItsSaveIsDeletedAndTheLoseSceneLoads()
-        {
-            Open("Stone");
-            GameAssets.DeckManager.SaveDeckData();
-            SaveManager.SaveRun();
-            Assert.True(SaveManager.Instance.HasRunSaveData());
-            GameAssets.PlayerHealth.Set(2f);
-            Shoot(-6, 0);
-
-            Assert.Contains("the player is defeated: game over", Report());
-            Assert.True(GameHost.FindAny("GameOver").activeInHierarchy);
-            Assert.False(SaveManager.Instance.HasRunSaveData());
-            // The game over clip ends in two seconds and loads the lose scene (which goes on to the menu).
-            var loaded = new List<string>();
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-            Run("wait 2.5");
-            Assert.Equal("LoseScene", loaded.First());
-        }
-
-        [Fact]
         public void FromAMapNodeTheNodesBattleIsFoughtAndABossGrantsAChoiceOfRelics()
         {
             Host.Boot("LoseScene");

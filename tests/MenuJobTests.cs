@@ -10,6 +10,7 @@ using Saving;
 using TMPro;
 using UI;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 namespace Tests
@@ -147,7 +148,6 @@ namespace Tests
             Run("click CruciballToggleButton", "wait 0.5");
 
             Assert.Equal(0f, Alpha("CruciballWheelGroup"));
-            Assert.False(Active("RaiseLevelButton"));
             Assert.Equal(0, GameAssets.CruciballManager.currentCruciballLevel);
         }
 
@@ -196,14 +196,23 @@ namespace Tests
             try
             {
                 Host.Boot();
+                // The store declines: its failure reaches the button's controller, which keeps the button.
+                Assert.DoesNotContain("error", Run("click UnlockFullGameButton"));
                 Assert.True(Active("UnlockFullGameButton"));
 
-                Run("click UnlockFullGameButton", "click PlayButton", "wait 3");
-
+                Run("click PlayButton", "wait 3");
                 Assert.False(IAPManager.FullGamePurchased);
                 Assert.False(Active("CustomLoadoutButton"));
+                Assert.False(Active("RaiseLevelButton"));
                 Assert.Equal(0f, Alpha("CruciballWheelGroup"));
                 Assert.Equal(0, GameAssets.CruciballManager.currentCruciballLevel);
+
+                // A paid answer, which only a test can set, reaches the controller's success and hides the button.
+                Host.Boot();
+                StoreStandIn.TestAnswersPaid = true;
+                Run("click UnlockFullGameButton");
+                Assert.True(IAPManager.FullGamePurchased);
+                Assert.False(Active("UnlockFullGameButton"));
             }
             finally
             {

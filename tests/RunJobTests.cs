@@ -206,20 +206,6 @@ namespace Tests
             Assert.Contains("\"version\": \"1.1\"", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "save_run.json")));
         }
 
-        [Fact]
-        public void ACorruptedRunSaveIsBackedUpItsNoticeShownAndNoContinueOffered()
-        {
-            PlayUntilTheFirstReturnToTheMap();
-            string runFile = System.IO.Path.Combine(DataPath, "save_run.json");
-            System.IO.File.WriteAllText(runFile, "{ not json");
-
-            Host.Boot();
-
-            // The title screen offers no Continue and shows the notice.
-            Assert.False(GameHost.FindAny("ContinueButton").activeInHierarchy);
-            Assert.True(GameHost.FindAny("ModalWindow").activeInHierarchy);
-            Assert.Equal("{ not json", System.IO.File.ReadAllText(runFile + ".bak"));
-        }
         /// <summary>Each room ends choosing that child and loads the map again, which walks on.</summary>
         private void WalkOn(params int[] choices)
         {

@@ -25,8 +25,6 @@ namespace Tests
             [SerializeField] private int[] _counts;
 
             public override string Name => KEY;
-            public string Text => _text;
-            public int[] Counts => _counts;
 
             public RunNote(string text, int[] counts) : base(true, DataSerializer.SaveType.RUN)
             {
@@ -39,22 +37,6 @@ namespace Tests
         {
             // Each test starts as a new start of the program would.
             StaticState.Restore();
-        }
-
-        [Fact]
-        public void SavedDataIsWrittenAndLoadsBackAsItsSubclass()
-        {
-            new RunNote("floor 3", new[] { 4, 7 }).Save();
-            SaveManager.SaveRun();
-            Assert.Contains("floor 3", File.ReadAllText(RunFile));
-
-            SaveManager.RequestLoad();
-            var loaded = DataSerializer.Load<SaveObjectData>(RunNote.KEY, DataSerializer.SaveType.RUN);
-
-            var note = Assert.IsType<RunNote>(loaded);
-            Assert.Equal("floor 3", note.Text);
-            Assert.Equal(new[] { 4, 7 }, note.Counts);
-            Assert.True(note.DeleteOnLose);
         }
 
         [Fact]

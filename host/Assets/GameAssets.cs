@@ -161,7 +161,8 @@ namespace Host
             SpriteRenderer sprite = orb.CreateChild("Sprite").AddComponent<SpriteRenderer>();
             sprite.sprite = BlankSprite();
             orb.CreateChild("AimLine").AddComponent<LineRenderer>();
-            orb.AddComponent<TrajectorySimulation>();
+            // The aim guide is off until the battle arms the ball, so the deck's waiting copies draw none.
+            orb.AddComponent<TrajectorySimulation>().enabled = false;
             PachinkoBall ball = orb.AddComponent<PachinkoBall>();
             ball.Set("_renderer", sprite);
             return ball;

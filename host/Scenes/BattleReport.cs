@@ -189,9 +189,10 @@ namespace Host
 
         private void SlotReached(int index) => Print("the ball falls into slot " + index);
 
+        // The deck's waiting copies end with the battle too, but never were on the board.
         private void BallGone(PachinkoBall ball)
         {
-            if (!ball.IsDummy && _goneBalls.Add(ball)) Print("the ball left the board");
+            if (!ball.IsDummy && ball.GetComponentInParent<Data.Deck.BattleDeckOrbContainer>() == null && _goneBalls.Add(ball)) Print("the ball left the board");
         }
 
         private void Discarded() => Print("orb discarded");

@@ -5,7 +5,6 @@
 // battle's conditional fire button, slime checker and the player's emote and class look; the post
 // battle relic buttons' selection arrows; the map's tag, preview, class look and a doodad; the
 // shop board's bonus chest, the scenario's answer buttons and doodad, the minigame's chooser.
-using System.Collections.Generic;
 using Achievements;
 using Battle;
 using I2.Loc;
@@ -22,10 +21,8 @@ using PeglinUI.SettingsMenu.Options;
 using PixelCrushers.DialogueSystem;
 using Scenarios.DoodadInteractions;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Worldmap;
@@ -142,11 +139,14 @@ namespace Host
             fire.AddComponent<Canvas>();
             fire.AddComponent<ConditionalFireButton>().Set("_mouseDetector", playfield.GetComponent<PlayfieldMouseDetector>());
             ImageReactToButtonPressDepress react = fire.AddComponent<ImageReactToButtonPressDepress>();
-            ButtonEventTrigger trigger = fire.AddComponent<ButtonEventTrigger>();
-            trigger.pointerDown.AddPersistentListener(react, "Press");
-            trigger.pointerUp.AddPersistentListener(react, "Depress");
-            trigger.select.AddPersistentListener(react, "Select");
-            trigger.deselect.AddPersistentListener(react, "Deselect");
+            EventTrigger trigger = fire.AddComponent<EventTrigger>();
+            foreach ((EventTriggerType type, string method) in new[] { (EventTriggerType.PointerDown, "Press"), (EventTriggerType.PointerUp, "Depress"),
+                (EventTriggerType.Select, "Select"), (EventTriggerType.Deselect, "Deselect") })
+            {
+                EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+                entry.callback.AddPersistentListener(react, method);
+                trigger.triggers.Add(entry);
+            }
 
             new GameObject("SlimeHitsAchievementChecker").AddComponent<SlimeHitsAchievementChecker>();
 
@@ -215,7 +215,7 @@ namespace Host
         public static void TextScenario(GameObject canvas)
         {
             GameObject menuObject = RoomParts.Node(canvas, "ResponseMenu");
-            ResponseMenu menu = menuObject.AddComponent<ResponseMenu>();
+            StandardUIMenuPanel menu = menuObject.AddComponent<StandardUIMenuPanel>();
             menu.buttons = new ScenarioAnswerButton[6];
             for (int i = 0; i < menu.buttons.Length; i++)
             {
@@ -233,6 +233,8 @@ namespace Host
                 go.SetActive(false);
                 menu.buttons[i] = answer;
             }
+            // Under controller input the first answer is selected when nothing shown is.
+            menu.buttons[0].gameObject.AddComponent<EnsureButtonSelectable>();
 
             GameObject fire = new GameObject("Campfire");
             fire.transform.position = new Vector3(-3f, 1f, 0f);
@@ -270,66 +272,6 @@ namespace Host
             Sprite sprite = GameAssets.BlankSprite();
             sprite.name = playerClass.ToString();
             return sprite;
-        }
-    }
-
-    /// <summary>
-    /// Stands for the engine's event trigger that a scene file puts on a button: the pointer going
-    /// down and up and the selection coming and going call what the scene wired to each.
-    /// </summary>
-    public class ButtonEventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
-    {
-        public UnityEvent pointerDown = new UnityEvent();
-        public UnityEvent pointerUp = new UnityEvent();
-        public UnityEvent select = new UnityEvent();
-        public UnityEvent deselect = new UnityEvent();
-
-        public void OnPointerDown(PointerEventData eventData) => pointerDown.Invoke();
-        public void OnPointerUp(PointerEventData eventData) => pointerUp.Invoke();
-        public void OnSelect(BaseEventData eventData) => select.Invoke();
-        public void OnDeselect(BaseEventData eventData) => deselect.Invoke();
-    }
-
-    /// <summary>
-    /// Stands for the dialogue UI's response menu: a button for each response on offer (its text
-    /// shown), the first one focused under controller input; a button's click or submit chooses
-    /// its response, as "choose N" does.
-    /// </summary>
-    public class ResponseMenu : MonoBehaviour
-    {
-        public ScenarioAnswerButton[] buttons;
-
-        private string _shown = "";
-
-        private void OnEnable() => ControllerInputManager.OnInputTypeChanged += Focus;
-
-        private void OnDisable() => ControllerInputManager.OnInputTypeChanged -= Focus;
-
-        private void Update()
-        {
-            List<string> responses = DialogueManager.isConversationActive ? DialogueManager.CurrentResponses : new List<string>();
-            string shown = string.Join("\n", responses);
-            if (shown == _shown) return;
-            _shown = shown;
-            for (int i = 0; i < buttons.Length; i++)
-            {
-                if (i < responses.Count) buttons[i].buttonTextContainer.text = responses[i];
-                buttons[i].gameObject.SetActive(i < responses.Count);
-            }
-            if (responses.Count > 0 && !ControllerInputManager.IsPointerBased) EventSystem.current.SetSelectedGameObject(buttons[0].gameObject);
-        }
-
-        private void Focus()
-        {
-            EventSystem events = EventSystem.current;
-            if (ControllerInputManager.IsPointerBased || events == null || !buttons[0].gameObject.activeInHierarchy) return;
-            GameObject selected = events.currentSelectedGameObject;
-            if (selected == null || !selected.activeInHierarchy) events.SetSelectedGameObject(buttons[0].gameObject);
-        }
-
-        public void Choose(int n)
-        {
-            if (n <= DialogueManager.CurrentResponses.Count) DialogueManager.Choose(n);
         }
     }
 }

@@ -13,6 +13,7 @@ using PeglinUI.SettingsMenu;
 using Rewired.Integration.UnityUI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
 namespace Host
@@ -23,7 +24,7 @@ namespace Host
         {
             RoomParts.MainCamera();
             RoomParts.InputSystem("InputSystem");
-            IAPManager iap = new GameObject("IAPManager").AddComponent<IAPManager>();
+            new GameObject("IAPManager").AddComponent<IAPManager>();
             new GameObject("ReleaseDemoManager").AddComponent<ReleaseDemoManager>();
             MenuTooltips();
             MenuModalPanel();
@@ -72,8 +73,11 @@ namespace Host
             playButton.CruciballParticleSystem = particleToggle;
 
             Button unlock = MenuButton(title, "UnlockFullGameButton", "Unlock the full game", 0f, -2f);
-            unlock.onClick.AddPersistentListener(iap, "PurchaseFullGame");
             MainMenuIAPButtonController iapButtons = title.AddComponent<MainMenuIAPButtonController>();
+            CodelessIAPButton purchase = unlock.gameObject.AddComponent<CodelessIAPButton>();
+            purchase.productId = "peglin_full_game";
+            purchase.onPurchaseComplete.AddPersistentListener(iapButtons, "PurchaseSuccessful");
+            purchase.onPurchaseFailed.AddPersistentListener(iapButtons, "PurchaseFailed");
             iapButtons.FullGameUnlockButton = unlock;
             iapButtons.RestorePurchasesButton = MenuButton(title, "RestorePurchasesButton", "Restore purchases", 0f, -3f);
 

@@ -169,12 +169,6 @@ namespace PeglinUI
             ShowInventory();
         }
         
-        public void ShowInventoryForShopRemoval()
-        {
-            _state = InventoryViewState.RemovingShop;
-            ShowAllInventory();
-        }
-
         public void ShowInventoryUpgradeOnly()
         {
             inventoryGridPopulator.onlyShowUpgrades = true;

@@ -37,7 +37,7 @@ namespace PeglinUI
             {
                 return;
             }
-            FindObjectOfType<InventoryViewController>().ShowInventoryForShopRemoval();
+            FindObjectOfType<InventoryViewController>().ShowInventoryForOrbRemovalShop();
         }
 
         public void OrbRemoved()

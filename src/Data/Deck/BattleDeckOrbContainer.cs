@@ -4,14 +4,10 @@ namespace Data.Deck
 {
     /// <summary>
     /// Holds the copies of the deck used in one battle, which the battle changes without touching
-    /// the whole deck. It turns itself off when it wakes, before any copy is placed under it, so
-    /// the copies never run as balls.
+    /// the whole deck. The copies under it stay active, where the orb display finds their sprite
+    /// and animator; each waits as a ball not yet fired, its body not simulated.
     /// </summary>
     public class BattleDeckOrbContainer : MonoBehaviour
     {
-        private void Awake()
-        {
-            gameObject.SetActive(false);
-        }
     }
 }

@@ -86,8 +86,8 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 	public void Initialize(GameObject orbPrefab, ObjectPoolerDict orbInfoWidgetPool, Canvas orbInfoCanvas)
 	{
 		// Copies sprite, color and scale from the orb prefab's first child renderer; the prefab
-		// must have one. The deck's copies sit in an inactive container, so inactive ones count.
-		SpriteRenderer componentInChildren = orbPrefab.GetComponentInChildren<SpriteRenderer>(true);
+		// must have one.
+		SpriteRenderer componentInChildren = orbPrefab.GetComponentInChildren<SpriteRenderer>();
 		_collider = GetComponent<CircleCollider2D>();
 		_renderer.sprite = componentInChildren.sprite;
 		_renderer.color = componentInChildren.color;
@@ -96,7 +96,7 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		// divided back to keep the same world-space hit area. A zero x scale would divide by zero.
 		base.transform.localScale *= localScale.x;
 		_collider.radius /= localScale.x;
-		Animator componentInChildren2 = orbPrefab.GetComponentInChildren<Animator>(true);
+		Animator componentInChildren2 = orbPrefab.GetComponentInChildren<Animator>();
 		// Animation is mirrored only when the prefab's animator is enabled; speed 0 shows the
 		// first frame without playing it.
 		if (componentInChildren2 != null && componentInChildren2.enabled)

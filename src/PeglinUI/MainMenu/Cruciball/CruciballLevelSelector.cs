@@ -167,9 +167,6 @@ namespace PeglinUI.MainMenu.Cruciball
         {
             cruciballActive = false;
             cruciballManager.currentCruciballLevel = 0;
-            // The faded wheel's level buttons go too, so they cannot set a level while it is off.
-            lowerLevelButton.gameObject.SetActive(false);
-            raiseLevelButton.gameObject.SetActive(false);
             _wheelCanvas.DOFade(0, fadeTime);
             _cruciballToggleText.color = cruciballInactiveTextColor;
 
