@@ -76,6 +76,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AMapBattlesWaveEnemyIsShownUpcomingThenEntersOnTheSecondTurn()
+        {
+            OpenNodeBattle(() => GameAssets.EasyBattles[0]);
+            Assert.Equal(2, Enemies.Enemies.Count);
+            Assert.NotNull(GameHost.FindAny("EnemyInfoElement(Clone)"));
+
+            Shoot(6, -3);
+            Assert.Equal(3, Enemies.Enemies.Count);
+            Assert.Contains("Bomber 24/24 HP", Report());
+            Assert.Null(GameHost.FindAny("EnemyInfoElement(Clone)"));
+        }
+
+        [Fact]
         public void FiringBeforeTheOrbIsArmedDoesNothing()
         {
             Boot();
@@ -281,6 +294,30 @@ namespace Tests
             Assert.True(report.IndexOf("Archer 0/20 HP") > report.IndexOf("a bomb explodes on the enemies"));
         }
 
+        [Fact]
+        public void ABombersHitRigsTheBombAndTheRiggedBombHurtsEveryEnemyAndThePlayer()
+        {
+            // The first map battle, whose wave brings the bomber; every enemy at 200 HP, so that none falls.
+            OpenNodeBattle(() =>
+            {
+                MapDataBattle battle = GameAssets.EasyBattles[0];
+                foreach (GameObject enemy in new[] { GameAssets.SlimeEnemy, GameAssets.ArcherEnemy, battle.waveGroups[0].waveData[0].spawnData.enemyPrefab })
+                    enemy.GetComponent<Enemy>().StartingHealth = 200f;
+                return battle;
+            });
+            for (int shot = 0; shot < 5 && !Battle.GetComponentInChildren<Bomb>().isRigged; shot++) Shoot(6, -3);
+            Assert.Contains("Bomber attacks for 5", Report());
+            Assert.True(Battle.GetComponentInChildren<Bomb>().isRigged);
+
+            Dictionary<Enemy, float> health = Enemies.Enemies.ToDictionary(e => e, e => e.CurrentHealth);
+            float player = Player.CurrentHealth;
+            Run("aim 0 -3", "press Confirm");
+            WaitFor(() => Report().Contains("a bomb explodes on the enemies"));
+            // 150 to every enemy, 3 to the player.
+            Assert.All(health, h => Assert.Equal(h.Value - 150f, h.Key.CurrentHealth));
+            Assert.Equal(player - 3f, Player.CurrentHealth);
+        }
+
         // ---- 20 victory and defeat ----
 
         [Fact]
@@ -477,6 +514,16 @@ namespace Tests
                 deck.Clear();
                 for (int i = order.Count - 1; i >= 0; i--) deck.Push(order[i]);
             }
+            WaitUntilArmed();
+        }
+
+        /// <summary>A map node's battle, as the map loads it, until the first orb is armed.</summary>
+        private void OpenNodeBattle(System.Func<MapDataBattle> battle)
+        {
+            Boot();
+            StaticGameData.dataToLoad = battle();
+            StaticGameData.activeMapScene = HostScenes.ForestMap;
+            SceneManager.LoadScene("Battle");
             WaitUntilArmed();
         }
 

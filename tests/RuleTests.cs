@@ -192,7 +192,7 @@ namespace Tests
         public void TheMinigameNodeLoadsTheMinigameScene()
         {
             StartRunIntoTheFirstBattle();
-            foreach (int choice in new[] { 1, 0, 0 })
+            foreach (int choice in new[] { 1, 1, 0 })
             {
                 StaticGameData.chosenNextNodeIndex = choice;
                 SceneManager.LoadScene(StaticGameData.activeMapScene);

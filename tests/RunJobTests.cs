@@ -96,8 +96,11 @@ namespace Tests
             Assert.Contains((Data.MapDataBattle)StaticGameData.dataToLoad, GameAssets.EasyBattles);
             Assert.True(SaveManager.Instance.HasRunSaveData());
 
-            // The battle is won, its rewards skipped, and the navigation shot falls into a slot,
-            // which loads the map again; a click on a node that is not next changes nothing.
+            // After a shot the battle's wave has come; the battle is won, its rewards skipped, and the
+            // navigation shot falls into a slot, which loads the map again; a click on a node that is
+            // not next changes nothing.
+            WaitForTheShot();
+            Run("aim 6 -3", "press Confirm");
             WaitForTheShot();
             foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
             WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
@@ -252,7 +255,7 @@ namespace Tests
         {
             StartRun(0);
             Run("click SkipButton", "wait 9");
-            WalkOn(1, 0, 1, 0);
+            WalkOn(1, 1, 1, 1, 0);
             Assert.Equal("Forest_Boss", StaticGameData.currentNode.name);
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             List<string> deck = Deck();
@@ -276,7 +279,7 @@ namespace Tests
             Run("click SkipButton", "wait 9");
             GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.MAX_HEALTH_SMALL));
             GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
-            WalkOn(1, 0, 1, 0);
+            WalkOn(1, 1, 1, 1, 0);
             WinTheBossBattle();
             Run("wait 9");
             WalkOn(0, 0);
@@ -321,14 +324,14 @@ namespace Tests
             Assert.Contains("scene MainMenu", Run("click ContinueButton"));
         }
         [Fact]
-        public void AfterTheShopTheShotIntoTheRightSlotTakesTheRightChild()
+        public void AfterTheChestAndTheShopTheShotIntoTheRightSlotTakesTheRightChild()
         {
             StartRun(0);
             Run("click SkipButton", "wait 9");
             WalkOn(1);
             Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
-            // The chest's room leads on to the shop alone: no shot is needed.
-            Run("wait 1", "click Chest", "wait 1", "click RelicChoice1", "click ConfirmButton", "wait 9");
+            Run("wait 1", "click Chest", "wait 1", "click RelicChoice1", "click ConfirmButton", "wait 3", "aim 8 -6", "click PlayfieldMouseDetector", "wait 9");
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
             Assert.Equal("Forest_Shop", StaticGameData.currentNode.name);
             Assert.Equal("ShopScenario", SceneManager.GetActiveScene().name);
 
@@ -337,6 +340,16 @@ namespace Tests
             Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
             Assert.Equal("Forest_Right3", StaticGameData.currentNode.name);
             Assert.Equal("TextScenario", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void AtTheLevelThatToughensEnemiesTheFirstBattlesEnemiesHaveMoreHealth()
+        {
+            StartRun(6);
+            Run("click SkipButton", "wait 9");
+            WaitForTheShot();
+            Assert.Contains("Slime 36/36 HP", BattleReport.Lines);
+            Assert.Contains("Archer 24/24 HP", BattleReport.Lines);
         }
     }
 }

@@ -195,7 +195,8 @@ namespace Host
             go.AddComponent<Animator>().runtimeAnimatorController = EnemyAnimations(attack);
             Enemy enemy = go.AddComponent<T>();
             enemy.StartingHealth = health;
-            enemy.StartingHealthFirstCruciball = health;
+            // At the levels that toughen enemies, a fifth more.
+            enemy.StartingHealthFirstCruciball = Mathf.Round(health * 1.2f);
             enemy.DamagePerMeleeAttack = meleeDamage;
             enemy.DamagePerRangedAttack = rangedDamage;
             enemy.Set("_cruciballManager", CruciballManager);

@@ -1,8 +1,9 @@
 // The enemy catalogue: the enemy kinds beyond the battle's three (walkers, flyers, stationary
 // shooters, a shield bearer, support enemies, the ballista and the demon wall with its fodder)
 // and the battles that hold them: a cave battle in the random pool, a siege as the elite, and the
-// demon wall behind a node of the castle's map. Each enemy is built on the battle's enemy prefab
-// (body, targeting marker, health bar, status icons) with its own kind and behaviours.
+// demon wall behind a node of the castle's map; the cave's bomber also comes as the map's easy
+// battles' wave. Each enemy is built on the battle's enemy prefab (body, targeting marker, health
+// bar, status icons) with its own kind and behaviours.
 using Battle;
 using Battle.Enemies;
 using Battle.Enemies.Attacks;
@@ -30,8 +31,9 @@ namespace Host
 
         static partial void CreateEnemyCatalog()
         {
+            GameObject bomber = Bomber();
             CaveBattle = Battle("CaveBattle", 5,
-                Flying(Bat(), 2), Flying(Bat(), 4), Starter(Bomber(), 3), Stationary(Crossbowman(), 8.6f));
+                Flying(Bat(), 2), Flying(Bat(), 4), Starter(bomber, 3), Stationary(Crossbowman(), 8.6f));
             SiegeBattle = Battle("SiegeBattle", 8,
                 Stationary(Ballista(), 8.6f), Starter(ShieldKnight(), 1), Starter(Drummer(), 4));
             SiegeBattle.grantedRelicRarity = RelicRarity.RARE;
@@ -48,6 +50,9 @@ namespace Host
             // battle keeps the battle's harder fight).
             RandomBattles[1] = CaveBattle;
             EliteBattles[0] = SiegeBattle;
+            // The map's easy battles: a bomber comes on the second turn (the first is turn 0).
+            var wave = new WaveGroup { waveData = { new WaveGroup.WaveData { turnNumber = 1, spawnData = { enemyPrefab = bomber } } } };
+            foreach (MapDataBattle battle in EasyBattles) battle.waveGroups = new[] { wave };
         }
 
         #region Enemies
@@ -75,7 +80,7 @@ namespace Host
             return go;
         }
 
-        /// <summary>A walker that keeps three slots off and lobs bombs; the player's bombs only make it stronger.</summary>
+        /// <summary>A walker that keeps three slots off and lobs bombs that rig one on the board; the player's bombs only make it stronger.</summary>
         private static GameObject Bomber()
         {
             GameObject go = CatalogEnemy<WalkEnemy>("Bomber", 24f, 4f, 5f, Enemy.EnemyType.Humanoid);
@@ -89,7 +94,7 @@ namespace Host
             arc.ArcHeight = 2f;
             arc.Speed = 6f;
             arc.MaxFlightTime = 1.2f;
-            arc.appliedStatusEffects = new StatusEffect[0];
+            arc.appliedStatusEffects = new[] { new StatusEffect(StatusEffectType.Rigged, 1) };
             bomber.Projectile = bomb;
             go.AddComponent<EnemyAddStrengthOnBombDetonate>();
             Walker(go);

@@ -71,8 +71,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The first act: a start battle, then an unknown room or a treasure, a shop, then a
-        /// minigame or a scenario, and the boss, after which the castle (build index 12) follows.
+        /// The first act: a start battle, then an unknown room or a treasure, a battle or a shop, a
+        /// minigame or a scenario, a battle or a treasure, and the boss, after which the castle
+        /// (build index 12) follows. Each room of the first four rows leads on to two.
         /// </summary>
         private static void BuildForestMap()
         {
@@ -80,16 +81,22 @@ namespace Host
             MapNode start = map.Node("Start", RoomType.BATTLE, 0f, 0f);
             MapNode left1 = map.Node("Left1", RoomType.UNKNOWN, -2f, -3f);
             MapNode right1 = map.Node("Right1", RoomType.TREASURE, 2f, -3f);
-            MapNode shop = map.Node("Shop", RoomType.STORE, 0f, -6f);
+            MapNode left2 = map.Node("Left2", RoomType.BATTLE, -2f, -6f);
+            MapNode shop = map.Node("Shop", RoomType.STORE, 2f, -6f);
             MapNode left3 = map.Node("Left3", RoomType.PEG_MINIGAME, -2f, -9f);
             MapNode right3 = map.Node("Right3", RoomType.SCENARIO, 2f, -9f);
-            MapNode boss = map.Boss("Boss", -12f);
+            MapNode left4 = map.Node("Left4", RoomType.BATTLE, -2f, -12f);
+            MapNode right4 = map.Node("Right4", RoomType.TREASURE, 2f, -12f);
+            MapNode boss = map.Boss("Boss", -15f);
             map.Link(start, left1, right1);
-            map.Link(left1, shop);
-            map.Link(right1, shop);
+            map.Link(left1, left2, shop);
+            map.Link(right1, left2, shop);
+            map.Link(left2, left3, right3);
             map.Link(shop, left3, right3);
-            map.Link(left3, boss);
-            map.Link(right3, boss);
+            map.Link(left3, left4, right4);
+            map.Link(right3, left4, right4);
+            map.Link(left4, boss);
+            map.Link(right4, boss);
             map.Finish(start);
         }
 
