@@ -125,7 +125,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUnknownNodeIsRolledIntoARoomWhenItComesNext()
+        public void AnUnknownNodeIsRolledIntoARoomWhenItComesNextAndContinueEntersThatSameRoom()
         {
             StartRun(0);
             Run("click SkipButton", "wait 9");
@@ -138,7 +138,15 @@ namespace Tests
             Assert.Equal(RoomType.UNKNOWN, unknown.RoomType);
             Assert.NotNull(unknown.MapData);
             Assert.NotEqual(MapDataType.NONE, unknown.MapDataType);
-            Assert.NotEqual("ForestMap", SceneManager.GetActiveScene().name);
+            string room = SceneManager.GetActiveScene().name, data = unknown.MapData.name;
+            Assert.NotEqual("ForestMap", room);
+
+            // The run quit in that room continues into it, not into a room rolled anew.
+            RestartAndContinue();
+            Run("wait 9");
+            Assert.Equal("Forest_Left1", StaticGameData.currentNode.name);
+            Assert.Equal(room, SceneManager.GetActiveScene().name);
+            Assert.Equal(data, StaticGameData.dataToLoad.name);
         }
         /// <summary>
         /// A run at level 3 that took a relic, won its first battle (40 gold, 37 damage taken, a
@@ -187,24 +195,6 @@ namespace Tests
             Run("wait 9");
             Assert.Equal("Forest_Right1", StaticGameData.currentNode.name);
             Assert.Equal("Treasure", SceneManager.GetActiveScene().name);
-        }
-
-        [Fact]
-        public void ARunQuitInTheRoomReachedFromTheMapContinuesIntoThatSameRoom()
-        {
-            StartRun(0);
-            Run("click SkipButton", "wait 9");
-            StaticGameData.chosenNextNodeIndex = 0;
-            SceneManager.LoadScene(StaticGameData.activeMapScene);
-            Run("wait 9");
-            string room = SceneManager.GetActiveScene().name, data = StaticGameData.dataToLoad.name;
-
-            RestartAndContinue();
-            Run("wait 9");
-
-            Assert.Equal("Forest_Left1", StaticGameData.currentNode.name);
-            Assert.Equal(room, SceneManager.GetActiveScene().name);
-            Assert.Equal(data, StaticGameData.dataToLoad.name);
         }
 
         [Fact]
