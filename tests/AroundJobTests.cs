@@ -273,6 +273,19 @@ namespace Tests
         }
 
         [Fact]
+        public void FiveSlimedPegHitsInARowUnlockTheSlimeBouncesAndAnUnslimedHitStartsTheCountAgain()
+        {
+            Host.Boot("Battle");
+            RegularPeg[] pegs = Battle.GetComponentsInChildren<RegularPeg>().Take(2).ToArray();
+            pegs[0].slimeType = Peg.SlimeType.Slow;
+            pegs[1].slimeType = Peg.SlimeType.None;
+            foreach (int i in new[] { 0, 0, 0, 0, 1, 0, 0, 0, 0 }) Peg.OnPegHit(Peg.PegType.REGULAR, pegs[i]);
+            Assert.DoesNotContain("Bounce off", Run("show StoreOverlay"));
+            Peg.OnPegHit(Peg.PegType.REGULAR, pegs[0]);
+            Assert.Contains("Bounce off 5 different slimed pegs", Run("show StoreOverlay"));
+        }
+
+        [Fact]
         public void VignetteScreenshakeAndClickToAimChangeTheBattle()
         {
             // A player at 40 HP whom each peg hurts (the skull wand), so that the damage vignette shows.

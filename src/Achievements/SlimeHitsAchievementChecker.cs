@@ -1,3 +1,4 @@
+using Peglin.Achievements;
 using UnityEngine;
 
 namespace Achievements
@@ -32,6 +33,9 @@ namespace Achievements
             }
 
             _slimeCounter++;
+            if(_slimeCounter == SLIME_HITS_IN_A_ROW_FOR_ACHIEVEMENT){
+                AchievementManager.Instance.UnlockAchievement(AchievementData.Achievements[AchievementData.AchievementId.MULTIPLE_SLIME_BOUNCES]);
+            }
         }
 
         /// <summary>
