@@ -44,8 +44,7 @@ public class PauseMenu : MonoBehaviour
         PauseBlock = false;
         _player = ReInput.players.GetPlayer(0);
         _rewiredEventSystem = GameObject.FindGameObjectWithTag("InputSystem").GetComponent<RewiredEventSystem>();
-        // Starts false on every load; the stored setting is not read back here.
-        pauseOnFocusLost = false; 
+        pauseOnFocusLost = PlayerPrefs.GetInt("PauseOnFocusLost", 0) == 1; 
 
         _clickToAimToggle?.SetIsOnWithoutNotify(ControllerInputManager.RequireConfirmationToFireSetting);
     }

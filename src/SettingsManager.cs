@@ -32,7 +32,8 @@ public class SettingsManager : MonoBehaviour
     {
         public Option option;
         public CarouselOptionsInt carousel;
-        [NonSerialized] public int chosen;
+        [Tooltip("The PlayerPrefs key where the option's setter stores the chosen entry.")]
+        public string playerPrefsKey;
     }
 
     [Header("Options menu")]
@@ -180,7 +181,6 @@ public class SettingsManager : MonoBehaviour
                 if (pair.option == null || pair.carousel == null) continue;
                 pair.carousel.locStrings = pair.option.locStrings;
                 pair.carousel.changeSettingAction += pair.option.ApplyOption;
-                pair.carousel.changeSettingAction += index => pair.chosen = index;
             }
         }
     }
@@ -214,11 +214,10 @@ public class SettingsManager : MonoBehaviour
         {
             if (pair.option == null || pair.carousel == null) continue;
             // The control mode is click-to-aim's; the float option (the music level) the level
-            // nearest the music volume; another (pause when unfocused) the entry last chosen here,
-            // as what it sets is held for the scene only.
+            // nearest the music volume; another (pause when unfocused) the entry stored under its key.
             pair.carousel.ShowOption(pair.option is ControlModeOption ? (ClickToAim ? 1 : 0)
                 : pair.option is FloatOption level ? Array.IndexOf(level.floatValues, level.floatValues.OrderBy(v => Mathf.Abs(v - _bgmVol)).First())
-                : pair.chosen);
+                : PlayerPrefs.GetInt(pair.playerPrefsKey, 0));
         }
     }
 

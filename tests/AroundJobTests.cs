@@ -120,10 +120,12 @@ namespace Tests
                 "click OptionsButton", "click LanguageRight");
             Assert.Equal(new[] { "Cliquer pour viser", "Moyen", "Oui", "50%", "80%" }, Shown());
 
-            // After a new start the pause menu holds pause-when-unfocused off again.
+            // After a new start losing the focus pauses, and the options show the stored choices.
             BootMenu();
-            Run("click OptionsButton");
-            Assert.Equal(new[] { "Cliquer pour viser", "Moyen", "Non", "50%", "80%" }, Shown());
+            Assert.False(PauseMenu.Paused);
+            UnityEngine.Object.FindObjectOfType<PauseMenu>().gameObject.SendMessage("OnApplicationFocus", false);
+            Assert.True(PauseMenu.Paused);
+            Assert.Equal(new[] { "Cliquer pour viser", "Moyen", "Oui", "50%", "80%" }, Shown());
         }
 
         [Fact]

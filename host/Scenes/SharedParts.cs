@@ -194,7 +194,7 @@ namespace Host
             System.Type pairType = typeof(SettingsManager).GetNestedType("OptionCarousel", System.Reflection.BindingFlags.NonPublic);
             System.Array pairs = System.Array.CreateInstance(pairType, 1);
             object pair = System.Activator.CreateInstance(pairType);
-            pair.Set("option", focusPause).Set("carousel", Carousel<CarouselOptionsInt>(menu, "PauseOnFocusLost"));
+            pair.Set("option", focusPause).Set("carousel", Carousel<CarouselOptionsInt>(menu, "PauseOnFocusLost")).Set("playerPrefsKey", "PauseOnFocusLost");
             pairs.SetValue(pair, 0);
             settings.Set("_optionCarousels", pairs);
             ExtraParts.Settings(settings, menu, pauseMenu);
