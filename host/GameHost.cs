@@ -81,7 +81,8 @@ namespace Host
                     EngineLoop.Step();
                     break;
                 case "choose":
-                    DialogueManager.Choose(int.Parse(arg, CultureInfo.InvariantCulture));
+                    try { DialogueManager.Choose(int.Parse(arg, CultureInfo.InvariantCulture)); }
+                    catch (ArgumentOutOfRangeException) { return "no response " + arg + "\n"; }
                     EngineLoop.Step();
                     break;
                 case "scene":

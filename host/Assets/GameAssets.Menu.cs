@@ -50,7 +50,7 @@ namespace Host
         private static readonly string[] ClassDescriptions =
         {
             "A steady start: stones and a dagger.",
-            "A knight of the board who shields himself as he reloads.",
+            "A knight of the board who steadies his balance as he reloads.",
             "A rogue whose attacks blind the enemy.",
             "A tinkerer whose wall bounces count as peg hits.",
         };

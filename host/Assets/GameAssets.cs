@@ -237,7 +237,7 @@ namespace Host
                 NewRelic("peg_heal", RelicEffect.HEAL_ON_PEG_HITS, RelicRarity.NONE, "Mending Moss", "Pegs hit heal you a little."),
                 // The classes' starting relics: never offered.
                 NewRelic("reload_strength", RelicEffect.STR_ON_RELOAD, RelicRarity.UNAVAILABLE, "Whetstone", "Gain strength on each reload."),
-                NewRelic("reload_ballwark", RelicEffect.BAL_ON_RELOAD, RelicRarity.UNAVAILABLE, "Tower Shield", "Gain ballwark on each reload."),
+                NewRelic("reload_ballwark", RelicEffect.BAL_ON_RELOAD, RelicRarity.UNAVAILABLE, "Balance Scales", "Gain balance on each reload."),
                 NewRelic("blinding_attacks", RelicEffect.ATTACKS_DEAL_BLIND, RelicRarity.UNAVAILABLE, "Smoke Bomb", "Attacks blind enemies."),
                 NewRelic("wall_bounces", RelicEffect.WALL_BOUNCES_COUNT, RelicRarity.UNAVAILABLE, "Spring Coil", "Wall bounces count as peg hits."));
         }

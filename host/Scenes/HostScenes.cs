@@ -12,6 +12,10 @@ namespace Host
         public const string ForestMap = "ForestMap";
         public const string CastleMap = "CastleMap";
 
+        /// <summary>The scenes in build order: index 2 follows the menu (the menu loads the next index); index 8 is the final win.</summary>
+        public static readonly string[] Names = { GameHost.FirstScene, "MainMenu", RunStart, ForestMap, "Battle", "TextScenario",
+            "Treasure", "ShopScenario", "WinScene", "LoseScene", "FinalWinScene", "PegMinigame", CastleMap };
+
         public static void Register()
         {
             // The action ids that the code names by number, as the input tool's constants would.
@@ -20,9 +24,7 @@ namespace Host
             Rewired.ReInput.RegisterAction(24, "Speedup");
             GameAssets.Create();
 
-            // Index 2 follows the menu (the menu loads the next index); index 8 is the final win.
-            SceneManager.SetBuildOrder(GameHost.FirstScene, "MainMenu", RunStart, ForestMap, "Battle", "TextScenario",
-                "Treasure", "ShopScenario", "WinScene", "LoseScene", "FinalWinScene", "PegMinigame", CastleMap);
+            SceneManager.SetBuildOrder(Names);
             SceneManager.RegisterScene(GameHost.FirstScene, BuildInit);
             SceneManager.RegisterScene("MainMenu", BuildMainMenu);
             SceneManager.RegisterScene(RunStart, BuildRunStart);
