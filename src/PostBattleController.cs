@@ -99,6 +99,8 @@ public class PostBattleController : MonoBehaviour
     private void LoadMap()
     {
         _leaving = true;
-        SceneManager.LoadScene(string.IsNullOrEmpty(StaticGameData.activeMapScene) ? "ForestMap" : StaticGameData.activeMapScene);
+        // After an act's boss, the map goes on to the next act.
+        if (StaticGameData.loadNextSceneIndex > 0) Map.MapController.instance.ProceedAfterBattle();
+        else SceneManager.LoadScene(string.IsNullOrEmpty(StaticGameData.activeMapScene) ? "ForestMap" : StaticGameData.activeMapScene);
     }
 }

@@ -42,7 +42,7 @@ namespace Tests
             return names;
         }
 
-        private static RelicIcon Offer(int i) => GameHost.FindAny("RelicChoice" + i).GetComponent<RelicIcon>();
+        private static RelicIcon Offer(int i) => GameHost.FindAny("RelicChoice" + i).GetComponentInChildren<RelicIcon>();
 
         [Fact]
         public void NewRunResetsHealthBuildsTheDeckOffersThreeCommonRelicsAndTheChosenOneIsKept()
@@ -233,19 +233,19 @@ namespace Tests
         private void WaitForTheShot() => WaitFor(Armed);
 
         /// <summary>
-        /// The boss battle's enemies fall; the win clip of the final node's battle plays for two
-        /// seconds and calls the end-scene loader.
+        /// The boss battle's enemies fall; the first act's boss opens the rewards, the win clip of
+        /// the final node's battle plays for two seconds and calls the end-scene loader.
         /// </summary>
-        private void WinTheBossBattle()
+        private void WinTheBossBattle(bool final)
         {
             WaitForTheShot();
             foreach (Battle.Enemies.Enemy enemy in Object.FindObjectOfType<Battle.EnemyManager>().Enemies) enemy.CurrentHealth = 0;
-            WaitFor(() => GameHost.FindAny("WinTimeline").activeInHierarchy);
+            WaitFor(() => GameHost.FindAny(final ? "WinTimeline" : "BattleUpgradeCanvas").activeInHierarchy);
             Run("wait 2.1");
         }
 
         [Fact]
-        public void BeatingTheFirstBossGoesToTheNextActWithTheRunKept()
+        public void BeatingTheFirstBossHealsOffersThreeBossRelicsAndGoesToTheNextActWithTheRunKept()
         {
             StartRun(0);
             Run("click SkipButton", "wait 9");
@@ -254,12 +254,21 @@ namespace Tests
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             List<string> deck = Deck();
             int gold = Currency.CurrencyManager.Instance.GoldAmount;
+            GameAssets.PlayerHealth.Set(30f);
 
-            WinTheBossBattle();
+            WinTheBossBattle(false);
 
+            Assert.Equal(GameAssets.PlayerMaxHealth.Value, GameAssets.PlayerHealth.Value);
+            Run("click SkipButton", "wait 1");
+            var offered = new HashSet<Relic> { Offer(1).relic, Offer(2).relic, Offer(3).relic };
+            Assert.Equal(3, offered.Count);
+            Assert.All(offered, relic => Assert.Equal(RelicRarity.BOSS, relic.globalRarity));
+            Relic taken = Offer(2).relic;
+            Run("click RelicChoice2", "wait 0.5", "click ConfirmButton", "wait 2");
             Assert.Equal("CastleMap", SceneManager.GetActiveScene().name);
             Assert.Equal(2, Map.MapController.instance.Act);
-            Assert.True(SaveManager.Instance.HasRunSaveData());
+            RestartAndContinue();
+            Assert.True(GameAssets.RelicManager.RelicEffectActive(taken.effect));
             Run("wait 9");
             Assert.Equal("Castle_Start", StaticGameData.currentNode.name);
             Assert.Equal(deck, Deck());
@@ -274,12 +283,12 @@ namespace Tests
             GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.MAX_HEALTH_SMALL));
             GameAssets.DeckManager.AddOrbToDeck(GameAssets.Orb("Bramball"));
             WalkOn(1, 1, 1, 1, 0);
-            WinTheBossBattle();
-            Run("wait 9");
+            WinTheBossBattle(false);
+            Run("click SkipButton", "wait 1", "click SkipButton", "wait 11");
             WalkOn(0, 0);
             Assert.Equal("Castle_Boss", StaticGameData.currentNode.name);
 
-            WinTheBossBattle();
+            WinTheBossBattle(true);
 
             Assert.Equal("WinScene", SceneManager.GetActiveScene().name);
             Run("click ContinueButton");

@@ -234,6 +234,7 @@ namespace Host
                 NewRelic("random_status", RelicEffect.RANDOM_STATUS_EFFECT_ON_HIT, RelicRarity.RARE, "Hex Pouch", "Each enemy hit gets a random status effect."),
                 NewRelic("matryoshka", RelicEffect.MATRYOSHKA, RelicRarity.BOSS, "Nesting Doll", "Every orb splits in two."),
                 NewRelic("skull_wand", RelicEffect.DOUBLE_DAMAGE_HURT_ON_PEG, RelicRarity.BOSS, "Skull Wand", "Double peg damage; each peg hurts you."),
+                NewRelic("last_stand", RelicEffect.PREVENT_LETHAL_DAMAGE, RelicRarity.BOSS, "Last Stand", "Once a run, survive a lethal hit."),
                 NewRelic("peg_heal", RelicEffect.HEAL_ON_PEG_HITS, RelicRarity.NONE, "Mending Moss", "Pegs hit heal you a little."),
                 // The classes' starting relics: never offered.
                 NewRelic("reload_strength", RelicEffect.STR_ON_RELOAD, RelicRarity.UNAVAILABLE, "Whetstone", "Gain strength on each reload."),

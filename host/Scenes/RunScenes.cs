@@ -371,11 +371,11 @@ namespace Host
                 return node;
             }
 
-            /// <summary>The act's last node: the boss battle.</summary>
+            /// <summary>The act's last node: the boss battle; the run's final node when the final win (build index 8) follows.</summary>
             public MapNode Boss(string name, float y)
             {
                 _boss = Node(name, RoomType.BOSS, 0f, y);
-                _boss.isFinalNode = true;
+                _boss.isFinalNode = _controller.nextSceneIndexAfterBoss == 8;
                 _boss.isFixedNode = true;
                 _boss.canBeMiniboss = false;
                 _boss.potentialMapData = GameAssets.BossBattles.ToArray();
