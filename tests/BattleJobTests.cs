@@ -173,6 +173,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ASlimingOrbSlimesTheLongPeg()
+        {
+            Open("Sludgorb");
+            Shoot(5, -3);
+            Assert.Contains("regular peg hit: LongPeg, damage 4", Report());
+            Assert.Equal(Color.red, Peg("LongPeg").GetComponentInChildren<LongPegSlimeBehaviour>().GetComponent<MeshRenderer>().material.color);
+        }
+
+        [Fact]
         public void AShieldedPegTakesFourHitsThenPops()
         {
             Open(null);
@@ -362,6 +371,24 @@ namespace Tests
             // Skip: no relic for an easy battle opened on its own; the map loads.
             string output = Run("click SkipButton", "wait 2");
             Assert.Contains("scene ForestMap", output);
+        }
+
+        [Fact]
+        public void AfterOneSuggestedOrbIsBoughtTheOthersCanBeByClickAndByController()
+        {
+            // This seed offers three different orbs (buying one disables the suggestions of the same orb).
+            Open("Stone", 2);
+            CurrencyManager.Instance.AddGold(100);
+            foreach (Enemy enemy in Enemies.Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            int deck = DeckManager.completeDeck.Count;
+
+            Run("click SuggestionOrb1", "wait 0.5", "click ConfirmButton", "wait 0.5");
+            Run("click SuggestionOrb2", "wait 0.5", "click ConfirmButton", "wait 0.5");
+            // The third, from the second by the controller: a move right, then submit twice.
+            Run("select SuggestionOrb2", "press UIHorizontal+", "wait 0.1", "press UISubmit", "wait 0.5", "press UISubmit", "wait 0.5");
+            Assert.Equal(deck + 3, DeckManager.completeDeck.Count);
+            Assert.Equal(100 - 25 - 30 - 35, CurrencyManager.Instance.GoldAmount);
         }
 
         [Fact]

@@ -565,7 +565,7 @@ namespace Host
             specialTrigger.enabled = false;
             GameObject slime = go.CreateChild("LongPegSlime");
             slime.SetActive(false);
-            slime.AddComponent<MeshRenderer>();
+            slime.AddComponent<MeshRenderer>().material = new Material(Shader.Find("LongPegSlime"));
             slime.AddComponent<LongPegSlimeBehaviour>();
 
             LongPeg peg = go.AddComponent<LongPeg>();

@@ -53,6 +53,7 @@ namespace Host
             upgrade.onClick.AddPersistentListener(canvas, "ShowInventoryForUpgrade");
 
             GameObject suggestions = RoomParts.Node(main, "SuggestionOrbs");
+            suggestions.AddComponent<ShopShelf>().slotName = "SuggestionOrb";
             PopulateSuggestionOrbs suggestionOrbs = suggestions.AddComponent<PopulateSuggestionOrbs>();
             suggestionOrbs.Set("_deckManager", deckManager);
             suggestionOrbs.Set("_suggestionOrbPrefab", OrbOptionPrefab("SuggestionOrb", true));
