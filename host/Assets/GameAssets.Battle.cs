@@ -566,7 +566,7 @@ namespace Host
             GameObject slime = go.CreateChild("LongPegSlime");
             slime.SetActive(false);
             slime.AddComponent<MeshRenderer>().material = new Material(Shader.Find("LongPegSlime"));
-            slime.AddComponent<LongPegSlimeBehaviour>();
+            slime.AddComponent<LongPegSlimeBehaviour>().slowMaterial = new PhysicsMaterial2D { name = "Slow", bounciness = 0.2f };
 
             LongPeg peg = go.AddComponent<LongPeg>();
             peg.relicManager = RelicManager;
