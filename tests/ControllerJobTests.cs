@@ -97,5 +97,21 @@ namespace Tests
                 Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             }
         }
+
+        [Fact]
+        public void ThePauseMenusRowsAreReachedByMovesToResumeLowerTheSoundsAndAbandon()
+        {
+            Host.Boot("Init");
+            Assert.Contains("scene ForestMap", NewRun() + Run("wait 1.5"));
+            string[] up = Enumerable.Repeat("press UIVertical+", 5).ToArray();
+            // Pausing selects the music slider; above it the click-to-aim toggle, then the buttons up to Resume.
+            Run(new[] { "press Pause", "press UIVertical+" }.Concat(up).Append("press UISubmit").ToArray());
+            Assert.False(PauseMenu.Paused);
+
+            Run("press Pause", "press UIVertical-", "press UIHorizontal-");
+            Assert.Equal(0.35f, PlayerPrefs.GetFloat("SFXVol"), 3);
+            Assert.Contains("scene MainMenu", Run(up.Append("press UISubmit").Append("wait 0.04").ToArray()));
+            Assert.False(SaveManager.Instance.HasRunSaveData());
+        }
     }
 }

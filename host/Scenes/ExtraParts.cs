@@ -100,7 +100,7 @@ namespace Host
 
         private static CarouselOptionsInt Carousel(GameObject menu, string name)
         {
-            GameObject go = menu.CreateChild(name);
+            GameObject go = HostParts.Row(menu.CreateChild(name));
             GameObject label = go.CreateChild(name + "Label");
             label.AddComponent<TextMeshProUGUI>();
             label.AddComponent<Localize>().mTerm = "Menu/" + name;

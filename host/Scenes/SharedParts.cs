@@ -136,22 +136,25 @@ namespace Host
             PauseMenu menu = canvas.AddComponent<PauseMenu>();
             GameObject panel = canvas.CreateChild(subMenu ? "OptionsPanel" : "PausePanel");
             panel.SetActive(false);
+            // The panel's column stands beside the title's buttons and the pause button; the options
+            // button stands below the title's buttons, as the how-to-play button does.
+            panel.transform.localPosition = new Vector3(6f, 0f, 0f);
             Label(panel, subMenu ? "OptionsTitle" : "PauseTitle", subMenu ? "Menu/Options" : "Menu/Paused");
             if (subMenu)
             {
-                ButtonTo(canvas, "OptionsButton", "Menu/Options", menu, "Pause");
-                ButtonTo(panel, "CloseOptionsButton", "Menu/Close", menu, "Resume");
+                ButtonTo(canvas, "OptionsButton", "Menu/Options", menu, "Pause").transform.localPosition = new Vector3(0f, -4f, 0f);
+                Row(ButtonTo(panel, "CloseOptionsButton", "Menu/Close", menu, "Resume").gameObject);
             }
             else
             {
                 ButtonTo(canvas, "PauseButton", null, null, null).gameObject.AddComponent<PauseButton>();
-                ButtonTo(panel, "ResumeButton", "Menu/Resume", menu, "Resume");
-                ButtonTo(panel, "RestartButton", "Menu/Restart", menu, "Restart");
-                ButtonTo(panel, "AbandonButton", "Menu/Abandon", menu, "AbandonRun");
-                ButtonTo(panel, "QuitToMenuButton", "Menu/QuitToMenu", menu, "QuitToMenu");
+                Row(ButtonTo(panel, "ResumeButton", "Menu/Resume", menu, "Resume").gameObject);
+                Row(ButtonTo(panel, "RestartButton", "Menu/Restart", menu, "Restart").gameObject);
+                Row(ButtonTo(panel, "AbandonButton", "Menu/Abandon", menu, "AbandonRun").gameObject);
+                Row(ButtonTo(panel, "QuitToMenuButton", "Menu/QuitToMenu", menu, "QuitToMenu").gameObject);
             }
-            ButtonTo(panel, "QuitButton", "Menu/QuitToDesktop", menu, "QuitToDesktop");
-            SettingsMenu(canvas, panel.CreateChild("Settings"), menu);
+            Row(ButtonTo(panel, "QuitButton", "Menu/QuitToDesktop", menu, "QuitToDesktop").gameObject);
+            SettingsMenu(canvas, Place(panel.CreateChild("Settings")), menu);
             menu.Set("_isSubMenu", subMenu).Set("_pausePanel", panel);
             return menu;
         }
@@ -170,7 +173,7 @@ namespace Host
             clickToFire.onValueChanged.AddPersistentListener(pauseMenu, "ToggleClickToFire");
             pauseMenu.Set("_bgmSlider", bgm).Set("_sfxSlider", sfx).Set("_clickToAimToggle", clickToFire);
 
-            GameObject language = menu.CreateChild("Language");
+            GameObject language = Row(menu.CreateChild("Language"));
             Label(language, "LanguageLabel", "Menu/Language");
             LanguageSelect select = language.AddComponent<LanguageSelect>();
             select.languageText = language.CreateChild("LanguageText").AddComponent<TextMeshProUGUI>();
@@ -207,17 +210,18 @@ namespace Host
             GameObject canvas = new GameObject("HowToPlayCanvas");
             canvas.AddComponent<Canvas>();
             HowToPlayController howToPlay = canvas.AddComponent<HowToPlayController>();
-            ButtonTo(canvas, "HowToPlayButton", "Menu/HowToPlay", howToPlay, "ShowModal");
+            ButtonTo(canvas, "HowToPlayButton", "Menu/HowToPlay", howToPlay, "ShowModal").transform.localPosition = new Vector3(0f, -5f, 0f);
             GameObject container = canvas.CreateChild("HowToPlay");
             container.SetActive(false);
+            container.transform.localPosition = new Vector3(6f, 0f, 0f);
             howToPlay.howToPlayContainer = container;
             howToPlay.pages = new GameObject[3];
             for (int i = 0; i < howToPlay.pages.Length; i++)
                 howToPlay.pages[i] = Label(container, "HowToPlayPage" + (i + 1), "HowToPlay/Page" + (i + 1)).gameObject;
             howToPlay.pageText = container.CreateChild("HowToPlayPageNumber").AddComponent<TextMeshProUGUI>();
-            howToPlay.prevButton = ButtonTo(container, "HowToPlayPrev", null, howToPlay, "PrevButtonClicked").gameObject;
-            howToPlay.nextButton = ButtonTo(container, "HowToPlayNext", null, howToPlay, "NextButtonClicked").gameObject;
-            ButtonTo(container, "HowToPlayClose", "Menu/Close", howToPlay, "CloseModal");
+            howToPlay.prevButton = Place(ButtonTo(container, "HowToPlayPrev", null, howToPlay, "PrevButtonClicked").gameObject);
+            howToPlay.nextButton = Place(ButtonTo(container, "HowToPlayNext", null, howToPlay, "NextButtonClicked").gameObject);
+            Place(ButtonTo(container, "HowToPlayClose", "Menu/Close", howToPlay, "CloseModal").gameObject);
             return howToPlay;
         }
 
@@ -299,6 +303,7 @@ namespace Host
             Label(menu, name + "Label", term);
             GameObject go = menu.CreateChild(name + "Slider");
             Slider slider = go.AddComponent<Slider>();
+            Row(go);
             SliderOption option = go.AddComponent<SliderOption>();
             option.slider = slider;
             option.minValue = 0.001f;
@@ -318,7 +323,7 @@ namespace Host
 
         private static T Carousel<T>(GameObject menu, string name, params string[] terms) where T : CarouselOptions
         {
-            GameObject go = menu.CreateChild(name);
+            GameObject go = Row(menu.CreateChild(name));
             Label(go, name + "Label", "Menu/" + name);
             T carousel = go.AddComponent<T>();
             carousel.locStrings = terms;
@@ -326,6 +331,25 @@ namespace Host
                 .Set("_rightArrow", go.CreateChild(name + "Right").AddComponent<Button>())
                 .Set("_optionText", go.CreateChild(name + "Text").AddComponent<TextMeshProUGUI>());
             return carousel;
+        }
+
+        /// <summary>Places the object on its parent's next row, below the ones made before it.</summary>
+        private static GameObject Place(GameObject go)
+        {
+            go.transform.localPosition = new Vector3(0f, -go.transform.parent.childCount, 0f);
+            return go;
+        }
+
+        /// <summary>
+        /// A control of the menu's column, on its row: the controller's moves go up and down between
+        /// the rows, and left and right change a slider's, carousel's or language's value.
+        /// </summary>
+        public static GameObject Row(GameObject go)
+        {
+            Selectable control = go.GetComponent<Selectable>();
+            if (control == null) control = go.AddComponent<Selectable>();
+            control.navigation = new Navigation { mode = Navigation.Mode.Vertical };
+            return Place(go);
         }
 
         private static Button ButtonTo(GameObject parent, string name, string term, Object target, string method)
