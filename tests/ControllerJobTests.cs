@@ -97,5 +97,29 @@ namespace Tests
                 Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             }
         }
+
+        [Fact]
+        public void ControllerActionsBuyTwoSuggestedOrbsThenSkipTheRewards()
+        {
+            // This seed offers three different orbs.
+            UnityEngine.Random.InitState(2);
+            Host.Boot("Battle");
+            WaitFor(Armed);
+            Currency.CurrencyManager.Instance.AddGold(100);
+            foreach (Battle.Enemies.Enemy enemy in Battle.GetComponent<EnemyManager>().Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => Active("BattleUpgradeCanvas"));
+            int deck = DeckManager.completeDeck.Count;
+
+            // The first press focuses the upgrade; right to the first orb, inspect and add it. The
+            // focus goes back to the upgrade, and right reaches the next orb, then the skip.
+            Run("press UIHorizontal+", "wait 0.1", "press UIHorizontal+", "wait 0.1", "press UISubmit", "wait 0.5", "press UISubmit", "wait 0.5");
+            Run("press UIHorizontal+", "wait 0.1", "press UISubmit", "wait 0.5", "press UISubmit", "wait 0.5");
+            Assert.Equal(deck + 2, DeckManager.completeDeck.Count);
+            Assert.Equal(100 - 25 - 30, Currency.CurrencyManager.Instance.GoldAmount);
+            Run("press UIHorizontal+", "wait 0.1", "press UIHorizontal+", "wait 0.1");
+            Assert.Equal("SkipButton", EventSystem.current.currentSelectedGameObject.name);
+            // Opened on its own, the battle grants no relic: the map loads.
+            Assert.Contains("scene ForestMap", Run("press UISubmit", "wait 2"));
+        }
     }
 }

@@ -39,10 +39,14 @@ namespace Host
             // The suggested orbs hide while the deck grid or the relic choice shows; the reward
             // buttons stay (skip also passes on the relic).
             GameObject main = RoomParts.Node(panel, "MainOptions");
+            // The controller's moves, by position: heal, upgrade, the suggested orbs and skip in a row;
+            // under controller input the upgrade takes the focus when nothing shown has it.
+            main.transform.localPosition = new Vector3(0f, -4f, 0f);
             Button heal = CostButton(panel, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
             heal.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
             // Faded out once the heal is bought.
             heal.gameObject.AddComponent<CanvasGroup>();
+            heal.transform.localPosition = new Vector3(-4f, -4f, 0f);
             GameObject healLabel = RoomParts.Node(heal.gameObject, "HealLabel");
             healLabel.AddComponent<TextMeshProUGUI>();
             healLabel.AddComponent<LocalizationParamsManager>();
@@ -51,6 +55,8 @@ namespace Host
             Button upgrade = CostButton(panel, "UpgradeButton", null);
             upgrade.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
             upgrade.onClick.AddPersistentListener(canvas, "ShowInventoryForUpgrade");
+            upgrade.transform.localPosition = new Vector3(-2f, -4f, 0f);
+            upgrade.gameObject.AddComponent<EnsureButtonSelectable>();
 
             GameObject suggestions = RoomParts.Node(main, "SuggestionOrbs");
             suggestions.AddComponent<ShopShelf>().slotName = "SuggestionOrb";
@@ -59,6 +65,7 @@ namespace Host
             suggestionOrbs.Set("_suggestionOrbPrefab", OrbOptionPrefab("SuggestionOrb", true));
 
             Button skip = CostButton(panel, "SkipButton", UpgradeOption.UpgradeType.SKIP);
+            skip.transform.localPosition = new Vector3(6f, -4f, 0f);
 
             GameObject inventory = RoomParts.Node(panel, "BallInventory");
             inventory.SetActive(false);
@@ -79,6 +86,8 @@ namespace Host
                 RoomParts.Option(choice, null, UpgradeOption.UpgradeType.INSPECT_RELIC);
                 ExtraParts.RelicChoice(choice, RoomParts.RelicIcon(choice));
             }
+            // The relic choice, once it opens, gives its first relic the focus.
+            relicPanel.AddComponent<SetSelectedButton>()._objectToSet = relicPanel.transform.Find("RelicChoice1").gameObject;
 
             UpgradeConfirmationPanel confirmation = RoomParts.ConfirmationPanel(panel, false);
 

@@ -116,6 +116,8 @@ namespace Host
             removeButton.onClick.AddPersistentListener(remove, "RequestRemoval");
             Button exit = RoomParts.Node(panel, "ExitButton").AddComponent<Button>();
             exit.gameObject.AddComponent<Image>();
+            // Under controller input the exit takes the focus when nothing shown has it (as after a purchase).
+            exit.gameObject.AddComponent<PeglinUI.ControllerSupport.EnsureButtonSelectable>();
 
             GameObject preview = RoomParts.Node(canvas, "ItemPreview");
             PreviewShopItem previewItem = preview.AddComponent<PreviewShopItem>();

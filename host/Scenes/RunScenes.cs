@@ -258,7 +258,7 @@ namespace Host
             summary.newClassUnlockedInfo = Text(summaryObject, "NewClassUnlocked", "New class unlocked!").gameObject;
             summary.orbCapsulePrefab = Capsule("OrbCapsule");
             summary.relicCapsulePrefab = Capsule("RelicCapsule");
-            Button(canvas, "ContinueButton", "Continue", summaryObject, "SetActive", true);
+            Button(canvas, "ContinueButton", "Continue", summaryObject, "SetActive", true).gameObject.AddComponent<EnsureButtonSelectable>();
         }
 
         private static ImageCarousel Carousel(GameObject parent, string name)
