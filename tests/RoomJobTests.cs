@@ -52,7 +52,10 @@ namespace Tests
         public void TreasureChestOffersARelicThenTheShotPicksTheNextNode()
         {
             Enter("Treasure", () => GameAssets.Treasure);
-            Run("wait 1", "click Chest", "wait 1", "click RelicChoice1");
+            Run("wait 1", "click Chest", "wait 1");
+            // The chest's popup is the battle's rewards without their heal and upgrade.
+            Assert.False(GameHost.FindAny("HealButton").activeInHierarchy || GameHost.FindAny("UpgradeButton").activeInHierarchy);
+            Run("click RelicChoice1");
             Relic offered = GameHost.FindAny("RelicIcon").GetComponent<PeglinUI.PostBattle.RelicIcon>().relic;
             Run("click ConfirmButton", "wait 3");
             Assert.Equal(new[] { offered }, _relicsAdded);
@@ -292,7 +295,8 @@ namespace Tests
             var reward = (Peglin.PegMinigame.RelicReward)GameAssets.RelicMinigame.Rewards[2];
             Assert.Equal(reward.Relic.englishDisplayName, GameHost.FindAny("DetailsName").GetComponent<TMP_Text>().text);
 
-            Run("click SkipButton", "wait 1");
+            // The controller's move reaches the skip beside the confirm button.
+            Run("press UIHorizontal+", "wait 0.1", "press UISubmit", "wait 1");
             Assert.Empty(_relicsAdded);
             Assert.False(GameHost.FindAny("UpgradeConfirmationPanel").activeSelf);
         }

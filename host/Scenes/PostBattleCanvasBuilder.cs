@@ -36,17 +36,18 @@ namespace Host
             GameObject panel = RoomParts.Node(root, "Panel");
             ((RectTransform)panel.transform).sizeDelta = new Vector2(120f, 60f);
 
-            // The suggested orbs hide while the deck grid or the relic choice shows; the reward
-            // buttons stay (skip also passes on the relic).
+            // The heal and the suggested orbs hide while the deck grid or the relic choice shows;
+            // upgrade stays (its price is refreshed while the grid shows) and so does skip (it also
+            // passes on the relic).
             GameObject main = RoomParts.Node(panel, "MainOptions");
             // The controller's moves, by position: heal, upgrade, the suggested orbs and skip in a row;
             // under controller input the upgrade takes the focus when nothing shown has it.
             main.transform.localPosition = new Vector3(0f, -4f, 0f);
-            Button heal = CostButton(panel, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
+            Button heal = CostButton(main, "HealButton", UpgradeOption.UpgradeType.HEALTH_HEAL);
             heal.gameObject.AddComponent<UIEffect>().effectFactor = 0f;
             // Faded out once the heal is bought.
             heal.gameObject.AddComponent<CanvasGroup>();
-            heal.transform.localPosition = new Vector3(-4f, -4f, 0f);
+            heal.transform.localPosition = new Vector3(-4f, 0f, 0f);
             GameObject healLabel = RoomParts.Node(heal.gameObject, "HealLabel");
             healLabel.AddComponent<TextMeshProUGUI>();
             healLabel.AddComponent<LocalizationParamsManager>();

@@ -151,7 +151,8 @@ namespace Host
             close.onClick.AddPersistentListener(controlsSelf, "Close");
             if (withSkip)
             {
-                Option(go, "SkipButton", UpgradeOption.UpgradeType.SKIP);
+                // Beside the confirm button, for the controller's moves.
+                Option(go, "SkipButton", UpgradeOption.UpgradeType.SKIP).transform.localPosition = new Vector3(3f, 0f, 0f);
             }
 
             GameObject detailsObject = Node(go, "Details");

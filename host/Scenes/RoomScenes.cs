@@ -35,6 +35,8 @@ namespace Host
             GameObject pegs = BoardPegs();
             BattleUpgradeCanvas relicPopup = PostBattleCanvasBuilder.Build(canvas.transform, GameAssets.DeckManager,
                 GameAssets.RelicManager, GameAssets.CruciballManager);
+            // The chest sells no upgrade: only a battle's rewards offer it.
+            relicPopup.transform.Find("Panel/UpgradeButton").gameObject.SetActive(false);
 
             GameObject chest = new GameObject("Chest");
             chest.transform.position = new Vector3(0f, 1f, 0f);
