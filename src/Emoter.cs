@@ -14,6 +14,7 @@ public class Emoter : MonoBehaviour
 	public float _exclaimHeight = 0.2f;
 
 	private float _emoteStartHeight;
+	private Coroutine _hideEmoteRoutine;
 
 	private void Awake()
 	{
@@ -22,9 +23,13 @@ public class Emoter : MonoBehaviour
 
 	public void ShowEmote(Emote emoteType, float duration = -1)
 	{
+		if (_hideEmoteRoutine != null)
+		{
+			StopCoroutine(_hideEmoteRoutine);
+		}
 		if (duration > 0)
 		{
-			StartCoroutine(HideEmoteAfterTime(duration));
+			_hideEmoteRoutine = StartCoroutine(HideEmoteAfterTime(duration));
 		}
 		switch (emoteType)
 		{

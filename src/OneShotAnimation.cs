@@ -17,6 +17,10 @@ public class OneShotAnimation : MonoBehaviour
     public void Play()
     {
         shouldPlay = true;
+        if (_graph.IsValid())
+        {
+            _graph.Destroy();
+        }
         _graph = PlayableGraph.Create();
         _graph.SetTimeUpdateMode(DirectorUpdateMode.UnscaledGameTime);
 

@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoWaveEnemiesEnteringTogetherLeaveTheScrollFull()
+        {
+            // Twelve wave bombers, two on the second turn and ten far later; the scroll shows ten.
+            OpenNodeBattle(() =>
+            {
+                MapDataBattle battle = GameAssets.EasyBattles[0];
+                GameObject bomber = battle.waveGroups[0].waveData[0].spawnData.enemyPrefab;
+                battle.waveGroups[0].waveData = Enumerable.Range(0, 12)
+                    .Select(i => new WaveGroup.WaveData { turnNumber = i < 2 ? 1 : 50, spawnData = { enemyPrefab = bomber } }).ToList();
+                return battle;
+            });
+            Shoot(6, -3);
+            Assert.Equal(4, Enemies.Enemies.Count);
+            Assert.Equal(10, Object.FindObjectsOfType<EnemyInfoElement>().Length);
+        }
+
+        [Fact]
         public void FiringBeforeTheOrbIsArmedDoesNothing()
         {
             Boot();
@@ -226,6 +243,30 @@ namespace Tests
             Assert.Equal(30, slime.CurrentHealth);
         }
 
+        [Fact]
+        public void AnAttackStuckPastTheKillSwitchIsDroppedAndTheNextFiresOnce()
+        {
+            Open("Stone");
+            // The player's attack clip stalls before its fire point; after ten seconds the battle goes on.
+            Animator animator = Player.GetComponent<Animator>();
+            animator.enabled = false;
+            Shoot(6, -3);
+            animator.enabled = true;
+            Assert.Equal(30f, Slime.CurrentHealth);
+
+            Shoot(6, -3);
+            string last = Report().Last(l => l.Contains(" peg hit: "));
+            Assert.Equal(30f - float.Parse(last.Substring(last.LastIndexOf(' '))), Slime.CurrentHealth);
+        }
+
+        [Fact]
+        public void TheNextBattleKeepsOnlyItsOwnTargetingHandlers()
+        {
+            // The map's battle follows the battle opened on its own.
+            OpenNodeBattle(() => GameAssets.EasyBattles[0]);
+            Assert.Single(Enemy.OnEnemyClicked.GetInvocationList(), d => d.Target is TargetingManager);
+        }
+
         // ---- 17 enemy-turn ----
 
         [Fact]
@@ -249,6 +290,36 @@ namespace Tests
             Assert.Equal(10f, Slime.CurrentHealth);
             Assert.Equal(1, Slime.GetEffectIntensity(StatusEffectType.Poison));
             Assert.Equal("1", Slime.GetComponentInChildren<StatusEffectIcon>().transform.Find("Intensity").GetComponent<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void AReflectTooWeakToReturnAPointSendsNothingBack()
+        {
+            Open("Stone");
+            // A slime that shoots arrows, with 1 Reflect: 1% of the stone's shot floors to 0.
+            Slime.Projectile = Archer.Projectile;
+            Slime.ApplyStatusEffect(new StatusEffect(StatusEffectType.Reflect, 1));
+            Shoot(6, -3);
+            // Only the archer's 3.
+            Assert.Equal(97f, Player.CurrentHealth);
+        }
+
+        [Fact]
+        public void ABlockableSelfHitReturnsItsDamageToTheEnemiesOnce()
+        {
+            Host.Boot("LoseScene");
+            GameAssets.DeckManager.InstantiateDeck(new List<GameObject> { GameAssets.Orb("Bloodorb") });
+            SceneManager.LoadScene("Battle");
+            WaitUntilArmed();
+            Relic relic = ScriptableObject.CreateInstance<Relic>();
+            relic.name = relic.locKey = "damage_return";
+            relic.effect = RelicEffect.DAMAGE_RETURN;
+            relic.sprite = GameAssets.BlankSprite();
+            GameAssets.RelicManager.AddRelic(relic);
+            // The discard costs 3 health; half of it, floored, goes back to each enemy.
+            Run("click DiscardButton", "wait 0.5");
+            Assert.Equal(29f, Slime.CurrentHealth);
+            Assert.Equal(19f, Archer.CurrentHealth);
         }
 
         // ---- 18 discard-reload ----

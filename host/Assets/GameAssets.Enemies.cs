@@ -143,6 +143,7 @@ namespace Host
             ballista.FloorKnight = Knight(go, "FloorKnight", -1.2f);
             Emoter(ballista.FloorKnight.gameObject);
             ballista.ArcherKnight = Knight(go, "ArcherKnight", 0.6f);
+            Emoter(ballista.ArcherKnight.gameObject);
             go.AddComponent<LimitDamageTaken>().damageLimit = 25f;
             go.AddComponent<WinWhenDestroyed>();
             go.AddComponent<SpawnAchievementUnlockerForBattleEnd>().AchievementToUnlock = AchievementData.AchievementId.DEFEAT_BALLISTA_BOSS;

@@ -94,7 +94,8 @@ namespace Battle
         /// </summary>
         public void PopSpawn()
         {
-            if (_upcomingSpawns.Count == 0)
+            // Every shown preview is already being popped, so there is none left to remove.
+            if (_enemyInfoElements.Count <= _numToPop)
             {
                 return;
             }
@@ -119,7 +120,8 @@ namespace Battle
         
         private void FinishPop()
         {
-            // Dequeues one element per counted pop; this assumes that many previews are queued.
+            // Dequeues one element per counted pop; PopSpawn counts no more pops than previews
+            // queued.
             for (var i = 0; i < _numToPop; i++)
             {
                 Destroy(_enemyInfoElements.Dequeue().gameObject);
@@ -132,11 +134,14 @@ namespace Battle
         
         private void UpdatePreviewAndReveal()
         {
-            // Reveals only one new preview per finished pop, even when several were popped.
+            // Reveals new previews until the queue is full again, one for each that was popped.
             if (_upcomingSpawns.Count - 1 > _lastEnemyPreviewedIndex)
             {
-                _lastEnemyPreviewedIndex++;
-                CreateEnemyInfoElement(_upcomingSpawns[_lastEnemyPreviewedIndex]);
+                while (_upcomingSpawns.Count - 1 > _lastEnemyPreviewedIndex && _enemyInfoElements.Count < _maxPreviewCount)
+                {
+                    _lastEnemyPreviewedIndex++;
+                    CreateEnemyInfoElement(_upcomingSpawns[_lastEnemyPreviewedIndex]);
+                }
 
                 UpdateMoreUpcomingEnemiesIndicator();
                 RevealScroll();

@@ -457,11 +457,9 @@ namespace Battle
 				Damage(damage);
 				if(leftOverDamage > 0)
 				{
-					// leftOverDamage ignores relic reductions applied inside Damage, and Damage
-					// has already tried a damage return. A blockable self hit can therefore
-					// trigger two damage returns.
+					// leftOverDamage ignores relic reductions applied inside Damage, which has
+					// already tried the damage return.
 					OnPlayerSelfDamageHealthLost?.Invoke(leftOverDamage);
-					AttemptDamageReturn(leftOverDamage);
 				}
 			}
 			else if (!_relicManager.AttemptUseRelic(RelicEffect.IMMORTAL))

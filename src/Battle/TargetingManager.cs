@@ -68,10 +68,6 @@ namespace Battle
         /// </summary>
         private void Start()
         {
-            EnemyInfoElement.OnEnemyInfoElementClicked += AttemptSetEnemyAsTarget;
-            Enemy.OnEnemyClicked += AttemptSetEnemyAsTarget;
-            PachinkoBall.OnShotFired += StopTargetingOnFire;
-
             _player = ReInput.players.GetPlayer(0);
             
             // A target-locked enemy wins outright and ends the scan; otherwise the last

@@ -149,11 +149,17 @@ namespace Battle.Attacks
             if (_isAttacking)
             {
                 _elapsedTime += Time.deltaTime;
-                // Only clears the attacking flag; the Fire listener and the waiting enemy list are
-                // left as they are.
+                // Also drops the Fire listener and the waiting enemy list, so the stuck attack
+                // cannot fire with the next one or keep it waiting.
                 if (_elapsedTime > PANIC_KILL_SWITCH)
                 {
                     Debug.LogWarning($"KILLING STUCK ATTACK. Stuck for {_elapsedTime} seconds!");
+                    PeglinBattleAnimationController.OnFirePoint -= Fire;
+                    foreach (Enemies.Enemy enemy in _enemiesWaitingForAnimationList)
+                    {
+                        enemy.UnregisterOnDamagedAnimationEnd(OnEnemyDamageAnimationEnded);
+                    }
+                    _enemiesWaitingForAnimationList.Clear();
                     _isAttacking = false;
                 }
             }

@@ -51,9 +51,6 @@ namespace Battle.Attacks
             
             _shot = Instantiate(_shotPrefab, _playerPosition, Quaternion.identity).GetComponent<ShotBehavior>();
             _criticalShot = Instantiate(_criticalShotPrefab, _playerPosition, Quaternion.identity).GetComponent<ShotBehavior>();
-            // Both shots share the manager's audio source and relic manager.
-            _shot.Initialize(this, attackManager.SfxAudioSource, _relicManager);
-            _criticalShot.Initialize(this, attackManager.SfxAudioSource, _relicManager);
 
             if (_shot == null)
             {
@@ -65,6 +62,10 @@ namespace Battle.Attacks
                 Debug.LogError("ProjectileAttack::OnEnable(): Ice Spike shot prefab has no ShotBehavior component");
                 return;
             }
+
+            // Both shots share the manager's audio source and relic manager.
+            _shot.Initialize(this, attackManager.SfxAudioSource, _relicManager);
+            _criticalShot.Initialize(this, attackManager.SfxAudioSource, _relicManager);
 
             // Shots stay hidden until Fire places and enables one.
             _shot.gameObject.SetActive(false);

@@ -47,7 +47,7 @@ namespace Battle.Enemies
             FloorKnight.SetTrigger(AttackParam);
             FloorKnight.GetComponent<Emoter>().ShowEmote(Emoter.Emote.EXCLAMATION, _minionKnightEmoteTime);
             ArcherKnight.SetTrigger(AttackParam);
-            FloorKnight.GetComponent<Emoter>().ShowEmote(Emoter.Emote.EXCLAMATION, _minionKnightEmoteTime);
+            ArcherKnight.GetComponent<Emoter>().ShowEmote(Emoter.Emote.EXCLAMATION, _minionKnightEmoteTime);
             
             yield return new WaitForSeconds(_delayBetweenShoutAndFire);
             // Cleared before the base attack, which then handles the shot and its own acting

@@ -127,9 +127,8 @@ namespace Battle.Enemies
         {
             while (!_animationHasFinished)
                 yield return null;
-            // Leaves the flag set, so WaitForCloseMouth can pass at once unless the flag is
-            // cleared again before it checks.
-            _animationHasFinished = true;
+            // Cleared, so WaitForCloseMouth waits for the close animation to finish.
+            _animationHasFinished = false;
         }
 
         private IEnumerator EatFodderEnemy(FodderEnemy enemy)

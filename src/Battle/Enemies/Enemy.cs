@@ -468,10 +468,9 @@ namespace Battle.Enemies
         /// </summary>
         /// <param name="amt"></param>
         public void IncrementAllStatusEffects(int amt = 1) {
-            // ApplyStatusEffect only changes intensity on existing entries here and never adds to
-            // the list, so iterating _statusEffects while calling it does not modify the
-            // collection.
-            foreach(StatusEffect statusEffect in _statusEffects)
+            // Iterates a copy, because a knock-on effect of ApplyStatusEffect (Blind adding
+            // Thorned) can add to _statusEffects.
+            foreach(StatusEffect statusEffect in _statusEffects.ToArray())
             {
                 if (statusEffect.Intensity >= 1) {
 	                // A new effect object carries the increment, because ApplyStatusEffect merges
@@ -799,9 +798,8 @@ namespace Battle.Enemies
 
         public bool WouldDamageKillEnemy(float damage = 0.0f, float damageMod = 1.0f)
         {
-            // Uses a strict greater-than, so damage exactly equal to current health is reported as
-            // not lethal here, though Damage would still bring health to 0.
-            return damage * damageMod > CurrentHealth;
+            // Damage equal to current health is lethal, as Damage brings health to 0.
+            return damage * damageMod >= CurrentHealth;
         }
 
         private void AddDamageBuff(int buffAmount)
@@ -1223,9 +1221,9 @@ namespace Battle.Enemies
 			GameObject projectilePrefab = projectileOverride == null ? Projectile : projectileOverride;
 			Projectile projectile = Instantiate(projectilePrefab, transform.position + ProjectileStartOffset, Quaternion.identity).GetComponent<Projectile>();
 			
-			// A positive damage argument overrides the blind check and the Strength buff. The
-			// default -1 means normal ranged damage.
-			if (damage > 0f)
+			// A damage argument of zero or more overrides the blind check and the Strength buff.
+			// The default -1 means normal ranged damage.
+			if (damage >= 0f)
 				projectile.damage = damage;
 			else
 				projectile.damage = MissFromBlind() ? 0 : DamagePerRangedAttack + GetDamageBuff();

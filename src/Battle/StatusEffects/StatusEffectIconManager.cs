@@ -59,7 +59,7 @@ namespace Battle.StatusEffects
                 }
                 icon.SetData(effect.Intensity);
             }
-            else if (effect.Intensity != 0) // Add
+            else if (effect.Intensity > 0) // Add
             {
                 StatusEffectIcon icon = Instantiate(_statusEffectIconPrefab, transform).GetComponent<StatusEffectIcon>();
                 icon.SetData(EffectData.GetStatusEffectIcon(effect.EffectType), effect.Intensity, effect.EffectType);
