@@ -684,8 +684,9 @@ public class BattleController : MonoBehaviour
 
                 //ugh, this is pretty hacky but it seems to do the trick on battle end.
                 if (anyEnemyCurrentlyCleaningUp) {
-                    // TriggerVictory may change the state; the later check on
-                    // AWAITING_ENEMY_CLEANUP keeps victory from being overwritten by a respawn.
+                    // TriggerVictory may change the state; the later checks on
+                    // AWAITING_ENEMY_CLEANUP keep victory from being overwritten by a reload or a
+                    // respawn.
                     if (_victoryTriggeringEnemyKilled || CheckIfAllEnemiesAreDead()) {
                         TriggerVictory();
                     }
@@ -694,7 +695,7 @@ public class BattleController : MonoBehaviour
                     
                     // While enemies still have reload turns to take, neither a draw nor another
                     // reload happens.
-                    if (_skipPlayerTurnCount <= 0) {
+                    if (_skipPlayerTurnCount <= 0 && _battleState == BattleState.AWAITING_ENEMY_CLEANUP) {
                         ChooseShuffleOrDrawAtEndOfTurn();
                     }
 

@@ -496,6 +496,7 @@ public class DeckManager : ScriptableObject
         }
 
         // Also compare to CompleteDeck - the orbs should be the same in that deck.
+        ballAssociatedWithFiredOrb = null;
         foreach (GameObject orbInCompleteDeck in completeDeck)
         {
             var completeDeckOrb = orbInCompleteDeck.GetComponent<Attack>();
@@ -1113,11 +1114,11 @@ public class DeckManager : ScriptableObject
         foreach (string name in deckData.PrefabNames)
         {
             GameObject prefab = Resources.Load<GameObject>("Prefabs/Orbs/" + name);
-            // A missing prefab is still added as null. AddOrbToDeckSilent then throws on it during
-            // InstantiateDeck.
+            // A missing prefab is left out, so the rest of the deck still loads.
             if (prefab == null)
             {
                 Debug.LogError("Prefab/Orbs/" + name + ".prefab not found when loading deck!");
+                continue;
             }
             orbs.Add(prefab);
         }
@@ -1129,6 +1130,7 @@ public class DeckManager : ScriptableObject
             if (prefab == null)
             {
                 Debug.LogError("Prefab/Orbs/" + name + ".prefab not found when loading deck!");
+                continue;
             }
             startingOrbs.Add(prefab);
         }

@@ -68,7 +68,7 @@ public class TimescaleManager : MonoBehaviour
     public void ReturnToNormalSpeed()
     {
         // Resuming restores the speed-up level if one was active, otherwise 1.
-        Time.timeScale = _isSpedUp ? SettingsManager.Instance.SpeedupLevel : 1;
+        Time.timeScale = _isSpedUp || _isSpedUpManualToggle ? SettingsManager.Instance.SpeedupLevel : 1;
     }
 
     public void ManualSpeedupToggle()

@@ -188,6 +188,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheManualSpeedUpStaysOnAfterAPause()
+        {
+            Host.Boot("Init");
+            StartRun();
+            TimescaleManager.Instance.ManualSpeedupToggle();
+            Assert.Contains("Clock.TimeScale: 2", Run("wait 0.1", "show Clock"));
+            Assert.Contains("Clock.TimeScale: 2", Run("press Pause", "press Pause", "show Clock"));
+        }
+
+        [Fact]
         public void HowToPlayPagesTurn()
         {
             BootMenu();

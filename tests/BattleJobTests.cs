@@ -15,6 +15,7 @@ using Saving;
 using TMPro;
 using UI.OrbDisplay;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -288,6 +289,39 @@ namespace Tests
             Assert.Equal(6, GameAssets.DeckManager.shuffledDeck.Count);
         }
 
+        [Fact]
+        public void ADiscardEndedByItsButtonLeavesTheNextDiscardItsWholeBlock()
+        {
+            Open("Stone");
+            GameAssets.RelicManager.AddRelic(GameAssets.Relic(RelicEffect.ADDITIONAL_DISCARD));
+            int clicks = 0;
+            PlayfieldMouseDetector.OnMouseClicked += () => clicks++;
+            // The discard button held for a second, then released: the discard ends by its event.
+            Assert.True(HostEvents.Press(GameHost.FindAny("DiscardButton")));
+            Run("wait 1");
+            HostEvents.Release();
+            WaitUntilArmed();
+            // The next discard, by a click on the orb shown, blocks the playfield for 1.5 seconds.
+            Assert.True(HostEvents.Click(Object.FindObjectsOfType<UpcomingOrbDisplay>().Single(d => d.transform.position == new Vector3(10f, 4.5f, 0f)).gameObject));
+            Run("wait 0.7", "click Playfield");
+            Assert.Equal(2, Battle.NumShotsDiscarded);
+            Assert.Equal(0, clicks);
+        }
+
+        [Fact]
+        public void APlayfieldPressReleasedWhileADiscardBlocksStillEnds()
+        {
+            Open("Stone");
+            int ups = 0;
+            PlayfieldMouseDetector.OnMouseUp += () => ups++;
+            Assert.True(HostEvents.Press(GameHost.FindAny("Playfield")));
+            // A second touch on the discard button while the first is held.
+            ExecuteEvents.Execute(GameHost.FindAny("DiscardButton"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            HostEvents.Release();
+            Assert.Contains("orb discarded", Report());
+            Assert.Equal(1, ups);
+        }
+
         // ---- 19 bombs ----
 
         [Fact]
@@ -371,6 +405,19 @@ namespace Tests
             // Skip: no relic for an easy battle opened on its own; the map loads.
             string output = Run("click SkipButton", "wait 2");
             Assert.Contains("scene ForestMap", output);
+        }
+
+        [Fact]
+        public void ThePoisonTickThatKillsTheLastEnemiesWithTheDeckEmptyWinsOnceWithoutAReload()
+        {
+            Open("Stone", deckSize: 1);
+            foreach (Enemy enemy in Enemies.Enemies) enemy.ApplyStatusEffect(new StatusEffect(StatusEffectType.Poison, 3));
+            Shoot(-6, 0);
+            Run("wait 5");
+
+            Assert.Single(Report(), "victory");
+            Assert.DoesNotContain("reload: the deck is shuffled again", Report());
+            Assert.Equal(BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER, BattleController.CurrentBattleState);
         }
 
         [Fact]

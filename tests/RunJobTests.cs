@@ -198,6 +198,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ASaveNamingAnOrbNoLongerMadeContinuesWithTheRestOfTheDeck()
+        {
+            StartRun(0);
+            Run("click SkipButton", "wait 1.5");
+            string path = System.IO.Path.Combine(DataPath, "save_run.json");
+            System.IO.File.WriteAllText(path, System.IO.File.ReadAllText(path).Replace("\"Dagger\"", "\"OldDagger\""));
+
+            string output = RestartAndContinue();
+
+            Assert.Contains("scene ForestMap", output);
+            Assert.DoesNotContain("error Exception", output);
+            Assert.Equal(new[] { "Stone", "Stone", "Stone" }, Deck());
+            // Back on the map after the battle, the run is saved again without the missing orb.
+            WaitForTheShot();
+            StaticGameData.chosenNextNodeIndex = 0;
+            SceneManager.LoadScene(StaticGameData.activeMapScene);
+            Assert.DoesNotContain("error Exception", Run("wait 0.2"));
+            Assert.DoesNotContain("OldDagger", System.IO.File.ReadAllText(path));
+        }
+
+        [Fact]
         public void ASaveOfTheOlderVersionIsMigratedAndContinues()
         {
             PlayUntilTheFirstReturnToTheMap();

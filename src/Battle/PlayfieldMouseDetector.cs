@@ -34,8 +34,6 @@ namespace Battle {
 			else if (_discardBlock && _discardBlockTimer >= 1.5f)
 			{
 				_discardBlock = false;
-				// Resets the timer only on timeout. EndDiscardBlock leaves the partial time, so
-				// the next block can expire early.
 				_discardBlockTimer = 0;
 			}
 		}
@@ -72,12 +70,13 @@ namespace Battle {
 		private void EndDiscardBlock()
 		{
 			_discardBlock = false;
+			_discardBlockTimer = 0;
 		}
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
-			// All three handlers share this gate. A press during the block can therefore still
-			// produce an up event after it ends, or the reverse.
+			// The press and drag handlers share this gate; the up handler does not, so a press
+			// made before the block still ends. A press during the block can still produce an up.
 			if (eventData.button == PointerEventData.InputButton.Left && _isInFocus && !_discardBlock)
 			{
 				OnMouseClicked.Invoke();
@@ -94,7 +93,7 @@ namespace Battle {
 
 		public void OnPointerUp(PointerEventData eventData)
 		{
-			if (eventData.button == PointerEventData.InputButton.Left && _isInFocus && !_discardBlock)
+			if (eventData.button == PointerEventData.InputButton.Left && _isInFocus)
 			{
 				OnMouseUp.Invoke();
 			}
