@@ -217,6 +217,25 @@ namespace Tests
             Assert.Contains("\"version\": \"1.1\"", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "save_run.json")));
         }
 
+        [Fact]
+        public void ContinueWithTheMapSaveMissingStartsTheMapFromTheTopAndEntersItsFirstRoom()
+        {
+            PlayUntilTheFirstReturnToTheMap();
+            string path = System.IO.Path.Combine(DataPath, "save_run.json");
+            var root = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(path));
+            ((System.Text.Json.Nodes.JsonObject)root["entries"]).Remove(Map.MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY);
+            System.IO.File.WriteAllText(path, root.ToJsonString());
+
+            // A new start; the map loads to continue the run, as the title's Continue loads it.
+            Host.Boot();
+            GameAssets.LoadMapData.ContinueGame = true;
+            SceneManager.LoadScene(HostScenes.ForestMap);
+            Run("wait 9");
+
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            Assert.Equal("Forest_Start", StaticGameData.currentNode.name);
+        }
+
         /// <summary>Each room ends choosing that child and loads the map again, which walks on.</summary>
         private void WalkOn(params int[] choices)
         {

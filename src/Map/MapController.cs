@@ -279,6 +279,7 @@ namespace Map {
             } else {
                 Debug.LogError("MapController::Start(): Attempted to load saved data but there was none. Starting the scene from the top.");
                 
+                CreateMapDataLists();
                 rootNode.SetActiveState(RoomState.NEXT, true, true);
                 _firstLoad = true;
             }
@@ -947,6 +948,12 @@ namespace Map {
     /// follows the data type: battle, minigame, or anything else.
     /// </summary>
     private void LoadSceneFromMapData(MapData data) {
+        // For some reason we can get here without data set and cause errors. Saw this during dev, this is a failsafe. 
+        if (data == null) {
+            Debug.LogWarning("Data is null before load, something is wrong.");
+            data = ChooseRandomBattle().Item1;
+        }
+        
         // This is the scene we need to load
         StaticGameData.currentNode = _previousNode;
         StaticGameData.dataToLoad = data;
@@ -977,12 +984,6 @@ namespace Map {
             StaticGameData.loadNextSceneIndex = nextSceneIndexAfterBoss;
         }
    
-        // For some reason we can get here without data set and cause errors. Saw this during dev, this is a failsafe. 
-        if (data == null) {
-            Debug.LogWarning("Data is null before load, something is wrong.");
-            data = ChooseRandomBattle().Item1;
-        }
-        
         // Any non-empty scene override sends the data to the battle scene, whatever its scene
         // type.
         var sceneOverride = data.GetSceneOverride();

@@ -17,8 +17,8 @@ namespace LORVENEX.Scenarios
         private void Awake()
         {
             _audioSource = GetComponent<AudioSource>();
-            // The bomb count is taken once in Awake, so bombs spawned later are not counted and
-            // the check below never reaches zero.
+            // The first count; each bomb that goes off counts again the board's bombs still
+            // standing, so bombs spawned after Awake are counted too.
             _bombsRemaining = FindObjectsOfType<Bomb>().Length;
         }
         
@@ -36,9 +36,8 @@ namespace LORVENEX.Scenarios
         {
             if (type == Peg.PegType.BOMB)
             {
-                _bombsRemaining--;
-                // Matches only exactly zero, so the reward fires once even if further bomb events
-                // push the count below zero.
+                // The aim preview's copies, in a scene of their own, are not the board's.
+                _bombsRemaining = System.Array.FindAll(FindObjectsOfType<Bomb>(), b => !b.Cleared && b.gameObject.scene == gameObject.scene).Length;
                 if (_bombsRemaining == 0)
                 {
                     _audioSource.PlayOneShot(_bonusChestSound);

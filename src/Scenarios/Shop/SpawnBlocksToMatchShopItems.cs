@@ -47,16 +47,14 @@ namespace Scenarios.Shop
             float gap;
             float startXPos;
         
-            // Calculate gap and starting x position depending on whether numBlocks is even or odd
-            if (numBlocks % 2 == 0)
+            // Calculate gap and starting x position depending on whether numBlocks is even (or one) or odd
+            if (numBlocks % 2 == 0 || numBlocks == 1)
             {
                 gap = (pegboardWidth + blockWidth) / (numBlocks + 1);
                 startXPos = (pegboardWidth + blockWidth) * -0.5f + gap;
             }
             else
             {
-                // A single item divides by zero, so gap is infinite; the first block still sits at
-                // the left edge.
                 gap = (pegboardWidth - blockWidth) / (numBlocks - 1);
                 startXPos = (pegboardWidth - blockWidth) * -0.5f;
             }
