@@ -91,7 +91,7 @@ namespace PeglinUI.LoadoutManager
 
             var found = false;
 
-            if (navigableIcons)
+            if (navigableIcons && _elements != null)
             {
                 foreach (var elem in _elements)
                 {
@@ -400,7 +400,7 @@ namespace PeglinUI.LoadoutManager
                         navigation.selectOnLeft = _selectables[i - 1];
                     }
 
-                    if (i - itemsInRow >= lastIdx && i - iconsPerRow >= 0)
+                    if (i - iconsPerRow >= lastIdx && i - iconsPerRow >= 0)
                     {
                         navigation.selectOnUp = _selectables[i - iconsPerRow];
                     }
@@ -512,7 +512,7 @@ namespace PeglinUI.LoadoutManager
 
         public void RemoveAllElements()
         {
-            _elements.Clear();
+            Initialize(null);
         }
 
         #endregion

@@ -64,6 +64,11 @@ namespace PeglinUI.LoadoutManager
 
         public void Initialize(List<LoadoutOrbData> startingOrbs, DeckManager deckManager)
         {
+            if (orbCatalogCarousel == null)
+            {
+                orbCatalogCarousel = GetComponentInChildren<ImageCarousel>();
+            }
+
             // The catalog is built first, so the catalog carousel holds focus when the editor
             // opens.
             CreateOrbCatalog(deckManager);
@@ -75,11 +80,6 @@ namespace PeglinUI.LoadoutManager
             if (_selectableObjectContainer == null)
             {
                 _selectableObjectContainer = orbDeckContainer.GetComponentInChildren<SelectableObjectContainer>();
-            }
-
-            if (orbCatalogCarousel == null)
-            {
-                orbCatalogCarousel = GetComponentInChildren<ImageCarousel>();
             }
 
             // Removes rows left from an earlier open before the current list is rebuilt.
@@ -277,6 +277,7 @@ namespace PeglinUI.LoadoutManager
             }
 
             _items.Remove(item.gameObject.GetComponent<Selectable>());
+            _selectableObjectContainer.selectableObject = _items.Count > 0 ? _items[0].gameObject : null;
             
             // Destroy takes effect at end of frame, so the carousel can still hide the object and
             // drop it from its lists.

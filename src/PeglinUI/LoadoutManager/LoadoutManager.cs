@@ -224,8 +224,8 @@ namespace PeglinUI.LoadoutManager
 
 		private void PopulateRelicUI(List<Relic> startingRelics)
 		{
-			// The old relic icons are not cleared here, so every call adds another set of icons to
-			// relicImagesContainer.
+			// The carousel's Initialize destroys the icons it held, so the old relic icons do not
+			// stack up in relicImagesContainer.
 			List<GameObject> newRelicImages = new List<GameObject>();
 			foreach (Relic relic in startingRelics)
 			{
