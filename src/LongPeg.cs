@@ -172,10 +172,10 @@ using System;
             _slimeBehaviour = GetComponentInChildren<LongPegSlimeBehaviour>(true);
 
             _collider = GetComponent<Collider2D>();
-            if (_collider != null)
+            if (_collider != null && _defaultPhysicsMat == null)
             {
-                // Remembered so that clearing non-persistent slime can put the original physics
-                // material back.
+                // Remembered once, before any slime, so that clearing non-persistent slime can put
+                // the original physics material back.
                 _defaultPhysicsMat = _collider.sharedMaterial;
             }
 
@@ -1055,7 +1055,11 @@ using System;
         {
             // update shield status on hit
             CreateShieldPegsOnPegHits behaviourShieldPegs = pachinko.GetComponent<CreateShieldPegsOnPegHits>();
-            if (behaviourShieldPegs == null) return;
+            if (behaviourShieldPegs == null)
+            {
+                _shieldedThisHit = false;
+                return;
+            }
 
             // Recomputed on every hit, so a hit with no shielding clears the flag set by an
             // earlier one.
@@ -1110,8 +1114,10 @@ using System;
             var behaviorDontPop = pachinko.GetComponent<DontPopSpecialPegsOnHit>();
             if (behaviorDontPop != null)
             {
-                // The block flags are set only when the behaviour is present and clear when it is
-                // absent. A ball with the behaviour that does not match keeps the previous values.
+                // The block flags are set only when the behaviour is present and matches; any other
+                // hit clears them.
+                _blockPoppingFromThisHit = false;
+                _blockCoinCollectionFromThisHit = false;
                 if (behaviorDontPop.dontPopTheseTypes.HasFlag(pegType) ||
                     (!IsSpecialPeg() && behaviorDontPop.ignorePegsWithCoins && NumCoins() > 0))
                 {

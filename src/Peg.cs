@@ -420,6 +420,8 @@ public abstract class Peg : MonoBehaviour
         var ballChecks = pachinko.GetComponent<DontPopSpecialPegsOnHit>();
         if (ballChecks != null)
         {
+            _blockPoppingFromThisHit = false;
+            _blockCoinCollectionFromThisHit = false;
             // The coin rule applies only to non-special pegs. Coins never stop a crit or reset peg
             // from popping.
             if (ballChecks.dontPopTheseTypes.HasFlag(pegType) ||
@@ -619,6 +621,8 @@ public abstract class Peg : MonoBehaviour
 
     public void BreakShieldPegImmediately()
     {
+        // A shield already broken is not broken, nor reported destroyed, again.
+        if (!_shielded) return;
         _shielded = false;
         if (PegShieldOverlayInstance != null)
         {

@@ -196,6 +196,101 @@ namespace Tests
         }
 
         [Fact]
+        public void AShieldBrokenAtOnceIsReportedDestroyedOnlyOnce()
+        {
+            Open(null);
+            Relic relic = ScriptableObject.CreateInstance<Relic>();
+            relic.name = relic.locKey = "ballwark_on_shield_break";
+            relic.effect = RelicEffect.ADD_BALLWARK_WHEN_SHIELD_PEG_BROKEN;
+            relic.sprite = GameAssets.BlankSprite();
+            GameAssets.RelicManager.AddRelic(relic);
+            // A wrecking orb breaks the shield; every shield on the board breaks later.
+            Peg("ShieldPeg").BreakShieldPegImmediately();
+            Battle.pegManager.BreakAllShieldPegs();
+            Assert.Equal(5, PlayerStatus.EffectStrength(StatusEffectType.Ballwark));
+        }
+
+        [Fact]
+        public void ANeverPopBallsBlockOnACritPegDoesNotOutlastTheCrit()
+        {
+            // The coin orb never pops crit pegs; once the turn's reset makes the peg regular again,
+            // its next hit pops it.
+            Open("Coinorb");
+            global::Peg peg = Peg("Peg6");
+            peg.GetComponentInChildren<PegCoinOverlay>()?.CollectCoins();
+            peg.ConvertPegToType(global::Peg.PegType.CRIT);
+            peg.DoPegCollision(Ball);
+            Assert.False(peg.IsDisabled());
+            peg.Reset();
+            peg.DoPegCollision(Ball);
+            Assert.True(peg.IsDisabled());
+
+            // The long peg alike; between the hits the ball leaves it.
+            global::Peg longPeg = Peg("LongPeg");
+            longPeg.ConvertPegToType(global::Peg.PegType.CRIT);
+            longPeg.DoPegCollision(Ball);
+            Assert.False(longPeg.Cleared);
+            ((LongPeg)longPeg).ManuallyEndHit();
+            longPeg.Reset();
+            longPeg.DoPegCollision(Ball);
+            Assert.True(longPeg.Cleared);
+        }
+
+        [Fact]
+        public void ALongPegShieldedByAnEarlierBallPopsOnceTheShieldIsGone()
+        {
+            // The shielding orb's fifth regular peg is the long peg, which its hit shields.
+            Open("Aegorb");
+            foreach (global::Peg peg in Battle.GetComponentsInChildren<RegularPeg>().Where(p => !p.shielded).Take(4))
+                peg.DoPegCollision(Ball);
+            LongPeg longPeg = (LongPeg)Peg("LongPeg");
+            longPeg.DoPegCollision(Ball);
+            Assert.True(longPeg.shielded);
+            longPeg.BreakShieldPegImmediately();
+            longPeg.ManuallyEndHit();
+
+            // The next orb has no shielding: its hit pops the long peg.
+            Run("click DiscardButton");
+            WaitUntilArmed();
+            longPeg.DoPegCollision(Ball);
+            Assert.True(longPeg.Cleared);
+        }
+
+        [Fact]
+        public void CoinsCollectedInTwoPayoutsAreAllPaid()
+        {
+            Open(null);
+            global::Peg peg = Battle.GetComponentsInChildren<RegularPeg>().First(p => p.NumCoins() == 1);
+            PegCoinOverlay coins = peg.GetComponentInChildren<PegCoinOverlay>();
+            coins.AddCoins(3);
+            // Three coins, then the last: the shorter payout ends first.
+            coins.CollectCoins(3);
+            coins.CollectCoin();
+            Run("wait 2");
+            Assert.Equal(4, CurrencyManager.Instance.GoldAmount);
+            Assert.Equal(0, PegCoinOverlay.ongoingCoinCollections);
+        }
+
+        [Fact]
+        public void ASquareWalkingPegInAGroupOffTheOriginWalksItsRectangleFromWhereItStands()
+        {
+            Open(null);
+            Transform group = new GameObject("PegGroup").transform;
+            group.position = new Vector3(-2f, -1f, 0f);
+            // The busy board's walking peg: a rectangle 2.25 right and 1.5 down from its place.
+            GameObject walker = Object.Instantiate(GameAssets.BusyBoard.PegLayoutPrefab.transform.Find("WalkingPeg").gameObject, group);
+            Vector3 start = walker.transform.position;
+            for (int step = 0; step < 40; step++)
+            {
+                Run("wait 0.1");
+                Vector3 p = walker.transform.position;
+                Assert.InRange(p.x, start.x - 0.01f, start.x + 2.26f);
+                Assert.InRange(p.y, start.y - 1.51f, start.y + 0.01f);
+            }
+            Assert.NotEqual(start, walker.transform.position);
+        }
+
+        [Fact]
         public void AMultiballOrbSplitsAndTheShotEndsWhenBothBallsAreGone()
         {
             Open("Matryorb");
@@ -498,9 +593,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Boots the battle on a board without crit and refresh pegs; the named orb goes on top of
-        /// the shuffled deck before the first draw (with deckSize, only that many orbs stay), and
-        /// the test waits until it is armed.
+        /// Boots the battle on a board without crit and refresh pegs; the named orb (from the
+        /// catalogue if the deck lacks it) goes on top of the shuffled deck before the first draw
+        /// (with deckSize, only that many orbs stay), and the test waits until it is armed.
         /// </summary>
         private void Open(string firstOrb, int seed = 1, int deckSize = 0)
         {
@@ -514,7 +609,7 @@ namespace Tests
             {
                 Stack<GameObject> deck = GameAssets.DeckManager.shuffledDeck;
                 List<GameObject> order = deck.ToList();
-                GameObject wanted = order.First(o => o.name.StartsWith(firstOrb));
+                GameObject wanted = order.FirstOrDefault(o => o.name.StartsWith(firstOrb)) ?? GameAssets.Orb(firstOrb);
                 order.Remove(wanted);
                 order.Insert(0, wanted);
                 if (deckSize > 0) order = order.Take(deckSize).ToList();

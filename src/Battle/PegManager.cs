@@ -174,11 +174,9 @@ namespace Battle
                     {
                         return;
                     }
-                    // Unlike the first pass, AddCoin's result is ignored here. A refused coin
-                    // still counts toward the total.
-                    if (peg != null && !peg.IsDisabled() && peg.NumCoins() < 9)
+                    // As in the first pass, a refused coin does not count toward the total.
+                    if (peg != null && !peg.IsDisabled() && peg.NumCoins() < 9 && peg.AddCoin())
                     {
-                        peg.AddCoin();
                         numCoinsCreated++; //We created a peg
                     }
                 }

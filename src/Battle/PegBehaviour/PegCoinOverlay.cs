@@ -29,6 +29,7 @@ namespace Battle.PegBehaviour
         /// wait for them to finish.
         /// </summary>
         public static int ongoingCoinCollections = 0;
+        private int _collectionsOnThisPeg;
 
         public delegate void CoinOverlayEvent(Vector3 position);
         public static CoinOverlayEvent OnCoinCollected = delegate { };
@@ -36,6 +37,8 @@ namespace Battle.PegBehaviour
         private void OnEnable()
         {
             CheckComponents();
+            // A disable stopped any collection still running here.
+            _collectionsOnThisPeg = 0;
             // The animator and renderer are refreshed on enable because the count can change while
             // the object is inactive.
             _anim.SetInteger(NumCoinsParam, _numCoins);
@@ -117,7 +120,7 @@ namespace Battle.PegBehaviour
             {
                 // Coroutines cannot start on an inactive object, so the else branch pays out at
                 // once with no per-coin delay.
-                StartCoroutine(CoinCollectionAnimation(num, _numCoins));
+                StartCoroutine(CoinCollectionAnimation(num));
             }
             else
             {
@@ -130,19 +133,22 @@ namespace Battle.PegBehaviour
             }
         }
 
-        private IEnumerator CoinCollectionAnimation(int numCoins, int remainingCoins)
+        private IEnumerator CoinCollectionAnimation(int numCoins)
         {
             // Example: 3 coins are paid 0.35s apart, so the count stays raised about 1.05s.
             ongoingCoinCollections++;
+            _collectionsOnThisPeg++;
             for (int i = 0; i < numCoins; i++)
             {
                 TriggerCoinCollected();
                 yield return new WaitForSeconds(_multiCoinCollectionDelay);
             }
             ongoingCoinCollections--;
+            _collectionsOnThisPeg--;
 
-            // Remaining coins is captured in the Collecting section, since the variable gets reduced
-            FinishCollectingCoins(remainingCoins);
+            // Only the last collection still running on this peg may hide it: hiding stops the
+            // others' coroutines before their coins are paid.
+            if (_collectionsOnThisPeg == 0) FinishCollectingCoins(_numCoins);
         }
 
         private void TriggerCoinCollected()

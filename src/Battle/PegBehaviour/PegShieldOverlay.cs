@@ -84,9 +84,9 @@ namespace Battle.PegBehaviour
 
         public void BreakShieldPegImmediately()
         {
-            // Sets the count to hitLimit, not past it, so a later TestShieldedOnActivated can
-            // still raise the event a second time.
-            hitCount = hitLimit;
+            // Sets the count past hitLimit, as the breaking hit does, so a later
+            // TestShieldedOnActivated cannot raise the event a second time.
+            hitCount = hitLimit + 1;
             _anim.SetInteger(HitCountParam, hitCount);
             OnShieldPegDestroyed?.Invoke();
         }

@@ -50,9 +50,9 @@ namespace Battle.PegBehaviour
         // Start is called before the first frame update
         void Start()
         {
-            // Start is captured in world space but the movement in Move is written to local
-            // position, so the two only agree when the parent sits at the origin.
-            _startingPosition = transform.position;
+            // Start is captured in the parent's space, as the movement in Move is written to local
+            // position.
+            _startingPosition = transform.localPosition;
             _previousCornerPos = _startingPosition;
 
             _oppositeCornerPosition = _startingPosition + oppositeCornerOffset;
