@@ -361,6 +361,19 @@ namespace Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void TheControllersSubmitPagesThroughATutorialAndClosesIt(int pages)
+        {
+            OpenBattle(new[] { "Dud" });
+            GameAssets.Orb("Dud").GetComponent<TutorialElement>().Set("_tutorialTextLocKey", new[] { "Dud1", "Dud2", "Dud3" }.Take(pages).ToArray());
+            WaitFor(() => TutorialWindow.isOpen);
+            for (int i = 0; i < pages; i++) Run("press UISubmit");
+            Assert.False(TutorialWindow.isOpen);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
         [Fact]
         public void BattleMusicPegSoundsRiseInPitchAndTheVictoryJinglePlays()
         {

@@ -489,6 +489,42 @@ namespace Tests
             Assert.StartsWith("Poison:", Find<TMP_Text>("StatusEffectTooltipDescription").text);
         }
 
+        [Fact]
+        public void AGoldChangeAddsUpRemovalsFoldInAfterTheirFlashAndAdditionsWaitForTheShot()
+        {
+            Open("Stone");
+            CurrencyManager.Instance.AddGold(20, true);
+            // A removal, then an addition before it folds in: one running total.
+            CurrencyManager.Instance.RemoveGold(3);
+            CurrencyManager.Instance.AddGold(10);
+            Assert.Equal("+7", Find<TMP_Text>("GoldChangeText").text);
+            Run("wait 1.5");
+            Assert.Equal("27", Find<TMP_Text>("GoldText").text);
+
+            // A later addition waits for the shot to end.
+            CurrencyManager.Instance.AddGold(5);
+            Run("wait 1.5");
+            Assert.True(GameHost.FindAny("GoldChangeText").activeSelf);
+            Assert.Equal("27", Find<TMP_Text>("GoldText").text);
+        }
+
+        [Fact]
+        public void AfterTheHudIsHiddenAndShownAgainARemovalStillFoldsInAndTheFloorHasOneHandler()
+        {
+            Open("Stone");
+            CurrencyManager.Instance.AddGold(20, true);
+            int handlers = MapController.OnNodeSelectionEvent.GetInvocationList().Length;
+            CurrencyManager.Instance.RemoveGold(1);
+            Run("wait 1.5");
+            GameHost.FindAny("PlayerInfo").SetActive(false);
+            GameHost.FindAny("PlayerInfo").SetActive(true);
+
+            CurrencyManager.Instance.RemoveGold(3);
+            Run("wait 1.5");
+            Assert.Equal("16", Find<TMP_Text>("GoldText").text);
+            Assert.Equal(handlers, MapController.OnNodeSelectionEvent.GetInvocationList().Length);
+        }
+
         // ---- helpers ----
 
         private string Boot(int seed = 1)

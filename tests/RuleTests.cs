@@ -108,6 +108,29 @@ namespace Tests
             Assert.All(Suggestions(), s => Assert.Equal("60", s.Cost));
         }
 
+        [Fact]
+        public void UnderDoubledPricesALevelTwoSuggestedOrbShowsThePriceItCosts()
+        {
+            OpenBattle("Stone");
+            Relic relic = ScriptableObject.CreateInstance<Relic>();
+            relic.name = relic.locKey = "double_prices";
+            relic.effect = RelicEffect.DOUBLE_COINS_AND_PRICES;
+            relic.sprite = GameAssets.BlankSprite();
+            GameAssets.RelicManager.AddRelic(relic);
+            // Every pool offers the level 2 dagger, whose own cost is 10, doubled to 20.
+            foreach (string pool in new[] { "CommonOrbPool", "UncommonOrbPool", "RareOrbPool" })
+                typeof(DeckManager).GetProperty(pool).SetValue(GameAssets.DeckManager, new List<GameObject> { GameAssets.Orb("Dagger-Lvl2") });
+            CurrencyManager.Instance.AddGold(100);
+            foreach (Enemy enemy in Enemies) enemy.CurrentHealth = 0;
+            WaitFor(() => GameHost.FindAny("BattleUpgradeCanvas").activeInHierarchy);
+            int gold = CurrencyManager.Instance.GoldAmount;
+
+            Click(Suggestions()[0].Option);
+            Assert.Equal("70", Cost("ConfirmButton"));
+            Run("click ConfirmButton", "wait 0.5");
+            Assert.Equal(gold - 70, CurrencyManager.Instance.GoldAmount);
+        }
+
         private static string Cost(string button) =>
             GameHost.FindAny(button).GetComponentInChildren<SimpleCostText>(true).GetComponent<TMP_Text>().text;
 

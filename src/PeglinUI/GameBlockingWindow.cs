@@ -14,6 +14,6 @@ namespace PeglinUI
         /// True for the whole frame a window closes in, so the click that closed it is not also
         /// handled by the game.
         /// </summary>
-        public static bool wasOpenThisFrame => InventoryViewController.wasOpenThisFrame || MapPreviewOpenClose.wasOpenThisFrame || TextScenarioInteractions.isOpen || TutorialWindow.wasOpenThisFrame;
+        public static bool wasOpenThisFrame => InventoryViewController.wasOpenThisFrame || MapPreviewOpenClose.wasOpenThisFrame || TextScenarioInteractions.wasOpenThisFrame || TutorialWindow.wasOpenThisFrame;
     }
 }

@@ -10,7 +10,7 @@ namespace PeglinUI
         PauseMenu _pauseMenu;
 
         /// <summary>
-        /// The listener is added on every enable, so each re-enable adds another toggle per click.
+        /// The listener is removed before it is added, so a re-enable adds no second toggle per click.
         /// </summary>
         private void OnEnable()
         {
@@ -24,6 +24,7 @@ namespace PeglinUI
                 _pauseMenu = FindObjectOfType<PauseMenu>();
             }
 
+            _button.onClick.RemoveListener(Pause);
             _button.onClick.AddListener(Pause);
         }
 

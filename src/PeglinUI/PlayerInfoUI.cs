@@ -59,10 +59,12 @@ namespace PeglinUI
 
             CurrencyManager.OnGoldAdded -= ChangeGoldTextAdd;
             CurrencyManager.OnGoldRemoved -= ChangeGoldTextRemove;
+            MapController.OnNodeSelectionEvent -= ChangeFloorText;
             MapPreviewOpenClose.onMapPreviewToggled -= ShowMapTitle;            
             PachinkoBall.OnPachinkoBallDestroyed -= HandlePachinkoBallDestroyed;
 
             goldColorChangeTween.Kill();
+            goldColorChangeTween = null;
 
 
         }
@@ -98,12 +100,13 @@ namespace PeglinUI
             else
             {
                 // The remove path keys reset on whether the text is visible, not on
-                // goldChangeTriggered as the add path does.
+                // goldChangeTriggered as the add path does, but marks the total started for it.
                 if (!goldChangeText.gameObject.activeInHierarchy)
                 {
                     currentGoldChange = 0;
                     goldChangeText.gameObject.SetActive(true);
                 }
+                goldChangeTriggered = true;
                 DoGoldTextChange(amountChange, removeGoldColor, true);
             }
         }
@@ -155,11 +158,11 @@ namespace PeglinUI
                     goldColorChangeTween.Rewind(true);
                     if (proceedToEnd)
                     {
-                        goldColorChangeTween.Play().onComplete += EndOfTurnGoldAdd;
+                        goldColorChangeTween.Play().onComplete = EndOfTurnGoldAdd;
                     }
                     else
                     {
-                        goldColorChangeTween.Play();
+                        goldColorChangeTween.Play().onComplete = null;
                     }
                 }
             }

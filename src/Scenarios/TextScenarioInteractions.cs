@@ -26,6 +26,12 @@ namespace Scenarios
         /// Static, so it reflects whichever instance was enabled or disabled last.
         /// </summary>
         public static bool isOpen = false;
+        /// <summary>
+        /// Also true for the whole frame the panel closes in, so the click that closed it is not
+        /// also handled by the game.
+        /// </summary>
+        public static bool wasOpenThisFrame => isOpen || _closedFrame == Time.frameCount;
+        private static int _closedFrame = -1;
         private void Awake()
         {
             _eventSystem = GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>();
@@ -45,6 +51,7 @@ namespace Scenarios
             if (mainText != null && isOpen) {
                 mainText.SetActive(true);
                 isOpen = false;
+                _closedFrame = Time.frameCount;
             }
         }
 

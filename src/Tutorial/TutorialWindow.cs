@@ -42,8 +42,8 @@ namespace Tutorial
             SetButtonsStatus();
 
             // Needs an object tagged "InputSystem" with a RewiredEventSystem, so controller
-            // navigation starts on this button.
-            GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>().SetSelectedGameObject(_nextPageButton.gameObject);
+            // navigation starts on the shown one of the next and finish buttons.
+            GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>().SetSelectedGameObject((_currentPage < _maxPage ? _nextPageButton : _finishTutorialButton).gameObject);
             // Blocks the pause menu until FinishTutorial releases it.
             PauseMenu.PauseBlock = true;
             isOpen = true;
@@ -76,6 +76,11 @@ namespace Tutorial
             SetMainText();
             SetPagesText();
             SetButtonsStatus();
+            if (_currentPage == _maxPage)
+            {
+                // The next button has just been hidden, so the focus goes to the finish button.
+                GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>().SetSelectedGameObject(_finishTutorialButton.gameObject);
+            }
         }
 
         public void PreviousPage()
@@ -89,6 +94,11 @@ namespace Tutorial
             SetMainText();
             SetPagesText();
             SetButtonsStatus();
+            if (_currentPage == 0)
+            {
+                // The previous button has just been hidden, so the focus goes to the next button.
+                GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>().SetSelectedGameObject(_nextPageButton.gameObject);
+            }
         }
 
         public void FinishTutorial()

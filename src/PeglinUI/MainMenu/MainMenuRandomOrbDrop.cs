@@ -134,6 +134,7 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 		// The next position is picked early so characters can walk toward it before the drop
 		// request.
 		_nextOrbPos = GetSpawnPos();
+		OnNextDropPosChosen?.Invoke(_nextOrbPos);
 	}
 
 	private void OrbDropRequestFailed()
@@ -145,6 +146,8 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 		}
 		else if (numPachinkoBalls + _numDropRequests < CharacterSelectController.NumClassesUnlocked)
 		{
+			_numFailures++;
+			_numDropRequests--;
 			StartCoroutine(WaitAndRequest());
 		}
 		else

@@ -165,11 +165,11 @@ namespace PeglinUI.MainMenu
 
         private void AnimationFinished()
         {
-            // _queuedMove is never reset, so every later finished animation walks to the last
-            // queued target again.
+            // A queued move runs once, when the drop that held it back finishes.
             _droppingOrb = false;
             if (_queuedMove)
             {
+                _queuedMove = false;
                 MoveToPoint(_queuedTarget);
             }
         }

@@ -275,10 +275,10 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 
 	private void OnMouseExit()
 	{
+		_mouseOverTime = 0f;
 		if (_isTooltipDisplaying)
 		{
 			_isTooltipDisplaying = false;
-			_mouseOverTime = 0f;
 			_infoWidgetGameObject.SetActive(value: false);
 			_infoWidgetGameObject = null;
 		}

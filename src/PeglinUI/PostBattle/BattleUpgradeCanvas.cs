@@ -393,10 +393,9 @@ namespace PeglinUI.PostBattle
                     _upgradeConfirmationPanel.gameObject.SetActive(true);
                     _upgradeConfirmationPanel.PopulateDataForNewOrb(_stagedUpgrade);
                     _upgradeConfirmationPanel.GetComponent<SubMenuControllerConnection>().setActiveOnReturn = clickedButton;
-                    // The displayed price leaves out the second orbBonus that NEW_ORB_CONFIRMED
-                    // adds under doubled prices, so the amount charged can be higher than the
-                    // amount shown.
-                    _upgradeConfirmationPanel.GetComponentInChildren<SimpleCostText>()?.SetGold(_currentAddOrbCost + _stagedUpgrade.GetComponent<Attack>().PostBattleAddLevelCostMod);
+                    // The displayed price counts the orb's modifier twice under doubled prices,
+                    // as NEW_ORB_CONFIRMED charges it.
+                    _upgradeConfirmationPanel.GetComponentInChildren<SimpleCostText>()?.SetGold(_currentAddOrbCost + _stagedUpgrade.GetComponent<Attack>().PostBattleAddLevelCostMod * (_relicManager.RelicEffectActive(RelicEffect.DOUBLE_COINS_AND_PRICES) ? 2 : 1));
                     break;
                 case UpgradeOption.UpgradeType.NEW_ORB_CONFIRMED:
                     int orbBonus = _stagedUpgrade.GetComponent<Attack>().PostBattleAddLevelCostMod;

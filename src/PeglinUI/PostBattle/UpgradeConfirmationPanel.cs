@@ -135,6 +135,7 @@ namespace PeglinUI.PostBattle
             }
 
             _orbImage.sprite = relic.sprite;
+            _orbImage.color = Color.white;
 
             // Relics have no level, so the badge is hidden.
             if (_levelTextHolder != null)
