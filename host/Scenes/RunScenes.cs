@@ -266,8 +266,9 @@ namespace Host
             GameObject go = parent.CreateChild(name);
             go.SetActive(false);
             ImageCarousel carousel = go.AddComponent<ImageCarousel>();
-            carousel.upArrow = Button(go, "UpArrow", "^", carousel, "ShowPreviousPage");
-            carousel.downArrow = Button(go, "DownArrow", "v", carousel, "ShowNextPage");
+            // The carousel adds its own arrow listeners when it is enabled.
+            carousel.upArrow = Button(go, "UpArrow", "^", null, null);
+            carousel.downArrow = Button(go, "DownArrow", "v", null, null);
             go.SetActive(true);
             return carousel;
         }
