@@ -77,11 +77,7 @@ namespace Tests
         public void TheRelicThatDoublesPricesDoublesTheRewardsAndTheirRises()
         {
             OpenBattle("Stone");
-            Relic relic = ScriptableObject.CreateInstance<Relic>();
-            relic.name = relic.locKey = "double_prices";
-            relic.effect = RelicEffect.DOUBLE_COINS_AND_PRICES;
-            relic.sprite = GameAssets.BlankSprite();
-            GameAssets.RelicManager.AddRelic(relic);
+            AddDoublePricesRelic();
             GameAssets.PlayerHealth.Set(50f);
             CurrencyManager.Instance.AddGold(300);
             foreach (Enemy enemy in Enemies) enemy.CurrentHealth = 0;
@@ -112,11 +108,7 @@ namespace Tests
         public void UnderDoubledPricesALevelTwoSuggestedOrbShowsThePriceItCosts()
         {
             OpenBattle("Stone");
-            Relic relic = ScriptableObject.CreateInstance<Relic>();
-            relic.name = relic.locKey = "double_prices";
-            relic.effect = RelicEffect.DOUBLE_COINS_AND_PRICES;
-            relic.sprite = GameAssets.BlankSprite();
-            GameAssets.RelicManager.AddRelic(relic);
+            AddDoublePricesRelic();
             // Every pool offers the level 2 dagger, whose own cost is 10, doubled to 20.
             foreach (string pool in new[] { "CommonOrbPool", "UncommonOrbPool", "RareOrbPool" })
                 typeof(DeckManager).GetProperty(pool).SetValue(GameAssets.DeckManager, new List<GameObject> { GameAssets.Orb("Dagger-Lvl2") });
@@ -129,6 +121,15 @@ namespace Tests
             Assert.Equal("70", Cost("ConfirmButton"));
             Run("click ConfirmButton", "wait 0.5");
             Assert.Equal(gold - 70, CurrencyManager.Instance.GoldAmount);
+        }
+
+        private static void AddDoublePricesRelic()
+        {
+            Relic relic = ScriptableObject.CreateInstance<Relic>();
+            relic.name = relic.locKey = "double_prices";
+            relic.effect = RelicEffect.DOUBLE_COINS_AND_PRICES;
+            relic.sprite = GameAssets.BlankSprite();
+            GameAssets.RelicManager.AddRelic(relic);
         }
 
         private static string Cost(string button) =>
