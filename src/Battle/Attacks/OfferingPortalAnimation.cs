@@ -9,7 +9,7 @@ namespace Battle.Attacks
         void OnEnable()
         {
             // Spawns a new portal each time this is enabled.
-            GameObject offering = (GameObject)GameObject.Instantiate(offeringPortalPrefab);
+            GameObject.Instantiate(offeringPortalPrefab);
         }        
     } // class
 } // namespace
