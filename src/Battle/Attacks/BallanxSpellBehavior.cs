@@ -12,7 +12,7 @@ namespace Battle.Attacks
         {
             _animator = GetComponent<Animator>();
             
-            GameObject ballanx = (GameObject)GameObject.Instantiate(ballanxLobPrefab);
+            GameObject ballanx = GameObject.Instantiate(ballanxLobPrefab);
             var lob = ballanx.GetComponentInChildren<BallanxLob>();
             // Spears appear only when the lob reaches its highest point, not when this behaviour
             // is enabled.
