@@ -187,7 +187,7 @@ public class RandomObscuredPegGrid : NonDummyPegboardBehaviour
 
         // When nothing hidden surrounds the cell, empty neighbours are revealed, letting reveals
         // spread across empty areas the way a minesweeper board clears.
-        if (highestPriNeighbour == 0)
+        if (highestPriNeighbour == CellPegType.None)
         {
             //reveal everything around us as we have no peg neighbours
             for (int i = -1; i < 2; i++)
