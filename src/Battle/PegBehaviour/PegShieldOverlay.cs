@@ -20,11 +20,11 @@ namespace Battle.PegBehaviour
         /// Starts as an empty static handler so Invoke has a target before anything subscribes;
         /// being static, it fires for every shield in the scene.
         /// </summary>
-        public static ShieldPegDestroyedEvent OnShieldPegDestroyed = Actions;
+        public static ShieldPegDestroyedEvent OnShieldPegDestroyed = DoNothing;
 
         public delegate void ShieldPegDestroyedEvent();
 
-        private static void Actions()
+        private static void DoNothing()
         {
         }
 
