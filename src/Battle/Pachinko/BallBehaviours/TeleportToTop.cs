@@ -25,7 +25,7 @@ namespace Battle.Pachinko.BallBehaviours
 		}
 
 		/// <summary>
-		/// Private and not called by the code shown.
+		/// Private and not called from anywhere.
 		/// </summary>
 		private void SetLocParams()
 		{
