@@ -16,7 +16,7 @@ namespace Battle.Attacks
         public override List<StatusEffect> GetStatusEffects()
         {
             // Adds blind on top of whatever effects the base projectile already applies.
-            List<StatusEffect> statuses = base.GetStatusEffects();;
+            List<StatusEffect> statuses = base.GetStatusEffects();
             
             // BlindIntensity is the stack amount passed to the new effect; it defaults to 1.
             statuses.Add(new StatusEffect(StatusEffectType.Blind, BlindIntensity));
