@@ -23,7 +23,7 @@ namespace Battle.Attacks
         
         public override List<StatusEffect> GetStatusEffects()
         {
-            List<StatusEffect> statuses = base.GetStatusEffects();;
+            List<StatusEffect> statuses = base.GetStatusEffects();
             
             // Intensity 5 is the default amount of poison added on each hit.
             statuses.Add(new StatusEffect(StatusEffectType.Poison, PoisonIntensity));
