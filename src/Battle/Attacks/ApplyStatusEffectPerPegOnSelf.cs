@@ -46,8 +46,8 @@ namespace Battle.Attacks
                 // Stacks are the number of hit pegs divided by pegCountPerStack, rounded down,
                 // e.g. 17 pegs at 8 per stack gives 2; fewer pegs than one stack gives an effect
                 // of intensity 0.
-                float toBallwarkConver = 1f / pegCountPerStack;
-                StatusEffect s = new StatusEffect(effectToApply, Mathf.FloorToInt(dmgValues.Length * toBallwarkConver));
+                float stacksPerPeg = 1f / pegCountPerStack;
+                StatusEffect s = new StatusEffect(effectToApply, Mathf.FloorToInt(dmgValues.Length * stacksPerPeg));
                 
                 player.ApplyStatusEffect(s);
             }
