@@ -263,13 +263,11 @@ public class PachinkoBall : MonoBehaviour
             // Pointer aiming without a confirm step points straight at the cursor from the first
             // frame; otherwise the previous shot's direction is reused so the aim carries over
             // between shots.
-            var newRotation = transform.right = (Vector2)(_mainCamera.ScreenToWorldPoint(Input.mousePosition) - transform.position).normalized;
-            _aimVector = newRotation;
+            _aimVector = transform.right = (Vector2)(_mainCamera.ScreenToWorldPoint(Input.mousePosition) - transform.position).normalized;
         }
         else
         {
-            var newRotation = transform.right = _previousAimVector;
-            _aimVector = newRotation;
+            _aimVector = transform.right = _previousAimVector;
         }
 
         _currentControllerRotateSpeed = controllerRotateSpeedBase;
@@ -697,10 +695,10 @@ public class PachinkoBall : MonoBehaviour
                 // The child is pushed along the perpendicular to the flight direction, always
                 // flipped to point upward, and spawned 0.58 units off the contact so it does not
                 // overlap the peg.
-                Vector3 multiballTransform = Vector2.Perpendicular(transform.right).normalized;
-                if (multiballTransform.y < 0)
-                    multiballTransform *= -1;
-                Vector2 contactPoint = collision.contacts[0].point + (Vector2)multiballTransform * .58f;
+                Vector3 multiballDirection = Vector2.Perpendicular(transform.right).normalized;
+                if (multiballDirection.y < 0)
+                    multiballDirection *= -1;
+                Vector2 contactPoint = collision.contacts[0].point + (Vector2)multiballDirection * .58f;
                 // During a battle the spawn point is pulled back inside the board so the child is
                 // not created outside the walls or above the top.
                 if (BattleController.BattleActive)
@@ -740,15 +738,15 @@ public class PachinkoBall : MonoBehaviour
                 pball.Init(_relicManager, _aimVector, _predictionManager, _playerStatusEffectController);
                 pball.multiballLevel = multiballLevel;
                 pball.SetFiring();
-                spawnedMultiball.GetComponent<Rigidbody2D>().AddForce(multiballTransform * forceMagnitude * MultiballForceMod);
+                spawnedMultiball.GetComponent<Rigidbody2D>().AddForce(multiballDirection * forceMagnitude * MultiballForceMod);
 
                 // Cloned ice orbs have that behaviour switched off and show the parent's current
                 // sprite.
-                var isIceOrb = spawnedMultiball.GetComponent<IceOrbPachinko>();
-                if(isIceOrb != null)
+                var iceOrb = spawnedMultiball.GetComponent<IceOrbPachinko>();
+                if(iceOrb != null)
                 {
-                    isIceOrb.enabled = false;
-                    isIceOrb.GetComponentInChildren<SpriteRenderer>().sprite = sprite;
+                    iceOrb.enabled = false;
+                    iceOrb.GetComponentInChildren<SpriteRenderer>().sprite = sprite;
                 }
 
                 _childMultiballs.Add(pball);
