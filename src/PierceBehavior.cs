@@ -38,7 +38,7 @@ public abstract class PierceBehavior : MonoBehaviour
         if (peg != null 
             && !peg.IsDisabled() 
             && peg.ShouldEndPierce() 
-            && peg as LongPeg as LongPeg == null
+            && peg as LongPeg == null
         )
         {
             HandleCriticalHit();
