@@ -459,9 +459,9 @@ public class PredictionManager : MonoBehaviour
 
                 // Update all the stuff that's not pegs. 
                 // Ex: Trajectory Changers 
-                foreach (var peg in currentPachinkoInfo.updateableBySimulation)
+                foreach (var updateable in currentPachinkoInfo.updateableBySimulation)
                 {
-                    peg.DoUpdate(_predictionPhysicsScene); 
+                    updateable.DoUpdate(_predictionPhysicsScene); 
                 }
 
                 foreach (IUpdateableBySimulation sceneObj in _updateableSceneObjs)
