@@ -757,15 +757,15 @@ public class RegularPeg : Peg
         
         PegType cachedType = pegType;
         
-        Multihit m = pachinko.gameObject.GetComponent<Multihit>();
+        Multihit multihit = pachinko.gameObject.GetComponent<Multihit>();
 
         int multihitNum = 0;
         
         // Each multihit level adds a bounce and also gets its own shield test; levels absorbed by
         // a shield are subtracted so the multihit event only reports hits that got through.
-        if (m != null && m.multihitLevel > 0)
+        if (multihit != null && multihit.multihitLevel > 0)
         {
-            multihitNum = m.multihitLevel;
+            multihitNum = multihit.multihitLevel;
             _numBounces += multihitNum;
             int shieldActs = 0;
             for (int i = 0; i < multihitNum; i++)
@@ -797,8 +797,8 @@ public class RegularPeg : Peg
             BreakShieldPegImmediately();
         }
 
-        DestroyPegsOnHit d = pachinko.GetComponent<DestroyPegsOnHit>();
-        if (_shielded && d)
+        DestroyPegsOnHit pegDestroyer = pachinko.GetComponent<DestroyPegsOnHit>();
+        if (_shielded && pegDestroyer)
         {
             shieldDestructionShouldSkipActivationEvent = true;
             BreakShieldPegImmediately();
@@ -816,7 +816,7 @@ public class RegularPeg : Peg
             return;
         }
 
-        if (m != null && multihitNum > 0)
+        if (multihit != null && multihitNum > 0)
         {
             OnPegMultihit.Invoke(cachedType, this, multihitNum);
         }
@@ -837,7 +837,7 @@ public class RegularPeg : Peg
         
         if (!shieldDestructionShouldSkipActivationEvent)
         {
-            if (d != null)
+            if (pegDestroyer != null)
             {
                 DestroyPeg();
                 return;
