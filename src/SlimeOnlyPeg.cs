@@ -280,8 +280,8 @@ public class SlimeOnlyPeg : RegularPeg
         if (PegCoinOverlayInstance)
         {
             // The coin overlay is faded to 0.78 once a peg holds more than one coin.
-            float shieldOverlayAlpha = PegCoinOverlayInstance.NumCoins > 1 ? .78f : 1f;
-            PegCoinOverlayInstance.UpdateAlpha(shieldOverlayAlpha);
+            float coinOverlayAlpha = PegCoinOverlayInstance.NumCoins > 1 ? .78f : 1f;
+            PegCoinOverlayInstance.UpdateAlpha(coinOverlayAlpha);
         }
 
         return coinAdded;
