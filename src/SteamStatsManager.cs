@@ -101,8 +101,7 @@ public class SteamStatsManager : MonoBehaviour, IAchievementUnlocker
             }
 
             // If the request fails, the flag stays false and the request is retried next frame.
-            bool success = SteamUserStats.RequestCurrentStats();
-            _requestedStats = success;
+            _requestedStats = SteamUserStats.RequestCurrentStats();
         }
 
         // Nothing is stored until Steam's current values arrive, so local zeros never overwrite
