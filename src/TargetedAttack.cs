@@ -48,19 +48,19 @@ public class TargetedAttack : Attack
 		{
 			_target = target;
 		}
-		if (!(_target == null) && _target.gameObject.activeSelf)
+		if (_target != null && _target.gameObject.activeSelf)
 		{
 			if (targetColumn || (targetColumnOnCrit && critCount > 0))
 			{
-				TargetingUI componentInChildren = target.GetComponentInChildren<TargetingUI>();
-				if (componentInChildren != null)
+				TargetingUI targetingUI = target.GetComponentInChildren<TargetingUI>();
+				if (targetingUI != null)
 				{
-					Vector2 vector = componentInChildren.transform.position;
+					Vector2 position = targetingUI.transform.position;
 					// Column strikes land on the first obstacle within 5 units below the targeting
 					// UI, falling back to the enemy's own height when nothing is hit.
-					RaycastHit2D raycastHit2D = Physics2D.Raycast(vector, Vector2.down, 5f, LayerMask.GetMask(new string[] { "Obstacles" }));
-					vector.y = ((raycastHit2D.collider == null) ? target.transform.position.y : raycastHit2D.point.y);
-					spell.gameObject.transform.position = vector;
+					RaycastHit2D obstacleHit = Physics2D.Raycast(position, Vector2.down, 5f, LayerMask.GetMask(new string[] { "Obstacles" }));
+					position.y = ((obstacleHit.collider == null) ? target.transform.position.y : obstacleHit.point.y);
+					spell.gameObject.transform.position = position;
 				}
 				else
 				{
@@ -69,12 +69,12 @@ public class TargetedAttack : Attack
 			}
 			else if (verticalAttack)
 			{
-				TargetingUI componentInChildren2 = target.GetComponentInChildren<TargetingUI>();
-				if (componentInChildren2 != null)
+				TargetingUI targetingUI = target.GetComponentInChildren<TargetingUI>();
+				if (targetingUI != null)
 				{
-					Vector2 vector2 = componentInChildren2.transform.position;
-					vector2.y = target.transform.position.y;
-					spell.gameObject.transform.position = vector2;
+					Vector2 position = targetingUI.transform.position;
+					position.y = target.transform.position.y;
+					spell.gameObject.transform.position = position;
 				}
 				else
 				{
@@ -123,10 +123,10 @@ public class TargetedAttack : Attack
 	private void DealHitDamageToEnemy(Enemy enemy)
 	{
 		enemy.DamageWithTypeMods(_hitDamage, GetDamageMod(enemy.spellAttackDamageMod));
-		IAffectEnemyOnHit[] components = base.GetComponents<IAffectEnemyOnHit>();
-		if (components != null && components.Length != 0)
+		IAffectEnemyOnHit[] onHitEffects = base.GetComponents<IAffectEnemyOnHit>();
+		if (onHitEffects != null && onHitEffects.Length != 0)
 		{
-			foreach (IAffectEnemyOnHit affectEnemyOnHit in components)
+			foreach (IAffectEnemyOnHit affectEnemyOnHit in onHitEffects)
 			{
 				affectEnemyOnHit.AffectEnemy(enemy, _relicManager);
 			}
