@@ -59,7 +59,7 @@ public class ThunderOrbPachinko : MonoBehaviour
                     var hit = hits[j];
                     if (hit.TryGetComponent(out Peg p) && !_hitPegs.Contains(p))
                     {
-                        if (p as LongPeg is {} lp1 && lp1.hit  )
+                        if (p as LongPeg is {} nearbyLongPeg && nearbyLongPeg.hit  )
                         {
                             continue;
                         }
