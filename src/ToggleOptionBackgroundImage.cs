@@ -8,7 +8,7 @@ using UnityEngine;
  {
      void Start()
      {
-         int ii = 1;
+         int nextEnabled = 1;
  
          foreach (Transform t in transform)
          // Loops through all transforms as a C# IEnumerable. It automatically detects the immediate child transforms.
@@ -22,9 +22,9 @@ using UnityEngine;
                  // Sets 'im' to the Image on t, if one exists.
                  if (im != null)
                  {
-                     im.enabled = (ii == 1);
+                     im.enabled = (nextEnabled == 1);
                      // Either enables or disables it depending on whether this image should have a background that shows.
-                     ii = 1 - ii;
+                     nextEnabled = 1 - nextEnabled;
                      // Either changes it from 1 to 0 or from 0 to 1, so the next image alternates between enabled and disabled.
                  }
              }
