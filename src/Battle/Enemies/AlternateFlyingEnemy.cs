@@ -35,7 +35,7 @@ namespace Battle.Enemies
             }
 
             isMoving = true;
-            bool flyingToGround = false;
+            bool groundToFlying = false;
             float verticalTarget = 0f;
             int slotIndex = 0;
 
@@ -45,7 +45,7 @@ namespace Battle.Enemies
             {
                 if (slot.Enemy == this)
                 {
-                    flyingToGround = true;
+                    groundToFlying = true;
                     // An enemy on the ground row heads for the flying height, and one in the air
                     // heads for ground height.
                     verticalTarget = _enemyManager.flyingEnemiesHeight;
@@ -53,7 +53,7 @@ namespace Battle.Enemies
                 }
                 slotIndex++;
             }
-            if (!flyingToGround)
+            if (!groundToFlying)
             {
                 // If this enemy is in neither row, slotIndex ends at flyingSlots.Length and the
                 // indexing below goes out of range.
@@ -68,7 +68,7 @@ namespace Battle.Enemies
                     slotIndex++;
                 }
             }
-            if (flyingToGround)
+            if (groundToFlying)
             {
                 // The move is skipped when the target slot in the same column is taken, so two
                 // enemies never share a slot.
