@@ -135,8 +135,8 @@ namespace Battle.Enemies
         {
             // The value returned by ForceMoveToPoint is used directly as a wait in seconds before
             // the enemy is removed.
-            var distance = enemy.ForceMoveToPoint(_spriteMask.transform.position);
-            yield return new WaitForSeconds(distance);
+            var duration = enemy.ForceMoveToPoint(_spriteMask.transform.position);
+            yield return new WaitForSeconds(duration);
             // Removed from the manager before being destroyed so no slot keeps a reference to a
             // destroyed enemy.
             _enemyManager.RemoveEnemy(enemy);
