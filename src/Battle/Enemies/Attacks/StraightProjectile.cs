@@ -21,8 +21,8 @@ namespace Battle.Enemies.Attacks
             _target = target;
             // Distance is measured after the offset, so the travel time covers the real flight
             // from the muzzle.
-            float _dist = (transform.position.x - target.x) / Speed;
-            transform.DOMoveX(target.x, _dist).SetEase(Ease.Linear).onComplete += MoveComplete;
+            float duration = (transform.position.x - target.x) / Speed;
+            transform.DOMoveX(target.x, duration).SetEase(Ease.Linear).onComplete += MoveComplete;
 
             // Torque is applied only for a positive rotateForce and only when a Rigidbody2D is
             // present; the default -1 disables spinning.
