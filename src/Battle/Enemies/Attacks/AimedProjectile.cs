@@ -14,11 +14,11 @@ namespace Battle.Enemies.Attacks
             transform.right = transform.position - _target;
             // Flight time is horizontal distance over Speed, so it assumes the target lies left of
             // the muzzle; a target to the right gives a negative duration.
-            float _dist = (transform.position.x - target.x) / Speed;
-            transform.DOMoveY(target.y, _dist).SetEase(Ease.Linear);
+            float duration = (transform.position.x - target.x) / Speed;
+            transform.DOMoveY(target.y, duration).SetEase(Ease.Linear);
             // Only the X tween reports completion; both tweens share the same duration and linear
             // ease, so Y arrives at the same moment.
-            transform.DOMoveX(target.x, _dist).SetEase(Ease.Linear).onComplete += MoveComplete;
+            transform.DOMoveX(target.x, duration).SetEase(Ease.Linear).onComplete += MoveComplete;
         }
     }
 }
