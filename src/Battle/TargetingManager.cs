@@ -93,7 +93,7 @@ namespace Battle
         {
             _enemyManager = enemyManager;
             _relicManager = relicManager;
-            _playerPosition = (Vector2)playerPosition;
+            _playerPosition = playerPosition;
         }
 
         private void Update()
@@ -306,14 +306,14 @@ namespace Battle
                 return closest;
             
             // next look in all targetable enemies
-            foreach (Enemy hiddenEnemy in _enemyManager.Enemies)
+            foreach (Enemy enemy in _enemyManager.Enemies)
             {
-                if (hiddenEnemy.CurrentHealth > 0 && !hiddenEnemy.untargetable && !hiddenEnemy.ignoreAutoTarget)
+                if (enemy.CurrentHealth > 0 && !enemy.untargetable && !enemy.ignoreAutoTarget)
                 {
                     if (closest == null
-                        || Mathf.Abs(hiddenEnemy.transform.position.x - _playerPosition.x) < Mathf.Abs(closest.transform.position.x - _playerPosition.x))
+                        || Mathf.Abs(enemy.transform.position.x - _playerPosition.x) < Mathf.Abs(closest.transform.position.x - _playerPosition.x))
                     {
-                        closest = hiddenEnemy;
+                        closest = enemy;
                     }
                 }
             }
