@@ -16,7 +16,7 @@ namespace Battle
 	[RequireComponent(typeof(StatusEffects.PlayerStatusEffectController))]
 	public class PlayerHealthController : MonoBehaviour
 	{
-		public delegate void PlayerHealthEvent(float healAmount);
+		public delegate void PlayerHealthEvent(float amount);
 
 		public delegate void HealthEvent();
 
@@ -576,12 +576,12 @@ namespace Battle
 			_nextVignetteTarget = Mathf.Lerp(0, _maxVignetteIntensity, damageRatio);
 		}
 
-		void PlayerHealthChanged(float oldVal, float newVal)
+		void PlayerHealthChanged(float newVal, float oldVal)
 		{
 			_relicManager.UpdateHealthDependentRelics();
 		}
 
-		private void MaxHealthChanged(float oldVal, float newVal)
+		private void MaxHealthChanged(float newVal, float oldVal)
 		{
 			//Have to delay a bit so the position calcs are based off of the correct updates
 			StartCoroutine(WaitAndUpdateHealthBar());
@@ -595,7 +595,7 @@ namespace Battle
 
 		private void UpdateHealthBar()
 		{
-			_barScript.UpdateSize((float)_playerHealth.Value / (float)_maxPlayerHealth.Value);
+			_barScript.UpdateSize(_playerHealth.Value / _maxPlayerHealth.Value);
 			_healthText.text = _playerHealth.Value + "/" + _maxPlayerHealth.Value;
 		}
 
