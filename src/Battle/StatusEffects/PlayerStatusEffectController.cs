@@ -107,9 +107,9 @@ namespace Battle.StatusEffects
 
         public void ApplyStatusEffects(StatusEffect[] statusEffects)
         {
-            foreach (var item in statusEffects)
+            foreach (var statusEffect in statusEffects)
             {
-                ApplyStatusEffect(item);
+                ApplyStatusEffect(statusEffect);
             }
         }
 
@@ -303,9 +303,9 @@ namespace Battle.StatusEffects
                 _statusEffectUI.UpdateStatusEffects(_statusEffects.ToArray());
             }
 
-            foreach (var item in toRemove)
+            foreach (var effect in toRemove)
             {
-                _statusEffects.Remove(item);
+                _statusEffects.Remove(effect);
             }
             
             UpdateRelicManagerOnStatus();
