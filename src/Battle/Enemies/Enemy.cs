@@ -533,13 +533,13 @@ namespace Battle.Enemies
         {
             // Removals are collected in a separate list and applied after the loop, because
             // removing entries from _statusEffects while iterating it would throw.
-            bool retVal = false;
+            bool poisonResolved = false;
             List<StatusEffect> statusEffectsToRemove = new List<StatusEffect>();
             foreach (StatusEffect status in _statusEffects)
             {
                 if (status.EffectType == StatusEffectType.Poison)
                 {
-                    retVal = true;
+                    poisonResolved = true;
                     // Poison deals POISON_DAMAGE_MULTIPLIER times its intensity. It is
                     // unblockable, so Ballwark neither absorbs it nor loses stacks to it.
                     Damage(StatusEffectData.POISON_DAMAGE_MULTIPLIER * status.Intensity, 
@@ -571,7 +571,7 @@ namespace Battle.Enemies
                 _statusEffects.Remove(status);
             }
 
-            return retVal;
+            return poisonResolved;
         }
         
         private void CheckForBrambledAchievement(int intensity)
