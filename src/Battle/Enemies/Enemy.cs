@@ -707,25 +707,25 @@ namespace Battle.Enemies
 		{
 			// The relic flat bonuses of +10 are added before the modifier, and the achievement
 			// checks use this pre-limit value.
-			float mod = damage;
+			float damageWithBonuses = damage;
 			if (enemyTypes.HasFlag(EnemyType.Slime) && _relicManager.AttemptUseRelic(RelicEffect.DAMAGE_BONUS_SLIME_FLAT))
-				mod += 10f;
+				damageWithBonuses += 10f;
 			
 			if (enemyTypes.HasFlag(EnemyType.Plant) && _relicManager.AttemptUseRelic(RelicEffect.DAMAGE_BONUS_PLANT_FLAT))
-				mod += 10f;
+				damageWithBonuses += 10f;
 			
-			if (Math.Abs(mod - 1f) < .01f)
+			if (Math.Abs(damageWithBonuses - 1f) < .01f)
 				AchievementManager.Instance.UnlockAchievement(achOneDamage);
 			
 			// Exact-kill is judged on the modified damage before Ballwark and before the damage
 			// limit, so it can unlock even when the hit is blocked or capped.
-			if (Math.Abs(mod * modifier - CurrentHealth) < .01f)
+			if (Math.Abs(damageWithBonuses * modifier - CurrentHealth) < .01f)
 				AchievementManager.Instance.UnlockAchievement(achExactDamage);
 			
-			if (mod >= _damageToUnlockAchievement)
+			if (damageWithBonuses >= _damageToUnlockAchievement)
 				AchievementManager.Instance.UnlockAchievement(achDealXDamage);
 			
-			Damage(mod, screenshake: true, damageMod: modifier);
+			Damage(damageWithBonuses, screenshake: true, damageMod: modifier);
 		}
 
 		/// <summary>
