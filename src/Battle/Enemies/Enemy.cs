@@ -991,9 +991,9 @@ namespace Battle.Enemies
 			EndAction();
 		}
 		
-		public void IncrementAttackCharge(int num)
+		public void IncrementAttackCharge(int turns)
 		{
-			currentChargeTime += num;
+			currentChargeTime += turns;
 		}
 		
 		public virtual void Attack(int range, Vector3 targetPos)
