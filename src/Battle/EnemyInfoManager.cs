@@ -168,8 +168,7 @@ namespace Battle
         {
             for (var index = 0; index < _maxPreviewCount && index < _upcomingSpawns.Count; index++)
             {
-                var spawn = _upcomingSpawns[index];
-                CreateEnemyInfoElement(spawn);
+                CreateEnemyInfoElement(_upcomingSpawns[index]);
                 _lastEnemyPreviewedIndex = index;
             }
         }
