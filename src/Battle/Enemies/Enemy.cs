@@ -533,13 +533,13 @@ namespace Battle.Enemies
         {
             // Removals are collected in a separate list and applied after the loop, because
             // removing entries from _statusEffects while iterating it would throw.
-            bool retVal = false;
+            bool poisonResolved = false;
             List<StatusEffect> statusEffectsToRemove = new List<StatusEffect>();
             foreach (StatusEffect status in _statusEffects)
             {
                 if (status.EffectType == StatusEffectType.Poison)
                 {
-                    retVal = true;
+                    poisonResolved = true;
                     // Poison deals POISON_DAMAGE_MULTIPLIER times its intensity. It is
                     // unblockable, so Ballwark neither absorbs it nor loses stacks to it.
                     Damage(StatusEffectData.POISON_DAMAGE_MULTIPLIER * status.Intensity, 
@@ -571,7 +571,7 @@ namespace Battle.Enemies
                 _statusEffects.Remove(status);
             }
 
-            return retVal;
+            return poisonResolved;
         }
         
         private void CheckForBrambledAchievement(int intensity)
@@ -707,25 +707,25 @@ namespace Battle.Enemies
 		{
 			// The relic flat bonuses of +10 are added before the modifier, and the achievement
 			// checks use this pre-limit value.
-			float mod = damage;
+			float damageWithBonuses = damage;
 			if (enemyTypes.HasFlag(EnemyType.Slime) && _relicManager.AttemptUseRelic(RelicEffect.DAMAGE_BONUS_SLIME_FLAT))
-				mod += 10f;
+				damageWithBonuses += 10f;
 			
 			if (enemyTypes.HasFlag(EnemyType.Plant) && _relicManager.AttemptUseRelic(RelicEffect.DAMAGE_BONUS_PLANT_FLAT))
-				mod += 10f;
+				damageWithBonuses += 10f;
 			
-			if (Math.Abs(mod - 1f) < .01f)
+			if (Math.Abs(damageWithBonuses - 1f) < .01f)
 				AchievementManager.Instance.UnlockAchievement(achOneDamage);
 			
 			// Exact-kill is judged on the modified damage before Ballwark and before the damage
 			// limit, so it can unlock even when the hit is blocked or capped.
-			if (Math.Abs(mod * modifier - CurrentHealth) < .01f)
+			if (Math.Abs(damageWithBonuses * modifier - CurrentHealth) < .01f)
 				AchievementManager.Instance.UnlockAchievement(achExactDamage);
 			
-			if (mod >= _damageToUnlockAchievement)
+			if (damageWithBonuses >= _damageToUnlockAchievement)
 				AchievementManager.Instance.UnlockAchievement(achDealXDamage);
 			
-			Damage(mod, screenshake: true, damageMod: modifier);
+			Damage(damageWithBonuses, screenshake: true, damageMod: modifier);
 		}
 
 		/// <summary>
@@ -991,9 +991,9 @@ namespace Battle.Enemies
 			EndAction();
 		}
 		
-		public void IncrementAttackCharge(int num)
+		public void IncrementAttackCharge(int turns)
 		{
-			currentChargeTime += num;
+			currentChargeTime += turns;
 		}
 		
 		public virtual void Attack(int range, Vector3 targetPos)
