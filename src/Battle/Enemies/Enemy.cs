@@ -70,7 +70,7 @@ namespace Battle.Enemies
 
 		public GameObject HealthBarObj;
 		public int BossHealthBarIndex = 0;
-		private UpdateSlider HealthBarBarSprite;
+		private UpdateSlider HealthBarSlider;
 		
 		public GameObject Projectile;
 		public Vector3 ProjectileStartOffset;
@@ -410,7 +410,7 @@ namespace Battle.Enemies
             // animator value are refreshed below from these values.
             CurrentHealth = maxHealth;
             _previousHealth = CurrentHealth;
-            HealthBarBarSprite = HealthBarObj.GetComponentInChildren<UpdateSlider>();
+            HealthBarSlider = HealthBarObj.GetComponentInChildren<UpdateSlider>();
             
 			// Disable the player targeting icon
 			_targetingUI.SetTargeting(false);
@@ -1260,9 +1260,9 @@ namespace Battle.Enemies
 		
 		private void UpdateHealthBar() 
 		{
-			if(HealthBarBarSprite != null) {
+			if(HealthBarSlider != null) {
 				
-				HealthBarBarSprite.UpdateSize(Mathf.Max((CurrentHealth / maxHealth), 0));
+				HealthBarSlider.UpdateSize(Mathf.Max((CurrentHealth / maxHealth), 0));
                 _healthText.text = CurrentHealth.ToString() + "/" + maxHealth.ToString();
                 return;
 			}
