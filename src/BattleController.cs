@@ -673,17 +673,16 @@ public class BattleController : MonoBehaviour
                 }
                 break;
             case BattleState.AWAITING_ENEMY_CLEANUP:
-                // Despite its name this flag is true only when every enemy has finished cleanup;
-                // any unfinished enemy sets it false.
-                bool anyEnemyCurrentlyCleaningUp = true;
+                // Any unfinished enemy sets this flag false.
+                bool allEnemiesFinishedCleanup = true;
                 foreach (Enemy enemy in _enemyManager.Enemies) {
                     if (!enemy.CleanupHasFinished) {
-                        anyEnemyCurrentlyCleaningUp = false;
+                        allEnemiesFinishedCleanup = false;
                     }
                 }
 
                 //ugh, this is pretty hacky but it seems to do the trick on battle end.
-                if (anyEnemyCurrentlyCleaningUp) {
+                if (allEnemiesFinishedCleanup) {
                     // TriggerVictory may change the state; the later checks on
                     // AWAITING_ENEMY_CLEANUP keep victory from being overwritten by a reload or a
                     // respawn.
@@ -710,16 +709,16 @@ public class BattleController : MonoBehaviour
         // Any enemy sitting at zero health and still active while nobody is acting gets cleaned
         // up, whatever the current state.
         if (!_enemyManager.EnemiesActing) {
-            bool targ = false;
+            bool deadEnemyFound = false;
             foreach (Enemy availableEnemy in _enemyManager.Enemies) {
                 if (!availableEnemy.CurrentlyActing && availableEnemy.CurrentHealth == 0 &&
                     availableEnemy.gameObject.activeInHierarchy) {
-                    targ = true;
+                    deadEnemyFound = true;
                     break;
                 }
             }
 
-            if (targ) {
+            if (deadEnemyFound) {
                 _enemyManager.CleanupDeadEnemies();
             }
         }
