@@ -360,7 +360,7 @@ public class BattleController : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
         ResetField(true);
-        int availableCurrency = 50;
+        int availableCurrency = CruciballManager.DEFAULT_BATTLE_GOLD;
         if(StaticGameData.dataToLoad != null) {
             MapDataBattle battleInstance = StaticGameData.dataToLoad as MapDataBattle;
             if(battleInstance != null) {
@@ -1419,9 +1419,7 @@ public class BattleController : MonoBehaviour
         // A zero or negative multiplier adds no peg, but the bonus is still applied and the number
         // is still shown.
         if (mult > 0) {
-            // Uses a fixed .25 health threshold, while AddPeg uses
-            // RelicManager.LOW_HEALTH_DOUBLE_DAMAGE.
-            if (_playerHealthController.CurrentHealth / _playerHealthController.MaxHealth <= .25 && _relicManager.AttemptUseRelic(RelicEffect.LOW_HEALTH_INCREASED_DAMAGE)) {
+            if (_playerHealthController.CurrentHealth / _playerHealthController.MaxHealth <= RelicManager.LOW_HEALTH_DOUBLE_DAMAGE && _relicManager.AttemptUseRelic(RelicEffect.LOW_HEALTH_INCREASED_DAMAGE)) {
                 mult *= 2;
             }
 
