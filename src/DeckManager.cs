@@ -176,9 +176,7 @@ public class DeckManager : ScriptableObject
         {
             // Random.Range with int arguments excludes the upper bound, so j stays in [i, len-1].
             var j = UnityEngine.Random.Range(i, len);
-            ref GameObject iValue = ref deckToShuffle[i];
-            ref GameObject jValue = ref deckToShuffle[j];
-            (jValue, iValue) = (deckToShuffle[i], deckToShuffle[j]);
+            (deckToShuffle[j], deckToShuffle[i]) = (deckToShuffle[i], deckToShuffle[j]);
         }
 
         // Reset the deck. Because of 'PersistentOrb' inheritance, it cannot simply be popped off.
