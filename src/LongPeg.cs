@@ -907,8 +907,8 @@ using System;
         private Quaternion AlignWithBase(Vector2 up)
         {
             Mesh mesh = GetComponent<MeshFilter>().mesh;
-            Vector2 p1 = (Vector2)mesh.vertices[0];
-            Vector2 p2 = (Vector2)mesh.vertices[2];
+            Vector2 p1 = mesh.vertices[0];
+            Vector2 p2 = mesh.vertices[2];
             Vector2 perpendicularLine = Vector2.Perpendicular(p2 - p1);
             float sign = p2.y > p1.y ? 1 : -1;
             float angle = Vector2.Angle(up, perpendicularLine) * sign;
