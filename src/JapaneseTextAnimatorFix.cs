@@ -56,11 +56,11 @@ public class JapaneseTextAnimatorFix : MonoBehaviour
         dialogueSystemEvents.conversationEvents.onConversationLine.RemoveListener(CheckTagRemoval);
     }
 
-    private void CheckTagRemoval(Subtitle arg0)
+    private void CheckTagRemoval(Subtitle subtitle)
     {
         // Each line replaces the whole field with the subtitle's formatted text, with every tag
         // stripped.
-        RemoveTags(arg0.formattedText.text);
+        RemoveTags(subtitle.formattedText.text);
     }
 
     private void RemoveTags(string newString)
