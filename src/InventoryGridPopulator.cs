@@ -125,8 +125,8 @@ public class InventoryGridPopulator : MonoBehaviour
 			//Down
 			if (buttons.Count > iconsPerRow && i < (buttons.Count - iconsPerRow))
 			{
-				var val = Mathf.Clamp(i + iconsPerRow, i, buttons.Count - 1);
-				navigation.selectOnDown = buttons[val];
+				var downIndex = Mathf.Clamp(i + iconsPerRow, i, buttons.Count - 1);
+				navigation.selectOnDown = buttons[downIndex];
 			}
 			
 			//Up
