@@ -263,12 +263,12 @@ public class DeckManager : ScriptableObject
             addToDeck.GetComponent<Attack>().SetId();
         }
 
-        PersistentOrb orbIsPersistent = addToDeck.GetComponent<PersistentOrb>();
-        if (orbIsPersistent != null)
+        PersistentOrb persistentOrb = addToDeck.GetComponent<PersistentOrb>();
+        if (persistentOrb != null)
         {
             // Persistent orbs are reset on every push, so charges used in an earlier shuffle never
             // carry into a new one.
-            orbIsPersistent.ResetPersistenceLevel();
+            persistentOrb.ResetPersistenceLevel();
         }
 
         shuffledDeck.Push(addToDeck);
@@ -307,19 +307,19 @@ public class DeckManager : ScriptableObject
         // Peek, not Pop: a persistent orb with charges left stays on top and is drawn again on the
         // next call.
         GameObject drawnBall = shuffledDeck.Peek();
-        PersistentOrb orbIsPersistent = drawnBall.GetComponent<PersistentOrb>();
-        if (orbIsPersistent != null && orbIsPersistent.remainingPersistence >= 0)
+        PersistentOrb persistentOrb = drawnBall.GetComponent<PersistentOrb>();
+        if (persistentOrb != null && persistentOrb.remainingPersistence >= 0)
         {
             // onBallUsed fires only on the first draw of a full-charge persistent orb, so one
             // persistent orb counts as one use across all its draws.
-            if (orbIsPersistent.remainingPersistence == orbIsPersistent.modifiedPersistLevel)
+            if (persistentOrb.remainingPersistence == persistentOrb.modifiedPersistLevel)
             {
                 onBallUsed?.Invoke(drawnBall);
             }
-            orbIsPersistent.DecreasePersistenceLevel();
+            persistentOrb.DecreasePersistenceLevel();
             // The orb leaves the stack only once its persistence drops below zero. With a
             // modifiedPersistLevel of 2 it is drawn three times: 2, 1, 0.
-            if (orbIsPersistent.remainingPersistence < 0)
+            if (persistentOrb.remainingPersistence < 0)
             {
                 shuffledDeck.Pop();
             }
