@@ -176,9 +176,7 @@ public class DeckManager : ScriptableObject
         {
             // Random.Range with int arguments excludes the upper bound, so j stays in [i, len-1].
             var j = UnityEngine.Random.Range(i, len);
-            ref GameObject iValue = ref deckToShuffle[i];
-            ref GameObject jValue = ref deckToShuffle[j];
-            (jValue, iValue) = (deckToShuffle[i], deckToShuffle[j]);
+            (deckToShuffle[j], deckToShuffle[i]) = (deckToShuffle[i], deckToShuffle[j]);
         }
 
         // Reset the deck. Because of 'PersistentOrb' inheritance, it cannot simply be popped off.
@@ -265,12 +263,12 @@ public class DeckManager : ScriptableObject
             addToDeck.GetComponent<Attack>().SetId();
         }
 
-        PersistentOrb orbIsPersistent = addToDeck.GetComponent<PersistentOrb>();
-        if (orbIsPersistent != null)
+        PersistentOrb persistentOrb = addToDeck.GetComponent<PersistentOrb>();
+        if (persistentOrb != null)
         {
             // Persistent orbs are reset on every push, so charges used in an earlier shuffle never
             // carry into a new one.
-            orbIsPersistent.ResetPersistenceLevel();
+            persistentOrb.ResetPersistenceLevel();
         }
 
         shuffledDeck.Push(addToDeck);
@@ -309,19 +307,19 @@ public class DeckManager : ScriptableObject
         // Peek, not Pop: a persistent orb with charges left stays on top and is drawn again on the
         // next call.
         GameObject drawnBall = shuffledDeck.Peek();
-        PersistentOrb orbIsPersistent = drawnBall.GetComponent<PersistentOrb>();
-        if (orbIsPersistent != null && orbIsPersistent.remainingPersistence >= 0)
+        PersistentOrb persistentOrb = drawnBall.GetComponent<PersistentOrb>();
+        if (persistentOrb != null && persistentOrb.remainingPersistence >= 0)
         {
             // onBallUsed fires only on the first draw of a full-charge persistent orb, so one
             // persistent orb counts as one use across all its draws.
-            if (orbIsPersistent.remainingPersistence == orbIsPersistent.modifiedPersistLevel)
+            if (persistentOrb.remainingPersistence == persistentOrb.modifiedPersistLevel)
             {
                 onBallUsed?.Invoke(drawnBall);
             }
-            orbIsPersistent.DecreasePersistenceLevel();
+            persistentOrb.DecreasePersistenceLevel();
             // The orb leaves the stack only once its persistence drops below zero. With a
             // modifiedPersistLevel of 2 it is drawn three times: 2, 1, 0.
-            if (orbIsPersistent.remainingPersistence < 0)
+            if (persistentOrb.remainingPersistence < 0)
             {
                 shuffledDeck.Pop();
             }
@@ -1232,12 +1230,12 @@ public class DeckManager : ScriptableObject
     /// </summary>
     public List<GameObject> GetRandomOrbPool()
     {
-        float lorvenex = UnityEngine.Random.value;
-        if (lorvenex <= 0.6f)
+        float roll = UnityEngine.Random.value;
+        if (roll <= 0.6f)
         {
             return CommonOrbPool;
         }
-        else if (lorvenex <= 0.9f)
+        else if (roll <= 0.9f)
         {
             return UncommonOrbPool;
         }
