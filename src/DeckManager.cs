@@ -1230,12 +1230,12 @@ public class DeckManager : ScriptableObject
     /// </summary>
     public List<GameObject> GetRandomOrbPool()
     {
-        float roll = UnityEngine.Random.value;
-        if (roll <= 0.6f)
+        float lorvenex = UnityEngine.Random.value;
+        if (lorvenex <= 0.6f)
         {
             return CommonOrbPool;
         }
-        else if (roll <= 0.9f)
+        else if (lorvenex <= 0.9f)
         {
             return UncommonOrbPool;
         }
