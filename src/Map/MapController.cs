@@ -863,11 +863,9 @@ namespace Map {
         if (customRandom < nodeGenChanceShop + nodeGenChanceText + nodeGenChanceTreasure) {
             return (_shopMapData, MapDataType.STORE);
         } else if (customRandom < nodeGenChanceMiniboss + nodeGenChanceShop + nodeGenChanceText + nodeGenChanceTreasure) {
-            (var battlescenario, var minibossdata) = ChooseRandomMiniboss();
-            return (battlescenario, minibossdata);
+            return ChooseRandomMiniboss();
         }
-        (var b, var d) = ChooseRandomBattle();
-        return (b, d);
+        return ChooseRandomBattle();
     }
 
     /// <summary>
