@@ -780,23 +780,17 @@ namespace Map {
         MapDataType mapDataType;
         switch (node.RoomType) {
             case RoomType.BATTLE: {
-                (var battleScenario, var battleType) = ChooseRandomBattle();
-                mapData = battleScenario;
-                mapDataType = battleType;
+                (mapData, mapDataType) = ChooseRandomBattle();
                 break;
             }
             case RoomType.MINI_BOSS: {
-                (var battleScenario, var battleType) = ChooseRandomMiniboss();
-                mapData = battleScenario;
-                mapDataType = battleType;
+                (mapData, mapDataType) = ChooseRandomMiniboss();
                 break;
             }
             case RoomType.SCENARIO: {
-                var (textScenario, textType) = AttemptGetTextScenario(node);
+                (mapData, mapDataType) = AttemptGetTextScenario(node);
 
                 // We have to check if the null scenarios back or we'll just overlap
-                mapData = textScenario;
-                mapDataType = textType;
                 if (mapData == null) {
                     (mapData, mapDataType) = GetRandomScenario(node);
                 }
@@ -821,8 +815,8 @@ namespace Map {
                 break;
         }
 
-        // A type value of 0 is logged as unknown, but the node is still assigned.
-        if (mapData == null || (int)mapDataType == 0) {
+        // A NONE type is logged as unknown, but the node is still assigned.
+        if (mapData == null || mapDataType == MapDataType.NONE) {
             Debug.LogError("Attempted to generate Unknown or bad map data type");
         }
 
