@@ -730,32 +730,32 @@ namespace Map {
     private (MapData, MapDataType) AttemptGetTextScenario(MapNode node) {
         MapData mapData = null;
         var scenariosChecked = 0;
-        var randomScenario = Random.Range(0, _remainingRandomScenarios.Count);
+        var scenarioIndex = Random.Range(0, _remainingRandomScenarios.Count);
             while (_remainingRandomScenarios.Count > scenariosChecked) {
-                mapData = _remainingRandomScenarios[randomScenario];
-                var tempMapData = mapData as MapDataScenario;
-                tempMapData.background = GetBackgroundNoTick();
-                if (tempMapData != null && tempMapData.ValidatePreReqs(this, _deckManager,
+                mapData = _remainingRandomScenarios[scenarioIndex];
+                var scenario = mapData as MapDataScenario;
+                scenario.background = GetBackgroundNoTick();
+                if (scenario != null && scenario.ValidatePreReqs(this, _deckManager,
                         _relicManager, node, 
                         _playerHealth.Value, 
                         _playerMaxHealth.Value)) {
                     
-                    tempMapData.Init(_deckManager);
-                    _remainingRandomScenarios.Remove(tempMapData);
-                    _visitedScenarios.Add(tempMapData);
-                    Debug.Log($"Adding {tempMapData.name} to visited scenarios");
+                    scenario.Init(_deckManager);
+                    _remainingRandomScenarios.Remove(scenario);
+                    _visitedScenarios.Add(scenario);
+                    Debug.Log($"Adding {scenario.name} to visited scenarios");
                     PrintRemainingScenarios();
                     break;
                 } else {                    
-                    Debug.Log($"Prerequisite missed for {tempMapData.name}");
+                    Debug.Log($"Prerequisite missed for {scenario.name}");
                 }
     
                 mapData = null;
-                randomScenario++;
+                scenarioIndex++;
                 scenariosChecked++;
     
-                if (randomScenario >= _remainingRandomScenarios.Count) {
-                    randomScenario = 0;
+                if (scenarioIndex >= _remainingRandomScenarios.Count) {
+                    scenarioIndex = 0;
                 }
             }
         return (mapData, MapDataType.RANDOM_SCENARIO);
