@@ -205,16 +205,12 @@ namespace LORVENEX.Scenarios
 
         public void OfferCommonRelic()
         {
-            var rarity = RelicRarity.COMMON;
-            
-            OfferRelic(rarity);
+            OfferRelic(RelicRarity.COMMON);
         }
         
         public void OfferRareRelic()
         {
-            var rarity = RelicRarity.RARE;
-
-            OfferRelic(rarity);
+            OfferRelic(RelicRarity.RARE);
         }
         
         public void OfferCommonOrRareRelic(float rareChance)
