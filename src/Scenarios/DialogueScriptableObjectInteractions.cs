@@ -64,8 +64,7 @@ namespace Scenarios
 
         public void DamagePlayerByDialogueVar(string damageVar)
         {
-            var damageFloat = DialogueLua.GetVariable(damageVar).asFloat;
-            DamagePlayer(damageFloat);
+            DamagePlayer(DialogueLua.GetVariable(damageVar).asFloat);
         }
     }
 }
