@@ -44,9 +44,9 @@ namespace Currency
 			CheckForAffordability();
 		}
 
-		public void SetGold(int newGoldText)
+		public void SetGold(int newGoldAmount)
 		{
-			goldAmount = newGoldText;
+			goldAmount = newGoldAmount;
 
 			// A cost of zero hides the whole parent, so free items show no price label.
 			if (goldAmount == 0)
