@@ -97,7 +97,7 @@ namespace Peglin.PegMinigame
             // from the reward count.
             _mapData.PopulateRewards();
 
-            var bg = Instantiate(_mapData.background);
+            Instantiate(_mapData.background);
 
             var frame = Instantiate(_mapData.pegboardFrame);
             GameObject pegsHolder = Instantiate(_mapData.pegLayout);
@@ -206,10 +206,9 @@ namespace Peglin.PegMinigame
 
                 slots.Add(slot);
 
-                GameObject go = slot.gameObject;
                 // The slot's fader goes into the same list as the bouncers so both fade out
                 // together before navigation.
-                _fadeList.Add(go.GetComponent<FadeInOut>());
+                _fadeList.Add(slot.gameObject.GetComponent<FadeInOut>());
             }
 
             return slots;
