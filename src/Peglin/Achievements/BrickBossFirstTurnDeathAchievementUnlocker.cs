@@ -62,15 +62,15 @@ namespace Peglin.Achievements
             if (!canUnlockAchievement) return;
             // Every enemy death triggers a count of tracked bosses at exactly zero health. With 4
             // tracked and 4 at zero it unlocks. An empty list unlocks on the first death.
-            int num = 0;
+            int deadBossCount = 0;
             foreach(Enemy e in _enemiesToTrack)
             {
                 if(e.CurrentHealth == 0)
                 {
-                    num++;
+                    deadBossCount++;
                 }
             }
-            if(num == _enemiesToTrack.Count)
+            if(deadBossCount == _enemiesToTrack.Count)
             {
                 AchievementManager.Instance.UnlockAchievement(AchievementData.Achievements[AchievementData.AchievementId.DEFEAT_ANY_BOSS_FIRST_TURN]);
             }                       
