@@ -48,16 +48,16 @@ namespace Scenarios.Shop
 
         #region METHODS
 
-        private void SetSpriteAndScaleUp(IPurchasableItem _item)
+        private void SetSpriteAndScaleUp(IPurchasableItem item)
         {
             // Kills a running tween so quick hovers don't fight over the scale.
             _scaleTween.Kill();
-            _spriteRenderer.sprite = _item.GetPurchasableImage();
-            _spriteRenderer.color = _item.GetSpriteColor();
+            _spriteRenderer.sprite = item.GetPurchasableImage();
+            _spriteRenderer.color = item.GetSpriteColor();
 
-            Vector3 normalScale = _item.GetSpriteLocalScale();
+            Vector3 normalScale = item.GetSpriteLocalScale();
             // adjust child position to be based around sprite pivot point 
-            if (_item is PurchasableOrb)
+            if (item is PurchasableOrb)
             {
                 if (normalScale.y >= 1.25f)
                 {
