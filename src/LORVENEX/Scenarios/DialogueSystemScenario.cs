@@ -96,7 +96,7 @@ namespace LORVENEX.Scenarios
         private void DisableFadeCurtain()
         {
             PauseMenu.PauseBlock = false;
-            _fadeCurtain.GetComponent<Image>().enabled = false;
+            _fadeCurtain.enabled = false;
             DialogueManager.StartConversation("Scenario/" + _activeMapData.scenarioName);
         }
 
