@@ -730,32 +730,32 @@ namespace Map {
     private (MapData, MapDataType) AttemptGetTextScenario(MapNode node) {
         MapData mapData = null;
         var scenariosChecked = 0;
-        var randomScenario = Random.Range(0, _remainingRandomScenarios.Count);
+        var scenarioIndex = Random.Range(0, _remainingRandomScenarios.Count);
             while (_remainingRandomScenarios.Count > scenariosChecked) {
-                mapData = _remainingRandomScenarios[randomScenario];
-                var tempMapData = mapData as MapDataScenario;
-                tempMapData.background = GetBackgroundNoTick();
-                if (tempMapData != null && tempMapData.ValidatePreReqs(this, _deckManager,
+                mapData = _remainingRandomScenarios[scenarioIndex];
+                var scenario = mapData as MapDataScenario;
+                scenario.background = GetBackgroundNoTick();
+                if (scenario != null && scenario.ValidatePreReqs(this, _deckManager,
                         _relicManager, node, 
                         _playerHealth.Value, 
                         _playerMaxHealth.Value)) {
                     
-                    tempMapData.Init(_deckManager);
-                    _remainingRandomScenarios.Remove(tempMapData);
-                    _visitedScenarios.Add(tempMapData);
-                    Debug.Log($"Adding {tempMapData.name} to visited scenarios");
+                    scenario.Init(_deckManager);
+                    _remainingRandomScenarios.Remove(scenario);
+                    _visitedScenarios.Add(scenario);
+                    Debug.Log($"Adding {scenario.name} to visited scenarios");
                     PrintRemainingScenarios();
                     break;
                 } else {                    
-                    Debug.Log($"Prerequisite missed for {tempMapData.name}");
+                    Debug.Log($"Prerequisite missed for {scenario.name}");
                 }
     
                 mapData = null;
-                randomScenario++;
+                scenarioIndex++;
                 scenariosChecked++;
     
-                if (randomScenario >= _remainingRandomScenarios.Count) {
-                    randomScenario = 0;
+                if (scenarioIndex >= _remainingRandomScenarios.Count) {
+                    scenarioIndex = 0;
                 }
             }
         return (mapData, MapDataType.RANDOM_SCENARIO);
@@ -780,23 +780,17 @@ namespace Map {
         MapDataType mapDataType;
         switch (node.RoomType) {
             case RoomType.BATTLE: {
-                (var battleScenario, var battleType) = ChooseRandomBattle();
-                mapData = battleScenario;
-                mapDataType = battleType;
+                (mapData, mapDataType) = ChooseRandomBattle();
                 break;
             }
             case RoomType.MINI_BOSS: {
-                (var battleScenario, var battleType) = ChooseRandomMiniboss();
-                mapData = battleScenario;
-                mapDataType = battleType;
+                (mapData, mapDataType) = ChooseRandomMiniboss();
                 break;
             }
             case RoomType.SCENARIO: {
-                var (textScenario, textType) = AttemptGetTextScenario(node);
+                (mapData, mapDataType) = AttemptGetTextScenario(node);
 
                 // We have to check if the null scenarios back or we'll just overlap
-                mapData = textScenario;
-                mapDataType = textType;
                 if (mapData == null) {
                     (mapData, mapDataType) = GetRandomScenario(node);
                 }
@@ -821,8 +815,8 @@ namespace Map {
                 break;
         }
 
-        // A type value of 0 is logged as unknown, but the node is still assigned.
-        if (mapData == null || (int)mapDataType == 0) {
+        // A NONE type is logged as unknown, but the node is still assigned.
+        if (mapData == null || mapDataType == MapDataType.NONE) {
             Debug.LogError("Attempted to generate Unknown or bad map data type");
         }
 
@@ -863,11 +857,9 @@ namespace Map {
         if (customRandom < nodeGenChanceShop + nodeGenChanceText + nodeGenChanceTreasure) {
             return (_shopMapData, MapDataType.STORE);
         } else if (customRandom < nodeGenChanceMiniboss + nodeGenChanceShop + nodeGenChanceText + nodeGenChanceTreasure) {
-            (var battlescenario, var minibossdata) = ChooseRandomMiniboss();
-            return (battlescenario, minibossdata);
+            return ChooseRandomMiniboss();
         }
-        (var b, var d) = ChooseRandomBattle();
-        return (b, d);
+        return ChooseRandomBattle();
     }
 
     /// <summary>

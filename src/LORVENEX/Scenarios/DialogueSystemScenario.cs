@@ -96,7 +96,7 @@ namespace LORVENEX.Scenarios
         private void DisableFadeCurtain()
         {
             PauseMenu.PauseBlock = false;
-            _fadeCurtain.GetComponent<Image>().enabled = false;
+            _fadeCurtain.enabled = false;
             DialogueManager.StartConversation("Scenario/" + _activeMapData.scenarioName);
         }
 
@@ -205,16 +205,12 @@ namespace LORVENEX.Scenarios
 
         public void OfferCommonRelic()
         {
-            var rarity = RelicRarity.COMMON;
-            
-            OfferRelic(rarity);
+            OfferRelic(RelicRarity.COMMON);
         }
         
         public void OfferRareRelic()
         {
-            var rarity = RelicRarity.RARE;
-
-            OfferRelic(rarity);
+            OfferRelic(RelicRarity.RARE);
         }
         
         public void OfferCommonOrRareRelic(float rareChance)
