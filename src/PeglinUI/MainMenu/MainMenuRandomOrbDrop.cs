@@ -58,8 +58,7 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 		// Waits one frame so CharacterSelectController can spawn characters and set the unlock
 		// count first.
 		yield return null;
-		RandomPegField[] pegFields = _pegFields;
-		foreach (RandomPegField randomPegField in pegFields)
+		foreach (RandomPegField randomPegField in _pegFields)
 		{
 			randomPegField.ConvertRandomPegToReset();
 			randomPegField.ConvertRandomPegToReset();
@@ -103,8 +102,7 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 
 	private void ResetBoard()
 	{
-		RandomPegField[] pegFields = _pegFields;
-		foreach (RandomPegField randomPegField in pegFields)
+		foreach (RandomPegField randomPegField in _pegFields)
 		{
 			randomPegField.ResetAllPegs(false);
 			randomPegField.ConvertRandomPegToReset();
@@ -120,8 +118,7 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 	{
 		UnityEngine.Object.Destroy(pBall.gameObject);
 		// Tops up whenever the live count falls below the unlock count.
-		int num = --numPachinkoBalls;
-		if (num < CharacterSelectController.NumClassesUnlocked)
+		if (--numPachinkoBalls < CharacterSelectController.NumClassesUnlocked)
 		{
 			RequestPachinkoDrop();
 		}
@@ -167,26 +164,25 @@ public class MainMenuRandomOrbDrop : MonoBehaviour
 	{
 		_numDropRequests--;
 		_numFailures = 0;
-		PachinkoBall component = UnityEngine.Object.Instantiate(availableOrbs.GetRandomOrbs(1)[0], pos, Quaternion.identity).GetComponent<PachinkoBall>();
-		int num = 0;
-		Multiball component2 = component.GetComponent<Multiball>();
-		if (component2 != null)
+		PachinkoBall pachinkoBall = UnityEngine.Object.Instantiate(availableOrbs.GetRandomOrbs(1)[0], pos, Quaternion.identity).GetComponent<PachinkoBall>();
+		int multiballLevel = 0;
+		Multiball multiball = pachinkoBall.GetComponent<Multiball>();
+		if (multiball != null)
 		{
 			// Keeps the multiball level from a Multiball component, otherwise 0.
-			num += component2.multiballLevel;
+			multiballLevel += multiball.multiballLevel;
 		}
-		component.multiballLevel = num;
+		pachinkoBall.multiballLevel = multiballLevel;
 		// Menu orbs just fall: no launch force, no launch sound, and not treated as battle orbs.
-		component.FireForce = 0f;
-		component.isBattleOrb = false;
-		component._launchSound = null;
+		pachinkoBall.FireForce = 0f;
+		pachinkoBall.isBattleOrb = false;
+		pachinkoBall._launchSound = null;
 		// Chains the next request straight away until the target count is reached.
-		int num2 = ++numPachinkoBalls;
-		if (num2 < CharacterSelectController.NumClassesUnlocked)
+		if (++numPachinkoBalls < CharacterSelectController.NumClassesUnlocked)
 		{
 			RequestPachinkoDrop();
 		}
-		component.WaitAndFire(0.1f);
+		pachinkoBall.WaitAndFire(0.1f);
 	}
 
 	private Vector3 GetSpawnPos()
