@@ -66,21 +66,20 @@ public class CharacterSelectController : MonoBehaviour
 
 	private IEnumerator Start()
 	{
-		int num = 0;
-		SelectableCharacter[] array = characterSelectPrefabs;
-		foreach (SelectableCharacter selectableCharacter in array)
+		int spawnedCount = 0;
+		foreach (SelectableCharacter selectableCharacter in characterSelectPrefabs)
 		{
-			GameObject obj = UnityEngine.Object.Instantiate(selectableCharacter.gameObject, base.transform);
+			GameObject instance = UnityEngine.Object.Instantiate(selectableCharacter.gameObject, base.transform);
 			// Each instance is offset by initialSpacing times its index, e.g. the third sits 6
 			// units right with spacing 3; sortingOrder rises so later ones draw on top.
-			obj.transform.position += Vector3.right * initialSpacing * (num++);
-			SelectableCharacter component = obj.GetComponent<SelectableCharacter>();
-			SpriteRenderer componentInChildren = obj.GetComponentInChildren<SpriteRenderer>();
-			component.OnClassMouseSelected += ChangeClass;
-			componentInChildren.sortingOrder = num;
-			component.loadoutShowcasePositionX = loadoutShowcasePositionX;
-			obj.gameObject.SetActive(value: false);
-			_characterSelectInstances.Add(component);
+			instance.transform.position += Vector3.right * initialSpacing * (spawnedCount++);
+			SelectableCharacter character = instance.GetComponent<SelectableCharacter>();
+			SpriteRenderer spriteRenderer = instance.GetComponentInChildren<SpriteRenderer>();
+			character.OnClassMouseSelected += ChangeClass;
+			spriteRenderer.sortingOrder = spawnedCount;
+			character.loadoutShowcasePositionX = loadoutShowcasePositionX;
+			instance.gameObject.SetActive(value: false);
+			_characterSelectInstances.Add(character);
 		}
 		// Waits a frame so spawned instances are set up before the first one is selected.
 		yield return new WaitForEndOfFrame();
@@ -169,16 +168,16 @@ public class CharacterSelectController : MonoBehaviour
 
 	private SelectableCharacter FindClosestPeglin(Vector2 pos, bool idle = false)
 	{
-		float num = float.MaxValue;
+		float closestDistance = float.MaxValue;
 		SelectableCharacter result = null;
 		foreach (SelectableCharacter characterSelectInstance in _characterSelectInstances)
 		{
 			if (!characterSelectInstance.droppingOrb && characterSelectInstance.gameObject.activeSelf)
 			{
 				float magnitude = (characterSelectInstance.transform.position - (Vector3)pos).magnitude;
-				if (magnitude < num)
+				if (magnitude < closestDistance)
 				{
-					num = magnitude;
+					closestDistance = magnitude;
 					result = characterSelectInstance;
 				}
 			}
@@ -221,8 +220,8 @@ public class CharacterSelectController : MonoBehaviour
 			}
 		}
 		// Arrows appear only when more than one character can be chosen.
-		bool flag = _availableCharacters.Count > 1;
-		leftArrow.gameObject.SetActive(flag);
-		rightArrow.gameObject.SetActive(flag);
+		bool canScroll = _availableCharacters.Count > 1;
+		leftArrow.gameObject.SetActive(canScroll);
+		rightArrow.gameObject.SetActive(canScroll);
 	}
 }
