@@ -87,22 +87,22 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 	{
 		// Copies sprite, color and scale from the orb prefab's first child renderer; the prefab
 		// must have one.
-		SpriteRenderer componentInChildren = orbPrefab.GetComponentInChildren<SpriteRenderer>();
+		SpriteRenderer orbRenderer = orbPrefab.GetComponentInChildren<SpriteRenderer>();
 		_collider = GetComponent<CircleCollider2D>();
-		_renderer.sprite = componentInChildren.sprite;
-		_renderer.color = componentInChildren.color;
-		Vector3 localScale = componentInChildren.transform.localScale;
+		_renderer.sprite = orbRenderer.sprite;
+		_renderer.color = orbRenderer.color;
+		Vector3 localScale = orbRenderer.transform.localScale;
 		// Scaling the transform by the child's x scale also grows the collider, so the radius is
 		// divided back to keep the same world-space hit area. A zero x scale would divide by zero.
 		base.transform.localScale *= localScale.x;
 		_collider.radius /= localScale.x;
-		Animator componentInChildren2 = orbPrefab.GetComponentInChildren<Animator>();
+		Animator orbAnimator = orbPrefab.GetComponentInChildren<Animator>();
 		// Animation is mirrored only when the prefab's animator is enabled; speed 0 shows the
 		// first frame without playing it.
-		if (componentInChildren2 != null && componentInChildren2.enabled)
+		if (orbAnimator != null && orbAnimator.enabled)
 		{
 			_animator = GetComponent<Animator>();
-			_animator.runtimeAnimatorController = componentInChildren2.runtimeAnimatorController;
+			_animator.runtimeAnimatorController = orbAnimator.runtimeAnimatorController;
 			_animator.speed = 0f;
 		}
 		_attack = orbPrefab.GetComponent<Attack>();
@@ -152,23 +152,23 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 	private void HandleCriticalHit()
 	{
 		// Only the active orb reacts to crits, and only when its attack has a ChangeSpriteOnCrit.
-		if (!_isActiveOrb || !(_attack != null))
+		if (!_isActiveOrb || _attack == null)
 		{
 			return;
 		}
-		ChangeSpriteOnCrit component = _attack.GetComponent<ChangeSpriteOnCrit>();
-		if (component != null)
+		ChangeSpriteOnCrit changeSpriteOnCrit = _attack.GetComponent<ChangeSpriteOnCrit>();
+		if (changeSpriteOnCrit != null)
 		{
-			SpriteRenderer componentInChildren2 = _attack.GetComponentInChildren<SpriteRenderer>();
+			SpriteRenderer attackRenderer = _attack.GetComponentInChildren<SpriteRenderer>();
 			// Swaps to the opposite state: an orb that starts dull shows its normal sprite on
 			// crit, otherwise the dull one.
-			if (component.startsDull)
+			if (changeSpriteOnCrit.startsDull)
 			{
-				_renderer.sprite = componentInChildren2.sprite;
+				_renderer.sprite = attackRenderer.sprite;
 			}
 			else
 			{
-				_renderer.sprite = component.dullSprite;
+				_renderer.sprite = changeSpriteOnCrit.dullSprite;
 			}
 		}
 	}
@@ -226,7 +226,7 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		{
 			_mouseOverTime += Time.deltaTime;
 			// Tooltip opens after the pointer stays 0.2 seconds; the timer resets only on exit.
-			if (_mouseOverTime >= 0.2f)
+			if (_mouseOverTime >= HOVER_MOUSE_TIME)
 			{
 				ShowTooltip();
 			}
@@ -236,8 +236,8 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 	public void PreSetActive()
 	{
 		UpdateAimTrackingTransform();
-		ChangeSpriteOnCrit component = _attack.GetComponent<ChangeSpriteOnCrit>();
-		if (component != null && component.startsDull)
+		ChangeSpriteOnCrit changeSpriteOnCrit = _attack.GetComponent<ChangeSpriteOnCrit>();
+		if (changeSpriteOnCrit != null && changeSpriteOnCrit.startsDull)
 		{
 			// Relies on UpdateAimTrackingTransform having found the active ball just above; a null
 			// transform would throw here.
@@ -268,9 +268,9 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		_infoWidgetGameObject = _orbInfoWidgetPool.InstantiateObject(_infoWidgetPrefab);
 		_infoWidgetGameObject.SetActive(value: true);
 		_infoWidgetGameObject.transform.SetParent(_orbInfoCanvas.transform);
-		OrbInfoWidget component = _infoWidgetGameObject.GetComponent<OrbInfoWidget>();
-		component.Initialize(_attack);
-		component.MoveToPosition(base.transform.position, _widgetOffset);
+		OrbInfoWidget orbInfoWidget = _infoWidgetGameObject.GetComponent<OrbInfoWidget>();
+		orbInfoWidget.Initialize(_attack);
+		orbInfoWidget.MoveToPosition(base.transform.position, _widgetOffset);
 	}
 
 	private void OnMouseExit()
