@@ -42,11 +42,11 @@ public class RunSummary : MonoBehaviour
 			SceneManager.LoadSceneAsync("MainMenu");
 			return;
 		}
-		bool flag = SetupOrbs();
-		bool flag2 = SetupRelics();
+		bool anyOrbs = SetupOrbs();
+		bool anyRelics = SetupRelics();
 		// If the queued unlocks resolve to no orbs or relics, the main menu loads, but the queues
 		// are still cleared and saved below.
-		if (!flag && !flag2)
+		if (!anyOrbs && !anyRelics)
 		{
 			SceneManager.LoadSceneAsync("MainMenu");
 		}
@@ -87,18 +87,18 @@ public class RunSummary : MonoBehaviour
 		List<Relics.Relic> relics = relicManager.GetRelicsForEffects(PersistentPlayerData.Instance.QueuedRelicUnlocks);
 		if (relics.Count > 0)
 		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (Relics.Relic item in relics)
+			List<GameObject> icons = new List<GameObject>();
+			foreach (Relics.Relic relic in relics)
 			{
-				LoadoutIcon componentInChildren = Object.Instantiate(relicCapsulePrefab, relicList).GetComponentInChildren<LoadoutIcon>();
-				componentInChildren.InitializeRelic(item);
-				componentInChildren.SetupTooltipEventsRelic();
-				list.Add(((Component)componentInChildren).gameObject);
+				LoadoutIcon icon = Object.Instantiate(relicCapsulePrefab, relicList).GetComponentInChildren<LoadoutIcon>();
+				icon.InitializeRelic(relic);
+				icon.SetupTooltipEventsRelic();
+				icons.Add(icon.gameObject);
 			}
-			relicsCarousel.Initialize(list);
+			relicsCarousel.Initialize(icons);
 			return true;
 		}
-		((Component)relicsCarousel).gameObject.SetActive(false);
+		relicsCarousel.gameObject.SetActive(false);
 		return false;
 	}
 
@@ -107,19 +107,19 @@ public class RunSummary : MonoBehaviour
 		List<GameObject> orbPrefabs = deckManager.GetOrbPrefabs(PersistentPlayerData.Instance.QueuedOrbUnlocks);
 		if (orbPrefabs.Count > 0)
 		{
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> icons = new List<GameObject>();
 			foreach (GameObject orbPrefab in orbPrefabs)
 			{
-				LoadoutIcon componentInChildren = Object.Instantiate(orbCapsulePrefab, orbList).GetComponentInChildren<LoadoutIcon>();
+				LoadoutIcon icon = Object.Instantiate(orbCapsulePrefab, orbList).GetComponentInChildren<LoadoutIcon>();
 				// Each orb capsule is initialized at level 0.
-				componentInChildren.InitializeOrb(orbPrefab, 0);
-				componentInChildren.SetupTooltipEventsOrb();
-				list.Add(((Component)componentInChildren).gameObject);
+				icon.InitializeOrb(orbPrefab, 0);
+				icon.SetupTooltipEventsOrb();
+				icons.Add(icon.gameObject);
 			}
-			orbsCarousel.Initialize(list);
+			orbsCarousel.Initialize(icons);
 			return true;
 		}
-		((Component)orbsCarousel).gameObject.SetActive(false);
+		orbsCarousel.gameObject.SetActive(false);
 		return false;
 	}
 
