@@ -63,28 +63,28 @@ public class CarouselOptions : MonoBehaviour
 	{
 		// Controller axes only drive the carousel while it is selected and the pointer is not the
 		// active input.
-		if (!(_eventSystem.currentSelectedGameObject == base.gameObject) || ControllerInputManager.IsPointerBased)
+		if (_eventSystem.currentSelectedGameObject != base.gameObject || ControllerInputManager.IsPointerBased)
 		{
 			return;
 		}
-		float num = _player.GetAxis("Horizontal");
-		if (num == 0f)
+		float horizontal = _player.GetAxis("Horizontal");
+		if (horizontal == 0f)
 		{
-			num = _player.GetAxis("UIHorizontal");
+			horizontal = _player.GetAxis("UIHorizontal");
 		}
 		// The detected flag makes one push of the stick move one option; it only clears once the
 		// axis returns to zero.
-		if (num < 0f && !_horizontalAxisDetected && _displayedOptionIndex > 0)
+		if (horizontal < 0f && !_horizontalAxisDetected && _displayedOptionIndex > 0)
 		{
 			_horizontalAxisDetected = true;
 			ScrollOptionLeft();
 		}
-		else if (num > 0f && !_horizontalAxisDetected && _displayedOptionIndex < locStrings.Length - 1)
+		else if (horizontal > 0f && !_horizontalAxisDetected && _displayedOptionIndex < locStrings.Length - 1)
 		{
 			_horizontalAxisDetected = true;
 			ScrollOptionRight();
 		}
-		if (num == 0f)
+		if (horizontal == 0f)
 		{
 			_horizontalAxisDetected = false;
 		}
@@ -125,18 +125,18 @@ public class CarouselOptions : MonoBehaviour
 
 	public void TranslateOptionText()
 	{
-		((TMP_Text)_optionText).text = (isTranslatable ? LocalizationManager.GetTranslation(locStrings[_displayedOptionIndex]) : locStrings[_displayedOptionIndex]);
+		_optionText.text = (isTranslatable ? LocalizationManager.GetTranslation(locStrings[_displayedOptionIndex]) : locStrings[_displayedOptionIndex]);
 	}
 
 	private void CheckShowArrows()
 	{
 		if (_displayedOptionIndex < locStrings.Length - 1)
 		{
-			((Component)_rightArrow).gameObject.SetActive(true);
+			_rightArrow.gameObject.SetActive(true);
 		}
 		if (_displayedOptionIndex > 0)
 		{
-			((Component)_leftArrow).gameObject.SetActive(true);
+			_leftArrow.gameObject.SetActive(true);
 		}
 	}
 
@@ -144,11 +144,11 @@ public class CarouselOptions : MonoBehaviour
 	{
 		if (_displayedOptionIndex == locStrings.Length - 1)
 		{
-			((Component)_rightArrow).gameObject.SetActive(false);
+			_rightArrow.gameObject.SetActive(false);
 		}
 		if (_displayedOptionIndex == 0)
 		{
-			((Component)_leftArrow).gameObject.SetActive(false);
+			_leftArrow.gameObject.SetActive(false);
 		}
 	}
 }
