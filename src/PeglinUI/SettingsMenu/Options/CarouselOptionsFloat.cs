@@ -14,7 +14,7 @@ public class CarouselOptionsFloat : CarouselOptions
 		// FloatValues and locStrings are indexed together, so their lengths must match.
 		if (FloatValues.Length != locStrings.Length)
 		{
-			Debug.LogError((object)("Uneven length in locstrings and options in CarouselFloatOption " + ((Object)base.gameObject).name));
+			Debug.LogError("Uneven length in locstrings and options in CarouselFloatOption " + base.gameObject.name);
 		}
 	}
 
