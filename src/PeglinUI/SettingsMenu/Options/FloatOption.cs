@@ -21,7 +21,7 @@ public class FloatOption : Option
 		// floatValues is indexed by the same option index as locStrings, so lengths must agree.
 		if (floatValues.Length != locStrings.Length)
 		{
-			Debug.LogError((object)("Uneven length in locstrings and options in FloatOption " + ((Object)this).name));
+			Debug.LogError("Uneven length in locstrings and options in FloatOption " + this.name);
 		}
 	}
 
