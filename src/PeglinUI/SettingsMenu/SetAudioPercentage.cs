@@ -29,7 +29,7 @@ public class SetAudioPercentage : MonoBehaviour
 		}
 		// Maps a slider value of 0.001 to 0% and 1.0 to 100%, then scales; with multiplier 2, a
 		// value of 0.5 shows round(50.0)*2 = 100%.
-		int num = Mathf.RoundToInt((value - 0.001f) / 0.999f * 100f) * multiplier;
-		((TMP_Text)_text).text = $"{num}%";
+		int percentage = Mathf.RoundToInt((value - 0.001f) / 0.999f * 100f) * multiplier;
+		_text.text = $"{percentage}%";
 	}
 }
