@@ -37,24 +37,24 @@ public class SliderOption : MonoBehaviour
 			_slidingTimer = 0f;
 			return;
 		}
-		float num = _player.GetAxis("UIHorizontal");
-		if (num == 0f)
+		float horizontal = _player.GetAxis("UIHorizontal");
+		if (horizontal == 0f)
 		{
-			num = _player.GetAxis("Horizontal");
+			horizontal = _player.GetAxis("Horizontal");
 		}
-		if (num != 0f)
+		if (horizontal != 0f)
 		{
 			// The first frame of a held direction steps once immediately, then waits half a second
 			// before repeating.
 			if (_slidingTimer == 0f)
 			{
-				slider.value += 0.05f * num;
+				slider.value += 0.05f * horizontal;
 				_slidingTimer += Time.unscaledDeltaTime;
 			}
 			else if (_slidingTimer >= 0.5f && _slidingSkipTimer >= 0.1f)
 			{
 				_slidingTimer += Time.unscaledDeltaTime;
-				slider.value += 0.05f * num;
+				slider.value += 0.05f * horizontal;
 				_slidingSkipTimer = 0f;
 			}
 			else if (_slidingTimer >= 0.5f && _slidingSkipTimer < 0.1f)
