@@ -17,7 +17,7 @@ public class RewiredUIButtonTrigger : UIButtonKeyTrigger
 	{
 		// Input is ignored unless monitoring is on and the button is enabled, interactable and
 		// active in the hierarchy.
-		if (!UIButtonKeyTrigger.monitorInput || !((Behaviour)base.selectable).enabled || !base.selectable.interactable || !((Component)base.selectable).gameObject.activeInHierarchy)
+		if (!UIButtonKeyTrigger.monitorInput || !base.selectable.enabled || !base.selectable.interactable || !base.selectable.gameObject.activeInHierarchy)
 		{
 			return;
 		}
