@@ -92,7 +92,7 @@ namespace PeglinUI.MainMenu.Cruciball
             _selectedCruciballLevel =
                 cruciballManager.currentCruciballLevel = Mathf.Min(
                     PersistentPlayerData.Instance.CruciballLevels[characterSelectController.currentlySelectedClass] + 1,
-                    15);
+                    global::Cruciball.CruciballManager.AVAILABLE_CRUCIBALL_LEVELS);
             ClassChanged(characterSelectController.currentlySelectedClass);
         }
 
@@ -218,7 +218,7 @@ namespace PeglinUI.MainMenu.Cruciball
             // Going below 1 wraps to the highest unlocked level.
             if (index <= 0)
             {
-                index = Mathf.Min(currentClassCompletedCruciballLevel + 1, 15);
+                index = Mathf.Min(currentClassCompletedCruciballLevel + 1, global::Cruciball.CruciballManager.AVAILABLE_CRUCIBALL_LEVELS);
             }
 
             _selectedCruciballLevel = index;
@@ -233,7 +233,7 @@ namespace PeglinUI.MainMenu.Cruciball
         {
             int preindex = _selectedCruciballLevel;
             int index = preindex + 1;
-            int maxIndex = Mathf.Min(currentClassCompletedCruciballLevel + 1, 15);
+            int maxIndex = Mathf.Min(currentClassCompletedCruciballLevel + 1, global::Cruciball.CruciballManager.AVAILABLE_CRUCIBALL_LEVELS);
             // Going past the highest unlocked level wraps to 1.
             if (index > maxIndex)
             {
@@ -260,7 +260,7 @@ namespace PeglinUI.MainMenu.Cruciball
                 CruciballNumberDisplay.UpdateDisplay(sliceIndex);
                 // The angle centers the slice. For example, level 3 with offset -2 and width 18
                 // gives -2 + 9 + 36 = 43 degrees.
-                float yOffset = slicePositionOffset + _sliceWidth * 0.5f + (sliceIndex - 1) * _sliceWidth;
+                float angle = slicePositionOffset + _sliceWidth * 0.5f + (sliceIndex - 1) * _sliceWidth;
                 if (currentWheelTween != null)
                 {
                     // Any running rotation is killed, not completed, so fast clicks start from the
@@ -268,7 +268,7 @@ namespace PeglinUI.MainMenu.Cruciball
                     currentWheelTween.Kill(false);
                 }
 
-                currentWheelTween = transform.DORotate(Vector3.forward * yOffset, _cruciballRotateDuration);
+                currentWheelTween = transform.DORotate(Vector3.forward * angle, _cruciballRotateDuration);
             }
         }
 
