@@ -46,9 +46,9 @@ namespace PeglinUI.PostBattle
             {
                 _confirmationButton.SetActive(true);
                 _confirmationText.text = LocalizationManager.GetTranslation("Menu/Upgrade");
-                var down = _confirmationButton.GetComponent<UpgradeOption>();
-                down.upgradeType = UpgradeOption.UpgradeType.UPGRADE_CONFIRMED;
-                down.SpecifiedOrb = orb;
+                var upgradeOption = _confirmationButton.GetComponent<UpgradeOption>();
+                upgradeOption.upgradeType = UpgradeOption.UpgradeType.UPGRADE_CONFIRMED;
+                upgradeOption.SpecifiedOrb = orb;
             }
 
 
