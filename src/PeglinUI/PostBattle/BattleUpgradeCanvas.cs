@@ -182,8 +182,8 @@ namespace PeglinUI.PostBattle
                     //  check for status effects on player that might alter healing
                     if (_relicManager.AttemptUseRelic(RelicEffect.HEAL_WITH_BALLWARK))
                     {
-                        var peg = playerHealthController.GetComponentInChildren<PlayerStatusEffectController>();
-                        if (peg != null && peg.HasEffect(StatusEffectType.Ballwark))
+                        var statusEffectController = playerHealthController.GetComponentInChildren<PlayerStatusEffectController>();
+                        if (statusEffectController != null && statusEffectController.HasEffect(StatusEffectType.Ballwark))
                             playerHealthController.Heal(4);
                     }
                     //  heal logic
