@@ -78,7 +78,7 @@ public class CharacterSelectController : MonoBehaviour
 			character.OnClassMouseSelected += ChangeClass;
 			spriteRenderer.sortingOrder = spawnedCount;
 			character.loadoutShowcasePositionX = loadoutShowcasePositionX;
-			instance.gameObject.SetActive(value: false);
+			instance.gameObject.SetActive(false);
 			_characterSelectInstances.Add(character);
 		}
 		// Waits a frame so spawned instances are set up before the first one is selected.
@@ -86,10 +86,10 @@ public class CharacterSelectController : MonoBehaviour
 		// The first prefab is always the starting selection, so the array must not be empty.
 		currentlySelectedClass = _characterSelectInstances[0].characterClass;
 		currentlySelectedInstance = _characterSelectInstances[0];
-		currentlySelectedInstance.gameObject.SetActive(value: true);
+		currentlySelectedInstance.gameObject.SetActive(true);
 		OnSelectedClassChanged?.Invoke(currentlySelectedInstance);
-		leftArrow.gameObject.SetActive(value: false);
-		rightArrow.gameObject.SetActive(value: false);
+		leftArrow.gameObject.SetActive(false);
+		rightArrow.gameObject.SetActive(false);
 		// Achievements may load before or after this point, so unlocking runs here or from the
 		// load event.
 		if (PersistentPlayerData.Instance.AchievementsLoaded)
@@ -214,7 +214,7 @@ public class CharacterSelectController : MonoBehaviour
 		{
 			if (characterSelectInstance.startsUnlocked || AchievementData.Achievements[characterSelectInstance.unlockAchievementId].Unlocked)
 			{
-				characterSelectInstance.gameObject.SetActive(value: true);
+				characterSelectInstance.gameObject.SetActive(true);
 				_availableCharacters.Add(characterSelectInstance);
 				NumClassesUnlocked++;
 			}

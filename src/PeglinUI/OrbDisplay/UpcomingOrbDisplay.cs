@@ -16,7 +16,7 @@ namespace PeglinUI.OrbDisplay;
 /// Preview icon for an upcoming orb; the active one follows the live ball's sprite rotation until a
 /// shot is fired.
 /// </summary>
-public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystemHandler, IPointerDownHandler
+public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IPointerDownHandler
 {
 	public delegate void DiscardTriggered();
 
@@ -187,7 +187,7 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		_blockTracking = false;
 		if (persistLevel >= 0)
 		{
-			_textCanvas.gameObject.SetActive(value: true);
+			_textCanvas.gameObject.SetActive(true);
 			_textCanvas.alpha = 1f;
 			// The label shows persistLevel + 2, so level 0 reads "x 2"; a negative level hides the
 			// text.
@@ -266,7 +266,7 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		_isTooltipDisplaying = true;
 		// The widget comes from the shared pool and is only deactivated on exit, not destroyed.
 		_infoWidgetGameObject = _orbInfoWidgetPool.InstantiateObject(_infoWidgetPrefab);
-		_infoWidgetGameObject.SetActive(value: true);
+		_infoWidgetGameObject.SetActive(true);
 		_infoWidgetGameObject.transform.SetParent(_orbInfoCanvas.transform);
 		OrbInfoWidget orbInfoWidget = _infoWidgetGameObject.GetComponent<OrbInfoWidget>();
 		orbInfoWidget.Initialize(_attack);
@@ -279,7 +279,7 @@ public class UpcomingOrbDisplay : MonoBehaviour, IPointerUpHandler, IEventSystem
 		if (_isTooltipDisplaying)
 		{
 			_isTooltipDisplaying = false;
-			_infoWidgetGameObject.SetActive(value: false);
+			_infoWidgetGameObject.SetActive(false);
 			_infoWidgetGameObject = null;
 		}
 	}
