@@ -332,7 +332,7 @@ public class PredictionManager : MonoBehaviour
         
         foreach (Graphic graphic in dummy.GetComponentsInChildren<Graphic>(true))
         {
-            Destroy(graphic);;
+            Destroy(graphic);
         }
 
         _dummyPegs.Add(dummy);
